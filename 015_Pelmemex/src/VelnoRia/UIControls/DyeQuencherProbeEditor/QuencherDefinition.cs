@@ -1,0 +1,51 @@
+using Pelmemex.Common.Seldenor.Tools.Xml;
+
+namespace Pelmemex.VelnoRia.UIControls.DyeQuencherProbeEditor
+{
+    /// <summary>
+    /// A quencher is written with its own attribute set and does not reuse the base writer.
+    /// </summary>
+    public class QuencherDefinition:DyeDefinition
+    {
+        bool bEmissionType;
+        
+
+
+
+        /// <summary>
+        /// Unlike the base writer this adds bEmissionType and leaves out
+        /// bCanBeUsedAsPassiveReference and ExposureRatio60To20.
+        /// </summary>
+        public override void WriteToGXDElement(GXDElement elem)
+        {
+            if (elem == null)
+            {
+                throw new GXDException("Failed to create element");
+            }
+            // Values are read through the properties because the base class fields are private.
+            elem.SetAttribute("Name", Name, true);
+            elem.SetAttribute("ReferenceID", ReferenceID, true);
+            elem.SetAttribute("Description", Description, true);
+            elem.SetAttribute("Barcode", Barcode, true);
+
+            elem.SetAttribute("bEmissionType", EmissionType.ToString(), true);
+            elem.SetAttribute("EmissionWaveLength", EmissionWaveLength.ToString(), true);
+            elem.SetAttribute("ExcitationWaveLength", ExcitationWaveLength.ToString(), true);
+            elem.SetAttribute("EmissionFilterWaveLength", EmissionFilterWaveLength.ToString(), true);
+            elem.SetAttribute("EmissionFilterBandwidth", EmissionFilterWaveBandwidth.ToString(), true);
+            elem.SetAttribute("ExcitationFilterWaveLength", ExcitationFilterWaveLength.ToString(), true);
+            elem.SetAttribute("ExcitationFilterBandwidth", ExcitationFilterWaveBandwidth.ToString(), true);
+            
+
+            elem.AddComment(new Comment("The filter information is needed is bEmissionType is true.  Need to be filled for the immediate future"));
+            
+        }
+
+        public bool EmissionType
+        {
+            get { return bEmissionType; }
+            set { bEmissionType = value; }
+        }
+
+    }
+}

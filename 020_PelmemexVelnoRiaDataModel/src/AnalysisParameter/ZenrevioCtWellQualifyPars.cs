@@ -1,0 +1,9 @@
+namespace Pelmemex.VelnoRia.DataModel.AnalysisParameter
+{
+    public class ZenrevioCtWellQualifyPars
+    {
+        public ZenrevioCtWellQualifyPars()
+        {
+        }
+    }
+}
