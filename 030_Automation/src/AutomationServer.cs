@@ -152,7 +152,8 @@ namespace Automation
     CannotExecute,
     Error,
     ArgumentMissing,
-    InvalidCommand
+    InvalidCommand,
+    OK = Success, FAILED = Error, INVALIDARGUMENTS = ArgumentMissing, INVALIDSTATE = CannotExecute, NOTIMPLEMENTED = InvalidCommand
   }
 
   #region Delegates
