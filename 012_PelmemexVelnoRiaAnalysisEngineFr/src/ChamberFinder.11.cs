@@ -9,7 +9,7 @@ using Pelmemex.VelnoRia.DataModel.Calibration;
 using Pelmemex.VelnoRia.DataModel.ChipDefinition;
 using Pelmemex.VelnoRia.DataModel.Images;
 using Pelmemex.VelnoRia.ErrorHandle;
-using Pelmemex.VelnoRia.Common.Logging;
+using Logger;
 using Pelmemex.VelnoRia.Common.ImagingProcessing;
 using Pelmemex.VelnoRia.AnalysisEngine.Clustering;
 using Pelmemex.VelnoRia.Common.ImagingProcessing.ClusteringMixtureModel;

@@ -6,7 +6,7 @@ using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
 using Pelmemex.VelnoRia.AnalysisEngine.BioImageProcessing;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.Common.Utilities;
-using Pelmemex.VelnoRia.Common.Logger;
+using Logger;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.DataModel.Images;

@@ -8,7 +8,7 @@ using Pelmemex.VelnoRia.DataModel.ChipDefinition;
 using Pelmemex.VelnoRia.DataModel.Images;
 using Pelmemex.VelnoRia.Framework.ImagingProcessing;
 using ModulesManagement;
-using StandardsLogger;
+using Logger;
 using System.Drawing;
 using wrapperNativeCpp;
 

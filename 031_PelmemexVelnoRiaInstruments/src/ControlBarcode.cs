@@ -3,7 +3,7 @@ using Pelmemex.VelnoRia.Components;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.ErrorHandle;
 using Pelmemex.VelnoRia.FunctionalControls;
-using Logging;
+using Logger;
 
 
 namespace Pelmemex.VelnoRia.Instruments

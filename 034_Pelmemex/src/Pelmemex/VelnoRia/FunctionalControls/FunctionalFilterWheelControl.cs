@@ -3,7 +3,7 @@ using System.Threading;
 using System.Xml.Serialization;
 using Pelmemex.VelnoRia.ErrorHandle;
 using Pelmemex.VelnoRia.FunctionalControls;
-using Pelmemex.VelnoRia.Logger;
+using Logger;
 using Pelmemex.VelnoRia.Systems;
 using Pelmemex.VelnoRia.Wrappers;
 

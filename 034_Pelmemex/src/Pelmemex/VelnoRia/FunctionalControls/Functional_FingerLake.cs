@@ -6,7 +6,7 @@ using Pelmemex.VelnoRia.DataModel.Images;
 using Pelmemex.VelnoRia.Wrappers;
 using Pelmemex.VelnoRia.Systems;
 using System.Drawing;
-using Pelmemex.VelnoRia.Logger;
+using Logger;
 
 namespace Pelmemex.VelnoRia.FunctionalControls
 {
