@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using VelnoRiaDataCollection.Properties;
-using Utilities;
+using Pelmemex.VelnoRia.Common;
 using System.Threading;
 using Automation;
 using StateMachine;

@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 using System.Security.AccessControl;
 using System.IO;
 using Automation;
-using Utilities;
+using Pelmemex.VelnoRia.Common;
 using StateMachine;
 using DataModel;
 using Pelmemex.VelnoRia.Common;

@@ -3,6 +3,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.HierarchicalClusteringAlgorithm
     /// <summary>
     /// Span of leaf locations under a node, in the 0..1 layout.
     /// </summary>
+    [System.Serializable]
     public class Range
     {
         public double Min { get; set; }

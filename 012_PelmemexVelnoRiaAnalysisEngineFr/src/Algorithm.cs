@@ -3,7 +3,7 @@ using System.Windows;
 using System.Collections;
 
 using Pelmemex.VelnoRia.ErrorHandle;
-using Pelmemex.VelnoRia.Utilities;
+using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.Construction;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;

@@ -8,7 +8,7 @@ using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.ErrorHandle;
 using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
-using Utilities;
+using Pelmemex.VelnoRia.Common;
 using DotNetMatrix;
 using System.Windows.Forms;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.Common.ImagingProcessing;
+using Range = Pelmemex.VelnoRia.AnalysisEngine.HierarchicalClusteringAlgorithm.Range;
 
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Utilities;
+using Pelmemex.VelnoRia.Common;
 
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;

@@ -5,7 +5,7 @@ using Pelmemex.DataAccessLayer.VelnoriaXReaders;
 using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
 using Pelmemex.VelnoRia.AnalysisEngine.BioImageProcessing;
 using Pelmemex.VelnoRia.Common;
-using Pelmemex.VelnoRia.Common.Utilities;
+using Pelmemex.VelnoRia.Common;
 using Logger;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;

@@ -17,7 +17,7 @@ using Pelmemex.VelnoRia.AnalysisEngine.GridRegistration;
 using Pelmemex.VelnoRia.AnalysisEngine.GenotypingClusteringAlgorithms;
 using Pelmemex.VelnoRia.AnalysisEngine.SigmoidalCurveFittingAlgorithm;
 using CtCruveQualityMetric;
-using Utilities;
+using Pelmemex.VelnoRia.Common;
 
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework

@@ -12,7 +12,7 @@ using Pelmemex.VelnoRia.ErrorHandle;
 using GridFinderVisualInspection;
 using PlateLayout;
 using Systems;
-using Utilities;
+using Pelmemex.VelnoRia.Common;
 using static Pelmemex.VelnoRia.AnalysisEngine.Framework.AnalysisEngineFramework;
 using static System.Math;
 

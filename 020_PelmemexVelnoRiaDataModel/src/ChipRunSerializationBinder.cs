@@ -1,5 +1,6 @@
 using Pelmemex.VelnoRia.Common;
 using System.Runtime.Serialization;
+using Range = Pelmemex.VelnoRia.AnalysisEngine.HierarchicalClusteringAlgorithm.Range;
 
 namespace Pelmemex.VelnoRia.DataModel
 {

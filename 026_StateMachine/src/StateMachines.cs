@@ -4,7 +4,7 @@ using System.ComponentModel;    //BackgroundWorker
 using System.IO.Ports;
 using System.Net.NetworkInformation;
 using Automation;
-using Utilities;
+using Pelmemex.VelnoRia.Common;
 using Logger;
 using Communications.SILA;
 using Pelmemex.VelnoRia.DataModel;

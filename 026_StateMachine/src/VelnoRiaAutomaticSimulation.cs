@@ -14,7 +14,7 @@ using Pelmemex.VelnoRia.DataModel.Temperature.PID;
 using Pelmemex.VelnoRia.Instruments;
 using Pelmemex.VelnoRia.Instruments.Devices;
 using Pelmemex.VelnoRia.StateMachine;
-using Pelmemex.VelnoRia.Utilities;
+using Pelmemex.VelnoRia.Common;
 using Microsoft.VisualBasic.FileIO;
 
 namespace StateMachine

@@ -2236,7 +2236,7 @@ namespace StateMachine
             string pVersion = null;
             string pBuild = null;
             // Version and build are taken from the running application and stored in the chip run.
-            Utilities.GetVersionAndBuild(System.Windows.Forms.Application.ProductVersion, System.Reflection.Assembly.GetEntryAssembly().GetName().Version, ref pVersion, ref pBuild);
+            Utilities.GetVersionAndBuild(System.Windows.Forms.Application.ProductVersion, System.Reflection.Assembly.GetEntryAssembly().GetName().Version, out pVersion, out pBuild);
             chipRun.AcqBuild = pBuild;
             chipRun.AcqVersion = pVersion;
 
