@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Threading;
+using Pelmemex.VelnoRia.Common;
+using Pelmemex.VelnoRia.Components;
+using Xunit;
+
+namespace VelnoRia.Tests
+{
+    public class CommonTests
+    {
+        [Fact]
+        public void PathsResolveFromTheParentOfTheWorkingFolder()
+        {
+            string app = Path.Combine(Path.GetTempPath(), "CommonTests-" + Guid.NewGuid().ToString("N"));
+            string bin = Directory.CreateDirectory(Path.Combine(app, "bin")).FullName;
+            string cwd = Directory.GetCurrentDirectory();
+            try
+            {
+                Directory.SetCurrentDirectory(bin);
+                XML_FILE_PATH.InitAppDirectories();
+                app = Directory.GetParent(Directory.GetCurrentDirectory()).FullName;
+                Assert.Equal(app, DATA_FILE_PATH.ApplicationFolderPath);
+                Assert.Equal(Path.Combine(app, "Log") + Path.DirectorySeparatorChar, XML_FILE_PATH.LogFilePathName);
+                Assert.True(Directory.Exists(XML_FILE_PATH.LogFilePathName));
+                Assert.Equal(Path.Combine(app, "SystemConfig", "LogConfig.xml"), XML_FILE_PATH.strLogConfigXmlfile);
+                Assert.Equal(Path.Combine(app, "SystemConfig", "StateMachine", "VacuumChuck.xml"), XML_FILE_PATH.VacuumChuckXmlFile);
+                Assert.Equal(Path.Combine(app, "Data", "Images") + Path.DirectorySeparatorChar, DATA_FILE_PATH.ImageDataPath);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+                XML_FILE_PATH.InitAppDirectories();
+                Directory.Delete(app, true);
+            }
+        }
+
+        [Fact]
+        public void RegistryValueRoundTrip()
+        {
+            string name = "CommonTests-" + Guid.NewGuid().ToString("N");
+            Assert.True(RegistryAccess.SetValue(name, true));
+            bool value = false;
+            Assert.True(RegistryAccess.GetValue(name, ref value));
+            Assert.True(value);
+            Assert.True(RegistryAccess.IsValueTrue(name));
+            Assert.False(RegistryAccess.GetValue(name + "-missing", out string missing));
+        }
+
+        [Fact]
+        public void CipherRefusesAnEncodedFile()
+        {
+            var e = Assert.Throws<NotSupportedException>(() => Cipher.ReadEncodedFile("LogConfig.xmx", Cipher.Scheme.Aes256v1));
+            Assert.Contains("LogConfig.xmx", e.Message);
+        }
+
+        [Fact]
+        public void TimeDispatcherCallsARegisteredCallbackOnItsPeriod()
+        {
+            var dispatcher = new TimeDispatcher();
+            int calls = 0;
+            dispatcher.Register(ms => Interlocked.Increment(ref calls), 40);
+            dispatcher.Start(20);
+            Thread.Sleep(400);
+            dispatcher.Stop();
+            Assert.InRange(calls, 2, 12);
+        }
+    }
+}
