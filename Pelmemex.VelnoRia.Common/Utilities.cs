@@ -62,13 +62,19 @@ namespace Pelmemex.VelnoRia.Common
 
         /// <summary>
         /// Value of the table (x ascending, n points) at atX: inside the table by the interpolation
-        /// method, outside it by the extrapolation method. False when fewer than two points are given.
+        /// method, outside it by the extrapolation method; a one-point table is constant. False when
+        /// no point is given.
         /// </summary>
         public static bool GetApproximationAtX(double[] x, double[] y, int n, eApproximationMethod interpolation,
             eApproximationMethod extrapolation, double atX, ref double result)
         {
-            if (x == null || y == null || n < 2 || x.Length < n || y.Length < n)
+            if (x == null || y == null || n < 1 || x.Length < n || y.Length < n)
                 return false;
+            if (n == 1)
+            {
+                result = y[0];
+                return true;
+            }
             bool inside = atX >= x[0] && atX <= x[n - 1];
             bool spline = IsSpline(inside ? interpolation : extrapolation, n);
             result = spline ? Spline(x, y, n, atX) : Linear(x, y, n, atX);

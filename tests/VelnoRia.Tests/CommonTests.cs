@@ -65,5 +65,20 @@ namespace VelnoRia.Tests
             dispatcher.Stop();
             Assert.InRange(calls, 2, 12);
         }
+
+        [Fact]
+        public void ApproximationInterpolatesExtrapolatesAndTakesTheReference()
+        {
+            double[] x = { 500, 600, 700 }, y = { 10, 20, 40 };
+            double r = 0;
+            Assert.True(Utilities.GetApproximationAtX(x, y, 3, eApproximationMethod.First, eApproximationMethod.First, 650, ref r));
+            Assert.Equal(30, r, 9);
+            Assert.True(Utilities.GetApproximationAtX(x, y, 3, eApproximationMethod.First, eApproximationMethod.First, 450, ref r));
+            Assert.Equal(5, r, 9);
+            Assert.True(Utilities.GetApproximationAtX(x, y, 3, eApproximationMethod.Auto, eApproximationMethod.Auto, 600, ref r));
+            Assert.Equal(20, r, 9);
+            Assert.True(Utilities.GetApproximationAtXWithReference(x, y, 3, eApproximationMethod.First, eApproximationMethod.First, 600, 700, ref r));
+            Assert.Equal(20, r, 9);
+        }
     }
 }
