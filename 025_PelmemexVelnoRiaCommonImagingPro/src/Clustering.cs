@@ -69,6 +69,13 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
             CallNTC = 3,
             CallNoCall = 4,
             CallInvalid = 5,
+            // Names used by the analysis framework (012) for the same calls.
+            QuadrantCallType_X = Call10,
+            QuadrantCallType_XY = Call11,
+            QuadrantCallType_Y = Call01,
+            QuadrantCallType_NTC = CallNTC,
+            QuadrantCallType_UNKNOWN = CallNoCall,
+            QuadrantCallType_EMPTY = Other,
         }
         #endregion Nested types
 

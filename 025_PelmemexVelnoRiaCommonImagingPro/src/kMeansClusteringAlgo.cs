@@ -2,6 +2,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 {
     using System;
     using System.Linq;
+    using ClusteringCodes = Pelmemex.VelnoRia.Common.ImagingProcessing;
 
     /// <summary>
     /// K-means clustering algorithm.

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CNVddCtClusteringAlgorithms;
+using DotNetMatrix;
+using Pelmemex.VelnoRia.AnalysisEngine.HierarchicalClusteringAlgorithm;
+using Pelmemex.VelnoRia.Common.ImagingProcessing;
+using Xunit;
+
+namespace VelnoRia.Tests
+{
+    public class AnalysisTypesTests
+    {
+        private static readonly Random rnd = new Random(1);
+
+        private static double Noise(double s) { return (rnd.NextDouble() - 0.5) * s; }
+
+        [Fact]
+        public void BayesianHierarchicalClusteringFindsTheTwoGroups()
+        {
+            var X = new GeneralMatrix(2, 8);
+            for (int i = 0; i < 8; i++)
+            {
+                X[0, i] = (i < 4 ? 0.0 : 5.0) + Noise(0.2);
+                X[1, i] = (i < 4 ? 0.0 : 5.0) + Noise(0.2);
+            }
+            var clustering = new BayesianHierarchicalClustering(1.0, 2.0, 0.01,
+                new List<GeneralMatrix> { new GeneralMatrix(2, 1) }, GeneralMatrix.Identity(2, 2).Multiply(0.01));
+            clustering.Initialize(X, X);
+            var root = (BayesianTreeNode)((IHierarchicalClustering)clustering).Merge(null);
+
+            var groups = root.FindClusterTopTreeNodes().Select(n =>
+            {
+                var leaves = new List<TreeNode>();
+                n.GetLeaves(leaves);
+                return string.Join(",", leaves.Select(l => int.Parse(l.ID)).OrderBy(i => i));
+            }).OrderBy(s => s).ToList();
+            Assert.Equal(new[] { "0,1,2,3", "4,5,6,7" }, groups);
+        }
+
+        [Theory]
+        [InlineData(StatisticalDistributionType.Gaussian)]
+        [InlineData(StatisticalDistributionType.Student)]
+        public void CNVddCtFitCallsTwoKnownCopyNumbers(StatisticalDistributionType type)
+        {
+            double[] data = Enumerable.Range(0, 24).Select(i => (i < 12 ? 1.0 : 2.0) + Noise(0.3)).ToArray();
+            var algorithm = new CNVddCtClusteringAlgorithm(data, type);
+            algorithm.Run();
+
+            for (int i = 0; i < data.Length; i++)
+            {
+                int component = algorithm.MixtureModel.DataPoints[i].ClusterIndex;
+                Assert.Equal(i < 12 ? 1 : 2, algorithm.ComponentIndexToClusterIDMap[component]);
+            }
+        }
+
+        [Fact]
+        public void KMeansFindsTheThreeGenotypeCentres()
+        {
+            double[] angles = { 10.0, 45.0, 80.0 };
+            var points = new double[48][];
+            for (int i = 0; i < points.Length; i++)
+            {
+                double a = (angles[i % 3] + Noise(4.0)) * Math.PI / 180.0, r = 1.0 + Noise(0.1);
+                points[i] = new[] { r * Math.Cos(a), r * Math.Sin(a) };
+            }
+            var cluster = new ClusterInfo { dataPoints = Clustering.ConvertToPolarCoordinates(points), numSpecifiedClusters = 3 };
+            var kmeans = new kMeansClusteringAlgo { Cluster = cluster };
+            kmeans.SetClusterCenters(null);
+            kmeans.RunSeveralTimes(6);
+
+            double[] found = cluster.clusterCenters.Select(c => c[0]).OrderBy(a => a).ToArray();
+            for (int k = 0; k < 3; k++)
+            {
+                Assert.InRange(found[k], angles[k] - 2.0, angles[k] + 2.0);
+            }
+            for (int i = 0; i < points.Length; i++)
+            {
+                Assert.Equal(angles[i % 3], angles.OrderBy(a => Math.Abs(a - cluster.clusterCenters[cluster.pointLabels[i]][0])).First());
+            }
+        }
+
+        [Fact]
+        public void CtQualityScoresCleanCurveAboveNoisyCurve()
+        {
+            double[] clean = Enumerable.Range(0, 40).Select(c => 1.0 / (1.0 + Math.Exp(-(c - 22) / 1.5))).ToArray();
+            double[] noisy = clean.Select((v, c) => v + ((c * 7919) % 13 - 6) * 0.03).ToArray();
+            var metric = new CtCurveQualityMetric();
+
+            double cleanScore = metric.GetQualityMetric(clean);
+            double noisyScore = metric.GetQualityMetric(noisy);
+
+            Assert.True(cleanScore > 0.9, "clean " + cleanScore);
+            Assert.True(noisyScore < cleanScore - 0.2, "noisy " + noisyScore);
+        }
+    }
+}
