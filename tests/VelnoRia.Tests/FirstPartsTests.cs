@@ -30,9 +30,10 @@ namespace VelnoRia.Tests
     public void AutomationServerAndAdapterTalkOverLoopback()
     {
       System.Net.ServicePointManager.DefaultConnectionLimit = 64;
-      var server = new EchoServer(18123);
-      var first = new AutomationAdapter("first.rem", 18124);
-      first.Connect("127.0.0.1", 18123, "echo.rem");
+      int port = FreePort();
+      var server = new EchoServer(port);
+      var first = new AutomationAdapter("first.rem", FreePort());
+      first.Connect("127.0.0.1", port, "echo.rem");
       string received = null;
       var got = new ManualResetEvent(false);
       first.AutomationEvent += (s, a) => { received = a.Name + ":" + a.Message; got.Set(); };
@@ -102,6 +103,15 @@ namespace VelnoRia.Tests
         Assert.Equal(before.Y + 60, after.Y, 1);
         map.Dispose();
       }
+    }
+
+    internal static int FreePort()
+    {
+      var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+      listener.Start();
+      int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+      listener.Stop();
+      return port;
     }
 
     static RectangleF Visible(ControlMapForm map)
