@@ -6,7 +6,7 @@ using System.Threading;
 using System.Security.Principal;
 using System.Security.AccessControl;
 using System.Windows.Forms;
-using Lamp;
+using static Pelmemex.VelnoRia.LampService.Lamp;
 using System.Globalization;
 
 namespace Pelmemex.VelnoRia.LampService
@@ -189,7 +189,7 @@ namespace Pelmemex.VelnoRia.LampService
             string cmdResult = null;
             try
             {
-                cmdResult = SendServerCmd(Command.StartMonitor);
+                cmdResult = SendServerCmd(Command.StartMonitoring);
                 Lamp.Status result = (Lamp.Status)Enum.Parse(typeof(Lamp.Status), cmdResult);
                 if (result == Status.Success)
                     bStartMonitoringOK = true;
@@ -286,7 +286,7 @@ namespace Pelmemex.VelnoRia.LampService
 
             try
             {
-                cmdResult = SendServerCmd(Command.TurnLampON);
+                cmdResult = SendServerCmd(Command.TurnLampOn);
                 try
                 {
                     Lamp.Status result = (Lamp.Status)Enum.Parse(typeof(Lamp.Status), cmdResult);
@@ -321,7 +321,7 @@ namespace Pelmemex.VelnoRia.LampService
             {
                 if (bImmediately)
                 {
-                    cmdResult = SendServerCmd(Command.TurnLampOFF);
+                    cmdResult = SendServerCmd(Command.TurnLampOff);
                     try
                     {
                         Lamp.Status result = (Lamp.Status)Enum.Parse(typeof(Lamp.Status), cmdResult);
@@ -347,7 +347,7 @@ namespace Pelmemex.VelnoRia.LampService
 
             try
             {
-                string cmdResult = SendServerCmd(Command.RefreshMyDocSettings);
+                string cmdResult = SendServerCmd(Command.RefreshAfterHourTime);
 
                 try
                 {
@@ -374,7 +374,7 @@ namespace Pelmemex.VelnoRia.LampService
 
             try
             {
-                string cmdResult = SendServerCmd(Command.ResetLifetimeCount);
+                string cmdResult = SendServerCmd(Command.ResetLifetime);
 
                 try
                 {
@@ -401,7 +401,7 @@ namespace Pelmemex.VelnoRia.LampService
             string cmdResult = null;
             try
             {
-                cmdResult = SendServerCmd(Command.BulbLifetime);
+                cmdResult = SendServerCmd(Command.GetLifetime);
                 // Durations arrive as seconds in invariant format, e.g. "5400.5" becomes 1 h 30
                 // min 0.5 s.
                 totalTime = TimeSpan.FromSeconds(Convert.ToDouble(cmdResult, CultureInfo.InvariantCulture));
@@ -421,7 +421,7 @@ namespace Pelmemex.VelnoRia.LampService
 
             try
             {
-                cmdResult = SendServerCmd(Command.SessionTime);
+                cmdResult = SendServerCmd(Command.GetSessionTime);
                 sessionTime = TimeSpan.FromSeconds(Convert.ToDouble(cmdResult, CultureInfo.InvariantCulture));
             }
             catch (Exception ex)
@@ -472,7 +472,7 @@ namespace Pelmemex.VelnoRia.LampService
 
             try
             {
-                cmdResult = SendServerCmd(Command.IsLampON);
+                cmdResult = SendServerCmd(Command.GetLampState);
                 State result = (State)Enum.Parse(typeof(State), cmdResult);
                 if (result == State.On)
                     bLampOn = true;
@@ -530,14 +530,14 @@ namespace Pelmemex.VelnoRia.LampService
 
             try
             {
-                cmdResult = SendServerCmd(Command.GetIdleTimeOut);
+                cmdResult = SendServerCmd(Command.GetShutdownLampAfterIdleSeconds);
                 // A reply that is not an integer falls back to 14400 (4 h) for the day idle time
                 // and 3600 (1 h) for after hours; only a send failure throws. The two values are
                 // read with two separate commands.
                 if (!int.TryParse(cmdResult, out day))
                     day = 14400;
 
-                cmdResult = SendServerCmd(Command.GetAfterHourIdleTimeOut);
+                cmdResult = SendServerCmd(Command.GetShutdownLampAfterHourSeconds);
                 if (!int.TryParse(cmdResult, out afterHour))
                     afterHour = 3600;
 

@@ -74,7 +74,7 @@ namespace Pelmemex.VelnoRia.LampService
 
             // The starting state is NOT_IN_USE, and StartMonitoring moves it to IDLE only if the
             // hardware call succeeds.
-            stateLamp = Lamp.State.NOT_IN_USE;
+            stateLamp = Lamp.State.Unknown;
             StartMonitoring();
         }
 
@@ -169,7 +169,7 @@ namespace Pelmemex.VelnoRia.LampService
                     // A countdown starts only when the lamp is ON and no countdown is running, so
                     // repeated checks with the semaphore missing do not keep pushing the shutdown
                     // further out.
-                    if (!timerLampShutdown.Enabled && stateLamp == Lamp.State.ON)
+                    if (!timerLampShutdown.Enabled && stateLamp == Lamp.State.On)
                     {
                         Console.WriteLine("%%%% Shutting down lamp in " + GetShutdownTimeInSeconds().ToString(CultureInfo.InvariantCulture) + " seconds");
                         timeStartCountDown = DateTime.Now;
@@ -319,7 +319,7 @@ namespace Pelmemex.VelnoRia.LampService
 
             // The lifetime is added only while monitoring is active and the lamp is ON, which
             // matches the rule in TurnLampOff.
-            if (stateLamp == Lamp.State.ON && LampMonitoringStarted)
+            if (stateLamp == Lamp.State.On && LampMonitoringStarted)
             {
                 lock (syncLock)
                 {
@@ -335,7 +335,7 @@ namespace Pelmemex.VelnoRia.LampService
                 key.SetValue("LampShutdown", "Registery saved - " + DateTime.Now.ToString(CultureInfo.InvariantCulture));
 
             // The state is set to IDLE without sending an off command to the hardware.
-            stateLamp = Lamp.State.IDLE;
+            stateLamp = Lamp.State.Off;
             timerLampShutdown.Enabled = false;
 
             lampFanStatusCheck.Enabled = false;
@@ -362,7 +362,7 @@ namespace Pelmemex.VelnoRia.LampService
 
             Console.WriteLine("\n-------Message Received-------");
             Console.WriteLine("Message received : " + strCmd);
-            Lamp.Command cmd = Lamp.Command.SERVER_ALIVE;
+            Lamp.Command cmd = Lamp.Command.Ping;
             try
             {
                 // A command is either a bare name or "NAME|param". A line with more than one '|'
@@ -382,28 +382,28 @@ namespace Pelmemex.VelnoRia.LampService
 
                 switch (cmd)
                 {
-                    case Lamp.Command.GET_LAMP_FAN_STATUS:
+                    case Lamp.Command.IsLampFanOK:
                         response = isLampFanOK.ToString();
                         break;
 
-                    case Lamp.Command.SERVER_READY:
-                        response = Lamp.Status.OK.ToString();
+                    case Lamp.Command.Noop:
+                        response = Lamp.Status.Success.ToString();
                         break;
 
-                    case Lamp.Command.START_LAMP:
+                    case Lamp.Command.StartMonitoring:
                         if (StartMonitoring())
-                            response = Lamp.Status.OK.ToString();
+                            response = Lamp.Status.Success.ToString();
                         else
-                            response = Lamp.Status.ERROR.ToString();
+                            response = Lamp.Status.Failure.ToString();
                         break;
 
-                    case Lamp.Command.GET_LAMP_STATE:
+                    case Lamp.Command.GetLampState:
                         response = stateLamp.ToString();
                         break;
 
-                    case Lamp.Command.GET_LAMP_ON_SECS:
+                    case Lamp.Command.GetSessionTime:
                         {
-                            if (stateLamp == Lamp.State.ON)
+                            if (stateLamp == Lamp.State.On)
                             {
                                 TimeSpan elapsed = (DateTime.Now - timeStartSession);
                                 response = elapsed.TotalSeconds.ToString(CultureInfo.InvariantCulture);
@@ -413,13 +413,13 @@ namespace Pelmemex.VelnoRia.LampService
                         }
                         break;
 
-                    case Lamp.Command.GET_LAMP_SHUTDOWN_SECS:
+                    case Lamp.Command.GetRemainingTime:
                         response = GetShutdownTimeInSeconds().ToString(CultureInfo.InvariantCulture);
                         break;
 
-                    case Lamp.Command.GET_LAMP_SHUTDOWN_REMAINING_SECS:
+                    case Lamp.Command.GetCountDownTime:
                         {
-                            if (stateLamp == Lamp.State.ON)
+                            if (stateLamp == Lamp.State.On)
                             {
                                 // The remaining time is worked out from the current timeout, not
                                 // from the timer's actual Interval. After the timeout changes, the
@@ -434,8 +434,8 @@ namespace Pelmemex.VelnoRia.LampService
                         }
                         break;
 
-                    case Lamp.Command.GET_LAMP_LIFESPAN_SECS:
-                        if (stateLamp == Lamp.State.ON)
+                    case Lamp.Command.GetLifetime:
+                        if (stateLamp == Lamp.State.On)
                         {
                             response = ((DateTime.Now - timeStartSession).TotalSeconds + configLamp.BulbLifetimeSecs).ToString(CultureInfo.InvariantCulture);
                         }
@@ -445,56 +445,56 @@ namespace Pelmemex.VelnoRia.LampService
                         }
                         break;
 
-                    case Lamp.Command.RESET_LAMP_HOURS:
+                    case Lamp.Command.ResetLifetime:
                         configLamp.BulbLifetimeSecs = 0;
                         configLamp.WriteToRegistry();
-                        response = Lamp.Status.OK.ToString();
+                        response = Lamp.Status.Success.ToString();
                         break;
 
-                    case Lamp.Command.REFRESH_AFTER_HOUR_TIME:
+                    case Lamp.Command.RefreshAfterHourTime:
                         configLamp.RefreshAfterHourTime();
-                        response = Lamp.Status.OK.ToString();
+                        response = Lamp.Status.Success.ToString();
                         break;
 
-                    case Lamp.Command.INCREMENT_CHIP_CYCLE_COUNT:
+                    case Lamp.Command.IncrementChipScanCount:
                         // No response text is set, so the client receives an empty line.
                         LampServerConfig.IncrementChipScanCount();
                         break;
 
-                    case Lamp.Command.STOP_LAMP:
+                    case Lamp.Command.TurnLampOff:
                         if (TurnLampOff())
-                            response = Lamp.Status.OK.ToString();
+                            response = Lamp.Status.Success.ToString();
                         else
-                            response = Lamp.Status.ERROR.ToString();
+                            response = Lamp.Status.Failure.ToString();
                         break;
 
-                    case Lamp.Command.START_SESSION:
+                    case Lamp.Command.TurnLampOn:
                         if (TurnLampOn())
-                            response = Lamp.Status.OK.ToString();
+                            response = Lamp.Status.Success.ToString();
                         else
-                            response = Lamp.Status.ERROR.ToString();
+                            response = Lamp.Status.Failure.ToString();
                         break;
 
-                    case Lamp.Command.SERVER_ALIVE:
-                        response = Lamp.Status.OK.ToString();
+                    case Lamp.Command.Ping:
+                        response = Lamp.Status.Success.ToString();
                         break;
 
-                    case Lamp.Command.GET_SHUTDOWN_LAMP_AFTER_HOUR_TIME:
+                    case Lamp.Command.GetShutdownLampAfterHourSeconds:
                         response = configLamp.ShutdownLampAfterHourSeconds.ToString();
                         break;
 
-                    case Lamp.Command.GET_SHUTDOWN_LAMP_AFTER_IDLE_TIME:
+                    case Lamp.Command.GetShutdownLampAfterIdleSeconds:
                         response = configLamp.ShutdownLampAfterIdleSeconds.ToString();
                         break;
 
-                    case Lamp.Command.GET_AFTER_HOUR_TIME:
+                    case Lamp.Command.GetAfterHourTime:
                         {
                             DateTime dt = configLamp.AfterHourTime;
                             response = dt.ToShortTimeString();
                         }
                         break;
 
-                    case Lamp.Command.SET_AFTER_HOUR_TIME:
+                    case Lamp.Command.SetAfterHourTime:
                         if (strParams != null)
                         {
                             Console.WriteLine("     Setting after hour time to " + strParams);
@@ -510,13 +510,13 @@ namespace Pelmemex.VelnoRia.LampService
                         break;
 
                     default:
-                        response = Lamp.Status.ERROR_UNKNOWN_CMD.ToString();
+                        response = Lamp.Status.UnrecognizedCommand.ToString();
                         break;
                 }
             }
             catch (Exception)
             {
-                response = Lamp.Status.ERROR_UNKNOWN_CMD.ToString();
+                response = Lamp.Status.UnrecognizedCommand.ToString();
                 throw;
             }
 
@@ -540,13 +540,13 @@ namespace Pelmemex.VelnoRia.LampService
                 // The bulb is forced off when monitoring starts, so the state IDLE always matches
                 // the hardware.
                 Lamp_IO_Control.GetSingleton().TurnLamp(Lamp_IO_Control.eLampState.eBulb_Off);
-                stateLamp = Lamp.State.IDLE;
+                stateLamp = Lamp.State.Off;
                 LampMonitoringStarted = true;
             }
             catch (Exception e)
             {
                 Console.WriteLine("******* EXCEPTION FROM NI ****** " + e.Message);
-                stateLamp = Lamp.State.NOT_IN_USE;
+                stateLamp = Lamp.State.Unknown;
                 bSuccess = false;
             }
 
@@ -565,14 +565,14 @@ namespace Pelmemex.VelnoRia.LampService
                 // The session start is kept when the lamp is already ON, so a repeated
                 // START_SESSION does not drop the hours already run from the bulb lifetime. The
                 // countdown is still restarted.
-                if (stateLamp != Lamp.State.ON)  //when lamp is not ON, set session start time 
+                if (stateLamp != Lamp.State.On)  //when lamp is not ON, set session start time 
                     timeStartSession = System.DateTime.Now;
 
                 timeStartCountDown = System.DateTime.Now;
                 timerLampShutdown.Enabled = false; //stop the timer
                 timerLampShutdown.Interval = GetShutdownTimeInSeconds() * 1000; //value is in seconds
                 timerLampShutdown.Enabled = true;//start the timer
-                stateLamp = Lamp.State.ON;
+                stateLamp = Lamp.State.On;
             }
             catch (Exception e)
             {
@@ -596,14 +596,14 @@ namespace Pelmemex.VelnoRia.LampService
                 Lamp_IO_Control.GetSingleton().TurnLamp(Lamp_IO_Control.eLampState.eBulb_Off);
                 // Running hours are added only when the lamp leaves the ON state, so turning it
                 // off twice does not count the same session twice.
-                if (stateLamp == Lamp.State.ON)
+                if (stateLamp == Lamp.State.On)
                 {
                     TimeSpan elapsed = DateTime.Now - timeStartSession;
                     configLamp.BulbLifetimeSecs += elapsed.TotalSeconds;
                     configLamp.WriteToRegistry();
                 }
 
-                stateLamp = Lamp.State.IDLE;
+                stateLamp = Lamp.State.Off;
                 timerLampShutdown.Enabled = false; //stop the timer
             }
             catch (Exception e)

@@ -30,7 +30,9 @@ namespace Pelmemex.VelnoRia.FunctionalControls
 
         public enum eLampState
         {
-            ON, OFF
+            ON, OFF,
+            // the names callers use (026, 029, 031)
+            UNKNOWN, LAMP_ON = ON, eBulb_On = ON, WarmUp = ON, LAMP_OFF = OFF, eBulb_Off = OFF, Off = OFF
         }
 
         #endregion // enum
