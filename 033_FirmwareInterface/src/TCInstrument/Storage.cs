@@ -1,4 +1,6 @@
-namespace TCInstrument
+// The one class of 033's TCInstrument in the build, in the namespace of 034's thermocycler classes
+// that call it (034 and 011); the rest of TCInstrument is an older copy of those classes.
+namespace FunctionalControls.Thermocycler
 {
     using System;
     using System.IO;

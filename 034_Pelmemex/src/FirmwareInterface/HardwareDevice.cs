@@ -1,4 +1,3 @@
-using InstrumentDriver;
 using System.IO.Ports;
 using System;
 

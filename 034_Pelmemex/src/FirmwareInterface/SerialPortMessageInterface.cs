@@ -224,7 +224,7 @@ public class SerialPortMessageInterface : MessageInterface
           // The partial message is dropped and NACKed with whatever ID TryParseID finds. Later
           // characters are ignored until the next start character.
           currentMessageBufferIndex = -1;
-          Queue(new Message(MessageTypes.Nack, Message.TryParseID(messageBuffer), new IntParameter((int)MessageErrorCodes.MessageTooLong)));
+          Queue(new Message(MessageTypes.Nack, Message.TryParseID(messageBuffer), new IntParameter((int)MessageErrorCodes.TooLong)));
           continue;
         }
 

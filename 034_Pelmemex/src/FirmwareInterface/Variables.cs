@@ -82,6 +82,5 @@ namespace FirmwareInterface
     }
 
     // Custom delegates to pass string data back when firmware sends a reply
-    public delegate void DataTrafficEventHandler(object sender, DataTrafficEventArgs e);
     public delegate void MessageReceivedEventHandler(object sender, MessageEventArgs e);
 }

@@ -5,7 +5,6 @@ namespace FunctionalControls.Thermocycler
 	using System.Runtime.Serialization.Formatters.Binary;
 	using Systems.SystemConfigManager;
 	using System.IO;
-	using Utilities.ConfigurationManager;
 	using FirmwareInterface;
 	using FunctionalControls.Thermocycler;
 	using Pelmemex.VelnoRia.Common;

@@ -45,7 +45,13 @@ namespace FunctionalControls.Thermocycler
 
         #region variables
         // Firmware interface classes
-        SerialPortMessageInterface serialInterface;
+        MessageInterface serialInterface;
+        /// <summary>
+        /// Makes the board's interface from the configuration. Mono never raises
+        /// SerialPort.DataReceived, so a test hands a stand-in board in here.
+        /// </summary>
+        public static Func<HardwareConfiguration, MessageInterface> CreateInterface =
+            config => new SerialPortMessageInterface(config.BoardSerialPort, config.BoardSerialPortSpeed);
         HardwareConfiguration configuration;
         /// <summary>
         /// Stored Configuration
@@ -79,8 +85,7 @@ namespace FunctionalControls.Thermocycler
                 throw new ArgumentNullException("TC configuration");
             configuration = config;
 
-            serialInterface = new SerialPortMessageInterface(config.BoardSerialPort, 
-                config.BoardSerialPortSpeed);
+            serialInterface = CreateInterface(config);
 
             AddMessageInterface(serialInterface);
             Log.Append("Open serial port at " + config.BoardSerialPort + " with speed " + config.BoardSerialPortSpeed.ToString());
@@ -511,7 +516,7 @@ namespace FunctionalControls.Thermocycler
         {
             // Null-safe, but it still depends on SerialPort not being null once the interface
             // exists.
-            get { if (serialInterface == null) return false; return serialInterface.SerialPort.IsOpen; }
+            get { if (serialInterface == null) return false; return (serialInterface as SerialPortMessageInterface)?.SerialPort.IsOpen ?? true; }
         }
         #endregion
     }

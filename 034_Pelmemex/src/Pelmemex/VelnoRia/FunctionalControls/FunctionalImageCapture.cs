@@ -619,6 +619,38 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             return 1;
 		}
 
+        /// <summary>
+        /// As TransferData, but the image is saved as a 16-bit TIFF file
+        /// </summary>
+        /// <returns>returns 1 if successful, otherwise -1</returns>
+        unsafe public int TransferData_TIFF()
+        {
+            if (!SUCCESS(GetCCDStatus()))
+            {
+                Log.AppendError("Camera is not ready. status: " + GetCCDStatusToString() + "\n");
+                return -1;
+            }
+            if (!m_SaveImageDataToFile)
+            {
+                Log.Append("Image was not saved because save was disabled");
+                return 1;
+            }
+            string filename = DATA_FILE_PATH.ImageDataPath + Utilities.ComposeFileName(m_strFileNamePrefix, null, "tif", Utilities.eTimeStamp.USE_NONE);
+            bool bRes;
+            fixed (ushort* pImageArray = m_pCCDImageArray)
+            {
+                bRes = FreeImageAPIs.SaveToImageFile((sbyte*)pImageArray, m_CCDParameters.iCCDOutputBufferWidth, m_CCDParameters.iCCDOutputBufferHeight, 16, filename);
+            }
+            if (!bRes)
+            {
+                m_strErrMsg = "Unable to save image to " + filename;
+                Log.AppendError(m_strErrMsg);
+                return -1;
+            }
+            Log.Append("Image was saved to " + filename);
+            return 1;
+        }
+
           
 		
 	}

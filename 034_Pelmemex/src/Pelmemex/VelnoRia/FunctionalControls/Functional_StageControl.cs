@@ -4,7 +4,6 @@ using System.Linq;
 using Pelmemex.VelnoRia.Wrappers;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.ErrorHandle;
-using Pelmemex.VelnoRia.ParameterManagers;
 
 namespace Pelmemex.VelnoRia.FunctionalControls
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using Pelmemex.VelnoRia.Motor;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.Systems;
 using Pelmemex.VelnoRia.DataModel;

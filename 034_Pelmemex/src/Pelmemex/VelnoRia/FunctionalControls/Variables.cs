@@ -72,6 +72,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         /// </summary>
         CI_DOSE_FREQ = 0,       // LED frequency count, compare with FLT calibration DAT file
         CO_EX_SH_TRIGGER = 0,   // One-shot pulse to trigger FLT EX shutter
+        ThermalCyclerPowerC = DO_TC_PWR_CTRL, // the name 026 uses
     }
 
     public enum eImageFilePrefix
@@ -95,6 +96,9 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         HOME,       // Gripper's initial location, at start up or after power cycle
         GRIP,       // Position to engage / disengage with transfer stage
         RELEASE,    // Released gripper position
+        // the names 026 and 031 use (031's panel lists Close, SemiOpen, Open in this order)
+        Open = RELEASE, Loaded = GRIP, Release = RELEASE,
+        enGripperPosClose = HOME, enGripperPosSemiOpen = GRIP, enGripperPosOpen = RELEASE,
     }
 
     public enum eTransferPos
@@ -108,6 +112,8 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         HANDOFF,    // Chip hand off position within reach of gripper (if GRIP_POS_RELEASE)
         HOME,       // Normal "ready" position within Chamber
         UNKNOWN,    // Transfer stage position is unknown
+        // the names 031 uses
+        E_TRANSFER_POS_POWER_ON = INIT, E_TRANSFER_POS_TRAY_OUT = EJECT, E_TRANSFER_POS_PICK_UP = HANDOFF, E_TRANSFER_POS_NOT_DEF = UNKNOWN,
     }
 
     public enum eZStagePos
@@ -124,6 +130,12 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         /// UNKNOWN comes after USER_DEFINE, so its value is 6 and depends on every member above it.
         /// </summary>
         UNKNOWN,    // Z-Stage position is unknown
+        // the names 026 and 031 use; those that pass a position of their own move to it (USER_DEFINE)
+        Home = HOME, HomePosition = HOME, E_Z_ZERO = HOME, DownPosition = DOWN, E_Z_BDL = DOWN,
+        ContactPosition = CHIP_CONTACT, Vacuum_On = VACUUM_ON, VacuumOnPosition = VACUUM_ON,
+        eDefaultFocus = FOCUS, DefaultFocusPosition = FOCUS,
+        Focus = USER_DEFINE, eFocus = USER_DEFINE, ePList = USER_DEFINE, E_Z_RUN = USER_DEFINE, WallOutPosition = USER_DEFINE,
+        E_Z_NO_POS = UNKNOWN,
     }
 
     public enum eShutter_Type
@@ -143,7 +155,10 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         GRIPPER_TRANSFER,   // 2
         Z_STAGE,            // 3
         EMISSION_FILTER,    // 4
-        EXCITATION_FILTER   // 5
+        EXCITATION_FILTER,  // 5
+        FIFTH_AXIS,         // the XA1 board of the fifth (T) axis, as IsMotorDetected reads it
+        // the names 031 and 034 use
+        STAGE_Z = Z_STAGE, AXIS_F_FILTER_CONROUSEL = EMISSION_FILTER, AXIS_ID_T = EXCITATION_FILTER, AXIS_T_FILTER_TURRET = EXCITATION_FILTER,
         // 0 is reserved for FLT internal use
     }
 

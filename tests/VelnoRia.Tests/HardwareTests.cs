@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using FirmwareInterface;
+using Xunit;
+
+namespace VelnoRia.Tests
+{
+  /// <summary>
+  /// Stand-in thermocycler board: answers the firmware protocol (ACK, then DONE with values) on
+  /// the frames the host queues, as the firmware would over the serial line.
+  /// </summary>
+  public class StandInBoard : MessageInterface
+  {
+    public int Silent;   // commands left unanswered, as on a noisy line: the host must resend them
+    public readonly List<string> Frames = new List<string>();
+    public decimal Target = 25;
+    readonly Dictionary<int, int> eeprom = new Dictionary<int, int>();
+    volatile bool open;
+
+    public override void Open()
+    {
+      if (open) return;
+      open = true;
+      new Thread(() => { while (open) { txEvent.WaitOne(50); Message m; while ((m = TryDequeue()) != null) Answer(m.ToString()); } }) { IsBackground = true }.Start();
+    }
+
+    public override void Close() { open = false; }
+
+    void Answer(string frame)
+    {
+      lock (Frames) Frames.Add(frame);
+      Message m = Message.FromString(frame, out int id, out MessageErrorCodes code);
+      if (m.MessageType != MessageTypes.Normal) return;
+      if (Silent > 0) { Silent--; return; }
+      Reply(new Message(MessageTypes.Ack, id));
+      var p = m.Parameters;
+      char sub = p.Count > 0 && p[0] is CharParameter c ? c.Character : ' ';
+      var done = new Message(MessageTypes.Done, id);
+      if (m.Name == "echo") done.Parameters.AddRange(p);
+      else if (m.Name == "getconf") done.Parameters.AddRange(new MessageParameter[] { new IntParameter(1), new IntParameter(25) });
+      else if (m.Name == "getraw") done.Parameters.AddRange(new MessageParameter[] { new IntParameter(300), new IntParameter(300), new IntParameter(300) });
+      else if (m.Name == "temp" && sub == 'T') Target = ((DecimalParameter)p[1]).Value;
+      else if (m.Name == "temp" && sub == 'R') done.Parameters.AddRange(new[] { new DecimalParameter(Target), new DecimalParameter(Target), new DecimalParameter(Target) });
+      else if (m.Name == "vac" && sub == 'R') done.Parameters.Add(new DecimalParameter(14.7M));
+      else if (m.Name == "ee" && sub == 'W') eeprom[((IntParameter)p[1]).Value] = ((IntParameter)p[2]).Value;
+      else if (m.Name == "ee" && sub == 'R') done.Parameters.Add(new IntParameter(eeprom.TryGetValue(((IntParameter)p[1]).Value, out int w) ? w : 0xFFFF));
+      Reply(done);
+    }
+
+    void Reply(Message m) { Receive(Message.FromString(m.ToString(), out int id, out MessageErrorCodes code)); }
+  }
+
+  /// <summary>Stand-in HC908 boot loader: echoes the boot image, then acknowledges command bytes with 0xFF.</summary>
+  class StandInBootLoader : BootInterface
+  {
+    readonly Queue<byte> output = new Queue<byte>();
+    readonly List<byte> command = new List<byte>();
+    int echoes;
+    public readonly List<string> Log = new List<string>();
+    public StandInBootLoader(int bootImageLength) { echoes = bootImageLength + 1; }   // + the baud-lock 'a'
+
+    public override void WriteByte(byte c)
+    {
+      if (echoes > 0) { echoes--; output.Enqueue(c); return; }
+      output.Enqueue(0xFF);
+      command.Add(c);
+      if (command.Count < 3 || command[2] == 0x33 && command.Count < 9) return;
+      int length = command[2] == 0x33 ? 3 + 6 + 2 * (command[7] << 8 | command[8]) + 4 : 3;
+      if (command.Count < length) return;
+      Log.Add(command[2] == 0x33 ? "load " + (command[3] << 24 | command[4] << 16 | command[5] << 8 | command[6]).ToString("X") + ": "
+        + string.Join(" ", Enumerable.Range(0, (length - 13) / 2).Select(i => (command[9 + 2 * i] << 8 | command[10 + 2 * i]).ToString("X4"))) : command[2].ToString("X2"));
+      command.Clear();
+      foreach (byte b in new byte[] { 0x1F, 0x23, 0x10, 0x00 }) output.Enqueue(b);
+    }
+
+    public override byte ReadByte() { return output.Dequeue(); }
+    public override bool HasReceivedBytes() { return output.Count > 0; }
+  }
+
+  public class HardwareTests
+  {
+    [Fact]
+    public void FirmwareCommandRoundTripAndResendOnSilence()
+    {
+      Assert.Equal("#AM05echo()\n", new Message("echo") { ID = 5 }.ToString());
+
+      var board = new StandInBoard { Silent = 1 };
+      board.Open();
+      var device = new MicrocontrollerDevice();
+      device.AddMessageInterface(board);
+      device.VerifyEcho();   // the first echo goes unanswered and is sent again after 2 s
+      device.QueryConfiguration();
+      Assert.Equal("25", device.FirmwareVersion);
+      device.SetTargetTemp(60.5M);
+      device.ReadTemperatures(out decimal chuck, out decimal well, out decimal target);
+      Assert.Equal(60.5M, target);
+      Thread.Sleep(300);
+      lock (board.Frames)
+      {
+        var echoes = board.Frames.Where(f => f.Contains("echo(")).ToList();
+        Assert.Equal(2, echoes.Count);
+        Assert.Equal(echoes[0], echoes[1]);   // same ID both times
+        Assert.Matches(@"^#[A-Z]{2}\d\decho\(i34,f0\.450?,cY\)\n$", echoes[0]);
+        Assert.Contains(board.Frames, f => f == new Message(MessageTypes.Ack, Message.TryParseID(echoes[0])).ToString());   // DONE acknowledged
+      }
+      device.Dispose();
+      board.Close();
+    }
+
+    [Fact]
+    public void HexFileParsesAndBootLoaderProgramsIt()
+    {
+      string path = Path.GetTempFileName();
+      File.WriteAllLines(path, new[] { ":0400100012345678D8", ":020000040001F9", ":02000200BEEF4E", ":00000001FF" });
+      HexFile hex = HexFile.Load(path);
+      Assert.Equal(new uint[] { 0x10, 0x10002 }, hex.Blocks.Select(b => b.StartAddress));
+      Assert.Equal(new uint[] { 2, 1 }, hex.Blocks.Select(b => b.BlockLength));
+
+      byte[] bootImage = { 0x1F, 0x23, 0x45 };
+      var loader = new StandInBootLoader(bootImage.Length);
+      loader.AutoBaudLock();
+      loader.WriteBootHexFile(new BootHexFile { Data = bootImage });
+      loader.VerifyEcho();
+      loader.Program(hex);
+      Assert.Equal(new[] { "18", "F0", "load 10: 1234 5678", "0F", "load 10002: BEEF", "0F" }, loader.Log);
+      Assert.Equal(100, loader.Progress);
+
+      File.WriteAllLines(path, new[] { ":0400000300000000F9" });   // type 03 (start segment) is refused
+      Assert.Throws<HexParserException>(() => HexFile.Load(path));
+      File.Delete(path);
+    }
+  }
+}
