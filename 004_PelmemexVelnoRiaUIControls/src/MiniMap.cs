@@ -4,9 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Pelmemex.VelnoRia.Graphics.Overlays;
-
-using DataModel;
 
 namespace Pelmemex.VelnoRia.UIControls
 {
