@@ -10,7 +10,6 @@ using Pelmemex.VelnoRia.GridFinder;
 using Pelmemex.VelnoRia.Utility;
 using GeneralMatrix;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
-using Pelmemex.VelnoRia.AnalysisEngine.CtCurveQualityMetric;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {

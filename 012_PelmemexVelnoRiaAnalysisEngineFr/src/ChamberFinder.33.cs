@@ -16,7 +16,6 @@ using Pelmemex.VelnoRia.AnalysisEngine.DynamicTracking;
 using Pelmemex.VelnoRia.AnalysisEngine.GridRegistration;
 using Pelmemex.VelnoRia.AnalysisEngine.GenotypingClusteringAlgorithms;
 using Pelmemex.VelnoRia.AnalysisEngine.SigmoidalCurveFittingAlgorithm;
-using CtCruveQualityMetric;
 using Pelmemex.VelnoRia.Common;
 
 

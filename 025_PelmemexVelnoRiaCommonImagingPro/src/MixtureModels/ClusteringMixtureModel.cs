@@ -50,11 +50,11 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing.ClusteringMixtureModel
 
     public interface IMixtureComponent
     {
+        GeneralMatrix Center { get; set; }
     }
 
     public interface IGaussianMixtureComponent : IMixtureComponent
     {
-        GeneralMatrix Center { get; set; }
         GeneralMatrix Covariance { get; set; }
         double Likelihood(GeneralMatrix x);
     }
