@@ -8,7 +8,7 @@ using Pelmemex.VelnoRia.ModuleManagement;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.GridFinder;
 using Pelmemex.VelnoRia.Utility;
-using GeneralMatrix;
+using DotNetMatrix;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework

@@ -1,4 +1,4 @@
-using GeneralMatrix;
+using DotNetMatrix;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
