@@ -123,7 +123,7 @@ namespace Pelmemex.VelnoRia.DataModel
         #region Shape Functions
         // N1 - N16 has order (iv) in the Hermite Bi-Cubic paper
         // Shape functions N1 - N4 for the four corner nodes.
-        private double N(int nodeIndex)
+        internal double N(int nodeIndex)
         {
             if (nodeIndex == 0)
             {
