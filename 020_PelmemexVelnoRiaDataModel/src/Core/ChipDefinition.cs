@@ -50,7 +50,6 @@ namespace Pelmemex.VelnoRia.DataModel
         [Serializable]
         public class Container
         {
-            public string ContainerType = "";
             public int iNumberOfWells;
         }
 

@@ -219,9 +219,17 @@ namespace Pelmemex.VelnoRia.DataModel
         }
     }
 
-    /// <summary>Thermal calibration request passed to the instrument (LOAD_CALIBRATION).</summary>
+    /// <summary>
+    /// Capture calibration given to the instrument (LOAD_CALIBRATION) instead of calibrating:
+    /// exposures and capture times in seconds, and the focus position.
+    /// </summary>
     [Serializable]
     public class CalibrationInformation
     {
+        public decimal ReferenceDyeExposure;
+        public Dictionary<ProbeType, decimal> ProbesExposure = new Dictionary<ProbeType, decimal>();
+        public decimal Focus;
+        public decimal CaptureTimeFirst;
+        public decimal CaptureTimeRemaining;
     }
 }
