@@ -31,7 +31,7 @@ namespace VelnoRia.Tests
         public void ShippedChipDefinitionsAndChemistryLoad()
         {
             XML_FILE_PATH.InitAppDirectories();
-            Assert.True(new VelnoRiaChip().RetrieveChipDefinitions() >= 1);
+            Assert.True(new VelnoRiaChip().RetrieveChipDefinitions());
             ChipDefinition found = null;
             for (int i = 0; i < VelnoRiaChip.NumOfChips; i++)
             {

@@ -50,9 +50,9 @@ namespace Pelmemex.VelnoRia.DataModel.AcquisitionDataType
 
         /// <summary>
         /// Reads every *.xml file of the chip-definitions folder, in name order; files that are not
-        /// chip definitions are skipped. Returns the number of definitions loaded.
+        /// chip definitions are skipped. False when no definition could be loaded.
         /// </summary>
-        public int RetrieveChipDefinitions()
+        public bool RetrieveChipDefinitions()
         {
             List<VelnoRiaChipDefinition> list = new List<VelnoRiaChipDefinition>();
             string folder = XML_FILE_PATH.ChipDefinitionsPath;
@@ -77,7 +77,7 @@ namespace Pelmemex.VelnoRia.DataModel.AcquisitionDataType
             }
             chipDefinitions = list;
             CurrentSelectedChipIndex = 0;
-            return list.Count;
+            return list.Count > 0;
         }
     }
 }
