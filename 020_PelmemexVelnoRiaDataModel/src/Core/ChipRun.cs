@@ -23,11 +23,11 @@ namespace Pelmemex.VelnoRia.DataModel
         public string Barcode = "";
         public string SystemID = "";
         public string UserName = "";
-        public string ProjectPath = "";
+        public string ProjectPath;
         /// <summary>The chip run file.</summary>
-        public string Filename = "";
+        public string Filename;
         /// <summary>Folder of the run's data files.</summary>
-        public string DataPath = "";
+        public string DataPath;
         public string AcqVersion = "";
         public string AcqBuild = "";
         public DateTime StartTime;

@@ -9,7 +9,6 @@ namespace Pelmemex.VelnoRia.DataModel.SystemCalibrations
     using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
     using Pelmemex.VelnoRia.DataModel.Images;
     using DotNetMatrix;
-    using Pelmemex.VelnoRia.DataModel.Common;
     using Microsoft.Win32;
     using Pelmemex.VelnoRia.Common;
 
