@@ -6,6 +6,7 @@ using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using Pelmemex.VelnoRia.DataModel.Images;
 using Pelmemex.VelnoRia.DataModel.Protocol.Templates;
+using Pelmemex.VelnoRia.DataModel.SystemCalibrations;
 
 namespace Pelmemex.VelnoRia.DataModel
 {
@@ -52,6 +53,25 @@ namespace Pelmemex.VelnoRia.DataModel
         [NonSerialized]
         private ChipSamplesIterator chipSamplesIterator;
 
+        [NonSerialized]
+        private SystemCalibrationDB uniformityNormalization;
+
+        /// <summary>
+        /// The system calibrations copied into the run (Data/&lt;SystemID&gt;.scfdb beside the run
+        /// file, see OpticalUniformityCorrection.CopySystemCalsToChipRun); null without them.
+        /// </summary>
+        public SystemCalibrationDB UniformityNormalization
+        {
+            get
+            {
+                if (uniformityNormalization == null && !string.IsNullOrEmpty(Filename))
+                {
+                    uniformityNormalization = OpticalUniformityCorrection.GetMySystemDB(Path.GetDirectoryName(Filename), SystemID);
+                }
+                return uniformityNormalization;
+            }
+        }
+
         /// <summary>Chambers by assay (reagent), built from the chip definition and camera on first use.</summary>
         public ChipAssaysIterator ChipAssaysIterator
         {
@@ -76,6 +96,60 @@ namespace Pelmemex.VelnoRia.DataModel
         public bool IsConvertedMoreSampleChipRun()
         {
             return sampleContainer.Samples.Count > chipDefinition.sampleContainer.iNumberOfWells;
+        }
+
+        public bool IsCameraRotated90or270Degrees()
+        {
+            int rotation = (int)(CCDCamera.ImageRotationRelatedToChipDefinition + 0.5) % 360;
+            return rotation == 90 || rotation == 270;
+        }
+
+        public int GetBlockCount()
+        {
+            return chipDefinition.CamberInformation.NumOfBlocks.X * chipDefinition.CamberInformation.NumOfBlocks.Y;
+        }
+
+        public int GetNumberOfAssays()
+        {
+            return chipDefinition.reagentContainer.iNumberOfWells;
+        }
+
+        public string[] GetProbeTypeNames()
+        {
+            return Array.ConvertAll(probeTypeArray, p => p.Name);
+        }
+
+        /// <summary>Name of the run's probe whose reporter is the given dye; null when none is.</summary>
+        public string GetProbeTypeNameFromDyeName(string dyeName)
+        {
+            ProbeType probe = Array.Find(probeTypeArray, p => p.ReporterDye != null && p.ReporterDye.Name == dyeName);
+            return probe == null ? null : probe.Name;
+        }
+
+        /// <summary>The image of a dye taken at a capture index (DataIndex); null when there is none.</summary>
+        public BMImage FindBMImageFromDyeAndIndex(string dyeName, int index)
+        {
+            foreach (BMImage image in ImageDataArrayList)
+            {
+                if (image.DyeUsed != null && image.DyeUsed.Name == dyeName && image.DataIndex == index)
+                {
+                    return image;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The image stored under a file name (compared without its folder); null when there is none.</summary>
+        public BMImage FindBMImageFromFileName(string fileName)
+        {
+            foreach (BMImage image in ImageDataArrayList)
+            {
+                if (image.FileName != null && string.Equals(Path.GetFileName(image.FileName), Path.GetFileName(fileName), StringComparison.OrdinalIgnoreCase))
+                {
+                    return image;
+                }
+            }
+            return null;
         }
 
         /// <summary>Sample of a sample inlet (1 based); null past the loaded samples.</summary>
