@@ -11,7 +11,6 @@ namespace Pelmemex.VelnoRia.ImageViewer
     using DevExpress.XtraEditors;
 
     using Pelmemex.VelnoRia.DataModel.Images;
-    using Pelmemex.VelnoRia.UIControls.ImageWidget;
     using System.Text;
     using System.IO;
 
@@ -182,7 +181,7 @@ namespace Pelmemex.VelnoRia.ImageViewer
 
         private void iAbout_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
         {
-            Pelmemex.Common.AboutDialog.AboutDialog dlg = new Common.AboutDialog.AboutDialog();
+            Pelmemex.Common.AboutDialog.AboutDialog dlg = new Pelmemex.Common.AboutDialog.AboutDialog();
             dlg.Logo = this.ParentForm.Icon.ToBitmap();
             dlg.Icon = this.ParentForm.Icon;
             dlg.ShowDialog(this);

@@ -409,10 +409,10 @@ namespace Pelmemex.VelnoRia.MatrixUI
         }
 
         public event ColorLookupTableChangedEventHandler ColorLookupTableChanged;
-        public delegate void ColorLookupTableChangedEventHandler(object sender, MatrixMultiGridUI.ColorLookupTableChangedEvents e);
+        public delegate void ColorLookupTableChangedEventHandler(object sender, MatrixGridUI.ColorLookupTableChangedEvents e);
         private void OnColorLookupTableChanged(ColorLookupTableGenerator generator)
         {
-            MatrixMultiGridUI.ColorLookupTableChangedEvents e = new MatrixMultiGridUI.ColorLookupTableChangedEvents();
+            MatrixGridUI.ColorLookupTableChangedEvents e = new MatrixGridUI.ColorLookupTableChangedEvents();
             e.generator = generator;
             if (ColorLookupTableChanged != null)
                 ColorLookupTableChanged(this, e);

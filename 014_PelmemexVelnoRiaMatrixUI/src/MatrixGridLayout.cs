@@ -45,7 +45,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
 		private MatrixGridHeader matrixGridHeader2;
 		private MatrixGridHeader matrixGridHeader1;
 		private MatrixGridHeader matrixGridHeader3;
-		private System.Windows.Forms.SplitContainer splitContainer3;
+		protected System.Windows.Forms.SplitContainer splitContainer3;
 
 		public Font HeaderFont 
 		{

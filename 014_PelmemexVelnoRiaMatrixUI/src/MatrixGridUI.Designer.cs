@@ -35,7 +35,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
             this.splitContainer5 = new System.Windows.Forms.SplitContainer();
             this.splitContainer3 = new System.Windows.Forms.SplitContainer();
             this.splitContainer2 = new System.Windows.Forms.SplitContainer();
-            this.toolStrip1 = new Pelmemex.VelnoRia.ModuleManagement.Toolbar.AlwaysClickToolStrip();
+            this.toolStrip1 = new ModuleManagement.Toolbar.AlwaysClickToolStrip();
             this.toolStripDropDownButton2 = new System.Windows.Forms.ToolStripDropDownButton();
             this.ediToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.autoRangeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();

@@ -1,5 +1,4 @@
-using DataModel;
-using GeneralMatrix;
+using DotNetMatrix;
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;

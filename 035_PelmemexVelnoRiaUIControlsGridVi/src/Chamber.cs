@@ -1,9 +1,8 @@
-using GeneralMatrix;
+using DotNetMatrix;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
-using WLS;
 
 namespace Pelmemex.VelnoRia.UIControls.GridViewport
 {

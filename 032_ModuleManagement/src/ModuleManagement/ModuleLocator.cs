@@ -44,7 +44,7 @@ namespace ModuleManagement
 				{
 					string szPath = this.ExecutablePath;
 
-					m_szModuleDirectory = szPath + @"\";
+					m_szModuleDirectory = szPath + Path.DirectorySeparatorChar;
 				}
 	
 				return m_szModuleDirectory;
@@ -73,7 +73,7 @@ namespace ModuleManagement
 		{
 			get
 			{
-				char delimiter = '\\';
+				char delimiter = Path.DirectorySeparatorChar;
 
 				string szExecutablePath = 
 					System.Windows.Forms.Application.ExecutablePath.ToString();
@@ -94,7 +94,7 @@ namespace ModuleManagement
 				}
 				else
 				{
-					szExecutablePath = ".\\";
+					szExecutablePath = "." + Path.DirectorySeparatorChar;
 				}
 			
 				return szExecutablePath;
@@ -117,7 +117,7 @@ namespace ModuleManagement
 				DirectoryInfo directory = new DirectoryInfo(ModuleDirectory);
 				if (directory.Exists)
 				{
-					m_aFileInfo = directory.GetFiles("PELMEMEX.*.DLL");
+					m_aFileInfo = Array.FindAll(directory.GetFiles(), f => f.Name.StartsWith("PELMEMEX.", StringComparison.OrdinalIgnoreCase) && f.Extension.Equals(".DLL", StringComparison.OrdinalIgnoreCase));
 				}
 				else
 				{

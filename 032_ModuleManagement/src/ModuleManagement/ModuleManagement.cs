@@ -55,10 +55,7 @@ namespace ModuleManagement
         CloseOpenFile, BroadcastSelectionRequest, BroadcastSelectionResponse, ParameterChanged
     }
 
-    public enum GridDataDrawingType
-    {
-        Rectangle, Ellipse
-    }
+    // GridDataDrawingType is built from GridData.cs (the fuller copy; no member of either is used).
 
     public enum ModuleFilterType
     {

@@ -37,7 +37,7 @@ namespace ModuleManagement
 					string szPath = ExecutablePath;
 					// The trailing backslash matters because RefreshData builds each file path by
 					// plain concatenation with the file name.
-					m_szModuleDirectory = szPath + @"\";
+					m_szModuleDirectory = szPath + Path.DirectorySeparatorChar;
 				}
 				return m_szModuleDirectory;
 			}
@@ -65,7 +65,7 @@ namespace ModuleManagement
 			get
 			{
 				// Strip the file name from the full path and return the directory.
-				string szSlash = @"\";
+				string szSlash = Path.DirectorySeparatorChar.ToString();
 				string szPath = Application.ExecutablePath.ToString();
 				int path_length, index, last_index;
 
@@ -93,7 +93,7 @@ namespace ModuleManagement
 				}
 				else
 				{
-					szPath = @".\";
+					szPath = "." + Path.DirectorySeparatorChar;
 				}
 
 				return szPath;
@@ -115,7 +115,7 @@ namespace ModuleManagement
 				if (info.Exists)
 				{
 					// The file search pattern is case-insensitive on Windows.
-					m_aFileInfo = info.GetFiles("PELMEMEX.*.DLL");
+					m_aFileInfo = Array.FindAll(info.GetFiles(), f => f.Name.StartsWith("PELMEMEX.", StringComparison.OrdinalIgnoreCase) && f.Extension.Equals(".DLL", StringComparison.OrdinalIgnoreCase));
 				}
 				else
 				{
