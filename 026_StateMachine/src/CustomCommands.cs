@@ -1,7 +1,5 @@
 namespace StateMachine
 {
-	public delegate void DelegateCommandHandler();
-
 	public class DelegateCommand : RobotCommand
 	{
 		DelegateCommandHandler handler;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.Protocol.Templates;
-using Communications.SILA;
 
 namespace StateMachine
 {

@@ -228,6 +228,7 @@ namespace StateMachine {
 
         public List<TriggerEvent> Events {
             get { return events; }
+            set { events = value; }
         }
 
         private Condition condition;
@@ -254,6 +255,7 @@ namespace StateMachine {
 
         public List<Action> TransitionActions {
             get { return transitionActions; }
+            set { transitionActions = value; }
         }
 
         #endregion Properties

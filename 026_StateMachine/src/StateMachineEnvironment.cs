@@ -9,7 +9,7 @@ namespace StateMachine {
 	public class StateMachineEnvironment {
 		protected Dictionary<string, InputOutput> ios = new Dictionary<string, InputOutput>();
 		protected Dictionary<string, TriggerEvent> events = new Dictionary<string, TriggerEvent>();
-		protected Dictionary<string, StateMachine.Action> actions = new Dictionary<string, StateMachine.Action>();
+		protected Dictionary<string, Action> actions = new Dictionary<string, Action>();
         private Exception lastUnhandledException;
         private String environmentName;
 
@@ -33,7 +33,7 @@ namespace StateMachine {
 			get { return this.events; }
 		}
 
-		public Dictionary<string, StateMachine.Action> Actions {
+		public Dictionary<string, Action> Actions {
 			get { return this.actions; }
 		}
 

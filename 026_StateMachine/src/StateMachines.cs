@@ -4,12 +4,7 @@ using System.ComponentModel;    //BackgroundWorker
 using System.IO.Ports;
 using System.Net.NetworkInformation;
 using Automation;
-using Utilities;
 using Logger;
-using Communications.SILA;
-using Pelmemex.VelnoRia.DataModel;
-using Pelmemex.VelnoRia.DataModel.ConnectionSettings;
-using AnalysisEngine.Framework;
 
 namespace StateMachine
 {

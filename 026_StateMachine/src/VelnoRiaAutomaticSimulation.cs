@@ -3,18 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Pelmemex.VelnoRia.DataModel;
-using Pelmemex.VelnoRia.DataModel.ChipFiles;
-using Pelmemex.VelnoRia.DataModel.ChipRunInformation;
-using Pelmemex.VelnoRia.DataModel.Enumerations;
 using Pelmemex.VelnoRia.DataModel.Images;
-using Pelmemex.VelnoRia.DataModel.Optics;
-using Pelmemex.VelnoRia.DataModel.Optics.MotionControl;
-using Pelmemex.VelnoRia.DataModel.Temperature;
-using Pelmemex.VelnoRia.DataModel.Temperature.PID;
-using Pelmemex.VelnoRia.Instruments;
-using Pelmemex.VelnoRia.Instruments.Devices;
-using Pelmemex.VelnoRia.StateMachine;
-using Pelmemex.VelnoRia.Utilities;
 using Microsoft.VisualBasic.FileIO;
 
 namespace StateMachine

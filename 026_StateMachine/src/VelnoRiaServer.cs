@@ -1186,6 +1186,18 @@ namespace StateMachine
 				return deep;
 			}
 
+			// "FIRMWARE_VERSION" - firmware version of the thermocycler
+			if (parameter == "FIRMWARE_VERSION")
+			{
+				return executor.VelnoRiaEnvironment.FirmwareVersion;
+			}
+
+			// "IS_LIGHT_BOX_OPEN", "IS_SHUTTLE_COVER_OPEN" - EP1 doors; the VelnoRia has neither
+			if (parameter == "IS_LIGHT_BOX_OPEN" || parameter == "IS_SHUTTLE_COVER_OPEN")
+			{
+				return false;
+			}
+
 			// gets if chip is present in VelnoRia chip holder
 			if (parameter == "CHIP_PRESENCE")
 			{
@@ -1209,7 +1221,7 @@ namespace StateMachine
 			{
 				BlockItem blockItem = (BlockItem) arguments[0];
 				int index = (int) arguments[1];
-				BlockData blockData = executor.AnalysisEnvironment.GetBlockData(blockItem, index);
+				List<BlockData> blockData = executor.AnalysisEnvironment.GetBlockData(blockItem, index);
 				return blockData;
 			}
 
@@ -1217,7 +1229,7 @@ namespace StateMachine
 			{
 				SampleItem sampleItem = (SampleItem) arguments[0];
 				int index = (int) arguments[1];
-				SampleData sampleData = executor.AnalysisEnvironment.GetSampleData(sampleItem, index);
+				List<SampleData> sampleData = executor.AnalysisEnvironment.GetSampleData(sampleItem, index);
 				return sampleData;
 			}
 
@@ -1225,7 +1237,7 @@ namespace StateMachine
 			{
 				AssayItem assayItem = (AssayItem) arguments[0];
 				int index = (int) arguments[1];
-				AssayData assayData = executor.AnalysisEnvironment.GetAssayData(assayItem, index);
+				List<AssayData> assayData = executor.AnalysisEnvironment.GetAssayData(assayItem, index);
 				return assayData;
 			}
 

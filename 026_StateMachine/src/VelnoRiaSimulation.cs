@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using Pelmemex.VelnoRia.Clamshell;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AcquisitionDataType;
