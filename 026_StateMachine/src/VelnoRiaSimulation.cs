@@ -18,13 +18,12 @@ namespace StateMachine
 
         #region Unhandled exception handler
         /// <summary>
-        /// Records a generic error text before rethrowing; "throw ex" resets the stack trace to
-        /// this method.
+        /// Records a generic error text and hands the exception to the executor (MAJOR_ERROR).
         /// </summary>
         public override void OnUnhandledException(Exception ex)
         {
             lastError = "Internal error";
-            throw ex;
+            base.OnUnhandledException(ex);
         }
         #endregion
 
