@@ -1,0 +1,156 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Automation;
+using Pelmemex.VelnoRia.DataModel;
+using Pelmemex.VelnoRia.DataModel.Protocol.Templates;
+using StateMachine;
+using Xunit;
+
+namespace VelnoRia.Tests
+{
+    public class StateMachineTests
+    {
+        // A local client of the server, as 002's GUILocalClient is.
+        class LocalClient : IAutomationClient
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Events = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            public void Connect(string serverAddress, int port, string serverRelativeAddress) { }
+            public void Disconnect() { }
+            public string GetAddress() { return "velnoriagui.local"; }
+            public bool IsAlive { get { return true; } }
+            public void OnEvent(IAutomationServer sender, string eventCategory, string eventName, object eventMessage) { Events.Enqueue(eventName); }
+        }
+
+        static VelnoRiaExecutor Start(VelnoRiaExecutorMode mode)
+        {
+            VelnoRiaExecutor executor = new VelnoRiaExecutor(mode);
+            ((AsynchronousEnvironment)executor.Environment).Start("VelnoRia");
+            executor.AnalysisEnvironment.Start("VelnoRia.Analysis");
+            executor.Start("VelnoRia.Executor");
+            return executor;
+        }
+
+        static void Stop(VelnoRiaExecutor executor)
+        {
+            executor.Stop();
+            ((AsynchronousEnvironment)executor.Environment).Stop();
+            executor.AnalysisEnvironment.Stop();
+        }
+
+        static string State(VelnoRiaExecutor executor)
+        {
+            return executor.CurrentActiveStates[executor.VelnoRiaMachine].Name;
+        }
+
+        static void WaitFor(VelnoRiaExecutor executor, string state, int seconds = 30)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (State(executor) != state && DateTime.Now < end)
+                Thread.Sleep(50);
+            Assert.Equal(state, State(executor));
+        }
+
+        [Fact]
+        public void AutomaticSimulationRunsAWholeRunThroughTheServer()
+        {
+            ServicePointManager.DefaultConnectionLimit = 64;
+            VelnoRiaExecutor executor = Start(VelnoRiaExecutorMode.AutomaticSimulation);
+            VelnoRiaServer server = new VelnoRiaServer(executor);
+            LocalClient gui = new LocalClient();
+            server.AttachClient("velnoriagui.local", "gui", gui);
+            Assert.True(server.Lock("velnoriagui.local", "gui"));
+            Func<string, object[], ExecuteResult> execute = (command, args) => server.Execute("velnoriagui.local", "gui", command, args);
+            try
+            {
+                Assert.Equal(ExecuteResult.OK, execute("TURN_ON", null));
+                WaitFor(executor, "IDLE");
+                Assert.Equal(ExecuteResult.OK, execute("EJECT", null));
+                WaitFor(executor, "EJECTED");
+                Assert.Equal(ExecuteResult.OK, execute("LOAD_WITH_BARCODE", new object[] { "1130107033" }));
+                WaitFor(executor, "READY_RUN");
+                Assert.Equal("1130107033", server.Get("BARCODE"));
+                Assert.Equal(ExecuteResult.OK, execute("ENGAGE", null));
+                WaitFor(executor, "READY_PROTOCOL");
+
+                string folder = Path.Combine(Path.GetTempPath(), "velnoria-run-" + Guid.NewGuid().ToString("N"));
+                Assert.Equal(ExecuteResult.OK, execute("CREATE_NEW_RUN", new object[] { folder }));
+                WaitFor(executor, "NEW_RUN_LOADED");
+
+                ChipRunInformation run = new ChipRunInformation();
+                run.Name = "sim";
+                run.Path = folder;
+                run.ReferenceDye = Array.Find(executor.VelnoRiaEnvironment.Dyes, d => d.bCanBeUsedAsPassiveReference);
+                run.Probes.Add(executor.VelnoRiaEnvironment.Probes[0]);
+                ProtocolSegmentTemplate pcr = new ProtocolSegmentTemplate { Name = "PCR", PCRCycle = true, Repeat = 2 };
+                pcr.Slices.Add(new ProtocolSliceTemplate { Name = "Melt", Temperature = 95, Duration = 1 });
+                pcr.Slices.Add(new ProtocolSliceTemplate { Name = "Anneal", Temperature = 60, Duration = 1, CaptureImage = true });
+                run.Protocol.Segments.Add(pcr);
+                Assert.Equal(ExecuteResult.OK, execute("LOAD_PROTOCOL", new object[] { run }));
+                WaitFor(executor, "WAIT_FOR_SYSTEM_READY"); // the simulated camera stays at 20 °C
+                Assert.Equal(ExecuteResult.OK, execute("SKIP_WAIT_FOR_SYSTEM_READY", null));
+                WaitFor(executor, "READY_RUN", 90);
+
+                Assert.Contains("RUN_DONE", gui.Events);
+                ChipRun chipRun = executor.VelnoRiaEnvironment.CurrentChipRun;
+                Assert.Equal(folder, chipRun.ProjectPath);
+                Assert.Equal(2 * 2, chipRun.ImageDataArrayList.Count); // 2 captures of reference + probe
+                Assert.Equal("100", server.Get("PROGRESS"));
+                Assert.True((bool)server.Get("Environment.IsLampLocked"));
+                Assert.Equal("LOADED", server.Get("STATUS"));
+
+                // TURN_ON is refused (not queued) when the instrument is not OFF.
+                bool turnedOn = false;
+                executor.VelnoRiaEnvironment.Events[VelnoRiaEventNames.TurnOn].Triggered += (s, a) => turnedOn = true;
+                Assert.Equal(ExecuteResult.OK, execute("TURN_ON", null));
+                Thread.Sleep(500);
+                Assert.False(turnedOn);
+                Assert.Equal("READY_RUN", State(executor));
+
+                // A second (remote) client can't take the lock the GUI holds.
+                AutomationAdapter second = new AutomationAdapter("second.rem", FreePort());
+                second.Connect("127.0.0.1", 8000, "velnoriaserver.rem");
+                Assert.False(second.Lock());
+                Assert.Equal(ExecuteResult.INVALIDSTATE, second.Execute("EJECT", null));
+            }
+            finally
+            {
+                Stop(executor);
+            }
+        }
+
+        [Fact]
+        public void PlainSimulationWaitsForItsEvents()
+        {
+            VelnoRiaExecutor executor = Start(VelnoRiaExecutorMode.Simulation);
+            try
+            {
+                executor.QueueEvent(VelnoRiaEventNames.TurnOn);
+                WaitFor(executor, "PRE_BOOTING");
+                Thread.Sleep(1000);
+                Assert.Equal("PRE_BOOTING", State(executor));
+                executor.QueueEvent(VelnoRiaEventNames.BootInitDone);
+                WaitFor(executor, "VERIFYING_POWER");
+                executor.QueueEvent(VelnoRiaEventNames.PowerNotPresent);
+                WaitFor(executor, "WAITING_FOR_POWER_ACK");
+                executor.QueueEvent(VelnoRiaEventNames.PowerPresentCancel);
+                WaitFor(executor, "FORCE_SHUTTING_DOWN");
+            }
+            finally
+            {
+                Stop(executor);
+            }
+        }
+
+        static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}
