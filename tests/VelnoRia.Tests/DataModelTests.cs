@@ -1,9 +1,15 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using Pelmemex.Common.Seldenor.Tools.Xml;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AcquisitionDataType;
+using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
+using Pelmemex.VelnoRia.DataModel.Images;
+using Pelmemex.VelnoRia.DataModel.SystemCalibrations;
 using Pelmemex.VelnoRia.DataModel.Protocol.Templates;
 using Xunit;
 
@@ -146,6 +152,121 @@ namespace VelnoRia.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void ChipRunSavedAndOpenedKeepsItsImagesAndApplicationData()
+        {
+            Dye rox = new Dye { Name = "ROX" };
+            ChipRun run = new ChipRun { Name = "Run 1", Barcode = "1130107033", ApplicationType = VelnoRiaApplications.GE, PassiveReferenceDye = rox };
+            run.ApplicationData = new GenoTypeLabelingSetup { Allele1ProbeType = "FAM-MGB" };
+            run.sampleContainer.Samples.Add(new Sample { Name = "S1" });
+            for (int i = 0; i < 3; i++)
+                run.ImageDataArrayList.Add(new BMImage { DyeUsed = rox, DataIndex = i, DoseMeterReading = 100 + i });
+            run.CalculateNormalizedDoseMeterValues();
+            string file = Path.GetTempFileName();
+            try
+            {
+                Assert.True(ChipRun.SaveAs(run, file));
+                run.CloseFile();
+                ChipRun back = ChipRun.Open(file, true);
+                back.CloseFile();
+                Assert.Equal(3, back.iNumOfImageData);
+                Assert.Equal(102, ((BMImage)back.ImageDataArrayList[2]).DoseMeterReading);
+                Assert.Equal(102 / 101.0, back.FindBMImageFromDyeAndIndex("ROX", 2).NormalizedDoseMeterReading, 9);
+                Assert.Equal("ROX", ((BMImage)back.ImageDataArrayList[2]).DyeUsed.Name);
+                Assert.Equal("FAM-MGB", ((GenoTypeLabelingSetup)back.ApplicationData).Allele1ProbeType);
+                Assert.Equal("S1", back.GetSampleByInlet(1).Name);
+                ChipRun template = ChipRun.Open(file, false);
+                template.CloseFile();
+                Assert.Empty(template.ImageDataArrayList);
+                Assert.Equal(3, template.iNumOfImageData);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void SurfaceFitsReproduceAKnownSurface()
+        {
+            int w = 1000, h = 800, n = 7;
+            double[,] ratio = new double[n, n];
+            int[,,] coords = new int[n, n, 2];
+            Func<double, double, double> f = (x, y) => 1 + 0.2 * x / w - 0.3 * (y / h) * (y / h) + 0.1 * x * y / (w * h);
+            for (int i = 0; i < n; i++)
+                for (int j = 0; j < n; j++)
+                {
+                    coords[i, j, 0] = 100 + i * 130;
+                    coords[i, j, 1] = 50 + j * 110;
+                    ratio[i, j] = f(coords[i, j, 0], coords[i, j, 1]);
+                }
+            ratio[3, 3] = double.NaN;
+            foreach (SurfaceType type in new[] { SurfaceType.Poly2D, SurfaceType.Poly2D_3 })
+            {
+                SurfaceModel model = new SurfaceModel(w, h, ref ratio, ref coords, CalculationType.SpecifyNodalValue, type);
+                Assert.Equal(f(333, 444), model.Calc(333, 444), 6);
+                Assert.Equal(f(500, 400), model.Calc(500, 400), 6);
+            }
+        }
+
+        [Fact]
+        public void SystemCalibrationFitsGainAndOffsetPerChamber()
+        {
+            Dye rox = new Dye { Name = "ROX", dExcitationFilterWaveLength = 580, dEmissionFilterWaveLength = 645 };
+            Dye fam = new Dye { Name = "FAM", dExcitationFilterWaveLength = 485, dEmissionFilterWaveLength = 525 };
+            ChipDefinition chip = new ChipDefinition();
+            chip.sampleContainer.iNumberOfWells = 2;
+            chip.reagentContainer.iNumberOfWells = 3;
+            chip.CamberInformation.ChamberSize = new ChipDefinition.Dimension { dX = 100, dY = 100 };
+            ChipRun run = new ChipRun { Barcode = "1130107033", chipDefinition = chip, PassiveReferenceDye = rox, probeTypeArray = new[] { new ProbeType { Name = "FAM-MGB", ReporterDye = fam } } };
+            run.CCDCamera = new CameraBase();
+            run.CCDCamera.PixelResolution.X = run.CCDCamera.PixelResolution.Y = 10;
+            int scans = 4, colors = 2, xn = 3, yn = 2;   // reagents along x (MatrixColumn)
+            C2D2DBoxData data = new C2D2DBoxData(new ArrayList { xn, yn, scans, colors });
+            data.Init();
+            for (int s = 0; s < scans; s++)
+                for (int c = 0; c < colors; c++)
+                {
+                    double dose = 1000 + 100 * s + 7 * c;
+                    run.ImageDataArrayList.Add(new BMImage { DyeUsed = c == 0 ? rox : fam, DoseMeterReading = dose });
+                    data.m_data[s, c] = new C2DBoxData(new ArrayList { xn, yn });
+                    data.m_data[s, c].Init();
+                    for (int x = 0; x < xn; x++)
+                        for (int y = 0; y < yn; y++)
+                            data.m_data[s, c].m_data[x, y] = new CBoxData { ave = (1 + x + 2 * y) * dose + 50 * c, wellx = 10 * x, welly = 10 * y };
+                }
+            List<GainAtColor> chipCals = new List<GainAtColor>();
+            foreach (Dye d in new[] { rox, fam })
+            {
+                GainAtColor g = new GainAtColor(xn, yn, d) { Barcode = run.Barcode };
+                for (int x = 0; x < xn; x++) for (int y = 0; y < yn; y++) g.gains[x, y] = 1;
+                chipCals.Add(g);
+            }
+            List<GainAtColor> cals = new OpticalUniformityCorrection().GetSystemCalibration(run, data, chipCals);
+            Assert.Equal(2, cals.Count);
+            // gains 1 + x + 2y normalised to their mean 3, offsets 50 for FAM, locations in the chamber centre
+            Assert.Equal(5.0 / 3, cals[1].gains[2, 1], 6);
+            Assert.Equal(50, cals[1].offsets[1, 0], 6);
+            Assert.Equal(20 + 5, cals[0].x_loc[2, 1], 6);
+        }
+
+        [Fact]
+        public void InletsMapToImagePositionsWithTheCameraRotation()
+        {
+            ChipDefinition chip = new ChipDefinition();
+            chip.sampleContainer.iNumberOfWells = 4;
+            chip.reagentContainer.iNumberOfWells = 3;
+            chip.CamberInformation.NumOfChambersPerBlock = new Point(3, 4);   // reagents along x (MatrixColumn)
+            ChipRun run = new ChipRun { chipDefinition = chip, CCDCamera = new CameraBase() };
+            int column, row;
+            Assert.True(run.ChamberInletIndexToImageIndex(1, 1, out column, out row));
+            Assert.Equal(new Point(0, 0), new Point(column, row));
+            run = new ChipRun { chipDefinition = chip, CCDCamera = new CameraBase { ImageRotationRelatedToChipDefinition = 180 } };
+            Assert.True(run.ChamberInletIndexToImageIndex(1, 2, out column, out row));
+            Assert.Equal(new Point(1, 3), new Point(column, row));
+            Assert.False(run.ChamberInletIndexToImageIndex(5, 1, out column, out row));
         }
     }
 }
