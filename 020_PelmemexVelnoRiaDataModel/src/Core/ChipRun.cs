@@ -35,7 +35,8 @@ namespace Pelmemex.VelnoRia.DataModel
         public DateTime EndTime;
         public VelnoRiaApplications ApplicationType;
         public object ApplicationData;
-        public object SystemConfig;
+        /// <summary>The system configuration (XML text) the run was acquired with.</summary>
+        public string SystemConfig;
         public ChipDefinition chipDefinition;
         public CameraBase CCDCamera;
         public ProtocolModelTemplate ModelProtocol;
