@@ -1,4 +1,4 @@
-using Pelmemex.VelnoRia.DataModel.ChipDefinition;
+using static Pelmemex.VelnoRia.DataModel.ChipDefinition;
 using Pelmemex.VelnoRia.DataModel.Images;
 using System;
 using System.Runtime.CompilerServices;
