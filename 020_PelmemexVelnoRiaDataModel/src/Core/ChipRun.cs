@@ -73,16 +73,38 @@ namespace Pelmemex.VelnoRia.DataModel
             }
         }
 
-        /// <summary>Chambers by assay (reagent), built from the chip definition and camera on first use.</summary>
-        public ChipAssaysIterator ChipAssaysIterator
+        [NonSerialized]
+        private object[] iteratorsBuiltFor;
+
+        /// <summary>Builds the iterators again when the chip definition or the camera was replaced since they were built.</summary>
+        private void CheckIterators()
         {
-            get { return chipAssaysIterator ?? (chipAssaysIterator = new ChipAssaysIterator(this)); }
+            if (iteratorsBuiltFor == null || iteratorsBuiltFor[0] != chipDefinition || iteratorsBuiltFor[1] != CCDCamera)
+            {
+                iteratorsBuiltFor = new object[] { chipDefinition, CCDCamera };
+                chipAssaysIterator = null;
+                chipSamplesIterator = null;
+            }
         }
 
-        /// <summary>Chambers by sample, built from the chip definition and camera on first use.</summary>
+        /// <summary>Chambers by assay (reagent), built from the chip definition and camera.</summary>
+        public ChipAssaysIterator ChipAssaysIterator
+        {
+            get
+            {
+                CheckIterators();
+                return chipAssaysIterator ?? (chipAssaysIterator = new ChipAssaysIterator(this));
+            }
+        }
+
+        /// <summary>Chambers by sample, built from the chip definition and camera.</summary>
         public ChipSamplesIterator ChipSamplesIterator
         {
-            get { return chipSamplesIterator ?? (chipSamplesIterator = new ChipSamplesIterator(this)); }
+            get
+            {
+                CheckIterators();
+                return chipSamplesIterator ?? (chipSamplesIterator = new ChipSamplesIterator(this));
+            }
         }
 
         public ChipDefinition.ChamberInfo.eMappingMethod GetReagentMappingMethod()
