@@ -34,26 +34,33 @@ namespace VelnoRia.Tests
       var server = new EchoServer(port);
       var first = new AutomationAdapter("first.rem", FreePort());
       first.Connect("127.0.0.1", port, "echo.rem");
-      string received = null;
-      var got = new ManualResetEvent(false);
-      first.AutomationEvent += (s, a) => { received = a.Name + ":" + a.Message; got.Set(); };
+      try
+      {
+        string received = null;
+        var got = new ManualResetEvent(false);
+        first.AutomationEvent += (s, a) => { received = a.Name + ":" + a.Message; got.Set(); };
 
-      Assert.Equal(ExecuteResult.INVALIDSTATE, first.Execute("PING", new object[] { 1 })); // no lock yet
-      Assert.True(first.Lock());
-      Assert.Equal(ExecuteResult.OK, first.Execute("PING", new object[] { "x" }));
-      Assert.True(got.WaitOne(5000));
-      Assert.Equal("PING:x", received);
-      Assert.Equal(ExecuteResult.NOTIMPLEMENTED, first.Execute("OTHER", new object[] { 2 }));
-      first.Set("P", 42);
-      Assert.Equal(42, server.LastSet);
-      Assert.Equal("STATUS!", first.Get("STATUS"));
+        Assert.Equal(ExecuteResult.INVALIDSTATE, first.Execute("PING", new object[] { 1 })); // no lock yet
+        Assert.True(first.Lock());
+        Assert.Equal(ExecuteResult.OK, first.Execute("PING", new object[] { "x" }));
+        Assert.True(got.WaitOne(5000));
+        Assert.Equal("PING:x", received);
+        Assert.Equal(ExecuteResult.NOTIMPLEMENTED, first.Execute("OTHER", new object[] { 2 }));
+        first.Set("P", 42);
+        Assert.Equal(42, server.LastSet);
+        Assert.Equal("STATUS!", first.Get("STATUS"));
 
-      // A second client attached to the same server can't take the lock, nor set.
-      server.AttachClient("second", "g2", first);
-      Assert.False(server.Lock("second", "g2"));
-      Assert.Throws<System.Runtime.Remoting.RemotingException>(() => server.Set("second", "g2", "P", 1));
-      first.Release();
-      Assert.True(server.Lock("second", "g2"));
+        // A second client attached to the same server can't take the lock, nor set.
+        server.AttachClient("second", "g2", first);
+        Assert.False(server.Lock("second", "g2"));
+        Assert.Throws<System.Runtime.Remoting.RemotingException>(() => server.Set("second", "g2", "P", 1));
+        first.Release();
+        Assert.True(server.Lock("second", "g2"));
+      }
+      finally
+      {
+        DropChannels(server, first);
+      }
     }
 
     [Fact]
@@ -102,6 +109,17 @@ namespace VelnoRia.Tests
         Assert.Equal(before.X + 80, after.X, 1); // 800 canvas px at 0.1 map px each
         Assert.Equal(before.Y + 60, after.Y, 1);
         map.Dispose();
+      }
+    }
+
+    /// <summary>Each process may hold one server ("http") and one adapter channel: free both.</summary>
+    internal static void DropChannels(params MarshalByRefObject[] objects)
+    {
+      foreach (var o in objects) System.Runtime.Remoting.RemotingServices.Disconnect(o);
+      foreach (var name in new[] { "http", "ZenbevikRemoteClient" })
+      {
+        var channel = System.Runtime.Remoting.Channels.ChannelServices.GetChannel(name);
+        if (channel != null) System.Runtime.Remoting.Channels.ChannelServices.UnregisterChannel(channel);
       }
     }
 

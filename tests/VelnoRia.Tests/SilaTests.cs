@@ -47,7 +47,7 @@ namespace VelnoRia.Tests
                 host.Close();
                 driver.Remote.Disconnect();
                 RemotingServices.Disconnect(server);
-                ChannelServices.UnregisterChannel(ChannelServices.GetChannel("http"));
+                FirstPartsTests.DropChannels();
             }
         }
 
