@@ -5,6 +5,7 @@ using CNVddCtClusteringAlgorithms;
 using DotNetMatrix;
 using Pelmemex.VelnoRia.AnalysisEngine.HierarchicalClusteringAlgorithm;
 using Pelmemex.VelnoRia.Common.ImagingProcessing;
+using Pelmemex.VelnoRia.DataModel.Images;
 using Xunit;
 
 namespace VelnoRia.Tests
@@ -92,6 +93,44 @@ namespace VelnoRia.Tests
 
             Assert.True(cleanScore > 0.9, "clean " + cleanScore);
             Assert.True(noisyScore < cleanScore - 0.2, "noisy " + noisyScore);
+        }
+    
+        [Fact]
+        public void BMImageLoadsA16BitTiff()
+        {
+            // A 3 x 2 little-endian TIFF, 16 bits per sample, one sample, one uncompressed strip.
+            ushort[] values = { 0, 1000, 65535, 42, 4095, 300 };
+            var bytes = new List<byte> { (byte)'I', (byte)'I', 42, 0, 8, 0, 0, 0 };
+            int[,] tags = { { 256, 3, 3 }, { 257, 3, 2 }, { 258, 3, 16 }, { 259, 3, 1 }, { 262, 3, 1 }, { 273, 4, 8 + 2 + 8 * 12 + 4 }, { 277, 3, 1 }, { 279, 4, 12 } };
+            bytes.AddRange(BitConverter.GetBytes((ushort)8));
+            for (int i = 0; i < 8; i++)
+            {
+                bytes.AddRange(BitConverter.GetBytes((ushort)tags[i, 0]));
+                bytes.AddRange(BitConverter.GetBytes((ushort)tags[i, 1]));
+                bytes.AddRange(BitConverter.GetBytes(1));
+                bytes.AddRange(BitConverter.GetBytes(tags[i, 2]));
+            }
+            bytes.AddRange(BitConverter.GetBytes(0));
+            foreach (ushort v in values) bytes.AddRange(BitConverter.GetBytes(v));
+            string path = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllBytes(path, bytes.ToArray());
+
+            var image = new BMImage();
+            Assert.True(image.LoadFromFile(path));
+            Assert.Equal(new System.Drawing.Size(3, 2), image.size);
+            Assert.Equal(values, (ushort[])image.PixelData);
+            Assert.False(image.LoadFromFile(path + ".missing"));
+
+            // Any other image goes through System.Drawing.
+            using (var bitmap = new System.Drawing.Bitmap(2, 1))
+            {
+                bitmap.SetPixel(0, 0, System.Drawing.Color.FromArgb(30, 60, 90));
+                bitmap.SetPixel(1, 0, System.Drawing.Color.White);
+                bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Tiff);
+            }
+            Assert.True(image.LoadFromFile(path));
+            Assert.Equal(new ushort[] { 60, 255 }, (ushort[])image.PixelData);
+            System.IO.File.Delete(path);
         }
     }
 }

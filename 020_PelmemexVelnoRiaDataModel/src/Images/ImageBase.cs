@@ -50,10 +50,7 @@ namespace Pelmemex.VelnoRia.DataModel.Images
         public double TC_Temperature { get; set; }
         public bool IsEP1 { get; set; }
 
-        /// <summary>Dose-meter reading per unit of exposure time; 0 without an exposure time.</summary>
-        public double NormalizedDoseMeterReading
-        {
-            get { return ExposureTime > 0 ? DoseMeterReading / ExposureTime : 0.0; }
-        }
+        /// <summary>The dose-meter reading relative to the run's other images of the dye (set by the chip run).</summary>
+        public double NormalizedDoseMeterReading { get; set; }
     }
 }
