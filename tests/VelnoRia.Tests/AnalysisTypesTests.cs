@@ -121,6 +121,15 @@ namespace VelnoRia.Tests
             Assert.Equal(values, (ushort[])image.PixelData);
             Assert.False(image.LoadFromFile(path + ".missing"));
 
+            // The image viewer's save: a crop written as TIFF reads back the same.
+            image.CropImage(1, 0, 2, 2);
+            Assert.True(image.SaveAs(path + ".tif"));
+            var saved = new BMImage();
+            Assert.True(saved.LoadFromFile(path + ".tif"));
+            Assert.Equal(new System.Drawing.Size(2, 2), saved.size);
+            Assert.Equal(new ushort[] { 1000, 65535, 4095, 300 }, (ushort[])saved.PixelData);
+            System.IO.File.Delete(path + ".tif");
+
             // Any other image goes through System.Drawing.
             using (var bitmap = new System.Drawing.Bitmap(2, 1))
             {

@@ -7,7 +7,8 @@ namespace Pelmemex.VelnoRia.DataModel.Images
 {
     /// <summary>
     /// A captured image with its pixels: PixelData holds a ushort[] of size.Width x size.Height
-    /// values, row by row. The pixels are not saved with the chip run; LoadFromFile reads them.
+    /// values, row by row. The pixels are not saved with the chip run; LoadFromFile reads them and
+    /// SaveAs writes them as a 16-bit TIFF.
     /// </summary>
     [Serializable]
     public class BMImage : ImageBase
@@ -15,7 +16,7 @@ namespace Pelmemex.VelnoRia.DataModel.Images
         [NonSerialized]
         private object pixelData;
 
-        public object PixelData { get { return pixelData; } set { pixelData = value; } }
+        public override object PixelData { get { return pixelData; } set { pixelData = value; } }
 
         /// <summary>
         /// Loads size and pixels from an image file. The camera's 16-bit single-channel
@@ -23,7 +24,7 @@ namespace Pelmemex.VelnoRia.DataModel.Images
         /// other image is read through System.Drawing, each pixel the mean of its colour channels.
         /// False when the file cannot be read.
         /// </summary>
-        public bool LoadFromFile(string fileName)
+        public override bool LoadFromFile(string fileName)
         {
             try
             {
@@ -45,6 +46,62 @@ namespace Pelmemex.VelnoRia.DataModel.Images
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Writes the pixels as a 16-bit, one-sample, uncompressed little-endian TIFF. Only .tif
+        /// and .tiff names are written (no JPEG 2000 encoder is at hand); false otherwise.
+        /// </summary>
+        public override bool SaveAs(string fileName)
+        {
+            ushort[] pixels = PixelData as ushort[];
+            string extension = Path.GetExtension(fileName).ToLowerInvariant();
+            if (pixels == null || (extension != ".tif" && extension != ".tiff"))
+            {
+                return false;
+            }
+            try
+            {
+                int w = size.Width, h = size.Height, entries = 8, dataOffset = 8 + 2 + entries * 12 + 4;
+                int[,] tags = { { 256, w }, { 257, h }, { 258, 16 }, { 259, 1 }, { 262, 1 }, { 273, dataOffset }, { 277, 1 }, { 279, 2 * w * h } };
+                using (BinaryWriter writer = new BinaryWriter(File.Create(fileName)))
+                {
+                    writer.Write(new byte[] { (byte)'I', (byte)'I', 42, 0 });
+                    writer.Write(8);
+                    writer.Write((ushort)entries);
+                    for (int i = 0; i < entries; i++)
+                    {
+                        bool isLong = tags[i, 0] == 256 || tags[i, 0] == 257 || tags[i, 0] == 273 || tags[i, 0] == 279;
+                        writer.Write((ushort)tags[i, 0]);
+                        writer.Write((ushort)(isLong ? 4 : 3));
+                        writer.Write(1);
+                        if (isLong) writer.Write(tags[i, 1]); else { writer.Write((ushort)tags[i, 1]); writer.Write((ushort)0); }
+                    }
+                    writer.Write(0);
+                    for (int i = 0; i < w * h; i++)
+                    {
+                        writer.Write(pixels[i]);
+                    }
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>Keeps only the given rectangle of the pixels; size becomes its size.</summary>
+        public override void CropImage(int left, int top, int width, int height)
+        {
+            ushort[] pixels = (ushort[])PixelData;
+            ushort[] cropped = new ushort[width * height];
+            for (int y = 0; y < height; y++)
+            {
+                Array.Copy(pixels, (top + y) * size.Width + left, cropped, y * width, width);
+            }
+            PixelData = cropped;
+            size = new Size(width, height);
         }
 
         private static ushort[] ReadBitmap(Bitmap bitmap)

@@ -4,10 +4,11 @@ namespace Pelmemex.VelnoRia.DataModel.Images
 {
     /// <summary>
     /// What is known of one captured image: the camera description (base), its file, kind, stage
-    /// position, dye and filters, exposure, dose-meter reading, cycle index and capture time.
+    /// position, dye and filters, exposure, dose-meter reading, cycle index and capture time;
+    /// the pixels are read, cropped and written by the image kind (BMImage).
     /// </summary>
     [Serializable]
-    public class ImageBase : CameraBase
+    public abstract class ImageBase : CameraBase
     {
         public enum eImageType
         {
@@ -52,5 +53,13 @@ namespace Pelmemex.VelnoRia.DataModel.Images
 
         /// <summary>The dose-meter reading relative to the run's other images of the dye (set by the chip run).</summary>
         public double NormalizedDoseMeterReading { get; set; }
+
+        public abstract object PixelData { get; set; }
+
+        public abstract bool LoadFromFile(string fileName);
+
+        public abstract bool SaveAs(string fileName);
+
+        public abstract void CropImage(int left, int top, int width, int height);
     }
 }
