@@ -16,10 +16,7 @@ using Pelmemex.VelnoRia.DataModel.Algorithm.AutomaticAnnotation.OutputToTsvFile;
 using Pelmemex.VelnoRia.AnalysisEngine.Utilities;
 using Point = System.Drawing.Point;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
-using static Pelmemex.VelnoRia.DataModel.AnalysisDataType.ZenrevioDataType;
 using Algorithm.AutomaticAnnotation.Utilities;
-using C2D2DFloat = Pelmemex.VelnoRia.DataModel.AnalysisDataType.C2D2DFloat;
-using C1D2DFloat = Pelmemex.VelnoRia.DataModel.AnalysisDataType.C1D2DFloat;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {

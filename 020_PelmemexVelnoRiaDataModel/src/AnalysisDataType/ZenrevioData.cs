@@ -91,7 +91,6 @@ namespace Pelmemex.VelnoRia.DataModel.AnalysisDataType
     [Serializable] public class C1DBool : C1D<bool> { public C1DBool(ArrayList dims) : base(dims) { } }
 
     [Serializable] public class C2DDouble : C2D<double> { public C2DDouble(ArrayList dims) : base(dims) { } }
-    [Serializable] public class C2DFloat : C2D<float> { public C2DFloat(ArrayList dims) : base(dims) { } }
     [Serializable] public class C2DInt : C2D<int> { public C2DInt(ArrayList dims) : base(dims) { } }
     [Serializable] public class C2DString : C2D<string> { public C2DString(ArrayList dims) : base(dims) { } }
     [Serializable] public class C2DBool : C2D<bool> { public C2DBool(ArrayList dims) : base(dims) { } }
@@ -119,14 +118,12 @@ namespace Pelmemex.VelnoRia.DataModel.AnalysisDataType
     [Serializable] public class C1D1DDouble : C1D1D<C1DDouble> { public C1D1DDouble(ArrayList dims) : base(dims) { } }
 
     [Serializable] public class C1D2DDouble : C1D2D<C2DDouble> { public C1D2DDouble(ArrayList dims) : base(dims) { } }
-    [Serializable] public class C1D2DFloat : C1D2D<C2DFloat> { public C1D2DFloat(ArrayList dims) : base(dims) { } }
     [Serializable] public class C1D2DInt : C1D2D<C2DInt> { public C1D2DInt(ArrayList dims) : base(dims) { } }
     [Serializable] public class C1D2DByte : C1D2D<C2DByte> { public C1D2DByte(ArrayList dims) : base(dims) { } }
     [Serializable] public class C1D2DBool : C1D2D<C2DBool> { public C1D2DBool(ArrayList dims) : base(dims) { } }
     [Serializable] public class C1D2DString : C1D2D<C2DString> { public C1D2DString(ArrayList dims) : base(dims) { } }
 
     [Serializable] public class C2D2DDouble : C2D2D<C2DDouble> { public C2D2DDouble(ArrayList dims) : base(dims) { } }
-    [Serializable] public class C2D2DFloat : C2D2D<C2DFloat> { public C2D2DFloat(ArrayList dims) : base(dims) { } }
     [Serializable] public class C2D2DUshort : C2D2D<C2DUshort> { public C2D2DUshort(ArrayList dims) : base(dims) { } }
     [Serializable] public class C2D2DBoxData : C2D2D<C2DBoxData> { public C2D2DBoxData(ArrayList dims) : base(dims) { } }
     [Serializable] public class C2D2DTwoDyeBoxData : C2D2D<C2DTwoDyeBoxData> { public C2D2DTwoDyeBoxData(ArrayList dims) : base(dims) { } }
