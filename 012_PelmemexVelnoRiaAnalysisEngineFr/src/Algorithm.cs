@@ -817,9 +817,9 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             
             // Dim[2] and Dim[3] index the grid of boxes in the frame. The output frame's m_data
             // must already be sized at least that large.
-            for (int j = 0; j < pInDataFrame.Dim[2]; j++)
+            for (int j = 0; j < (int)pInDataFrame.Dim[2]; j++)
             {
-                for (int k = 0; k < pInDataFrame.Dim[3]; k++)
+                for (int k = 0; k < (int)pInDataFrame.Dim[3]; k++)
                 {
                     C2DBoxData pInBox = pInDataFrame.m_data[j, k];
                     // Each output cell is replaced with a new array shaped like its input box, so
@@ -829,9 +829,9 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 
                         // Dim[0] is the row count and Dim[1] the column count of one box. For
                         // example, a 4 x 6 box copies 24 ave values.
-                        for (int iy = 0; iy < pInBox.Dim[0]; iy++)
+                        for (int iy = 0; iy < (int)pInBox.Dim[0]; iy++)
                         {
-                            for (int ix = 0; ix < pInBox.Dim[1]; ix++)
+                            for (int ix = 0; ix < (int)pInBox.Dim[1]; ix++)
                             {
 
                                 pOutDataFrame.m_data[j, k].m_data[iy, ix] =

@@ -16,6 +16,7 @@ using Pelmemex.VelnoRia.Common.ImagingProcessing.ClusteringMixtureModel;
 using StatisticalDistributionOptions = Pelmemex.VelnoRia.AnalysisEngine.GenotypingClusteringAlgorithms.StatisticalDistributionOptions;
 using GeneralMatrix = DotNetMatrix.GeneralMatrix;
 using Pelmemex.VelnoRia.AnalysisEngine.Framework;
+using AnalysisDataType = Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {

@@ -17,6 +17,7 @@ using Pelmemex.VelnoRia.AnalysisEngine.GridRegistration;
 using Pelmemex.VelnoRia.AnalysisEngine.GenotypingClusteringAlgorithms;
 using Pelmemex.VelnoRia.AnalysisEngine.SigmoidalCurveFittingAlgorithm;
 using Pelmemex.VelnoRia.Common;
+using AnalysisDataType = Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework

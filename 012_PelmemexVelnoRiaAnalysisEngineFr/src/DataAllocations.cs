@@ -5,6 +5,7 @@ using System.Collections;
 using Pelmemex.VelnoRia.ErrorHandle;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.DataModel;
+using AnalysisDataType = Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {
