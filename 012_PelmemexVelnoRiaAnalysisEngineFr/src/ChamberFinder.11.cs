@@ -11,7 +11,6 @@ using Pelmemex.VelnoRia.DataModel.Images;
 using Pelmemex.VelnoRia.ErrorHandle;
 using Logger;
 using Pelmemex.VelnoRia.Common.ImagingProcessing;
-using Pelmemex.VelnoRia.AnalysisEngine.Clustering;
 using Pelmemex.VelnoRia.Common.ImagingProcessing.ClusteringMixtureModel;
 using Pelmemex.VelnoRia.Common.ImagingProcessing.LinearBaseline;
 using Pelmemex.VelnoRia.ColorImageProcessing;

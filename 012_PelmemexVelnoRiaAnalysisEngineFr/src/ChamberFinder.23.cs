@@ -7,7 +7,6 @@ using Pelmemex.VelnoRia.ErrorHandle;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.Common;
 using CLUSTERING_ALG_EXPORT;
-using CNVddCtClusteringAlgorithm;
 using ManualCalling;
 using System.Drawing;
 using Pelmemex.VelnoRia.DataModel.IVCurve;

@@ -14,7 +14,6 @@ using Pelmemex.VelnoRia.AnalysisEngine.CtCurveAnalysis;
 using Pelmemex.VelnoRia.AnalysisEngine.GenotypingClusteringAlgorithms;
 using Pelmemex.VelnoRia.AnalysisEngine.SigmoidalCurveFittingAlgorithm.Model;
 using CNVddCtClusteringAlgorithms;
-using HierarchicalClutering;
 
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework

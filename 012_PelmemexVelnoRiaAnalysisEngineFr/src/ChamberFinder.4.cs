@@ -16,7 +16,6 @@ using Pelmemex.VelnoRia.DataModel.ChipDefinition;
 using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
 using Pelmemex.VelnoRia.AnalysisEngine.GenotypingClusteringAlgorithms;
 using Pelmemex.VelnoRia.ErrorHandle;
-using Clustering;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {
