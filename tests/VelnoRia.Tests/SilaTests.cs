@@ -28,6 +28,7 @@ namespace VelnoRia.Tests
         [Fact]
         public void ProxyResetReachesTheProgramServer()
         {
+            DropChannels(); // 030's channels have fixed names: one of each per process
             var server = new ProgramServer(18431);
             var driver = new VelnoriaDriver(new RemoteInterface { Port = 18431 });
             var uri = new Uri("http://localhost:18432/VelnoriaDriver");
@@ -47,8 +48,13 @@ namespace VelnoRia.Tests
                 host.Close();
                 driver.Remote.Disconnect();
                 RemotingServices.Disconnect(server);
-                ChannelServices.UnregisterChannel(ChannelServices.GetChannel("http"));
+                DropChannels();
             }
+        }
+
+        static void DropChannels()
+        {
+            foreach (var channel in ChannelServices.RegisteredChannels) ChannelServices.UnregisterChannel(channel);
         }
 
         [Fact]
