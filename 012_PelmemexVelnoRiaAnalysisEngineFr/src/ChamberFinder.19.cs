@@ -8,9 +8,8 @@ using Pelmemex.VelnoRia.ModuleManagement;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.GridFinder;
 using Pelmemex.VelnoRia.Utility;
-using GeneralMatrix;
+using DotNetMatrix;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
-using Pelmemex.VelnoRia.AnalysisEngine.CtCurveQualityMetric;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {
