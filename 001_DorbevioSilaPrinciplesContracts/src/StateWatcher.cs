@@ -48,12 +48,12 @@ namespace Dorbevio.SilaPrinciples.Contracts
         }
 
         /// <summary>
-        /// Only unsubscribes. The token is never cancelled here, so the worker stays blocked on
-        /// Take.
+        /// Unsubscribes and cancels the token, which ends the worker blocked on Take.
         /// </summary>
         public void StopWatcher()
         {
             SilaStateMachine.StateChanged -= SilaStateMachineStateChanged;
+            cancellationTokenSource.Cancel();
         }
 
 

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.ServiceModel;
@@ -29,27 +32,41 @@ namespace VelnoRia.Tests
         public void ProxyResetReachesTheProgramServer()
         {
             DropChannels(); // 030's channels have fixed names: one of each per process
-            var server = new ProgramServer(18431);
-            var driver = new VelnoriaDriver(new RemoteInterface { Port = 18431 });
-            var uri = new Uri("http://localhost:18432/VelnoriaDriver");
-            var host = Program.Open(driver, uri);
-            var proxy = new VelnoriaDriverClientProxy(new EndpointAddress(uri));
             try
             {
-                Assert.Equal(2, proxy.Reset(1, null, "VelnoRia", "http://localhost:18433/events", "pms", "PT1M", false).returnCode);
-                for (int i = 0; i < 100 && !server.Commands.Contains("LAMP_ON"); i++) Thread.Sleep(100);
+                int port = FreePort();
+                var server = new ProgramServer(port);
+                var remote = new RemoteInterface { Port = port };
+                // its callback channel on a free port instead of the fixed 7999, so that test runs side by side don't clash
+                typeof(RemoteInterface).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(remote, new PelmemexClient("velnoriaremote.rem", FreePort()));
+                var driver = new VelnoriaDriver(remote);
+                var uri = new Uri("http://localhost:" + FreePort() + "/VelnoriaDriver");
+                var host = Program.Open(driver, uri);
+                var proxy = new VelnoriaDriverClientProxy(new EndpointAddress(uri));
+                Assert.Equal(2, proxy.Reset(1, null, "VelnoRia", "http://localhost:" + FreePort() + "/events", "pms", "PT1M", false).returnCode);
+                for (int i = 0; i < 100 && driver.DeviceControl.StateWatcher == null; i++) Thread.Sleep(100); // reset done
                 Assert.Contains("LAMP_ON", server.Commands);
                 Assert.Equal(1, proxy.GetStatus(2, out string deviceId, out State state, out var subStates, out bool locked, out string pmsId, out DateTime now).returnCode);
                 Assert.Equal("VelnoRia", deviceId);
-            }
-            finally
-            {
+                driver.DeviceControl.StateWatcher.StopWatcher();
                 proxy.Abort();
                 host.Close();
                 driver.Remote.Disconnect();
                 RemotingServices.Disconnect(server);
+            }
+            finally
+            {
                 DropChannels();
             }
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         static void DropChannels()
