@@ -359,8 +359,8 @@ namespace Dorbevio.SilaPrinciples.Contracts
                     ResetCommands();
                     // Names the pool thread after the command, which helps when reading logs and
                     // debugging. Thread names can be set only once, so a reused pool thread that
-                    // already has a name throws here, before the command is registered.
-                    Thread.CurrentThread.Name = commandDescription.commandName;
+                    // already has a name keeps it.
+                    if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = commandDescription.commandName;
                     AddCommand(commandDescription);
                     Log.WriteDebug(">> {0} invoke command started", commandDescription.commandName);
 
@@ -571,7 +571,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 var taskFactory = new TaskFactory();
                 taskFactory.StartNew(() =>
                                          {
-                                             Thread.CurrentThread.Name = commandDescription.commandName;
+                                             if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = commandDescription.commandName;
                                              AddCommand(commandDescription);
                                              Log.WriteDebug(">> {0} invoke command started", commandDescription.commandName);
                                              var start = DateTime.Now;
@@ -690,7 +690,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                     var taskFactory = new TaskFactory();
                     Action action = () =>
                                         {
-                                            Thread.CurrentThread.Name = commandDescription.commandName;
+                                            if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = commandDescription.commandName;
                                             AddCommand(commandDescription);
                                             Log.WriteDebug(">> {0} invoke command started", commandDescription.commandName);
                                             var start = DateTime.Now;
@@ -872,7 +872,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 var taskFactory = new TaskFactory();
                 taskFactory.StartNew(() =>
                                          {
-                                             Thread.CurrentThread.Name = commandDescription.commandName;
+                                             if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = commandDescription.commandName;
                                              AddCommand(commandDescription);
                                              Log.WriteDebug(">> {0} invoke command started", commandDescription.commandName);
                                              var start = DateTime.Now;
@@ -986,7 +986,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 var taskFactory = new TaskFactory();
                 taskFactory.StartNew(() =>
                                          {
-                                             Thread.CurrentThread.Name = commandDescription.commandName;
+                                             if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = commandDescription.commandName;
                                              AddCommand(commandDescription);
                                              Log.WriteDebug(">> {0} invoke command started", commandDescription.commandName);
                                              var start = DateTime.Now;
@@ -1105,7 +1105,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 var taskFactory = new TaskFactory();
                 taskFactory.StartNew(() =>
                                          {
-                                             Thread.CurrentThread.Name = commandDescription.commandName;
+                                             if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = commandDescription.commandName;
                                              AddCommand(commandDescription);
                                              Log.WriteDebug(">> {0} invoke command started", commandDescription.commandName);
                                              var start = DateTime.Now;
@@ -1225,7 +1225,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                     var taskFactory = new TaskFactory();
                     Action action = () =>
                                         {
-                                            Thread.CurrentThread.Name = commandDescription.commandName;
+                                            if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = commandDescription.commandName;
                                             AddCommand(commandDescription);
                                             Log.WriteDebug(">> {0} invoke command started", commandDescription.commandName);
                                             var start = DateTime.Now;

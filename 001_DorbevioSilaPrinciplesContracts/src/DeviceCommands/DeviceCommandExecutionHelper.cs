@@ -68,7 +68,7 @@ namespace Dorbevio.SilaPrinciples.Contracts.DeviceCommands
                         {
                             // Naming the pool thread helps tell commands apart in logs and in the
                             // debugger.
-                            Thread.CurrentThread.Name = commandDescription.commandName;
+                            if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = commandDescription.commandName;
 
                             // The command is registered before the state changes, so an abort
                             // command sent while this one runs can find it and set its flag.

@@ -67,7 +67,7 @@ namespace Dorbevio.SilaPrinciples.Contracts.DeviceCommands
                     {
                         deviceAction = (() =>
                         {
-                            Thread.CurrentThread.Name = commandDescription.commandName;
+                            if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = commandDescription.commandName;
 
                             deviceControl.AddCommand(commandDescription);
                             Logger.WriteDebug(">> {0} invoke command started", commandDescription.commandName);
@@ -246,7 +246,7 @@ namespace Dorbevio.SilaPrinciples.Contracts.DeviceCommands
                     {
                         deviceAction = (() =>
                         {
-                            Thread.CurrentThread.Name = commandDescription.commandName;
+                            if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = commandDescription.commandName;
 
                             deviceControl.AddCommand(commandDescription);
                             Logger.WriteDebug(">> {0} invoke command started", commandDescription.commandName);
