@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Remoting;
-using System.Runtime.Remoting.Channels;
 using System.ServiceModel;
 using System.Threading;
 using Automation;
@@ -31,7 +30,7 @@ namespace VelnoRia.Tests
         [Fact]
         public void ProxyResetReachesTheProgramServer()
         {
-            DropChannels(); // 030's channels have fixed names: one of each per process
+            FirstPartsTests.DropChannels(); // 030's channels have fixed names: one of each per process
             try
             {
                 int port = FreePort();
@@ -56,7 +55,7 @@ namespace VelnoRia.Tests
             }
             finally
             {
-                DropChannels();
+                FirstPartsTests.DropChannels();
             }
         }
 
@@ -67,11 +66,6 @@ namespace VelnoRia.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
-        }
-
-        static void DropChannels()
-        {
-            foreach (var channel in ChannelServices.RegisteredChannels) ChannelServices.UnregisterChannel(channel);
         }
 
         [Fact]
