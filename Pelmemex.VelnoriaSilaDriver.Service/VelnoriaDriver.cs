@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Net;
 using System.ServiceModel;
 using Dorbevio.API.Utilities.Utility.Converter;
 using Dorbevio.API.Utilities.Utility.Serializer;
@@ -26,9 +25,6 @@ namespace Pelmemex.VelnoriaSilaDriver.Service
         public VelnoriaDriver(RemoteInterface remote)
         {
             Remote = remote;
-            // Mono's remoting HTTP client never closes a response, so each call keeps its connection
-            // busy: with the default 2 connections per server, 019's third call would stall.
-            ServicePointManager.DefaultConnectionLimit = int.MaxValue;
             DeviceControl = new DeviceControl(new VelnoriaStateMachine(), new VelnoriaSubStateMachine());
             DeviceControl.Configure(new SiLA_DeviceIdentification { DeviceName = "VelnoRia" });
         }

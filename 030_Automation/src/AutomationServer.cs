@@ -246,7 +246,7 @@ namespace Automation
 
       RemotingConfiguration.CustomErrorsMode = CustomErrorsModes.Off;
 
-      BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
+      BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider() { Next = new ResponseClosingSinkProvider() };
       BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
 
       serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
