@@ -221,7 +221,15 @@ namespace Pelmemex.VelnoRia.LampService
         {
             // The next accept is posted right away, before this client's loop runs, so a
             // long-lived client does not block new connections.
-            TcpClient remoteClient = listener.EndAcceptTcpClient(r);
+            TcpClient remoteClient;
+            try
+            {
+                remoteClient = listener.EndAcceptTcpClient(r);
+            }
+            catch (ObjectDisposedException)
+            {
+                return; // Stop or Shutdown closed the listener
+            }
 
             // Set accept our next client.
             listener.BeginAcceptTcpClient(

@@ -35,10 +35,11 @@ namespace NationalInstruments.DAQmx
     {
         internal readonly List<T> List = new List<T>();
         public T All { get; } = new T();
+        public T this[int index] { get { return List[index]; } }
         internal T Add(string physicalChannel)
         {
             // "Dev1/port0/line0:3" style ranges are not used by the program: one line per channel
-            T c = new T { PhysicalName = physicalChannel.Trim().ToLowerInvariant() };
+            T c = new T { PhysicalName = physicalChannel };
             List.Add(c);
             return c;
         }
@@ -68,8 +69,8 @@ namespace NationalInstruments.DAQmx
 
     public class Task : IDisposable
     {
-        /// <summary>Line states of the simulated card, by physical name ("dev1/port1/line6").</summary>
-        internal static readonly Dictionary<string, bool> Lines = new Dictionary<string, bool>();
+        /// <summary>Line states of the simulated card, by physical name ("Dev1/port1/line6").</summary>
+        internal static readonly Dictionary<string, bool> Lines = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
 
         public Task(string name) { Stream = new DaqStream(this); }
         public ChannelCollection<DOChannel> DOChannels { get; } = new ChannelCollection<DOChannel>();

@@ -67,10 +67,11 @@ namespace FirmwareInterface
 				if(cmdr.State != CommandMessageStates.Running)
 					return true;
 				
-				totalDelay += Environment.TickCount - tick;
+				totalDelay = Environment.TickCount - tick;
 			}
 			
-			return false;
+			// A reply that came before the wait began has already finished the command.
+			return cmdr.State != CommandMessageStates.Running;
 		}
 		
 		public CommandMessageResult End(CommandMessage command)

@@ -428,7 +428,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             for (int k = 0; k < nTotalAmplifier; k++)
                 bmImageRunTime.AmplifierParamsArray[k] = ObjSystemCamera.AmplifierParamsArray[k];
       
-            bmImageRunTime.DyeUsed = AcquisitionDataType.ChemistryData.FindDye(ImageType.ImageTypeName);
+            bmImageRunTime.DyeUsed = Array.Find(ChemistryData.DyeArray, dye => dye.Name == ImageType.ImageTypeName);
 
             float fTemperature = 0;
             // When the thermal cycler is not open, the recorded temperature stays 0.

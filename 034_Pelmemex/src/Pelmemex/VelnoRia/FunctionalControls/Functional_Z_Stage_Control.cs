@@ -188,7 +188,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             Utilities.ZCurrentStagePos = dPosToGo;
 
             //Move to the obtained position
-            int iResult = Move(dPosToGo,true, false);
+            int iResult = Move(dPosToGo,true, false, 0);
             // On failure CurrentZStagePosition keeps its previous value.
             if (iResult == -1) return false;
 
