@@ -1,4 +1,3 @@
-using DataModel;
 using DotNetMatrix;
 using System;
 using System.Drawing;

@@ -46,7 +46,10 @@ namespace ModuleManagement
             if (d == null)
                 return EventHubResult.Fail;
             foreach (Delegate handler in d.GetInvocationList())
-                handler.DynamicInvoke(sender, ea);
+            {
+                try { handler.DynamicInvoke(sender, ea); }
+                catch (System.Reflection.TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+            }
             return EventHubResult.Success;
         }
     }
