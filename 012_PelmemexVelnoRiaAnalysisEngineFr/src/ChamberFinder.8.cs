@@ -9,17 +9,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using ClusteringAlgorithms;
 using Pelmemex.VelnoRia.DataModel.Images;
 using Pelmemex.VelnoRia.DataModel.ChipDefinition;
 using Pelmemex.VelnoRia.DataModel.Algorithm.AutomaticAnnotation.OutputToTsvFile;
 using Pelmemex.VelnoRia.AnalysisEngine.Utilities;
 using Point = System.Drawing.Point;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
-using static Pelmemex.VelnoRia.DataModel.AnalysisDataType.ZenrevioDataType;
 using Algorithm.AutomaticAnnotation.Utilities;
-using C2D2DFloat = Pelmemex.VelnoRia.DataModel.AnalysisDataType.C2D2DFloat;
-using C1D2DFloat = Pelmemex.VelnoRia.DataModel.AnalysisDataType.C1D2DFloat;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {
