@@ -20,7 +20,10 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 			eFailedTooBright = 3,
 			eFailedTooManyAttempts = 4,
 			eWrongParameters = 5,
-			eReconfirmationFailed = 6
+			eReconfirmationFailed = 6,
+			// The names 026 uses.
+			eET_Success = eSuccess,
+			eET_Pending = eTryAgain
 		};
         int[] Histogram;
         double LowestExposureTime;

@@ -1,4 +1,4 @@
-using Pelmemex.VelnoRia.DataModel.ChipDefinition;
+using static Pelmemex.VelnoRia.DataModel.ChipDefinition;
 using Pelmemex.VelnoRia.DataModel.Images;
 using System;
 using System.Runtime.CompilerServices;
@@ -15,7 +15,10 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 		public enum EAlgorithmType
 		{
 			eTwoPassWithGridFinder = 0,
-			eOnePassNoGridFinder = 1
+			eOnePassNoGridFinder = 1,
+			// The names 026 uses.
+			TwoPassWithGridFinder = eTwoPassWithGridFinder,
+			eET2Pass_Grid = eTwoPassWithGridFinder
 		};
 		public enum EAutoFocuserResults
 		{
@@ -23,6 +26,10 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 			eCouldNotUseGridFinder = 1,
 			ePointerIsNULL = 2,
 			eAlgorithmFailure = 3,
+			// The names 026 uses.
+			FailCouldNotFindGrid = eCouldNotUseGridFinder,
+			FailPointerNull = ePointerIsNULL,
+			Fail = eAlgorithmFailure,
 		};
         protected double SobelScore;
         protected int BestFocusIndex;
@@ -61,9 +68,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 			// repeated disposal does not free twice.
 			if (ArrayOfGridFinderBlockOutputs != null)
 			{
-				VelnoRiaGridFinderBlockOutputs* g = (VelnoRiaGridFinderBlockOutputs*)ArrayOfGridFinderBlockOutputs;
-				delete_array(g);
-				delete(g, 8);
+				ArrayOfGridFinderBlockOutputs = null;
 			}
 		}
 
@@ -122,9 +127,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
         {
 			if (ArrayOfGridFinderBlockOutputs != null)
 			{
-				VelnoRiaGridFinderBlockOutputs* g = (VelnoRiaGridFinderBlockOutputs*)ArrayOfGridFinderBlockOutputs;
-				delete_array(g);
-				delete(g, 8);
+				ArrayOfGridFinderBlockOutputs = null;
 			}
 		}
 

@@ -445,6 +445,7 @@ namespace Pelmemex.VelnoRia.Systems
             }
 
             this.m_size = new Size(img_size_x, img_size_y);
+            string defectivePixels = "";
 
             // The attribute must be present even when there are no defective pixels. An empty
             // value is accepted and gives an empty list.

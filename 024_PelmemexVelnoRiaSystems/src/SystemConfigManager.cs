@@ -47,6 +47,7 @@ namespace Pelmemex.VelnoRia.Systems
         public double ReferenceWaveLength { get => m_ReferenceWaveLength; set => m_ReferenceWaveLength = value; }
         public string ParamFileName { get => m_strTableName; set => m_strTableName = value; }
         public PelmemexXmlHeaderInfo HerderInfo => m_HeaderInfo;
+        public SystemCamera CameraInfo => m_ObjSystemCamera;
         public static SystemDataTypes._SystemSimulation SystemSimulation => m_SystemSimulation;
         public static SystemDataTypes._AutoFocusControl AutoFocusControl => m_AutoFocusControl;
         public static SystemDataTypes._AutoExposureControl AutoExposureControl => m_AutoExposureControl;
@@ -632,6 +633,11 @@ namespace Pelmemex.VelnoRia.Systems
             return true;
         }
 
+
+        /// <summary>
+        /// The spectral cross-talk of Systems.SystemConfigManager under the name 012 uses.
+        /// </summary>
+        public class SpectralCrossTalk : global::Systems.SystemConfigManager.SpectralCrossTalk { }
 
         #region Singleton
         /// <summary>

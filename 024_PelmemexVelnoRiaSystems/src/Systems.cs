@@ -66,7 +66,9 @@ namespace Pelmemex.VelnoRia.Systems
     {
         Temperature = 0,
         Vacuum,
-        Voltage
+        Voltage,
+        // The name 026 and the system XML use for a supply voltage input such as "24V".
+        Current = Voltage
     }
     #endregion
 
@@ -86,7 +88,18 @@ namespace Pelmemex.VelnoRia.Systems
         Filter7,
         Filter8,
         Filter9,
-        Filter10
+        Filter10,
+        // The names 031 uses for the same ten positions.
+        eExFilter_ROX = ROX_580_25,
+        eExFilter_VIC = VIC_530_20,
+        eExFilter_FAM = FAM_485_20,
+        eExFilter_Pos4 = ROX_DIM10X_580_25_OD1,
+        eExFilter_Pos5 = VIC_DIM10X_530_20_OD1,
+        eExFilter_Pos6 = FAM_DIM10X_485_20_OD1,
+        eExFilter_Pos7 = Filter7,
+        eExFilter_Pos8 = Filter8,
+        eExFilter_Pos9 = Filter9,
+        eExFilter_Pos10 = Filter10
     };
 
     /// <summary>
@@ -129,6 +142,11 @@ namespace Pelmemex.VelnoRia.Systems.AutoFocus
     {
         CoarseFocusImage = 0,
         FineFocusImage,
+        // The names 026 uses.
+        eCoarse = CoarseFocusImage,
+        eFine = FineFocusImage,
+        eFT_Coarse = CoarseFocusImage,
+        eFT_Fine = FineFocusImage,
     }
     #endregion
 }
