@@ -90,6 +90,21 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void CalibrationCodesSurviveTheXmlFileAndTellChangedFactors()
+        {
+            var cal = Systems.SystemConfigManager.HardwareCalibrationConfiguration.CreateDefaultConfiguration();
+            cal.ChipTemps = new[] { 10.0m, 35.50m, 60m, 95m };
+            cal.HeaterCalibrations.Add(new Systems.SystemConfigManager.HeaterCalibration { Index = 1, B = 0.25m, C = -0.1m });
+            string path = Path.Combine(Path.GetTempPath(), "SystemsTests-TCCal.xml");
+            using (FileStream stream = File.Create(path))
+                new System.Xml.Serialization.XmlSerializer(cal.GetType()).Serialize(stream, cal);
+            var loaded = Systems.SystemConfigManager.HardwareCalibrationConfiguration.Load(path);
+            Assert.Equal(new[] { cal.GetCode1(), cal.GetCode2() }, new[] { loaded.GetCode1(), loaded.GetCode2() });
+            loaded.HeaterCalibrations[0].B = 0.26m;
+            Assert.NotEqual(new[] { cal.GetCode1(), cal.GetCode2() }, new[] { loaded.GetCode1(), loaded.GetCode2() });
+        }
+
+        [Fact]
         public void FocusLayerPicksTheSharpestImage()
         {
             AutoExposureManagedLayer layer = new AutoExposureManagedLayer(N, N, 16, 0);
