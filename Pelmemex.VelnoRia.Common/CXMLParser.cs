@@ -22,6 +22,10 @@ namespace Pelmemex.VelnoRia.Common
     {
         private XmlDocument m_Document;
 
+        public CXMLParser()
+        {
+        }
+
         /// <summary>
         /// False when the file cannot be read or parsed, or its root element is not strRoot.
         /// </summary>
