@@ -105,7 +105,8 @@ namespace StateMachine
                         u.Prefix = SIPrefixes.kilo;
                         break;
                 }
-                this.monitorValues.Add(input.Name, new MonitorInputValue(input, u));
+                // a configured input replaces the entry the VelnoRia base made for a required input
+                this.monitorValues[input.Name] = new MonitorInputValue(input, u);
                 Logger.Log.Append("Adding Monitor Input", input.Name);
             }
 
