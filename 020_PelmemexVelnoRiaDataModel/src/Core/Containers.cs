@@ -43,6 +43,12 @@ namespace Pelmemex.VelnoRia.DataModel
         {
             return ReagentArray[index];
         }
+
+        /// <summary>The reagent of the mix that carries the named probe; null when none does.</summary>
+        public Reagent GetReagent(string probeTypeName)
+        {
+            return Array.Find(ReagentArray, reagent => reagent != null && reagent.GetProbeTypeName() == probeTypeName);
+        }
     }
 
     /// <summary>The samples of a chip run, by inlet (index 0 is inlet 1).</summary>
