@@ -286,7 +286,7 @@ namespace StateMachine
         /// Time left in the protocol: the remaining time of the current instruction (which includes
         /// the instructions after it) less the time it has already run, never less than what the
         /// instructions after it need. Before the first instruction, the estimated protocol time
-        /// (less the thermal mix already done).
+        /// (less the thermal mix already done); zero once every instruction has run.
         /// </summary>
         public TimeSpan? ProtocolRemainingTime
         {
@@ -297,6 +297,11 @@ namespace StateMachine
                 {
                     int elapsed = (int)(DateTime.Now - instructionStartTime).TotalSeconds;
                     return TimeSpan.FromSeconds(instruction.RemainingTime - Math.Min(Math.Max(elapsed, 0), instruction.EstimatedTime));
+                }
+                if (totalNbInstructions > 0 && currentInstructionCounter >= totalNbInstructions)
+                {
+                    // every instruction has run
+                    return TimeSpan.Zero;
                 }
                 if (protocolEstimatedTime != null && IsRunningHotMix)
                 {

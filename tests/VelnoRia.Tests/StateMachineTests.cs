@@ -26,6 +26,9 @@ namespace VelnoRia.Tests
 
         static VelnoRiaExecutor Start(VelnoRiaExecutorMode mode)
         {
+            // 002's Main opens the "VelnoRia" log context the executor writes in
+            if (Logger.Log.ActiveLog.GetContext("VelnoRia") == null)
+                Logger.Log.ActiveLog.AddContext(new Logger.LogContext("VelnoRia"));
             VelnoRiaExecutor executor = new VelnoRiaExecutor(mode);
             ((AsynchronousEnvironment)executor.Environment).Start("VelnoRia");
             executor.AnalysisEnvironment.Start("VelnoRia.Analysis");
