@@ -66,6 +66,7 @@ namespace VelnoRia.Tests
             server.AttachClient("velnoriagui.local", "gui", gui);
             Assert.True(server.Lock("velnoriagui.local", "gui"));
             Func<string, object[], ExecuteResult> execute = (command, args) => server.Execute("velnoriagui.local", "gui", command, args);
+            AutomationAdapter second = null;
             try
             {
                 Assert.Equal(ExecuteResult.OK, execute("TURN_ON", null));
@@ -96,6 +97,8 @@ namespace VelnoRia.Tests
                 Assert.Equal(ExecuteResult.OK, execute("SKIP_WAIT_FOR_SYSTEM_READY", null));
                 WaitFor(executor, "READY_RUN", 90);
 
+                for (int i = 0; i < 100 && !gui.Events.Contains("RUN_DONE"); i++)
+                    Thread.Sleep(50);
                 Assert.Contains("RUN_DONE", gui.Events);
                 ChipRun chipRun = executor.VelnoRiaEnvironment.CurrentChipRun;
                 Assert.Equal(folder, chipRun.ProjectPath);
@@ -113,7 +116,7 @@ namespace VelnoRia.Tests
                 Assert.Equal("READY_RUN", State(executor));
 
                 // A second (remote) client can't take the lock the GUI holds.
-                AutomationAdapter second = new AutomationAdapter("second.rem", FreePort());
+                second = new AutomationAdapter("second.rem", FreePort());
                 second.Connect("127.0.0.1", 8000, "velnoriaserver.rem");
                 Assert.False(second.Lock());
                 Assert.Equal(ExecuteResult.INVALIDSTATE, second.Execute("EJECT", null));
@@ -121,6 +124,10 @@ namespace VelnoRia.Tests
             finally
             {
                 Stop(executor);
+                if (second != null)
+                    FirstPartsTests.DropChannels(server, second);
+                else
+                    FirstPartsTests.DropChannels(server);
             }
         }
 
