@@ -3,7 +3,6 @@ using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.AnalysisEngine.Framework;
 using Pelmemex.VelnoRia.DataModel.Images;
-using Instruments;
 using System.Collections.Generic;
 using System.Threading;
 using System.Diagnostics;
