@@ -156,9 +156,14 @@ namespace StateMachine
                     bams = new VelnoRiaAnalysisSimulation();
                     break;
                 case VelnoRiaExecutorMode.Real:
+#if VELNORIA_REAL
                     Environment = new VelnoRiaControl();
                     bams = new VelnoRiaAnalysisEnvironment();
                     break;
+#else
+                    // VELNORIA_REAL is defined once VelnoRiaControl and its instrument parts are in the build
+                    throw new NotSupportedException("Real mode is not in this build");
+#endif
                 default:
                     throw new ArgumentException("Unknown running mode");
             }
