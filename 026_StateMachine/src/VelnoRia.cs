@@ -114,8 +114,13 @@ namespace StateMachine
         public abstract decimal GetMinimumCameraTemperature();
         public abstract bool IsCameraReady { get; }
         public abstract bool IsLEDIllumination { get; }
-        public abstract bool IsVelnoRiaHD { get; }
         public abstract string FirmwareVersion { get; }
+
+        /// <summary>Whether the instrument is the HD model (thermocycler vacuum sensor).</summary>
+        public virtual bool IsVelnoRiaHD
+        {
+            get { return false; }
+        }
 
         /// <summary>Vacuum reading of the chip holder; no reading without hardware.</summary>
         public virtual decimal VacuumValue
