@@ -1,7 +1,6 @@
 using System;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
-using Pelmemex.VelnoRia.AnalysisEngine.Framework;
 using Pelmemex.VelnoRia.DataModel.Images;
 using System.Collections.Generic;
 using System.Threading;
@@ -18,7 +17,6 @@ namespace StateMachine
     /// </summary>
     public class VelnoRiaAnalysis : AsynchronousEnvironment
     {
-        protected CZenrevioAlgFW analyzer;
         protected List<BlockItem> blocks;
         protected List<SampleItem> samples;
         protected List<AssayItem> assays;
@@ -134,7 +132,6 @@ namespace StateMachine
         public virtual void DestroyAnalyzer()
         {
             chipRunInternal = null;
-            analyzer = null;
             toProcess.Clear();
             // Collection runs after dropping the analyzer and internal run, so their image data
             // can be freed before Stopped is raised.
