@@ -62,6 +62,7 @@ namespace VelnoRia.Tests
         {
             ServicePointManager.DefaultConnectionLimit = 64;
             VelnoRiaExecutor executor = Start(VelnoRiaExecutorMode.AutomaticSimulation);
+            WaitUntilFree(8000); // the server's fixed port; another test run on this machine may hold it
             VelnoRiaServer server = new VelnoRiaServer(executor);
             LocalClient gui = new LocalClient();
             server.AttachClient("velnoriagui.local", "gui", gui);
@@ -152,6 +153,24 @@ namespace VelnoRia.Tests
             finally
             {
                 Stop(executor);
+            }
+        }
+
+        static void WaitUntilFree(int port)
+        {
+            for (int i = 0; i < 240; i++)
+            {
+                try
+                {
+                    TcpListener listener = new TcpListener(IPAddress.Any, port);
+                    listener.Start();
+                    listener.Stop();
+                    return;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(500);
+                }
             }
         }
 
