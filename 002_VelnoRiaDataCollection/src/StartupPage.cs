@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using Pelmemex.VelnoRia.Common;
 using System.IO;
 using StateMachine;
+using Pelmemex.VelnoRia.DataModel;
 using System.Collections.Generic;
 namespace VelnoRiaDataCollection
 {

@@ -20,7 +20,7 @@ namespace VelnoRiaDataCollection
     /// </summary>
     public void SetText(decimal cameraTemp)
     {
-      StateMachine.UnitValue cameraTemperatureSetpoint = new StateMachine.UnitValue(SIUnits.degreesC, cameraTemp);
+      StateMachine.UnitValue cameraTemperatureSetpoint = new StateMachine.UnitValue(SIUnits.Celsius, cameraTemp);
       label1.Text = string.Format("The system is not ready. The camera temperature needs to be less than {0} and the lamp needs to be fully warmed-up to ensure reliable data.\n" +
         "You have 2 choices:\n" +
         " - Ignore and skip waiting for the system to be ready (Not recommended)\n - Just let the system becomes ready and the chip run will start automatically", cameraTemperatureSetpoint);
@@ -41,8 +41,8 @@ namespace VelnoRiaDataCollection
     /// </summary>
     public void SetStatus(SystemReadyStatus status)
     {
-      StateMachine.UnitValue cameraTemperatureMax = new StateMachine.UnitValue(SIUnits.degreesC, status.MaxCameraTemperature);
-      StateMachine.UnitValue cameraTemperatureMin = new StateMachine.UnitValue(SIUnits.degreesC, status.MinCameraTemperature);
+      StateMachine.UnitValue cameraTemperatureMax = new StateMachine.UnitValue(SIUnits.Celsius, status.MaxCameraTemperature);
+      StateMachine.UnitValue cameraTemperatureMin = new StateMachine.UnitValue(SIUnits.Celsius, status.MinCameraTemperature);
 
       StringBuilder sb = new StringBuilder();
       sb.AppendLine("The instrument is not ready:");

@@ -10,7 +10,6 @@ using System.IO;
 using Automation;
 using Pelmemex.VelnoRia.Common;
 using StateMachine;
-using DataModel;
 using Pelmemex.VelnoRia.Common;
 using Logger;
 
@@ -145,7 +144,7 @@ namespace VelnoRiaDataCollection
 
                 bool client = false;
                 string serverAddress = null;
-                VelnoRiaExecutorMode mode = VelnoRiaExecutorMode.RealMode;
+                VelnoRiaExecutorMode mode = VelnoRiaExecutorMode.Real;
                 // Arguments may come in any order; the last -connect or -mode wins. A value after
                 // -connect must not start with "-", but a -mode value is not checked that way.
                 for (int i = 0; i < args.Length; i++)

@@ -1,6 +1,6 @@
 // Opens each control of the UI library with data made here: the image viewer (003) on a made
 // TIFF, the mini map (004), the allele settings dialog (005), the heat-map grid (014) and the
-// chamber-grid editor (035).
+// chamber-grid editor (035), and 002's FLEXsix usage-tracking form, which nothing in the program opens.
 using System;
 using System.Collections;
 using System.Drawing;
@@ -13,6 +13,7 @@ using Pelmemex.VelnoRia.ImageViewer;
 using Pelmemex.VelnoRia.MatrixUI;
 using Pelmemex.VelnoRia.UIControls;
 using Pelmemex.VelnoRia.UIControls.GridViewport;
+using VelnoRiaDataCollection;
 
 static class Program
 {
@@ -91,6 +92,7 @@ static class Program
             Open("Grid editor: drag a block", viewport);
             viewport.SetTopGraphicsEntity(new Grid(1, 2, new SizeF(180, 180), new SizeF(380, 190), new PointF(200, 100), 0f, 4, 4, new SizeF(30, 30), false));
         });
+        Add("FLEXsix usage tracking (002)", () => new FlexArrayUsageTrackingForm().ShowDialog(main));
         Application.Run(main);
     }
 }

@@ -154,6 +154,10 @@ namespace Pelmemex.VelnoRia.DataModel
                 }
             }
 
+            /// <summary>Blocks earlier runs used (see SetUsedBlocks) and when; null until set.</summary>
+            public bool[] GetUsedBlocks() { return usedBlocks; }
+            public DateTime[] GetBlockAcquisitionTimes() { return blockAcquisitionTimes; }
+
             public string[] GetBlockAbreviatedNames()
             {
                 string[] names = new string[BlockInfoArray.Length];

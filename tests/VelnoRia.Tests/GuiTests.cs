@@ -1,0 +1,189 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Automation;
+using StateMachine;
+using VelnoRiaDataCollection;
+using Xunit;
+
+namespace VelnoRia.Tests
+{
+    public class GuiTests
+    {
+        // Main shows the argument error and writes it to <application folder>/Log/ApplicationLog.txt.
+        [Theory]
+        [InlineData("-connect", "Missing argument on -connect flag")]
+        [InlineData("-mode fast", "Possible values are: simulation, automaticsimulation and real")]
+        public void MainRefusesBadArguments(string args, string message)
+        {
+            string app = Path.Combine(Path.GetTempPath(), "velnoria-args-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(app, "bin"));
+            Directory.CreateDirectory(Path.Combine(app, "SystemConfig"));
+            string stubs = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(stubs, "stubs", "bin")))
+                stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
+            ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VelnoRiaDataCollection.exe") + " " + args)
+            {
+                WorkingDirectory = Path.Combine(app, "bin"),
+                UseShellExecute = false
+            };
+            start.EnvironmentVariables["PATH"] = Path.Combine(stubs, "stubs", "bin") + ":" + start.EnvironmentVariables["PATH"];
+            using (Process program = Process.Start(start))
+            {
+                string log = Path.Combine(app, "Log", "ApplicationLog.txt");
+                string text = "";
+                for (int i = 0; i < 300 && !text.Contains(message); i++)
+                {
+                    Thread.Sleep(100);
+                    try { text = File.ReadAllText(log); } catch (IOException) { }
+                }
+                program.Kill();
+                Assert.Contains("invalid command line arguments | " , text);
+                Assert.Contains(message, text);
+            }
+        }
+
+        static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        static void WaitUntilFree(int port)
+        {
+            for (int i = 0; i < 240; i++)
+            {
+                try
+                {
+                    TcpListener listener = new TcpListener(IPAddress.Any, port);
+                    listener.Start();
+                    listener.Stop();
+                    return;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(500);
+                }
+            }
+        }
+
+        // Runs the context's message loop on its own thread, as Main does, and waits for the main
+        // window to show the start page. (Mono posts Application.Exit's quit to the thread that
+        // first used WinForms in the process, which in a test run isn't this one: the loop is
+        // ended by closing a hidden form made its main form.)
+        static MainForm RunUntilStartPage(Func<VelnoRiaApplicationContext> create, out Thread ui, out VelnoRiaApplicationContext context, out Form host)
+        {
+            VelnoRiaApplicationContext made = null;
+            Form loop = null;
+            ui = new Thread(() =>
+            {
+                made = create();
+                made.MainForm = loop = new Form { StartPosition = FormStartPosition.Manual, Location = new System.Drawing.Point(-200, -200), Size = new System.Drawing.Size(10, 10) };
+                Application.Run(made);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            MainForm found = null;
+            for (int i = 0; i < 900 && found == null; i++)
+            {
+                Thread.Sleep(100);
+                foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
+                {
+                    MainForm main = form as MainForm;
+                    if (main != null && (bool)main.Invoke((Func<bool>)(() => main.Visible && main.StartupPage.Visible)))
+                        found = main;
+                }
+            }
+            context = made;
+            host = loop;
+            return found;
+        }
+
+        // Closing the window asks the GUI to exit: the instrument is turned off (local) or left
+        // idle (remote), then the GUI's threads stop.
+        static void Exit(MainForm main, VelnoRiaApplicationContext context, Form host, Thread ui)
+        {
+            main.Invoke((MethodInvoker)main.Close);
+            bool stopped = false;
+            for (int i = 0; i < 12 && !stopped; i++)
+                stopped = context.WaitForStop();
+            Assert.True(stopped);
+            try { host.Invoke((MethodInvoker)host.Close); } catch (Exception) { }
+            Assert.True(ui.Join(30000));
+        }
+
+        [Fact]
+        public void LocalContextBootsToTheStartPageInAutomaticSimulation()
+        {
+            ServicePointManager.DefaultConnectionLimit = 64;
+            if (Logger.Log.ActiveLog.GetContext("VelnoRia") == null)
+                Logger.Log.ActiveLog.AddContext(new Logger.LogContext("VelnoRia"));
+            WaitUntilFree(8000);
+            Thread ui;
+            Form host;
+            VelnoRiaApplicationContext context = null;
+            try
+            {
+                MainForm main = RunUntilStartPage(() => new VelnoRiaApplicationContext(VelnoRiaExecutorMode.AutomaticSimulation), out ui, out context, out host);
+                Assert.NotNull(main);
+                VelnoRiaServer server = (VelnoRiaServer)Field<IAutomationServer>(context, "server");
+                Assert.Equal("IDLE", server.Get("STATUS"));
+                Assert.True(server.HasLock);
+                Exit(main, context, host, ui);
+                Assert.Equal("HARDWARE_CLOSED", server.Get("STATUS"));
+            }
+            finally
+            {
+                if (context != null)
+                {
+                    context.StopServer();
+                    FirstPartsTests.DropChannels(Field<IAutomationServer>(context, "server") as MarshalByRefObject);
+                }
+            }
+        }
+
+        [Fact]
+        public void RemoteClientAttachesToARunningServerAndASecondLockIsRefused()
+        {
+            ServicePointManager.DefaultConnectionLimit = 64;
+            if (Logger.Log.ActiveLog.GetContext("VelnoRia") == null)
+                Logger.Log.ActiveLog.AddContext(new Logger.LogContext("VelnoRia"));
+            // The server side as the local context builds it, without its own GUI.
+            VelnoRiaExecutor executor = new VelnoRiaExecutor(VelnoRiaExecutorMode.AutomaticSimulation);
+            ((AsynchronousEnvironment)executor.Environment).Start("VelnoRia");
+            executor.AnalysisEnvironment.Start("VelnoRia.Analysis");
+            executor.Start("VelnoRia.Executor");
+            WaitUntilFree(8000);
+            WaitUntilFree(7999);
+            VelnoRiaServer server = new VelnoRiaServer(executor);
+            Thread ui;
+            Form host;
+            VelnoRiaApplicationContext context = null;
+            try
+            {
+                MainForm main = RunUntilStartPage(() => new VelnoRiaApplicationContext("127.0.0.1"), out ui, out context, out host);
+                Assert.NotNull(main);
+                Assert.True(server.HasLock);
+                Assert.False(server.Lock("velnoriagui.local", "another client"));
+                Exit(main, context, host, ui);
+                context.Detach();
+                Assert.False(server.HasLock);
+            }
+            finally
+            {
+                executor.Stop();
+                ((AsynchronousEnvironment)executor.Environment).Stop();
+                executor.AnalysisEnvironment.Stop();
+                if (context != null)
+                    FirstPartsTests.DropChannels(server, Field<GUIClient>(context, "client"));
+                else
+                    FirstPartsTests.DropChannels(server);
+            }
+        }
+    }
+}
