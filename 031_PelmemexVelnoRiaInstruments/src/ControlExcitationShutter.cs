@@ -180,7 +180,7 @@ namespace Pelmemex.VelnoRia.Instruments
 
             // On failure the error state is entered before the error code is returned, so the
             // machine's state reflects the failure even if the caller ignores the code.
-            if (!ExShutter.EnableShutter(false))
+            if (!ExShutter.EnableShutter(false, 0d))
             {
                 EnterErrorState(eAcqERROR.ACQ_EXCITATIONSHUTTER_CLOSE, "Failed to close Excitation Shutter.");
                 return (int)STATE_MACHINE_RETURN_CODE.FUNCTION_ERROR;

@@ -2,7 +2,6 @@ using System;
 using Pelmemex.VelnoRia.Components;
 using Pelmemex.VelnoRia.FunctionalControls;
 using Pelmemex.VelnoRia.Common;
-using Pelmemex.VelnoRia.PersonalityClasses;
 using Pelmemex.VelnoRia.ErrorHandle;
 
 

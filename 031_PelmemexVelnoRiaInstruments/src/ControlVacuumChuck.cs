@@ -266,4 +266,13 @@ namespace Pelmemex.VelnoRia.Instruments
 			return iStateIndex * iTransitionIndex + 3;
 		}		
 	}
+
+	/// <summary>
+	/// Vacuum chuck states ControlZStage checks before a move: LOCATE is Hold, the chip held with
+	/// the pump running.
+	/// </summary>
+	public enum eVacMotorState
+	{
+		LOCATE = (int)STATE_NAME.FS_VAC_HOLD,
+	}
 }

@@ -22,7 +22,6 @@ namespace Pelmemex.VelnoRia.Instruments
         /// non-null, so none can run before Load.
         /// </summary>
         ControlExcitationFilter ObjControlExcitationFilter = null;
-        ParametersManager ObjParametersManager = ParametersManager.GetSingleton();
 
         private System.Windows.Forms.Panel panel1;
         private System.Windows.Forms.CheckBox m_CBox_Simulation;

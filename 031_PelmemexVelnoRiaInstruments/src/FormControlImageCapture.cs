@@ -862,7 +862,7 @@ namespace Pelmemex.VelnoRia.Instruments
 
             // A closed excitation shutter is initialized first. If that fails, the run ends before
             // any camera step.
-            if (ObjControlExcitationShutter.GetState() == STATE_NAME.SHUTTER_EXCITATION_STATE_CLOSED)
+            if (ObjControlExcitationShutter.GetState() == (int)STATE_NAME.SHUTTER_EXCITATION_STATE_CLOSED)
             {
                 if (1 != ObjControlExcitationShutter.Transit(STATE_NAME.G_GLOBAL_STATE_INITIALIZE))
                 {

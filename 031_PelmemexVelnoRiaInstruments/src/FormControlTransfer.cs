@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Pelmemex.VelnoRia.Components;
 using Pelmemex.VelnoRia.FunctionalControls;
 using Pelmemex.VelnoRia.Common;
-using Pelmemex.VelnoRia.PersonalityClasses;
 
 
 

@@ -1,0 +1,166 @@
+using System.ComponentModel;
+using System.Threading;
+using Logger;
+using Pelmemex.VelnoRia.Common;
+using Pelmemex.VelnoRia.Components;
+using Pelmemex.VelnoRia.ErrorHandle;
+using Pelmemex.VelnoRia.FunctionalControls;
+using Pelmemex.VelnoRia.Instruments;
+using Pelmemex.VelnoRia.Systems;
+using Xunit;
+
+namespace VelnoRia.Tests
+{
+    // 031's device controllers through their singletons, each on its shipped transition table
+    // (AppFolder/SystemConfig/StateMachine, simulation as the system XML sets).
+    public class InstrumentsTests
+    {
+        public InstrumentsTests()
+        {
+            // The program's main context (002), which the device layer logs into.
+            if (Log.ActiveLog.GetContext("VelnoRia") == null)
+                Log.ActiveLog.AddContext(new LogContext("VelnoRia"));
+        }
+
+        // Registers the table and walks the steps in order: each is taken (no -1) and becomes the state.
+        static void Walk(CStateMachineBase machine, string table, params object[] steps)
+        {
+            machine.RegisterTransitionTable(table);
+            Assert.Equal(eSimulationMode.SIMULATION, machine.SimulationMode);
+            for (int i = 0; i < steps.Length; i += 3)
+            {
+                Assert.NotEqual(-1, machine.SetState((int)(STATE_NAME)steps[i], steps[i + 1], steps[i + 2]));
+                Assert.Equal((int)(STATE_NAME)steps[i], machine.GetState());
+            }
+        }
+
+        [Fact]
+        public void ZStageGoesFromInitToAFocusPosition()
+        {
+            Walk(ControlZStage.GetSingleton(), XML_FILE_PATH.ZStageXmlFile,
+                STATE_NAME.Z_INIT, 0, 0, STATE_NAME.Z_HOME, 0, 0,
+                STATE_NAME.Z_MOVE, eZStagePos.Focus, 1250.0, STATE_NAME.Z_WAIT, 0, 0);
+        }
+
+        [Fact]
+        public void VacuumChuckHoldsAndReleases()
+        {
+            Walk(ControlVacuumChuck.GetSingleton(), XML_FILE_PATH.VacuumChuckXmlFile,
+                STATE_NAME.VACUUM_INIT, 0, 0, STATE_NAME.FS_VAC_HOLD, 0, 0, STATE_NAME.FS_VAC_RELEASE, 0, 0);
+        }
+
+        [Fact]
+        public void ImageCaptureInitConfigArmCaptureTransfer()
+        {
+            Walk(ControlImageCapture.GetSingleton(), XML_FILE_PATH.ImageCaptureXmlFile,
+                STATE_NAME.ICAPTURE_INIT, 0, 0, STATE_NAME.ICAPTURE_CONFIG, 0, 0,
+                STATE_NAME.CAPTURE_ARM, new IMAGE_TYPE(), 3.0, STATE_NAME.CAPTURE_START, 0, 0,
+                STATE_NAME.CAPTURE_STOP, 0, 0, STATE_NAME.CAPTURE_GETIMAGE, 0, 0);
+            Assert.Equal(3.0, ControlImageCapture.TimeOut);
+        }
+
+        [Fact]
+        public void BarcodeReaderInitEnableReadDisable()
+        {
+            Walk(ControlBarcode.GetSingleton(), XML_FILE_PATH.BarcodeXmlFile,
+                STATE_NAME.BARCODE_INIT, 0, 0, STATE_NAME.BARCODE_ENABLE, 0, 0,
+                STATE_NAME.BARCODE_GET, 0, 0, STATE_NAME.BARCODE_DISABLE, 0, 0);
+        }
+
+        [Fact]
+        public void EmissionShutterInitOpenClose()
+        {
+            Walk(ControlEmissionShutter.GetSingleton(), XML_FILE_PATH.EmissionShutterXmlFile,
+                STATE_NAME.EMISSIONSHUTTER_INIT, 0, 0, STATE_NAME.Emission_Shutter_Opened, 0, 0,
+                STATE_NAME.Emission_Shutter_IsOpened, 0, 0, STATE_NAME.Emission_Shutter_Closed, 0, 0);
+        }
+
+        [Fact]
+        public void ExcitationShutterInitOpenForAnExposureAndClose()
+        {
+            Walk(ControlExcitationShutter.GetSingleton(), XML_FILE_PATH.ExcitationShutterXmlFile,
+                STATE_NAME.EXCITATIONSHUTTER_INIT, 0, 0, STATE_NAME.EXCITATIONSHUTTER_OPEN_CMD, 0.5, 0,
+                STATE_NAME.EXCITATIONSHUTTER_WAIT_OPEN, 0, 0, STATE_NAME.EXCITATIONSHUTTER_CLOSE, 0, 0,
+                STATE_NAME.G_GLOBAL_STATE_INITIALIZE, 0, 0);
+        }
+
+        [Fact]
+        public void ExcitationFilterInitHomeAndSelect()
+        {
+            Walk(ControlExcitationFilter.GetSingleton(), XML_FILE_PATH.ExcitationFilterXmlFile,
+                STATE_NAME.EXCITATIONFILTER_INIT, 0, 0, STATE_NAME.EXCITATIONFILTER_HOME, 0, 0,
+                STATE_NAME.EXCITATIONFILTER_SET_POSITION_CMD, eExFilters.FAM_485_20, 0, STATE_NAME.EXCITATIONFILTER_IS_DONE, 0, 0);
+        }
+
+        [Fact]
+        public void EmissionFilterInitHomeAndSelect()
+        {
+            Walk(ControlEmissionFilter.GetSingleton(), XML_FILE_PATH.EmissionFilterXmlFile,
+                STATE_NAME.EMISSIONFILTER_INIT, 0, 0, STATE_NAME.EMISSIONFILTER_HOME, 0, 0,
+                STATE_NAME.EMISSIONFILTER_SET_POSITION_CMD, 1, 0, STATE_NAME.EMISSIONFILTER_IS_DONE, 0, 0);
+        }
+
+        [Fact]
+        public void GripperInitOpenAndLoad()
+        {
+            Walk(ControlGripper.GetSingleton(), XML_FILE_PATH.GripperXmlFile,
+                STATE_NAME.GRIPPER_INIT, 0, 0, STATE_NAME.GRIPPER_OPEN, 0, 0,
+                STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Loaded, 0);
+        }
+
+        [Fact]
+        public void TransferTrayOutAndIn()
+        {
+            Walk(ControlTransfer.GetSingleton(), XML_FILE_PATH.TransferXmlFile,
+                STATE_NAME.TRANSFER_INIT, 0, 0, STATE_NAME.TRANSFER_EJECT, 0, 0, STATE_NAME.TRANSFER_RETRACT, 0, 0);
+        }
+
+        [Fact]
+        public void LightSourceInitWarmUpReadyOff()
+        {
+            Walk(ControlLightSource.GetSingleton(), XML_FILE_PATH.LightSourceXmlFile,
+                STATE_NAME.LAMP_INIT, 0, 0, STATE_NAME.LAMP_ON, 0, 0,
+                STATE_NAME.LAMP_ON_WARM_UP_ENDED, 0, 0, STATE_NAME.LAMP_OFF, 0, 0);
+        }
+
+        [Fact]
+        public void ThermoCyclerInitSetTemperatureAndDefault()
+        {
+            Walk(ControlThermoCycler.GetSingleton(), XML_FILE_PATH.ThermoCyclerXmlFile,
+                STATE_NAME.THERMOCYCLER_DEFCONFIG, 0, 0, (STATE_NAME)2100, 0, 0,
+                (STATE_NAME)2102, 95.0, 1, (STATE_NAME)2103, 2, 0, STATE_NAME.THERMOCYCLER_DEFCONFIG, 0, 0);
+        }
+
+        [Fact]
+        public void TableRefusesAMoveFromErrorUntilInit()
+        {
+            ControlZStage stage = ControlZStage.GetSingleton();
+            Walk(stage, XML_FILE_PATH.ZStageXmlFile, STATE_NAME.Z_INIT, 0, 0, STATE_NAME.ERROR, 0, 0);
+            Assert.Equal(-1, stage.SetState(STATE_NAME.Z_MOVE, eZStagePos.Focus, 1250.0));
+            Assert.Equal(STATE_NAME.ERROR, stage.CurrentState);
+            Assert.Equal(eAcqERROR.ACQ_INVALID_SECTOR_TRANISITION, stage.Error_ID);
+            Assert.NotEqual(-1, stage.SetState(STATE_NAME.Z_INIT));
+        }
+
+        [Fact]
+        public void ChipRunStatusReportsCycleAndProgress()
+        {
+            ControlChipRunStatus status = ControlChipRunStatus.GetSingleton();
+            var worker = new BackgroundWorker { WorkerReportsProgress = true };
+            var reported = new ManualResetEvent(false);
+            ProgressChangedEventArgs report = null;
+            worker.ProgressChanged += (s, e) => { report = e; reported.Set(); };
+            status.BkgdWorker = worker;
+            status.ClearMessages();
+            status.AddMessage("Heating");
+            status.AddMessage("Cycling");
+            status.InitChipRunStatus(null);
+
+            Assert.Equal((int)STATE_RETURN.SUCCESS, status.UpdateStatus(3, (1 << 8) | 42));
+            Assert.True(reported.WaitOne(5000));
+            Assert.Equal(42, report.ProgressPercentage);
+            Assert.Equal("Cycling", ((ThreadsParamsInfo)report.UserState).strVal);
+            Assert.Equal(3, FunctionalImageCapture.GetSingleton().CurrentDataIndex);
+        }
+    }
+}
