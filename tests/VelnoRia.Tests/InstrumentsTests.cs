@@ -29,7 +29,7 @@ namespace VelnoRia.Tests
             Assert.Equal(eSimulationMode.SIMULATION, machine.SimulationMode);
             for (int i = 0; i < steps.Length; i += 3)
             {
-                Assert.NotEqual(-1, machine.SetState((int)(STATE_NAME)steps[i], steps[i + 1], steps[i + 2]));
+                Assert.True(machine.SetState((int)(STATE_NAME)steps[i], steps[i + 1], steps[i + 2]) != -1, machine.Error_Msg);
                 Assert.Equal((int)(STATE_NAME)steps[i], machine.GetState());
             }
         }
