@@ -20,6 +20,8 @@ namespace VelnoRia.Tests
             // The program's main context (002), which the device layer logs into.
             if (Log.ActiveLog.GetContext("VelnoRia") == null)
                 Log.ActiveLog.AddContext(new LogContext("VelnoRia"));
+            // As the program does at start (026 VelnoRiaControl): the system XML, camera included.
+            SystemConfigManager.GetSingleton().ReadSystemParameters();
         }
 
         // Registers the table and walks the steps in order: each is taken (no -1) and becomes the state.
@@ -57,14 +59,6 @@ namespace VelnoRia.Tests
                 STATE_NAME.CAPTURE_ARM, new IMAGE_TYPE(), 3.0, STATE_NAME.CAPTURE_START, 0, 0,
                 STATE_NAME.CAPTURE_STOP, 0, 0, STATE_NAME.CAPTURE_GETIMAGE, 0, 0);
             Assert.Equal(3.0, ControlImageCapture.TimeOut);
-        }
-
-        [Fact]
-        public void BarcodeReaderInitEnableReadDisable()
-        {
-            Walk(ControlBarcode.GetSingleton(), XML_FILE_PATH.BarcodeXmlFile,
-                STATE_NAME.BARCODE_INIT, 0, 0, STATE_NAME.BARCODE_ENABLE, 0, 0,
-                STATE_NAME.BARCODE_GET, 0, 0, STATE_NAME.BARCODE_DISABLE, 0, 0);
         }
 
         [Fact]

@@ -1,0 +1,55 @@
+// Runs 031's engineering panels, one tab each, on the shipped transition tables (SimulationMode 1,
+// as the system XML sets): start it from its output folder, whose parent holds SystemConfig/.
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Logger;
+using Pelmemex.VelnoRia.Instruments;
+using Pelmemex.VelnoRia.Systems;
+
+static class Program
+{
+    [STAThread]
+    static void Main()
+    {
+        Application.EnableVisualStyles();
+        // What the program sets up at start (002, 026): its log context and the system XML.
+        Log.ActiveLog.AddContext(new LogContext("VelnoRia"));
+        SystemConfigManager.GetSingleton().ReadSystemParameters();
+
+        TabControl tabs = new TabControl { Dock = DockStyle.Fill };
+        void Add(string title, Control panel)
+        {
+            TabPage page = new TabPage(title) { AutoScroll = true };
+            page.Controls.Add(panel);
+            tabs.TabPages.Add(page);
+        }
+        Add("Barcode", new FormControlBarcode());
+        Add("Emission shutter", new FormControlEmissionShutter());
+        Add("Excitation filter", new FormControlExcitationFilter());
+        Add("Excitation shutter", new FormControlExcitationShutter());
+        Add("Gripper", new FormControlGripper());
+        Add("Image capture", new FormControlImageCapture());
+        Add("Light source", new FormControlLightSource());
+        Add("Transfer", new FormControlTransfer());
+        Add("Vacuum chuck", new FormControlVacuumChuck());
+        Add("Z stage", new FormControlZStage());
+
+        // Issue 13: 011's two thermocycler calibration forms open from this strip once 011 is in
+        // the build:
+        //   Open("TC calibration", () => new PelmemexTCCalibrationForm().Show());
+        //   Open("TC auto calibration", () => new PelmemexTCAutoCalibrationForm().Show());
+        FlowLayoutPanel calibration = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
+        void Open(string text, Action show)
+        {
+            Button button = new Button { Text = text, AutoSize = true };
+            button.Click += (s, e) => show();
+            calibration.Controls.Add(button);
+        }
+
+        Form main = new Form { Text = "VelnoRia engineering panels", Size = new Size(1100, 800) };
+        main.Controls.Add(tabs);
+        main.Controls.Add(calibration);
+        Application.Run(main);
+    }
+}
