@@ -5,21 +5,80 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using ModuleManagement;
 using Pelmemex.VelnoRia;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.DataModel;
+using Pelmemex.VelnoRia.ImageViewer;
+using Pelmemex.VelnoRia.MatrixUI;
 using Pelmemex.VelnoRia.UIControls;
 using Pelmemex.VelnoRia.UIControls.GridViewport;
 using Xunit;
 
 namespace VelnoRia.Tests
 {
+    [ModuleIdentity("test-view-1", "Test view", "found by module discovery", "Pelmemex", ModuleType.View)]
+    [ModuleParent("test-parent-1")]
+    public class DiscoverableTestModule { }
+
     public class UILibraryTests
     {
         static Control Find(Control root, string name) => root.Controls.Find(name, true).FirstOrDefault();
 
         static ToolStripItem FindItem(ToolStripItemCollection items, string name) =>
             items.Cast<ToolStripItem>().Select(i => i.Name == name ? i : i is ToolStripDropDownItem d ? FindItem(d.DropDownItems, name) : null).FirstOrDefault(i => i != null);
+
+        [Fact]
+        public void ImageViewerLoadsTiffAndZooms()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "viewer" + Guid.NewGuid().ToString("N") + ".tif");
+            using (Bitmap bmp = new Bitmap(40, 30))
+            {
+                using (Graphics g = Graphics.FromImage(bmp)) g.FillRectangle(Brushes.White, 10, 10, 20, 10);
+                bmp.Save(path, ImageFormat.Tiff);
+            }
+            using (Form form = new Form { Size = new Size(700, 500) })
+            {
+                ImageViewerControl viewer = new ImageViewerControl { Dock = DockStyle.Fill };
+                form.Controls.Add(viewer);
+                form.Show();
+                viewer.LoadFiles(new[] { path });
+                Assert.Equal(Path.GetFileName(path), viewer.images.Single().Name);
+                Assert.Equal(new Size(40, 30), viewer.images[0].Image.size);
+
+                BMImageWidget widget = viewer.Controls.OfType<BMImageWidget>().Single();
+                float fitted = widget.ZoomScale();
+                ToolStrip toolbar = widget.Controls.OfType<ToolStrip>().First(t => !(t is StatusStrip));
+                toolbar.Items["ZoomIn"].PerformClick();
+                Assert.Equal(fitted * 1.25f, widget.ZoomScale(), 3);
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void HeatMapColoursCellsByValueAndReportsSelection()
+        {
+            using (Form form = new Form { Size = new Size(600, 400) })
+            {
+                MatrixGridUI ui = new MatrixGridUI { Dock = DockStyle.Fill };
+                form.Controls.Add(ui);
+                form.Show();
+                ui.InitMatrixArray(2, 1);
+                MatrixCell low = new MatrixCell { Value = 1 }, high = new MatrixCell { Value = 30 };
+                ui.SetCell(0, 0, low);
+                ui.SetCell(1, 0, high);
+                ColorLookupTableGenerator table = new ColorLookupTableGenerator { MinValue = 0, MaxValue = 40, NumberOfColors = 4 };
+                table.CreateDefaultSpectrum();
+                ui.LoadColorTableFromGenerator(table);
+
+                ui.SelectCell(high);
+                MatrixCellUI selected = ui.GetMatrixCellUISelection().Single();
+                Assert.Same(high, ui.GetMatrixCellSelection().Single());
+                // 4 bands over 0..40: 30 falls in the fourth (key 4), 1 in the first (key 1).
+                Assert.Equal(ui.GetColorLookup(4).color, selected.CellColor);
+                Assert.NotEqual(ui.GetColorLookup(1).color, selected.CellColor);
+            }
+        }
 
         [Fact]
         public void GridEditorMovesABlock()
@@ -74,6 +133,64 @@ namespace VelnoRia.Tests
                 Directory.Delete(DATA_FILE_PATH.ApplicationFolderPath, true);
                 DATA_FILE_PATH.ApplicationFolderPath = oldFolder;
             }
+        }
+
+        [Fact]
+        public void CommandLineModuleParsesItsOptions()
+        {
+            string[] longNames = { "analysis", "config", "chiprun", "output" }, shortNames = { "analysis", "cf", "c", "o" };
+            CommandLineArguments options = new CommandLineArguments(new[] { "-analysis", "-cf", "a.xml", "-c", "run/ChipRun.bml" });
+            options.SetAlias(longNames, shortNames);
+            Assert.Equal("true", options["analysis"]);
+            Assert.Equal("a.xml", options["config"]);
+            Assert.Equal("run/ChipRun.bml", options["chiprun"]);
+            Assert.Null(options["output"]);
+            Assert.False(options.HasPositionArguments);
+            Assert.False(options.ContainsInvalidOptions(new[] { "analysis", "config", "chiprun" }));
+            Assert.True(options.ContainsInvalidOptions(new[] { "export", "chiprun", "output" }));
+
+            CommandLineArguments positions = new CommandLineArguments(new[] { "a.xml", "ChipRun.bml", "out.csv" });
+            Assert.Equal(3, positions.NumberOfPositionArguments);
+            Assert.Equal("ChipRun.bml", positions.PositionArguments("$1"));
+            Assert.Null(positions.PositionArguments("$3"));
+        }
+
+        [Fact]
+        public void ModuleDiscoveryFindsAModuleByItsAttribute()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "modules" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.Copy(typeof(DiscoverableTestModule).Assembly.Location, Path.Combine(dir, "Pelmemex.TestModules.dll"));
+            File.WriteAllText(Path.Combine(dir, "Other.dll"), "not a module");
+
+            ModuleRegistry registry = new ModuleRegistry();
+            Assert.Equal(Path.GetDirectoryName(Application.ExecutablePath), registry.ExecutablePath);
+            registry.ModuleDirectory = dir + Path.DirectorySeparatorChar;
+            registry.RefreshData();
+            registry.AddFilter(ModuleFilterType.ModuleType, ModuleType.View);
+            ModuleItem item = registry.GetTargetModuleItem();
+
+            Assert.Equal("test-view-1", item.ID);
+            Assert.Equal(typeof(DiscoverableTestModule).FullName, item.ClassType);
+            Assert.Equal("test-parent-1", item.Children[0]);
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void EventHubDeliversAnEventToItsHandler()
+        {
+            object sender = null;
+            EventArgs received = null;
+            EventHubEvent handler = (s, e) => { sender = s; received = e; };
+            EventArg<string> args = new EventArg<string>("payload");
+            EventHub.AddHandler("UILibraryTest", handler);
+
+            Assert.Equal(EventHubResult.Success, EventHub.Fire(this, "UILibraryTest", args));
+            Assert.Same(this, sender);
+            Assert.Same(args, received);
+
+            EventHub.RemoveHandler("UILibraryTest", handler);
+            Assert.Equal(EventHubResult.Fail, EventHub.Fire(this, "UILibraryTest", args));
         }
     }
 }
