@@ -4,6 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using FirmwareInterface;
+using FunctionalControls.Thermocycler;
+using Pelmemex.VelnoRia.Common;
+using Pelmemex.VelnoRia.FunctionalControls;
+using Pelmemex.VelnoRia.LampService;
 using Xunit;
 
 namespace VelnoRia.Tests
@@ -131,6 +135,79 @@ namespace VelnoRia.Tests
       File.WriteAllLines(path, new[] { ":0400000300000000F9" });   // type 03 (start segment) is refused
       Assert.Throws<HexParserException>(() => HexFile.Load(path));
       File.Delete(path);
+    }
+
+    [Fact]
+    public void PelmemexCyclerStartsAndSetsTemperatureThroughFunctionalThermalCycler()
+    {
+      var board = new StandInBoard();
+      TCBoard.CreateInterface = config => board;
+      Directory.CreateDirectory(XML_FILE_PATH.ConfigPrefixPath);
+      var tcConfig = HardwareConfiguration.CreateDefaultConfiguration();
+      tcConfig.BootDelay = 0;
+      Storage.SaveXml(tcConfig, Path.Combine(XML_FILE_PATH.ConfigPrefixPath, "TCConfig.xml"));
+
+      var tc = Functional_ThermalCycler.GetSingleton();
+      Assert.True(tc.Init(0, 0), tc.GetLastError());
+      Assert.IsType<PelmemexCycler>(tc.ThermalCycler);
+      Assert.Equal("FC1-25", tc.GetFirmwareVersion());
+      Assert.Equal(20M, board.Target);   // started at 20 °C
+      Assert.True(tc.SetTemperature(60f, Functional_ThermalCycler.eSetTemperatureState.Hold));
+      float temp = 0;
+      Assert.True(tc.GetTemperature(ref temp));
+      Assert.Equal(60f, temp, 2);
+      Assert.True(tc.CanReadVacuum);
+      Assert.False(tc.IsVacuumSensed());   // 14.7 psi: open to the atmosphere
+      tc.Close();
+      Functional_ThermalCycler.ReleaseSingleton();
+    }
+
+    [Fact]
+    public void DaqIoControlSetsAndReadsLinesThroughTheStandIn()
+    {
+      var io = DoseMeter_IO_Control.GetSingleton();
+      bool state = false;
+      Assert.True(io.SetChannelDO(NI6229_IO_Control_V2.PS_24V_PORT, true));
+      Assert.True(io.GetChannelDI(NI6229_IO_Control_V2.PS_24V_PORT, ref state));
+      Assert.True(state);
+      Assert.True(io.SetChannelDO(NI6229_IO_Control_V2.PS_24V_PORT, false));
+      Assert.True(io.GetChannelDI(NI6229_IO_Control_V2.PS_24V_PORT, ref state));
+      Assert.False(state);
+    }
+
+    [Fact]
+    public void LampServerAndClientTalkOverLoopback()
+    {
+      int port = 20000 + new Random().Next(20000);
+      new LampServerConfig { Port = port, BulbLifetimeSecs = 500, ShutdownLampAfterIdleSeconds = 600, ShutdownLampAfterHourSeconds = 600 }.WriteToRegistry();
+      var io = DoseMeter_IO_Control.GetSingleton();
+      io.SetChannelDO(NI6229_IO_Control_V2.LAMP_FAN_OK_PORT, true);   // the lamp fan runs
+      Lamp_IO_Control.ReleaseSingleton();
+      var server = new LampServer();
+      server.Start();
+      var client = new LampClient();
+      try
+      {
+        Assert.True(client.PingServer());
+        Assert.False(client.IsLampOn());
+        Assert.True(client.TurnLampOn());
+        Assert.True(client.IsLampOn());
+        bool power = false;
+        io.GetChannelDI(NI6229_IO_Control_V2.LAMP_PWR_CTRL_PORT, ref power);
+        Assert.True(power);   // the service switched the lamp's power line
+        Assert.InRange(client.GetCountDownTime().TotalSeconds, 590, 600);
+        Assert.InRange(client.GetBulbLifetime().TotalSeconds, 500, 510);
+        Assert.True(client.ResetLifetimeCount());
+        Assert.InRange(client.GetBulbLifetime().TotalSeconds, 0, 10);   // only this session
+        Assert.True(client.TurnLampOff());
+        Assert.False(client.IsLampOn());
+        io.GetChannelDI(NI6229_IO_Control_V2.LAMP_PWR_CTRL_PORT, ref power);
+        Assert.False(power);
+      }
+      finally
+      {
+        server.Stop();
+      }
     }
   }
 }
