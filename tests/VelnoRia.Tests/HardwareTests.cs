@@ -186,13 +186,13 @@ namespace VelnoRia.Tests
       var server = new LampServer();
       server.Start();
       var client = new LampClient();
+      bool power = false;
       try
       {
         Assert.True(client.PingServer());
         Assert.False(client.IsLampOn());
         Assert.True(client.TurnLampOn());
         Assert.True(client.IsLampOn());
-        bool power = false;
         io.GetChannelDI(NI6229_IO_Control_V2.LAMP_PWR_CTRL_PORT, ref power);
         Assert.True(power);   // the service switched the lamp's power line
         Assert.InRange(client.GetCountDownTime().TotalSeconds, 590, 600);
@@ -208,6 +208,13 @@ namespace VelnoRia.Tests
       {
         server.Stop();
       }
+      // With no service answering, the program's lamp control switches the power line itself.
+      var lamp = Lamp_IO_Control.GetSingleton();
+      lamp.InitClientControl();
+      Assert.True(lamp.TurnLamp(Lamp_IO_Control.eLampState.ON));
+      io.GetChannelDI(NI6229_IO_Control_V2.LAMP_PWR_CTRL_PORT, ref power);
+      Assert.True(power);
+      Lamp_IO_Control.ReleaseSingleton();
     }
   }
 }
