@@ -45,8 +45,8 @@ namespace Pelmemex.VelnoRia.LampService
                 , InvalidParameter = 3
         }
         /// <summary>
-        /// Commands are sent by ordinal, so new members must be added at the end. Reordering them
-        /// would break clients and servers built separately.
+        /// Commands travel as their names (one text line each), so the client and the server must
+        /// use these same names.
         /// </summary>
         public enum Command
         {

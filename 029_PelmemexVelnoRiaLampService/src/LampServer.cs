@@ -72,7 +72,7 @@ namespace Pelmemex.VelnoRia.LampService
             lampFanStatusCheck.Interval = 2500;
             lampFanStatusCheck.Enabled = true;
 
-            // The starting state is NOT_IN_USE, and StartMonitoring moves it to IDLE only if the
+            // The starting state is Unknown, and StartMonitoring moves it to Off only if the
             // hardware call succeeds.
             stateLamp = Lamp.State.Unknown;
             StartMonitoring();
@@ -332,7 +332,7 @@ namespace Pelmemex.VelnoRia.LampService
                 lock (syncLock)
                 {
                     // The current session's running time is saved before the state changes to
-                    // IDLE. Otherwise the hours since the lamp was last turned on would be lost.
+                    // Off. Otherwise the hours since the lamp was last turned on would be lost.
                     TimeSpan elapsed = DateTime.Now - timeStartSession;
                     configLamp.BulbLifetimeSecs += elapsed.TotalSeconds;
                     configLamp.WriteToRegistry();
@@ -342,7 +342,7 @@ namespace Pelmemex.VelnoRia.LampService
             if (key != null)
                 key.SetValue("LampShutdown", "Registery saved - " + DateTime.Now.ToString(CultureInfo.InvariantCulture));
 
-            // The state is set to IDLE without sending an off command to the hardware.
+            // The state is set to Off without sending an off command to the hardware.
             stateLamp = Lamp.State.Off;
             timerLampShutdown.Enabled = false;
 
@@ -537,7 +537,7 @@ namespace Pelmemex.VelnoRia.LampService
 
         protected bool StartMonitoring()
         {
-            // Repeated START_LAMP calls return success without sending the off command to the
+            // Repeated StartMonitoring commands return success without sending the off command to the
             // hardware again.
             if (LampMonitoringStarted)
                 return true;
@@ -545,7 +545,7 @@ namespace Pelmemex.VelnoRia.LampService
             bool bSuccess = true;
             try
             {
-                // The bulb is forced off when monitoring starts, so the state IDLE always matches
+                // The bulb is forced off when monitoring starts, so the state Off always matches
                 // the hardware.
                 Lamp_IO_Control.GetSingleton().TurnLamp(Lamp_IO_Control.eLampState.eBulb_Off);
                 stateLamp = Lamp.State.Off;
@@ -571,7 +571,7 @@ namespace Pelmemex.VelnoRia.LampService
                 Console.WriteLine("     Turning the Lamp ON");
                 Lamp_IO_Control.GetSingleton().TurnLamp(Lamp_IO_Control.eLampState.eBulb_On);
                 // The session start is kept when the lamp is already ON, so a repeated
-                // START_SESSION does not drop the hours already run from the bulb lifetime. The
+                // TurnLampOn does not drop the hours already run from the bulb lifetime. The
                 // countdown is still restarted.
                 if (stateLamp != Lamp.State.On)  //when lamp is not ON, set session start time 
                     timeStartSession = System.DateTime.Now;
