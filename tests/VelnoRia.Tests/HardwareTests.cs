@@ -175,10 +175,24 @@ namespace VelnoRia.Tests
       Assert.False(state);
     }
 
+    /// <summary>A free port whose port + 2 (the lamp client's own end) is free too.</summary>
+    static int FreePort()
+    {
+      while (true)
+      {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        try { listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port + 2); listener.Start(); listener.Stop(); return port; }
+        catch (System.Net.Sockets.SocketException) { }
+      }
+    }
+
     [Fact]
     public void LampServerAndClientTalkOverLoopback()
     {
-      int port = 20000 + new Random().Next(20000);
+      int port = FreePort();
       new LampServerConfig { Port = port, BulbLifetimeSecs = 500, ShutdownLampAfterIdleSeconds = 600, ShutdownLampAfterHourSeconds = 600 }.WriteToRegistry();
       var io = DoseMeter_IO_Control.GetSingleton();
       io.SetChannelDO(NI6229_IO_Control_V2.LAMP_FAN_OK_PORT, true);   // the lamp fan runs
