@@ -111,6 +111,16 @@ namespace VelnoRia.Tests
         Assert.Contains(board.Frames, f => f == new Message(MessageTypes.Ack, Message.TryParseID(echoes[0])).ToString());   // DONE acknowledged
       }
       device.Dispose();
+
+      // A reply that is in before the host starts waiting still finishes the command.
+      var handler = new AsyncCommandMessageHandler(new List<MessageInterface> { board });
+      handler.StartReceive();
+      var getconf = new CommandMessage { Name = "getconf" };
+      handler.Begin(getconf);
+      Thread.Sleep(500);
+      Assert.True(handler.Wait(getconf, 1000));
+      Assert.Equal(25, ((IntParameter)handler.End(getconf).Parameters[1]).Value);
+      handler.Dispose();
       board.Close();
     }
 
