@@ -115,6 +115,14 @@ namespace VelnoRia.Tests
             Walk(ControlLightSource.GetSingleton(), XML_FILE_PATH.LightSourceXmlFile,
                 STATE_NAME.LAMP_INIT, 0, 0, STATE_NAME.LAMP_ON, 0, 0,
                 STATE_NAME.LAMP_ON_WARM_UP_ENDED, 0, 0, STATE_NAME.LAMP_OFF, 0, 0);
+
+            // On the lamp (the DAQ when no lamp service answers) the warm-up handler moves on to
+            // STATE_INSTRUMENT_LAMP_WARMUP itself, through the table's 2002 -> 2005 rule.
+            ControlLightSource lamp = ControlLightSource.GetSingleton();
+            lamp.SimulationMode = eSimulationMode.REAL;
+            Assert.NotEqual(-1, lamp.SetState(STATE_NAME.LAMP_ON));
+            Assert.Equal(STATE_NAME.STATE_INSTRUMENT_LAMP_WARMUP, lamp.CurrentState);
+            Assert.NotEqual(-1, lamp.SetState(STATE_NAME.LAMP_ON_WARM_UP_ENDED));
         }
 
         [Fact]
