@@ -391,8 +391,8 @@ namespace Pelmemex.VelnoRia.Instruments
             // casts SelectedIndex straight to eExFilters, so list order must match the enum.
             m_ComboBox_FilterType.Items.Clear();
             m_ComboBox_FilterType.Items.Add(eExFilters.eExFilter_ROX.ToString());
-            m_ComboBox_FilterType.Items.Add(eExFilters.eExFilter_FAM.ToString());
             m_ComboBox_FilterType.Items.Add(eExFilters.eExFilter_VIC.ToString());
+            m_ComboBox_FilterType.Items.Add(eExFilters.eExFilter_FAM.ToString());
             m_ComboBox_FilterType.Items.Add(eExFilters.eExFilter_Pos4.ToString());
             m_ComboBox_FilterType.Items.Add(eExFilters.eExFilter_Pos5.ToString());
             m_ComboBox_FilterType.Items.Add(eExFilters.eExFilter_Pos6.ToString());
