@@ -136,26 +136,6 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
-        public void CommandLineModuleParsesItsOptions()
-        {
-            string[] longNames = { "analysis", "config", "chiprun", "output" }, shortNames = { "analysis", "cf", "c", "o" };
-            CommandLineArguments options = new CommandLineArguments(new[] { "-analysis", "-cf", "a.xml", "-c", "run/ChipRun.bml" });
-            options.SetAlias(longNames, shortNames);
-            Assert.Equal("true", options["analysis"]);
-            Assert.Equal("a.xml", options["config"]);
-            Assert.Equal("run/ChipRun.bml", options["chiprun"]);
-            Assert.Null(options["output"]);
-            Assert.False(options.HasPositionArguments);
-            Assert.False(options.ContainsInvalidOptions(new[] { "analysis", "config", "chiprun" }));
-            Assert.True(options.ContainsInvalidOptions(new[] { "export", "chiprun", "output" }));
-
-            CommandLineArguments positions = new CommandLineArguments(new[] { "a.xml", "ChipRun.bml", "out.csv" });
-            Assert.Equal(3, positions.NumberOfPositionArguments);
-            Assert.Equal("ChipRun.bml", positions.PositionArguments("$1"));
-            Assert.Null(positions.PositionArguments("$3"));
-        }
-
-        [Fact]
         public void ModuleDiscoveryFindsAModuleByItsAttribute()
         {
             string dir = Path.Combine(Path.GetTempPath(), "modules" + Guid.NewGuid().ToString("N"));

@@ -1079,9 +1079,9 @@ namespace ModuleManagement
             string innerPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             // This takes the parent of the assembly's folder. Example: C:\X\bin\tool.exe gives
             // innerPath C:\X\bin, which becomes C:\X\AnalysisConfig\. A directory with no
-            // backslash makes index -1, and Substring then throws.
-            int index = innerPath.LastIndexOf('\\');
-            string outPath = innerPath.Substring(0, index) + "\\AnalysisConfig\\";
+            // separator makes index -1, and Substring then throws.
+            int index = innerPath.LastIndexOf(Path.DirectorySeparatorChar);
+            string outPath = Path.Combine(innerPath.Substring(0, index), "AnalysisConfig") + Path.DirectorySeparatorChar;
 
             // .xml is tried first and .xmx is used only when no .xml exists. On failure,
             // defaultAnalysisConfigurationFile keeps the .xmx path it last tried.
