@@ -387,12 +387,12 @@ namespace VelnoRiaDataCollection
                 }
 
                 bool saved_ok = true;
-                // Heater power is off and the controller is in BypassDAC for the whole memory
+                // Heater power is off and the controller is off for the whole memory
                 // write. They are restored below only when the cycler is shared.
                 lock (boardLock)
                 {
                     board.SetPower(false);
-                    board.SetTempControllerMode(TempControllerMode.BypassDAC);
+                    board.SetTempControllerMode(TempControllerMode.Off);
                 }
 
                 System.Threading.Thread.Sleep(1000); // arbitrary                
@@ -458,7 +458,7 @@ namespace VelnoRiaDataCollection
                     lock (boardLock)
                     {
                         board.SetPower(true);
-                        board.SetTempControllerMode(TempControllerMode.Normal);
+                        board.SetTempControllerMode(TempControllerMode.Full);
                         board.SetTargetTemp(20); // default
                     }
                 }
@@ -523,6 +523,7 @@ namespace VelnoRiaDataCollection
                 Cursor = Cursors.Default;
                 butTTFConnect.Enabled = false;
                 butTTFDisconnect.Enabled = true;
+                grpBoxTTFMode.Enabled = true;
 
                 if (radButTTF.Checked)
                     ttfboard.SetTTFMode();
@@ -581,14 +582,15 @@ namespace VelnoRiaDataCollection
 
                 for (int row = 0; row < 4; row++)
                 {
-                    OxyPlot.Series.LineSeries currentRow = new OxyPlot.Series.LineSeries() { Title = "Row1", StrokeThickness = 3 };
+                    OxyPlot.Series.LineSeries currentRow = new OxyPlot.Series.LineSeries() { Title = "Row" + (row + 1), StrokeThickness = 3 };
                     for (int column = 0; column < 4; column++)// column
                     {
                         if (maxRow < temps[row + 4 * column]) maxRow = temps[row + 4 * column];
                         if (minRow > temps[row + 4 * column]) minRow = temps[row + 4 * column];
                         sum += temps[row + 4 * column];
-                        currentRow.Points.Add(new OxyPlot.DataPoint(row, temps[row + 4 * column]));
+                        currentRow.Points.Add(new OxyPlot.DataPoint(column, temps[row + 4 * column]));
                     }
+                    chartUniformity.ActualModel.Series.Add(currentRow);
                 }
                 double meanValue = sum / 16.0;
                 

@@ -809,7 +809,7 @@ namespace VelnoRiaDataCollection
 
                 // turn off power and make sure it is saved in eeprom
                 board.SetPower(false);
-                board.SetTempControllerMode(TempControllerMode.Null);
+                board.SetTempControllerMode(TempControllerMode.Off);
                 Thread.Sleep(1000);
                 try
                 {
@@ -863,7 +863,7 @@ namespace VelnoRiaDataCollection
                 Storage.SaveXml(hcfg, fit);
 
                 // Only a cycler created by this form is stopped and disposed. A shared singleton
-                // cycler is powered back on in rate mode at 20 C instead.
+                // cycler is powered back on under full control at 20 C instead.
                 if (created_cycler)
                 {
                     // STop TC
@@ -877,7 +877,7 @@ namespace VelnoRiaDataCollection
                 else
                 {
                     board.SetPower(true);
-                    board.SetTempControllerMode(TempControllerMode.Rate);
+                    board.SetTempControllerMode(TempControllerMode.Full);
                     board.SetTargetTemp(20);
                 }
 

@@ -1,0 +1,56 @@
+// Stand-in for the TTF sensor plate's driver (TemperatureBoard; the plate is a device, not to be had):
+// a plain plate that, while open and streaming, sends one frame of its SensorCount readings every
+// half second through TemperaturePointReceived. The readings are what its sensors sense: Temperatures,
+// 25 °C each until whoever drives the stand-in sets them. Built into the program (not Stubs.dll)
+// because its frames are 011's TemperaturePoint.
+using System;
+using System.Linq;
+using System.Threading;
+
+namespace VelnoRiaDataCollection
+{
+    public class TemperatureBoard
+    {
+        public const int SensorCount = 16;
+
+        public event EventHandler<TemperaturePoint> TemperaturePointReceived;
+
+        public double[] Temperatures = Enumerable.Repeat(25.0, SensorCount).ToArray();
+        public TemperatureBoardConfiguration Configuration { get; } = new TemperatureBoardConfiguration { SensorCount = SensorCount, IHSType = "STF" };
+        public string Mode { get; private set; } = "TTF";
+
+        private volatile bool open, streaming = true;
+        private DateTime openedAt;
+
+        public void Open()
+        {
+            if (open)
+                return;
+            open = true;
+            openedAt = DateTime.Now;
+            new Thread(Stream) { IsBackground = true, Name = "TTF plate" }.Start();
+        }
+
+        public void Close() { open = false; }
+
+        public void LoadConfiguration() { }
+
+        public void SetDataStreamOff(bool state) { streaming = !state; }
+
+        public void SetTTFMode() { Mode = "TTF"; }
+        public void SetSAHDMode() { Mode = "SA-HD"; }
+        public void SetSAHooverMode() { Mode = "SA-Hoover"; }
+
+        public string GetIHSType() { return Configuration.IHSType; }
+
+        private void Stream()
+        {
+            while (open)
+            {
+                Thread.Sleep(500);
+                if (open && streaming)
+                    TemperaturePointReceived?.Invoke(this, new TemperaturePoint { Timestamp = DateTime.Now - openedAt, Raw = new uint[SensorCount], Temperatures = (double[])Temperatures.Clone() });
+            }
+        }
+    }
+}
