@@ -1,9 +1,14 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using FunctionalControls.Thermocycler;
 using OxyPlot.Series;
 using OxyPlot.WindowsForms;
+using Pelmemex.VelnoRia.Common;
+using Pelmemex.VelnoRia.FunctionalControls;
+using Systems.SystemConfigManager;
 using VelnoRiaDataCollection;
 using Xunit;
 
@@ -44,6 +49,54 @@ namespace VelnoRia.Tests
             System.Threading.Thread.Sleep(600);
             Application.DoEvents();
             form.Close();
+        }
+    
+        [Fact]
+        public void ManualCalibrationFitsTheCorrectionsAndSavesThem()
+        {
+            TCBoard.CreateInterface = config => new StandInBoard();
+            Directory.CreateDirectory(XML_FILE_PATH.ConfigPrefixPath);
+            var tcConfig = HardwareConfiguration.CreateDefaultConfiguration();
+            tcConfig.BootDelay = 0;
+            Storage.SaveXml(tcConfig, Path.Combine(XML_FILE_PATH.ConfigPrefixPath, "TCConfig.xml"));
+            File.Delete(XML_FILE_PATH.strSystemTCCalFile);
+            var tc = Functional_ThermalCycler.GetSingleton();
+            Assert.True(tc.Init(0, 0), tc.GetLastError());
+            ((PelmemexCycler)tc.ThermalCycler).Board.WriteMagicNumber();   // the current calibration is done
+            var form = new PelmemexTCCalibrationForm();
+            var yes = new Timer { Interval = 50, Enabled = true };   // answers every message box with Yes
+            yes.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) box.DialogResult = DialogResult.Yes; };
+            try
+            {
+                form.Show();
+                Assert.True(form.SetupPelmemexCyclerFromSingleton());
+                form.StartCalibration();
+                form.Next();   // to 10 °C
+                foreach (decimal target in new decimal[] { 10, 35, 60, 95 })
+                {
+                    Find(form, "actualTemp").Text = (target + 0.5M).ToString();
+                    for (int i = 0; target == 95 && i < 4; i++)
+                        ((Button)Find(form, "buttonPlusTopLeft")).PerformClick();
+                    form.Next();
+                }
+                form.Next();   // save
+
+                var saved = Storage.LoadXml<HardwareCalibrationConfiguration>(XML_FILE_PATH.strSystemTCCalFile);
+                Assert.Equal(new[] { 10.5M, 35.5M, 60.5M, 95.5M }, saved.ChipTemps);
+                // corrections 0, 0, 0, 0.04 at 10, 35, 60, 95 °C, fitted on t - 35: B = 0.04 * 45 / 3950, C = 0.01 - 15 B
+                HeaterCalibration topLeft = saved.HeaterCalibrations.Single(h => h.Index == 0);
+                Assert.Equal(0.000455696, (double)topLeft.B, 9);
+                Assert.Equal(0.003164557, (double)topLeft.C, 9);
+                Assert.All(saved.HeaterCalibrations.Where(h => h.Index != 0), h => Assert.Equal(0M, h.B + h.C));
+                Assert.True(((PelmemexCycler)tc.ThermalCycler).Board.IsSameCalibrationCode(saved.GetCode1(), saved.GetCode2()));   // and to the EEPROM
+                Assert.True(form.IsDisposed);
+            }
+            finally
+            {
+                yes.Dispose();
+                tc.Close();
+                Functional_ThermalCycler.ReleaseSingleton();
+            }
         }
     }
 }

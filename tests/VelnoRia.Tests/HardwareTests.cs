@@ -44,6 +44,7 @@ namespace VelnoRia.Tests
       else if (m.Name == "getraw") done.Parameters.AddRange(new MessageParameter[] { new IntParameter(300), new IntParameter(300), new IntParameter(300) });
       else if (m.Name == "temp" && sub == 'T') Target = ((DecimalParameter)p[1]).Value;
       else if (m.Name == "temp" && sub == 'R') done.Parameters.AddRange(new[] { new DecimalParameter(Target), new DecimalParameter(Target), new DecimalParameter(Target) });
+      else if (m.Name == "temp" && sub == 'A') done.Parameters.Add(new DecimalParameter(22M));   // room temperature
       else if (m.Name == "vac" && sub == 'R') done.Parameters.Add(new DecimalParameter(14.7M));
       else if (m.Name == "ee" && sub == 'W') eeprom[((IntParameter)p[1]).Value] = ((IntParameter)p[2]).Value;
       else if (m.Name == "ee" && sub == 'R') done.Parameters.Add(new IntParameter(eeprom.TryGetValue(((IntParameter)p[1]).Value, out int w) ? w : 0xFFFF));
