@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Logger;
 using Pelmemex.VelnoRia.Instruments;
 using Pelmemex.VelnoRia.Systems;
+using VelnoRiaDataCollection;
 
 static class Program
 {
@@ -35,10 +36,6 @@ static class Program
         Add("Vacuum chuck", new FormControlVacuumChuck());
         Add("Z stage", new FormControlZStage());
 
-        // Issue 13: 011's two thermocycler calibration forms open from this strip once 011 is in
-        // the build:
-        //   Open("TC calibration", () => new PelmemexTCCalibrationForm().Show());
-        //   Open("TC auto calibration", () => new PelmemexTCAutoCalibrationForm().Show());
         FlowLayoutPanel calibration = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
         void Open(string text, Action show)
         {
@@ -46,6 +43,9 @@ static class Program
             button.Click += (s, e) => show();
             calibration.Controls.Add(button);
         }
+        // 011's thermocycler calibration forms, on the program's started cycler (Functional_ThermalCycler)
+        Open("TC calibration", () => { var f = new PelmemexTCCalibrationForm(); f.Show(); if (f.SetupPelmemexCyclerFromSingleton()) f.StartCalibration(); });
+        Open("TC auto calibration", () => { var f = new PelmemexTCAutoCalibrationForm(); f.Show(); if (f.SetupPelmemexCyclerFromSingleton()) f.CheckAfterShowingForm(); });
 
         Form main = new Form { Text = "VelnoRia engineering panels", Size = new Size(1100, 800) };
         main.Controls.Add(tabs);
