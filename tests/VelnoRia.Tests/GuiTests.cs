@@ -79,17 +79,28 @@ namespace VelnoRia.Tests
         {
             VelnoRiaApplicationContext made = null;
             Form loop = null;
+            // Mono's WinForms ties messages to the thread that first used it: that must be a test
+            // thread that lives on, not this loop's thread, which ends with the test.
+            using (Control first = new Control()) { IntPtr handle = first.Handle; }
+            Exception error = null;
             ui = new Thread(() =>
             {
-                made = create();
-                made.MainForm = loop = new Form { StartPosition = FormStartPosition.Manual, Location = new System.Drawing.Point(-200, -200), Size = new System.Drawing.Size(10, 10) };
-                Application.Run(made);
+                try
+                {
+                    made = create();
+                    made.MainForm = loop = new Form { StartPosition = FormStartPosition.Manual, Location = new System.Drawing.Point(-200, -200), Size = new System.Drawing.Size(10, 10) };
+                    Application.Run(made);
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
             });
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
             ui.Start();
             MainForm found = null;
-            for (int i = 0; i < 900 && found == null; i++)
+            for (int i = 0; i < 900 && found == null && error == null; i++)
             {
                 Thread.Sleep(100);
                 foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
@@ -101,6 +112,8 @@ namespace VelnoRia.Tests
             }
             context = made;
             host = loop;
+            if (error != null)
+                throw new InvalidOperationException("The context did not start", error);
             return found;
         }
 
@@ -115,6 +128,7 @@ namespace VelnoRia.Tests
             Assert.True(stopped);
             try { host.Invoke((MethodInvoker)host.Close); } catch (Exception) { }
             Assert.True(ui.Join(30000));
+            Application.DoEvents();   // takes away the quit Application.Exit left on the first WinForms thread
         }
 
         [Fact]
