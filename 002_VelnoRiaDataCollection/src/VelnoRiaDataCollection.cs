@@ -188,6 +188,7 @@ namespace VelnoRiaDataCollection
                 {
                     Log.Append(LogEventLevel.Information, "Starting as a remote client. Looking for a server at " + serverAddress);
                     context = new VelnoRiaApplicationContext(serverAddress);
+                    bLoginSuccess = true;
                 }
                 else
                 {

@@ -19,7 +19,7 @@ namespace StateMachine
         public static void KillSilaService()
         {
             DATA_FILE_PATH.InitAppDirectories();
-            string path = Path.Combine(DATA_FILE_PATH.ApplicationFolderPath, @"SilaService\");
+            string path = Path.Combine(DATA_FILE_PATH.ApplicationFolderPath, "SilaService");
             string serviceExe = Path.Combine(path, @"Pelmemex.VelnoriaSilaDriver.Service.exe");
 
             // Processes are matched by executable name only, so any process with that name is
@@ -38,7 +38,7 @@ namespace StateMachine
         public static bool IsSilaServiceAlive()
         {
             DATA_FILE_PATH.InitAppDirectories();
-            string path = Path.Combine(DATA_FILE_PATH.ApplicationFolderPath, @"SilaService\");
+            string path = Path.Combine(DATA_FILE_PATH.ApplicationFolderPath, "SilaService");
             string serviceExe = Path.Combine(path, @"Pelmemex.VelnoriaSilaDriver.Service.exe");
 
             string processName = Path.GetFileNameWithoutExtension(serviceExe);
@@ -63,7 +63,7 @@ namespace StateMachine
                 KillSilaService();
             }
             DATA_FILE_PATH.InitAppDirectories();
-            string silaServicePath = Path.Combine(DATA_FILE_PATH.ApplicationFolderPath, @"SilaService\");
+            string silaServicePath = Path.Combine(DATA_FILE_PATH.ApplicationFolderPath, "SilaService");
             string serviceExe = Path.Combine(silaServicePath, @"Pelmemex.VelnoriaSilaDriver.Service.exe");
             Process ret;
 

@@ -15,13 +15,10 @@ namespace VelnoRia.Tests
 {
     public class GuiTests
     {
-        // Main shows the argument error and writes it to <application folder>/Log/ApplicationLog.txt.
-        [Theory]
-        [InlineData("-connect", "Missing argument on -connect flag")]
-        [InlineData("-mode fast", "Possible values are: simulation, automaticsimulation and real")]
-        public void MainRefusesBadArguments(string args, string message)
+        // Starts the program (Main) in an application folder of its own, with the netsh stand-in on PATH.
+        static Process StartProgram(string args, out string log)
         {
-            string app = Path.Combine(Path.GetTempPath(), "velnoria-args-" + Guid.NewGuid().ToString("N"));
+            string app = Path.Combine(Path.GetTempPath(), "velnoria-main-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(app, "bin"));
             Directory.CreateDirectory(Path.Combine(app, "SystemConfig"));
             string stubs = AppDomain.CurrentDomain.BaseDirectory;
@@ -33,9 +30,19 @@ namespace VelnoRia.Tests
                 UseShellExecute = false
             };
             start.EnvironmentVariables["PATH"] = Path.Combine(stubs, "stubs", "bin") + ":" + start.EnvironmentVariables["PATH"];
-            using (Process program = Process.Start(start))
+            log = Path.Combine(app, "Log", "ApplicationLog.txt");
+            return Process.Start(start);
+        }
+
+        // Main shows the argument error and writes it to <application folder>/Log/ApplicationLog.txt.
+        [Theory]
+        [InlineData("-connect", "Missing argument on -connect flag")]
+        [InlineData("-mode fast", "Possible values are: simulation, automaticsimulation and real")]
+        public void MainRefusesBadArguments(string args, string message)
+        {
+            string log;
+            using (Process program = StartProgram(args, out log))
             {
-                string log = Path.Combine(app, "Log", "ApplicationLog.txt");
                 string text = "";
                 for (int i = 0; i < 300 && !text.Contains(message); i++)
                 {
@@ -187,6 +194,24 @@ namespace VelnoRia.Tests
                 Exit(main, context, host, ui);
                 context.Detach();
                 Assert.False(server.HasLock);
+
+                // Main started with -connect takes the lock and runs its window's loop until exit
+                // (its client channel needs the port this process's client held).
+                GUIClient client = Field<GUIClient>(context, "client");
+                System.Runtime.Remoting.RemotingServices.Disconnect(client);
+                System.Runtime.Remoting.Channels.ChannelServices.UnregisterChannel(System.Runtime.Remoting.Channels.ChannelServices.GetChannel("ZenbevikRemoteClient"));
+                context = null;
+                WaitUntilFree(7999);
+                string log;
+                using (Process program = StartProgram("-connect 127.0.0.1", out log))
+                {
+                    for (int i = 0; i < 300 && !server.HasLock; i++)
+                        Thread.Sleep(100);
+                    Assert.True(server.HasLock);
+                    Thread.Sleep(10000);   // a Main that skipped the loop would have given up by now
+                    Assert.False(program.HasExited);
+                    program.Kill();
+                }
             }
             finally
             {
