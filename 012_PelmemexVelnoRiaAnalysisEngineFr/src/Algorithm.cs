@@ -5,12 +5,7 @@ using System.Collections;
 using Pelmemex.VelnoRia.ErrorHandle;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.DataModel;
-using Pelmemex.VelnoRia.DataModel.Construction;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
-using Pelmemex.VelnoRia.DataModel.StaticFlags;
-using Pelmemex.VelnoRia.DataModel.ReferenceBase;
-using Pelmemex.VelnoRia.AnalysisEngine.WrapperNative;
-using Pelmemex.VelnoRia.AnalysisEngine.WrapperNative.Framework;
 
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework

@@ -9,14 +9,10 @@ using System.Windows.Forms;
 using Pelmemex.VelnoRia;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.Common.ImagingProcessing;
-using Pelmemex.VelnoRia.Common.ModuleManagement;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.Images;
-using Pelmemex.VelnoRia.DataModel.Metadata;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.ErrorHandle;
-using Pelmemex.VelnoRia.Common.AnalysisEngineWrapper;
-using Pelmemex.VelnoRia.Common.Systems;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {

@@ -5,15 +5,12 @@ using System.Collections;
 using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
-using Pelmemex.VelnoRia.DataModel.Calibration;
-using Pelmemex.VelnoRia.DataModel.ChipDefinition;
+using static Pelmemex.VelnoRia.DataModel.ChipDefinition;
 using Pelmemex.VelnoRia.DataModel.Images;
 using Pelmemex.VelnoRia.ErrorHandle;
 using Logger;
 using Pelmemex.VelnoRia.Common.ImagingProcessing;
 using Pelmemex.VelnoRia.Common.ImagingProcessing.ClusteringMixtureModel;
-using Pelmemex.VelnoRia.Common.ImagingProcessing.LinearBaseline;
-using Pelmemex.VelnoRia.ColorImageProcessing;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {

@@ -5,7 +5,7 @@ using DotNetMatrix;
 
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.Images;
-using Pelmemex.VelnoRia.DataModel.ChipDefinition;
+using static Pelmemex.VelnoRia.DataModel.ChipDefinition;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
 using Pelmemex.VelnoRia.ErrorHandle;

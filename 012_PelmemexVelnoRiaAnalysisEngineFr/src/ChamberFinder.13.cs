@@ -5,7 +5,7 @@ using Pelmemex.VelnoRia.DataModel.Images;
 using Pelmemex.VelnoRia.Common.ImagingProcessing;
 using System.Collections;
 using System.Drawing;
-using Pelmemex.VelnoRia.DataModel.ChipDefinition;
+using static Pelmemex.VelnoRia.DataModel.ChipDefinition;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {

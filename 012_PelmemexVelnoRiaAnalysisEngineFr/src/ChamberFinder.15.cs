@@ -5,7 +5,6 @@ using Pelmemex.VelnoRia.ErrorHandle;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
-using Pelmemex.VelnoRia.AnalysisEngine.Framework.Algorithm;
 using Pelmemex.VelnoRia.AnalysisEngine.SigmoidalCurveFittingAlgorithm;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework

@@ -4,10 +4,7 @@ using System.Collections;
 using System.Drawing;
 
 using Pelmemex.VelnoRia.ErrorHandle;
-using Pelmemex.VelnoRia.ModuleManagement;
 using Pelmemex.VelnoRia.DataModel;
-using Pelmemex.VelnoRia.GridFinder;
-using Pelmemex.VelnoRia.Utility;
 using DotNetMatrix;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 

@@ -9,7 +9,7 @@ using Pelmemex.VelnoRia.DataModel.Images;
 using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.ErrorHandle;
-using Pelmemex.VelnoRia.DataModel.ChipDefinition;
+using static Pelmemex.VelnoRia.DataModel.ChipDefinition;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {

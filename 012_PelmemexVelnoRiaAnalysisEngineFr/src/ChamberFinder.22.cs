@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Xml.Serialization;
-using Utilities.ClassesCommon;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.ErrorHandle;

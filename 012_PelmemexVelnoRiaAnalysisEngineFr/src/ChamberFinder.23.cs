@@ -6,10 +6,7 @@ using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.ErrorHandle;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.Common;
-using CLUSTERING_ALG_EXPORT;
-using ManualCalling;
 using System.Drawing;
-using Pelmemex.VelnoRia.DataModel.IVCurve;
 using Pelmemex.VelnoRia.AnalysisEngine.SigmoidalCurveFittingAlgorithm;
 
 

@@ -1,22 +1,16 @@
 using System;
 using System.Collections;
-using Pelmemex.DataAccessLayer;
-using Pelmemex.DataAccessLayer.VelnoriaXReaders;
 using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
-using Pelmemex.VelnoRia.AnalysisEngine.BioImageProcessing;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.Common;
 using Logger;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.DataModel.Images;
-using Pelmemex.VelnoRia.DataModel.ChipLayout;
-using Pelmemex.VelnoRia.DataModel.ResourceManager;
 using Pelmemex.VelnoRia.ErrorHandle;
 using Pelmemex.VelnoRia.Systems;
 using Pelmemex.VelnoRia.AnalysisEngine.Framework;
 using DotNetMatrix;
-using DecodingAlgorithm = Pelmemex.VelnoRia.DataModel.ChipLayout.ChipDefinition.DecodingAlgorithm;
 
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework

@@ -10,9 +10,7 @@ using Pelmemex.VelnoRia.Common.ImagingProcessing.ClusteringMixtureModel;
 using static Pelmemex.VelnoRia.Common.ImagingProcessing.Clustering;
 
 using Pelmemex.VelnoRia.AnalysisEngine.GridRegistration;
-using Pelmemex.VelnoRia.AnalysisEngine.CtCurveAnalysis;
 using Pelmemex.VelnoRia.AnalysisEngine.GenotypingClusteringAlgorithms;
-using Pelmemex.VelnoRia.AnalysisEngine.SigmoidalCurveFittingAlgorithm.Model;
 using CNVddCtClusteringAlgorithms;
 
 

@@ -2,7 +2,6 @@ using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.ErrorHandle;
-using GridFinderManagedLayer;
 using System;
 using System.Collections;
 using System.Drawing;

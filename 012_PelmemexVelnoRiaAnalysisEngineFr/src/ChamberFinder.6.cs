@@ -9,11 +9,8 @@ using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.ErrorHandle;
-using GridFinderVisualInspection;
-using PlateLayout;
 using Systems;
 using Pelmemex.VelnoRia.Common;
-using static Pelmemex.VelnoRia.AnalysisEngine.Framework.AnalysisEngineFramework;
 using static System.Math;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework

@@ -1,7 +1,7 @@
 using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
 using Pelmemex.VelnoRia.AnalysisEngine.GridRegistration;
 using Pelmemex.VelnoRia.Common.ImagingProcessing.ClusteringMixtureModel;
-using Pelmemex.VelnoRia.Common.ImagingProcessing.GridFinderManagedLayer;
+using static Pelmemex.VelnoRia.Common.ImagingProcessing.GridFinderManagedLayer;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.ErrorHandle;
 using System;
@@ -10,12 +10,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using Pelmemex.VelnoRia.DataModel.Images;
-using Pelmemex.VelnoRia.DataModel.ChipDefinition;
-using Pelmemex.VelnoRia.DataModel.Algorithm.AutomaticAnnotation.OutputToTsvFile;
-using Pelmemex.VelnoRia.AnalysisEngine.Utilities;
+using static Pelmemex.VelnoRia.DataModel.ChipDefinition;
 using Point = System.Drawing.Point;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
-using Algorithm.AutomaticAnnotation.Utilities;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {

@@ -1,16 +1,10 @@
 using Pelmemex.VelnoRia.AnalysisEngine.GridRegistration;
-using Pelmemex.VelnoRia.AnalysisEngine.Interface;
-using Pelmemex.VelnoRia.Common.ImagingProcessing.GridFinderManagedLayer;
-using Pelmemex.VelnoRia.Common.ImagingProcessing.GridFinderUnManagedLayer;
+using static Pelmemex.VelnoRia.Common.ImagingProcessing.GridFinderManagedLayer;
 using Pelmemex.VelnoRia.DataModel;
-using Pelmemex.VelnoRia.DataModel.AnalysisResult;
-using Pelmemex.VelnoRia.DataModel.ChipDefinition;
+using static Pelmemex.VelnoRia.DataModel.ChipDefinition;
 using Pelmemex.VelnoRia.DataModel.Images;
-using Pelmemex.VelnoRia.Framework.ImagingProcessing;
-using ModulesManagement;
 using Logger;
 using System.Drawing;
-using wrapperNativeCpp;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {

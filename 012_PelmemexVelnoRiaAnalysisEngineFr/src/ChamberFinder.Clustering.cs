@@ -5,12 +5,8 @@ using System.Linq;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.ErrorHandle;
-using Pelmemex.VelnoRia.AnalysisEngine.Interfaces;
-using Pelmemex.VelnoRia.AnalysisEngine.ManagedDataTypes;
-using Pelmemex.VelnoRia.AnalysisEngine.ManagedDataTypes.ManagedDataTypeUtils;
 using Pelmemex.VelnoRia.Common.ImagingProcessing;
 using Pelmemex.VelnoRia.Common;
-using Pelmemex.VelnoRia.Common.Reports;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {

@@ -68,6 +68,18 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
             }
         }
 
+        /// <summary>A copy with points and centres turned from Cartesian to polar coordinates (Clustering.ConvertToPolarCoordinates).</summary>
+        public ClusterInfo ConvertToPolar()
+        {
+            ClusterInfo result = this.ConvertToCartesian();
+            result.points = this.points == null || this.points.Length == 0 ? this.points : Clustering.ConvertToPolarCoordinates(this.points);
+            if (this.clusterCenters != null && this.clusterCenters.Length > 0 && this.clusterCenters[0] != null)
+            {
+                result.clusterCenters = Clustering.ConvertToPolarCoordinates(this.clusterCenters);
+            }
+            return result;
+        }
+
         /// <summary>
         /// A copy with points and centres turned from polar (angle in degrees, weighted radius)
         /// back to Cartesian coordinates, as Clustering.ConvertToCartesianCoordinates does.
