@@ -251,3 +251,82 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.GridRegistration
             : base(point, EdgeNodes(4), new int[][] { new[] { 0, 0 }, new[] { 1, 0 }, new[] { 0, 1 }, new[] { 2, 0 }, new[] { 1, 1 }, new[] { 0, 2 }, new[] { 3, 0 }, new[] { 2, 1 }, new[] { 1, 2 }, new[] { 0, 3 }, new[] { 3, 1 }, new[] { 1, 3 } }) { }
     }
 }
+
+namespace Pelmemex.VelnoRia.AnalysisEngine.GridRegistration
+{
+    using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
+
+    /// <summary>
+    /// Least-squares fit of chamber positions by cell shape functions over the chamber grid (one
+    /// partition, or four quadrants), to put back chambers found off their place.
+    /// </summary>
+    public class LeastSquaresInterpolation2D
+    {
+        private readonly int m_rows, m_columns;
+        private readonly SizeF m_nominalChamberSpacing;
+        private readonly CellInterpolationScheme m_scheme;
+        private readonly InterpolationPartitionType m_partition;
+
+        public LeastSquaresInterpolation2D(int numberOfChamberRows, int numberOfChamberColumns, C2DBoxData output, SizeF nominalBlockSize,
+            SizeF nominalChamberSpacing, bool isHighDensityChip, CellInterpolationScheme scheme, InterpolationPartitionType partition)
+        {
+            m_rows = numberOfChamberRows;
+            m_columns = numberOfChamberColumns;
+            m_nominalChamberSpacing = nominalChamberSpacing;
+            m_scheme = scheme == CellInterpolationScheme.cellInterpolationSchemeAuto ? CellInterpolationScheme.QUADRATIC16 : scheme;
+            m_partition = partition;
+        }
+
+        /// <summary>
+        /// Moves every chamber more than a quarter of the chamber spacing from the fitted grid to
+        /// its fitted place and measures it there again. Chambers are twinColumns side by side per
+        /// grid column; each twin column is fitted on its own.
+        /// </summary>
+        public void ResetDeviantTwinChambers(C2DBoxData output, int twinColumns, ChipRunWrapper wrapper)
+        {
+            int parts = m_partition == InterpolationPartitionType.FourBlocksPartition ? 2 : 1;
+            int partRows = m_rows / parts, partColumns = m_columns / parts;
+            for (int twin = 0; twin < twinColumns; twin++)
+                for (int pr = 0; pr < parts; pr++)
+                    for (int pc = 0; pc < parts; pc++)
+                        ResetPart(output, twin, twinColumns, pr * partRows, pc * partColumns, partRows, partColumns, wrapper);
+        }
+
+        private void ResetPart(C2DBoxData output, int twin, int twinColumns, int row0, int column0, int rows, int columns, ChipRunWrapper wrapper)
+        {
+            if (rows < 4 || columns < 4) return;
+            int n = rows * columns;
+            Func<PointF, IInterpolation2D> create = p => m_scheme == CellInterpolationScheme.BILINEAR ? (IInterpolation2D)new BilinearQ4(p)
+                : m_scheme == CellInterpolationScheme.QUADRATIC9 ? new BiquadraticQ9(p) : (IInterpolation2D)new BicubicQ16(p);
+            int dof = 2 * (m_scheme == CellInterpolationScheme.BILINEAR ? 4 : m_scheme == CellInterpolationScheme.QUADRATIC9 ? 9 : 16);
+            GeneralMatrix A = new GeneralMatrix(2 * n, dof), b = new GeneralMatrix(2 * n, 1);
+            int k = 0;
+            for (int r = 0; r < rows; r++)
+                for (int c = 0; c < columns; c++, k++)
+                {
+                    CBoxData chamber = output.m_data[(column0 + c) * twinColumns + twin, row0 + r];
+                    create(Design(r, c, rows, columns)).SetShapeMatrix(A, k);
+                    b.Array[2 * k][0] = chamber.wellx;
+                    b.Array[2 * k + 1][0] = chamber.welly;
+                }
+            GeneralMatrix X_a = A.Solve(b);
+            for (int r = 0; r < rows; r++)
+                for (int c = 0; c < columns; c++)
+                {
+                    CBoxData chamber = output.m_data[(column0 + c) * twinColumns + twin, row0 + r];
+                    PointF fitted = create(Design(r, c, rows, columns)).Interpolate(X_a);
+                    if (Math.Abs(fitted.X - chamber.wellx) > m_nominalChamberSpacing.Width / 4 || Math.Abs(fitted.Y - chamber.welly) > m_nominalChamberSpacing.Height / 4)
+                    {
+                        chamber.wellx = (ushort)(fitted.X + 0.5f);
+                        chamber.welly = (ushort)(fitted.Y + 0.5f);
+                        chamber.ave = wrapper.GetWellAverage(chamber.wellx, chamber.welly);
+                    }
+                }
+        }
+
+        private static PointF Design(int row, int column, int rows, int columns)
+        {
+            return new PointF(column / (columns - 1.0f) * 2 - 1, row / (rows - 1.0f) * 2 - 1);
+        }
+    }
+}

@@ -375,15 +375,20 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
             int border = Math.Max(1, Math.Min(w, h) / 2);
             double sd, min, sdBg;
             CBoxData box = new CBoxData();
-            box.wellx = left;
-            box.welly = top;
-            box.ave = BoxMean(left, top, w, h, out sd, out min);
-            box.min = min;
-            box.stderrWell = sd / Math.Sqrt(Math.Max(1, CountInImage(left, top, w, h)));
-            box.aveBg = FrameMean(left, top, w, h, border, out sdBg);
-            box.stderrBg = sdBg;
+            box.wellx = (ushort)Math.Max(0, left);
+            box.welly = (ushort)Math.Max(0, top);
+            box.ave = ToUShort(BoxMean(left, top, w, h, out sd, out min));
+            box.min = ToUShort(min);
+            box.stderrWell = ToUShort(sd / Math.Sqrt(Math.Max(1, CountInImage(left, top, w, h))));
+            box.aveBg = ToUShort(FrameMean(left, top, w, h, border, out sdBg));
+            box.stderrBg = ToUShort(sdBg);
             box.bwellfound = box.ave > box.aveBg;
             return box;
+        }
+
+        private static ushort ToUShort(double v)
+        {
+            return (ushort)Math.Max(0, Math.Min(ushort.MaxValue, Math.Round(v)));
         }
 
         private double Pitch(double[,] positions, bool alongX)

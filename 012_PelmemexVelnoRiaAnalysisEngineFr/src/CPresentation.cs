@@ -1938,11 +1938,11 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                         }
                         else
                         {
-                            sublabel.FieldName = lb.FieldName + "." + ((Element)m_fw.m_chipRun.probeTypeArray[j - 1]).Name;
+                            sublabel.FieldName = lb.FieldName + "." + m_fw.m_chipRun.probeTypeArray[j - 1].Name;
                             // "TBD" in the display name is replaced by the probe type name, e.g.
                             // "TBD Ct" with probe type "P" gives "P Ct". The field name uses the
                             // probe type name alone.
-                            sublabel.Label = Attr11.Replace("TBD", ((Element)m_fw.m_chipRun.probeTypeArray[j - 1]).Name);
+                            sublabel.Label = Attr11.Replace("TBD", m_fw.m_chipRun.probeTypeArray[j - 1].Name);
                         }
                         lb.List.Add(sublabel);
                         // The used name and data index are added only together with the label, so
@@ -2010,8 +2010,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                          }
                          else
                          {
-                             sublabel.FieldName = lb.FieldName + "." + ((Element)m_fw.m_chipRun.probeTypeArray[j - 1]).Name;
-                             sublabel.Label = Attr11.Replace("TBD", ((Element)m_fw.m_chipRun.probeTypeArray[j - 1]).Name);
+                             sublabel.FieldName = lb.FieldName + "." + m_fw.m_chipRun.probeTypeArray[j - 1].Name;
+                             sublabel.Label = Attr11.Replace("TBD", m_fw.m_chipRun.probeTypeArray[j - 1].Name);
                          }
                          lb.List.Add(sublabel);
                          m_summary2TableHeaderUsed.Add(sublabel.FieldName);
@@ -2076,8 +2076,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                          }
                          else
                          {
-                             sublabel.FieldName = lb.FieldName + "." + ((Element)m_fw.m_chipRun.probeTypeArray[j-1]).Name;
-                             sublabel.Label = Attr11.Replace("TBD", ((Element)m_fw.m_chipRun.probeTypeArray[j-1]).Name);
+                             sublabel.FieldName = lb.FieldName + "." + m_fw.m_chipRun.probeTypeArray[j-1].Name;
+                             sublabel.Label = Attr11.Replace("TBD", m_fw.m_chipRun.probeTypeArray[j-1].Name);
                          }
                          lb.List.Add(sublabel);
                          secondaryTableHeaderUsed.Add(sublabel.FieldName);
@@ -2140,8 +2140,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                          }
                          else
                          {
-                             sublabel.FieldName = lb.FieldName + "." + ((Element)m_fw.m_chipRun.probeTypeArray[j - 1]).Name;
-                             sublabel.Label = Attr11.Replace("TBD", ((Element)m_fw.m_chipRun.probeTypeArray[j - 1]).Name);
+                             sublabel.FieldName = lb.FieldName + "." + m_fw.m_chipRun.probeTypeArray[j - 1].Name;
+                             sublabel.Label = Attr11.Replace("TBD", m_fw.m_chipRun.probeTypeArray[j - 1].Name);
                          }
                          lb.List.Add(sublabel);
                          m_tableIndex.Add(iIndex);

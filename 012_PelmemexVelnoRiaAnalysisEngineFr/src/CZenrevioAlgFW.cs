@@ -2758,10 +2758,10 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 		/// </summary>
 		private eAnalysisERROR InitChipRunWrapper_fromBMLFile()
 		{
-			int num = m_strDataFile.LastIndexOf('\\');
+			int num = m_strDataFile.LastIndexOfAny(new char[] { '\\', '/' });
 			m_chiprunWrapper.m_strBMLFolder = m_strDataFile.Substring(0, num);
-			m_chiprunWrapper.m_strBMLFolder += "\\";
-			m_chiprunWrapper.m_strDataFolder = m_chiprunWrapper.m_strBMLFolder + "Data\\";
+			m_chiprunWrapper.m_strBMLFolder += Path.DirectorySeparatorChar;
+			m_chiprunWrapper.m_strDataFolder = m_chiprunWrapper.m_strBMLFolder + "Data" + Path.DirectorySeparatorChar;
 			if (!Directory.Exists(m_chiprunWrapper.m_strDataFolder))
 			{
 				m_chiprunWrapper.m_strDataFolder = m_chiprunWrapper.m_strBMLFolder;

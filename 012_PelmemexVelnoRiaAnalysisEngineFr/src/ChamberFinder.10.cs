@@ -260,7 +260,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 }
             }
 
-            DataModel.Images._PixelResolution pixelResolution;
+            DataModel.Images._PixelResolution pixelResolution = new DataModel.Images._PixelResolution();
             // A missing camera, or a resolution of zero on either axis, falls back to a fixed
             // value. This keeps the layout divisions below from dividing by zero.
             if (((m_chipRun != null) && (m_chipRun.CCDCamera != null)))

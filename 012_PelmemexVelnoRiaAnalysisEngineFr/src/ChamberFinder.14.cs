@@ -1041,7 +1041,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     // Look for peaks/Tms on derivative curve.
                     double dStartTemperature = -1;
                     double dEndTemperature = -1;
-                    if (GetTemperatureRange(c, i, j, ref dStartTemperature, ref dEndTemperature))
+                    if (GetTemperatureRange(c, i, j, out dStartTemperature, out dEndTemperature))
                     {
                         // A per-well temperature range replaces the search bounds for this and all
                         // later wells, since the parameters are not restored.
@@ -1103,7 +1103,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     // Look for peaks/Tms on derivative curve.
                     double dStartTemperature = -1;
                     double dEndTemperature = -1;
-                    if (GetTemperatureRange(c, i, j, ref dStartTemperature, ref dEndTemperature))
+                    if (GetTemperatureRange(c, i, j, out dStartTemperature, out dEndTemperature))
                     {
                         // As above, a per-well range carries over to later wells that have none.
                         dStartSearch = dStartTemperature;

@@ -284,8 +284,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
         /// <returns></returns>
         private bool GetTemperatureRange(int c, int x, int y, out double lowerBound, out double upperBound)
         {
-            double tmMax, tmMin, tmInc;
-            m_fw.m_chipRun.GetMeltingTemperatureRange(out tmMax, out tmMin, out tmInc);
+            double tmMax = 0, tmMin = 0, tmInc = 0;
+            m_fw.m_chipRun.GetMeltingTemperatureRange(ref tmMax, ref tmMin, ref tmInc);
             lowerBound = 0.0;
             // The default range spans the whole curve in index units; tmInc of 0 would make this
             // infinite, which ConstrainBounds then clamps only if a range parameter exists.
@@ -1071,7 +1071,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             // The first two out values are received here as (Tmin, Tmax), while
             // GetTemperatureRange receives the same call as (tmMax, tmMin); only dInc is used
             // here.
-            m_chipRun.GetMeltingTemperatureRange(out Tmin, out Tmax, out dInc);
+            m_chipRun.GetMeltingTemperatureRange(ref Tmin, ref Tmax, ref dInc);
 
             // The window offsets are converted from degrees to sample counts; for example, with
             // nSensitivityRange 3 and dInc 0.5, nStart is 6 and nEnd is 10, so samples 6 to 10
@@ -1242,7 +1242,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                                                               pNormRFU,
                                                               pPassiveRefDataCrossTalkCorrected,
                                                               ref pClusteringLabelsOut,
-                                                              out pMaxLossHarmonicGainRatio);
+                                                              ref pMaxLossHarmonicGainRatio);
                             break;
                         }
                 }

@@ -220,7 +220,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             // iterate through snp: note snp might be assay while undetermined; we nedd to skip undetermined NTC
             int assayIndex = 0;
 
-            foreach (var assayChambersIterator in chipAssaysIterator)
+            foreach (DataModel.AssayChambersIterator assayChambersIterator in chipAssaysIterator)
             {
 
                 bool isInvalidAssay = IsInvalidAssay(assayChambersIterator.AssayInletIndex);

@@ -34,7 +34,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             if (badData || (numNTC == 0 && !isGlobalNTCNormalization && (snpInfoInDatabase == null || snpInfoInDatabase.NTC == null || snpInfoInDatabase.NTC.numPoints == 0)))
             {
                 var pt = 0;
-                foreach (var point in assayChambersIterator)
+                foreach (System.Drawing.Point point in assayChambersIterator)
                 {
                     var chipRow = point.X;
                     var chipCol = point.Y;
@@ -64,7 +64,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             var averageConfidence = 0.0;
             var pt1 = 0;
             var pt2 = 0;
-            foreach (var point in assayChambersIterator)
+            foreach (System.Drawing.Point point in assayChambersIterator)
             {
                 var chipRow = point.X;
                 var chipCol = point.Y;
@@ -148,7 +148,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 	    private void AdaptToKMeansCompatitableInput(int snp, AssayChambersIterator assayChambersIterator, C2DString sampleType, C2DInt snpManualCalls, bool badChamberDataExists, C2DBool badChambers, double[][] dataPointsArray)
 		{
 			int i = 0;
-			foreach (var point in assayChambersIterator)
+			foreach (System.Drawing.Point point in assayChambersIterator)
 			{
 				int chipRow = point.X;
 				int chipCol = point.Y;
@@ -595,7 +595,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 			var oldOrdering = chipIterator.Ordering;
 			chipIterator.Ordering = ChipIteratorOrdering.ColMajor;
 			int snp = 0;
-			foreach (var ACI in chipIterator)
+			foreach (AssayChambersIterator ACI in chipIterator)
 			{
 				// Assays with no clusters add nothing to the chip-wide counts, means or
 				// covariances.
@@ -609,7 +609,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 				// sized exactly; the second pass then fills them in the same order.
 				var tmpNumding = new ClusterNumbers(0, 0, 0);
 				int pt = 0;
-				foreach (var point in ACI)
+				foreach (System.Drawing.Point point in ACI)
 				{
 
 					var xx = snpOutputClusterModel.m_data[snp].m_pointLabels[pt];
@@ -646,7 +646,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 				tmpNumding.XY = 0;
 				tmpNumding.YY = 0;
 				pt = 0;
-				foreach (var point in ACI)
+				foreach (System.Drawing.Point point in ACI)
 				{
 					int chipRow = point.X;
 					int chipCol = point.Y;

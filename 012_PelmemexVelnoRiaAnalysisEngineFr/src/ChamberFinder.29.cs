@@ -348,7 +348,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 double[][] databaseClusterCenters = assayInfo.ClusterCenters;
                 // Built here but never read by this method; the score uses only Euclidean
                 // distances between centres.
-                double[][,] covariances = new double[numberOfClusters][,]
+                double[][,] covariances = new double[][,]
                 {
                     assayInfo.A1A1.GetPoolCovariance(),
                     assayInfo.A1A2.GetPoolCovariance(),

@@ -169,6 +169,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
         private enum GenotypingClusteringMethod
         {
             K_Means,
+            KMeans = K_Means,
             Variational_Bayes
         };
 
@@ -184,7 +185,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 
         public delegate bool CancellationPendingDelegate();
 
-        private enum DeltaCtCalculateTypes { Sample, Reagent } ;
+        private enum DeltaCtCalculateTypes { Sample, Reagent, Target = Sample } ;
 
         #region TrajectoryCovarianceEllipseFunctions
 

@@ -136,7 +136,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             calculatedHeight_nanoliters += (numChambersY - 1) * intraBlockSpacing_Y;
             calculatedHeight_nanoliters += chamberSize_Y;
 
-            Pelmemex.VelnoRia.DataModel.Images._PixelResolution res;
+            Pelmemex.VelnoRia.DataModel.Images._PixelResolution res = new Pelmemex.VelnoRia.DataModel.Images._PixelResolution();
 
             if (widthOfChipToUse_pixels != 0 && heightOfChipToUse_pixels != 0)
             {

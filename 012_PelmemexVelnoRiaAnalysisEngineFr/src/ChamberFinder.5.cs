@@ -186,13 +186,10 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 {
                     using (Stream stream = new System.IO.FileStream(System.IO.Path.Combine(bmlPath, "Data", bmImageName), System.IO.FileMode.Open, System.IO.FileAccess.Read))
                     {
-                        TiffBitmapDecoder BitmapFromStream = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat,
-                                          BitmapCacheOption.Default);
-
-                        if (BitmapFromStream.Frames != null && BitmapFromStream.Frames.Count > 0 && BitmapFromStream.Frames[0] != null && BitmapFromStream.Frames[0].Metadata != null)
+                        // TIFF tag 700 (XMP) of the first frame, read through System.Drawing.
+                        using (System.Drawing.Image BitmapFromStream = System.Drawing.Image.FromStream(stream, false, false))
                         {
-                            BitmapMetadata b = BitmapFromStream.Frames[0].Metadata as BitmapMetadata;
-                            if (b.ContainsQuery("/ifd/{ushort=700}"))
+                            if (Array.IndexOf(BitmapFromStream.PropertyIdList, 700) >= 0)
                             {
                                 hasTag = true;
                             }

@@ -48,7 +48,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             }
             else
             {
-                GetChamberSize(out nominalSpacing_x, out nominalSpacing_y);
+                GetChamberSize(ref nominalSpacing_x, ref nominalSpacing_y);
             }
 
             // Every chamber of the block is checked against its interpolated position. Rows and
@@ -213,7 +213,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 pixelSizeY = tmp;
             }
 
-            var nominalBlockSize = new SizeF(pixelSizeX, pixelSizeY);
+            var nominalBlockSize = new SizeF((float)pixelSizeX, (float)pixelSizeY);
 
             var nominalChamberSpacing = new SizeF(6.96f, 6.96f);
 

@@ -274,7 +274,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     // The bounding box is filled as inclusive top-row, top-column, bottom-row and
                     // bottom-column image coordinates. These are passed on for the percentile
                     // threshold.
-                    double ctValue = AutoPanelThresholdByPercentile(inputCt, inputSingleCt, iTR, iTC, iBR, iBC, channel);
+                    double ctValue = AutoPanelThresholdByPercentile(inputCt, inputSingleCt, iTR, iTC, iBR, iBC, channel, 70);
                     outputCtWellBased.m_data[channel, iBlock] = ctValue;
                 }
 

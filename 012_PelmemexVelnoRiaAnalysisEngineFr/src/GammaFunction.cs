@@ -1,4 +1,5 @@
 using System;
+using Pelmemex.VelnoRia.AnalysisEngine.ExternalLib;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {

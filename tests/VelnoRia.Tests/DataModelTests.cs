@@ -235,7 +235,7 @@ namespace VelnoRia.Tests
                     data.m_data[s, c].Init();
                     for (int x = 0; x < xn; x++)
                         for (int y = 0; y < yn; y++)
-                            data.m_data[s, c].m_data[x, y] = new CBoxData { ave = (1 + x + 2 * y) * dose + 50 * c, wellx = 10 * x, welly = 10 * y };
+                            data.m_data[s, c].m_data[x, y] = new CBoxData { ave = (ushort)((1 + x + 2 * y) * dose + 50 * c), wellx = (ushort)(10 * x), welly = (ushort)(10 * y) };
                 }
             List<GainAtColor> chipCals = new List<GainAtColor>();
             foreach (Dye d in new[] { rox, fam })

@@ -6,14 +6,14 @@ namespace Pelmemex.VelnoRia.DataModel.AnalysisDataType
     [Serializable]
     public class CBoxData
     {
-        public double ave;
-        public double aveBg;
-        public int wellx;
-        public int welly;
+        public ushort ave;
+        public ushort aveBg;
+        public ushort wellx;
+        public ushort welly;
         public bool bwellfound;
-        public double stderrWell;
-        public double stderrBg;
-        public double min;
+        public ushort stderrWell;
+        public ushort stderrBg;
+        public ushort min;
 
         public CBoxData() { }
 
@@ -34,8 +34,8 @@ namespace Pelmemex.VelnoRia.DataModel.AnalysisDataType
     [Serializable]
     public class CTwoDyeBoxData : CBoxData
     {
-        public double aveSecondDye;
-        public double stderrWellSecondDye;
+        public ushort aveSecondDye;
+        public ushort stderrWellSecondDye;
         public double percentSpeckleInPrimaryWell;
     }
 
@@ -88,6 +88,9 @@ namespace Pelmemex.VelnoRia.DataModel.AnalysisDataType
             public int numPoints;
             public double[] AlleleBasedCenter;
             public double[,] PoolCovariance;
+            /// <summary>Sums of the NTC points' two dye values (NTC cluster only).</summary>
+            public double ntcSumA1;
+            public double ntcSumA2;
 
             public double[,] GetPoolCovariance()
             {

@@ -12,12 +12,14 @@ namespace Pelmemex.VelnoRia.DataModel
     public class CompositeChipRunData
     {
         public string[] ChipRunFileNames;
-        /// <summary>[original run, shot, colour]</summary>
-        public double[,,] DoseMeterReadings;
+        public string[] ChipRunNames;
+        public string[] ChipRunBarcodes;
+        /// <summary>Dose-meter reading of every image (index in the image list) of each original run.</summary>
+        public double[][] DoseMeterReadings;
         public int NumOfXOrginalChipRuns = 1;
         public int NumOfYOrginalChipRuns = 1;
-        /// <summary>Index of the original run at each position of the grid of original runs.</summary>
-        public int[,] ChipRunLocs;
+        /// <summary>Position of each original run in the grid of original runs (column, row).</summary>
+        public System.Drawing.Point[] ChipRunLocs;
     }
 
     /// <summary>Sample ID of every chamber, [x, y].</summary>
@@ -29,6 +31,12 @@ namespace Pelmemex.VelnoRia.DataModel
         public ChipRunSampleIDs(int numX, int numY)
         {
             SampleIDs = new string[numX, numY];
+        }
+
+        public string this[int x, int y]
+        {
+            get { return SampleIDs[x, y]; }
+            set { SampleIDs[x, y] = value; }
         }
     }
 
@@ -71,6 +79,26 @@ namespace Pelmemex.VelnoRia.DataModel
             m_normalizations[inletIndex] = normalizationInfo;
         }
 
+        /// <summary>Adds the translations to the assay's and multiplies the scales into it.</summary>
+        public void AccumulativeUpdateNormalizationOfOneAssay(NormalizationInfo normalizationInfo, int inletIndex)
+        {
+            NormalizationInfo old = GetNormalizationOfOneAssay(inletIndex);
+            if (old != null)
+            {
+                normalizationInfo.transA1 += old.transA1;
+                normalizationInfo.transA2 += old.transA2;
+                normalizationInfo.scaleA1 *= old.scaleA1;
+                normalizationInfo.scaleA2 *= old.scaleA2;
+            }
+            m_normalizations[inletIndex] = normalizationInfo;
+        }
+
+        /// <summary>True when the database is used and knows at least one assay.</summary>
+        public bool IsClassifierUsedForAnalysis()
+        {
+            return UseDatabase && m_classifiers.Count > 0;
+        }
+
         public NormalizationInfo GetNormalizationOfOneAssay(int inletIndex)
         {
             NormalizationInfo info;
@@ -78,11 +106,18 @@ namespace Pelmemex.VelnoRia.DataModel
         }
     }
 
+    /// <summary>A genotyping database that adapts from a reference library of earlier runs.</summary>
+    [Serializable]
+    public class AdaptiveAssayClassifiers : AssayClassifiers
+    {
+        public string AdaptiveAssayReferenceLibraryLocation;
+    }
+
     /// <summary>Application data of a genotyping run.</summary>
     [Serializable]
     public class GenoTypeAppData
     {
-        public object LabelSetup;
+        public GenoTypeLabelingSetup LabelSetup;
         public CompositeChipRunData CompositeChipRun;
         public AssayClassifiers ChipRunAssayClassifiers;
     }
@@ -100,37 +135,73 @@ namespace Pelmemex.VelnoRia.DataModel
         TM = Tm,
         MD,
         GenotypingDiploid,
+        GD = GenotypingDiploid,
         GenotypingPolyploid,
+        GP = GenotypingPolyploid,
+        NPT,
+        T21,
+        GenotypingAssay,
+    }
+
+    public enum MeltingCurveGenotypingAnalysisMethod
+    {
+        LabeledProbe,
+        UnlabeledProbe,
+    }
+
+    /// <summary>The call types of a melting-curve analysis and their labels.</summary>
+    [Serializable]
+    public class MeltingCurveCallSetup
+    {
+        public string[] CallTypeNames = new string[0];
+
+        public int NumberOfCallTypes { get { return CallTypeNames.Length; } }
+
+        public string CallTypeName(int index) { return CallTypeNames[index]; }
+
+        /// <summary>The configured label of the call (its call type name), else the call's name.</summary>
+        public string GetCallLabel(MeltingCurveCallDefinition call)
+        {
+            int index = (int)call;
+            return index < CallTypeNames.Length ? CallTypeNames[index] : call.ToString();
+        }
     }
 
     /// <summary>Settings of one kind of melting-curve analysis.</summary>
     [Serializable]
     public class MeltingCurveAnalysis
     {
+        public MeltingCurveAnalysisType AnalysisType;
+        public MeltingCurveCallSetup CallSetup = new MeltingCurveCallSetup();
     }
 
     [Serializable]
     public class MeltingCurveTMAnalysis : MeltingCurveAnalysis
     {
-        public static MeltingCurveTMAnalysis GetDefault() { return new MeltingCurveTMAnalysis(); }
+        /// <summary>Melting peaks looked for per chamber (1 or 2).</summary>
+        public int NumberOfPeaks = 1;
+
+        public static MeltingCurveTMAnalysis GetDefault() { return new MeltingCurveTMAnalysis { AnalysisType = MeltingCurveAnalysisType.Tm }; }
     }
 
     [Serializable]
     public class MeltingCurveMDAnalysis : MeltingCurveAnalysis
     {
-        public static MeltingCurveMDAnalysis GetDefault() { return new MeltingCurveMDAnalysis(); }
+        public static MeltingCurveMDAnalysis GetDefault() { return new MeltingCurveMDAnalysis { AnalysisType = MeltingCurveAnalysisType.MD }; }
     }
 
     [Serializable]
     public class MeltingCurveGenotypingDiploidAnalysis : MeltingCurveAnalysis
     {
-        public static MeltingCurveGenotypingDiploidAnalysis GetDefault() { return new MeltingCurveGenotypingDiploidAnalysis(); }
+        public MeltingCurveGenotypingAnalysisMethod MeltingCurveGenotypingAnalysisMethod;
+
+        public static MeltingCurveGenotypingDiploidAnalysis GetDefault() { return new MeltingCurveGenotypingDiploidAnalysis { AnalysisType = MeltingCurveAnalysisType.GenotypingDiploid }; }
     }
 
     [Serializable]
     public class MeltingCurveGenotypingPolyploidAnalysis : MeltingCurveAnalysis
     {
-        public static MeltingCurveGenotypingPolyploidAnalysis GetDefault() { return new MeltingCurveGenotypingPolyploidAnalysis(); }
+        public static MeltingCurveGenotypingPolyploidAnalysis GetDefault() { return new MeltingCurveGenotypingPolyploidAnalysis { AnalysisType = MeltingCurveAnalysisType.GenotypingPolyploid }; }
     }
 
     /// <summary>Application data of a melting-curve run: the chosen analysis and its settings per kind.</summary>
@@ -146,6 +217,13 @@ namespace Pelmemex.VelnoRia.DataModel
         {
             MeltingCurveAnalysis analysis;
             return m_analyses.TryGetValue(AnalysisType, out analysis) ? analysis : null;
+        }
+
+        /// <summary>The settings of the given analysis type, or null.</summary>
+        public MeltingCurveAnalysis GetAnalysisObject(MeltingCurveAnalysisType type)
+        {
+            MeltingCurveAnalysis analysis;
+            return m_analyses.TryGetValue(type, out analysis) ? analysis : null;
         }
 
         public void SetAnalysisObject(MeltingCurveAnalysisType type, MeltingCurveAnalysis analysis)
@@ -176,12 +254,16 @@ namespace Pelmemex.VelnoRia.DataModel
         {
             public PointF StartPos;
             public PointF EndPos;
+            public double LineThickness;
+            public byte GradientDirections;
         }
 
         [Serializable]
         public class CalculationRegion
         {
             public PointF[] Positions = new PointF[0];
+            /// <summary>How far (micrometres, x and y) the region may be moved to match the chamber.</summary>
+            public PointF SearchingRange;
         }
 
         /// <summary>MatchLine entries.</summary>
@@ -189,5 +271,59 @@ namespace Pelmemex.VelnoRia.DataModel
         public CalculationRegion[] PassiveReferenceRegions = new CalculationRegion[0];
         public CalculationRegion[] ReporterRegions = new CalculationRegion[0];
         public CalculationRegion[] BackgroundRegions = new CalculationRegion[0];
+    }
+}
+
+namespace Pelmemex.VelnoRia.DataModel
+{
+    using System.Drawing;
+
+    public partial class ReagentMix
+    {
+        /// <summary>The mix's reagent carrying the probe, or null.</summary>
+        public Reagent GetReagent(string probeTypeName)
+        {
+            return Array.Find(ReagentArray, r => r.GetProbeTypeName() == probeTypeName);
+        }
+    }
+
+    public partial class UnicellAnalysis
+    {
+        /// <summary>Cell-capture region, micrometres from the chamber's top-left corner (chip orientation).</summary>
+        public RectangleF Region;
+
+        /// <summary>
+        /// The region in image pixels for the chamber whose top-left pixel is (wellx, welly): its
+        /// micrometres divided by the pixel resolution, turned with the camera.
+        /// </summary>
+        public Rectangle GetRegionPixelDefinition(int wellx, int welly, double rotation, double spacingX, double spacingY, double resolutionX, double resolutionY)
+        {
+            bool turned = ((int)(rotation + 0.5) % 180) == 90;
+            RectangleF r = turned ? new RectangleF(Region.Y, Region.X, Region.Height, Region.Width) : Region;
+            return new Rectangle(wellx + (int)(r.X / resolutionX + 0.5), welly + (int)(r.Y / resolutionY + 0.5),
+                (int)(r.Width / resolutionX + 0.5), (int)(r.Height / resolutionY + 0.5));
+        }
+    }
+
+    /// <summary>
+    /// A run whose protocol captures images both during PCR cycles and along a melt is analysed
+    /// as two runs, extracted from it; the analysis waits until that is done.
+    /// </summary>
+    public static class ProtocolSegmentExtractor
+    {
+        public static bool PCRProtocolExtractionRequired(ChipRun chipRun)
+        {
+            return IsCombinedProtocol(chipRun) && chipRun.ApplicationType == VelnoRiaApplications.MeltingCurve;
+        }
+
+        public static bool MCAProtocolExtractionRequired(ChipRun chipRun)
+        {
+            return IsCombinedProtocol(chipRun) && chipRun.ApplicationType != VelnoRiaApplications.MeltingCurve;
+        }
+
+        private static bool IsCombinedProtocol(ChipRun chipRun)
+        {
+            return chipRun != null && chipRun.ModelProtocol != null && chipRun.ModelProtocol.IsForRealTimeQPCR() && chipRun.ModelProtocol.IsMeltingProtocol();
+        }
     }
 }

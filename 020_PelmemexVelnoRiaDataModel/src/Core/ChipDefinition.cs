@@ -10,7 +10,7 @@ namespace Pelmemex.VelnoRia.DataModel
     /// the acquisition settings. Public fields so that the plain XML form maps onto them.
     /// </summary>
     [Serializable]
-    public class ChipDefinition
+    public partial class ChipDefinition
     {
         public string Name = "";
         public string GUID = "";
@@ -68,7 +68,7 @@ namespace Pelmemex.VelnoRia.DataModel
         }
 
         [Serializable]
-        public class AnalysisSetting
+        public partial class AnalysisSetting
         {
             public double dChamberlOuterBorderInPixel;
         }
@@ -89,7 +89,7 @@ namespace Pelmemex.VelnoRia.DataModel
         /// micrometres, and for block-tracked chips which blocks are used or selected.
         /// </summary>
         [Serializable]
-        public class ChamberInfo
+        public partial class ChamberInfo
         {
             /// <summary>How reagents map onto the chamber matrix: one reagent per matrix column or per row.</summary>
             public enum eMappingMethod

@@ -17,7 +17,7 @@ namespace Pelmemex.VelnoRia.DataModel
     /// the analysis. Written and read as one binary file (ChipRun.bml).
     /// </summary>
     [Serializable]
-    public class ChipRun
+    public partial class ChipRun
     {
         public string Name = "";
         public string Description = "";
@@ -384,7 +384,7 @@ namespace Pelmemex.VelnoRia.DataModel
     }
 
     /// <summary>Holds the chip run being acquired.</summary>
-    public class ChipRunControl
+    public partial class ChipRunControl
     {
         private static ChipRunControl singleton;
         private ChipRun currentChipRun;

@@ -12,7 +12,7 @@ namespace Pelmemex.VelnoRia.DataModel
 
     /// <summary>A sample loaded in a sample inlet.</summary>
     [Serializable]
-    public class Sample
+    public partial class Sample
     {
         public string Name = "";
         public Dye PassiveReferenceDye;
@@ -20,7 +20,7 @@ namespace Pelmemex.VelnoRia.DataModel
 
     /// <summary>One reagent of a reagent mix and the probe it carries.</summary>
     [Serializable]
-    public class Reagent
+    public partial class Reagent
     {
         public string Name = "";
         public ProbeType ProbeType;
@@ -34,7 +34,7 @@ namespace Pelmemex.VelnoRia.DataModel
 
     /// <summary>The reagents loaded in one reagent inlet.</summary>
     [Serializable]
-    public class ReagentMix
+    public partial class ReagentMix
     {
         public string Name = "";
         public Reagent[] ReagentArray = new Reagent[0];

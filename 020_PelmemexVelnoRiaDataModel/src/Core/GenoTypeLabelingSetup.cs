@@ -11,7 +11,7 @@ namespace Pelmemex.VelnoRia.DataModel
     /// each allele is drawn on, and the colour of each call. Stored as a plain XML .glb file.
     /// </summary>
     [Serializable]
-    public class GenoTypeLabelingSetup
+    public partial class GenoTypeLabelingSetup
     {
         public const string DefaultFileName = "Default.glb";
 

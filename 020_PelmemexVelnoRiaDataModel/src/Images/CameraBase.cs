@@ -82,7 +82,7 @@ namespace Pelmemex.VelnoRia.DataModel.Images
 
     /// <summary>Description of the camera: sensor size and active area, pixel format and resolution, amplifiers, defective areas.</summary>
     [Serializable]
-    public class CameraBase
+    public partial class CameraBase
     {
         protected Rectangle m_ActiveArea;
         protected Size m_size;
