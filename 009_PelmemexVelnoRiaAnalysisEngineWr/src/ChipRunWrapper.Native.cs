@@ -372,7 +372,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
         private CBoxData Measure(int left, int top)
         {
             int w = m_pPre->m_iWellWidth, h = m_pPre->m_iWellHeight;
-            int border = Math.Max(1, Math.Min(w, h) / 2);
+            // the background is the one-pixel frame around the well box
+            int border = 1;
             double sd, min, sdBg;
             CBoxData box = new CBoxData();
             box.wellx = (ushort)Math.Max(0, left);
