@@ -51,10 +51,6 @@ namespace Pelmemex.VelnoRia.Common
         /// <summary>The root element of the file read by CXMLParser(path), as a CXMLElement tree.</summary>
         public ArrayList RootNodes = new ArrayList();
 
-        public CXMLParser()
-        {
-        }
-
         /// <summary>Reads a whole XML file (an encoded .xmx goes to Cipher) into RootNodes.</summary>
         public CXMLParser(string strFileName)
         {

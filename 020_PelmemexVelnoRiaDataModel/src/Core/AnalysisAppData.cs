@@ -278,15 +278,6 @@ namespace Pelmemex.VelnoRia.DataModel
 {
     using System.Drawing;
 
-    public partial class ReagentMix
-    {
-        /// <summary>The mix's reagent carrying the probe, or null.</summary>
-        public Reagent GetReagent(string probeTypeName)
-        {
-            return Array.Find(ReagentArray, r => r.GetProbeTypeName() == probeTypeName);
-        }
-    }
-
     public partial class UnicellAnalysis
     {
         /// <summary>Cell-capture region, micrometres from the chamber's top-left corner (chip orientation).</summary>
