@@ -162,7 +162,12 @@ namespace Pelmemex.VelnoRia.DataModel
 
         public bool IsDIDChipRun() { return ApplicationType == VelnoRiaApplications.DigitalPCR; }
 
-        public bool IsGTPerformanceRun() { return false; }
+        /// <summary>True for a genotyping run on a performance-test chip (its definition named so).</summary>
+        public bool IsGTPerformanceRun()
+        {
+            return (ApplicationType == VelnoRiaApplications.Genotyping || ApplicationType == VelnoRiaApplications.SNPAssay)
+                && chipDefinition != null && (chipDefinition.Name + " " + chipDefinition.Type).IndexOf("Performance", StringComparison.OrdinalIgnoreCase) >= 0;
+        }
 
         public bool IsCombinedChipRun()
         {
