@@ -57,22 +57,60 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 
         public BlockGridFinderManagedVelnoRiaOutputs GetVelnoRiaBlockResults() { return m_blockResults; }
 
-        /// <summary>Finds the whole chip as one grid (all blocks' chambers); corners are chamber top-left points.</summary>
+        /// <summary>Chamber geometry in pixels along the image's axes (chip axes swapped for a camera turned by 90 or 270 degrees).</summary>
+        private struct Geometry
+        {
+            public int cx, cy, bx, by;
+            public double sizeX, sizeY, pitchX, pitchY, blockX, blockY;
+        }
+
+        private Geometry ImageGeometry()
+        {
+            double resX = m_image.PixelResolution.X > 0 ? m_image.PixelResolution.X : 1;
+            double resY = m_image.PixelResolution.Y > 0 ? m_image.PixelResolution.Y : 1;
+            ChipDefinition.ChamberInfo c = m_chamberInfo;
+            Geometry g = new Geometry
+            {
+                cx = c.NumOfChambersPerBlock.X, cy = c.NumOfChambersPerBlock.Y,
+                bx = Math.Max(1, c.NumOfBlocks.X), by = Math.Max(1, c.NumOfBlocks.Y),
+                sizeX = c.ChamberSize.dX, sizeY = c.ChamberSize.dY,
+                pitchX = c.Intra_Block_ChamberSpacing.dX, pitchY = c.Intra_Block_ChamberSpacing.dY,
+                blockX = c.Inter_Block_Spacing.dX, blockY = c.Inter_Block_Spacing.dY,
+            };
+            int rotation = (int)(m_image.ImageRotationRelatedToChipDefinition + 0.5) % 360;
+            if (rotation == 90 || rotation == 270)
+            {
+                g = new Geometry { cx = g.cy, cy = g.cx, bx = g.by, by = g.bx, sizeX = g.sizeY, sizeY = g.sizeX, pitchX = g.pitchY, pitchY = g.pitchX, blockX = g.blockY, blockY = g.blockX };
+            }
+            g.sizeX /= resX; g.pitchX /= resX; g.blockX /= resX;
+            g.sizeY /= resY; g.pitchY /= resY; g.blockY /= resY;
+            return g;
+        }
+
+        /// <summary>
+        /// Finds the whole chip as one grid (all blocks' chambers); corners are chamber top-left
+        /// points. Rows and columns are missing when the bright area is shorter than the chip.
+        /// </summary>
         public EGridFinderResults Run()
         {
-            int nx = m_chamberInfo.NumOfChambersPerBlock.X * m_chamberInfo.NumOfBlocks.X;
-            int ny = m_chamberInfo.NumOfChambersPerBlock.Y * m_chamberInfo.NumOfBlocks.Y;
             double left, top, right, bottom;
             if (!FindBrightArea(out left, out top, out right, out bottom))
             {
                 return EGridFinderResults.FAILED;
             }
+            Geometry g = ImageGeometry();
+            int nx = g.cx * g.bx, ny = g.cy * g.by;
             m_results = PlaceGrid(left, top, right, bottom, nx, ny);
+            double spanX = (g.bx - 1) * g.blockX + (g.cx - 1) * g.pitchX, spanY = (g.by - 1) * g.blockY + (g.cy - 1) * g.pitchY;
+            m_results.NumberOfColumnsMissingInBeginningOrEnd = g.pitchX > 0 ? Math.Max(0, (int)Math.Round((spanX - (right - left)) / g.pitchX)) : 0;
+            m_results.NumberOfRowsMissingInBeginningOrEnd = g.pitchY > 0 ? Math.Max(0, (int)Math.Round((spanY - (bottom - top)) / g.pitchY)) : 0;
+            m_results.NumberOfFoundColumns = nx - m_results.NumberOfColumnsMissingInBeginningOrEnd;
+            m_results.NumberOfFoundRows = ny - m_results.NumberOfRowsMissingInBeginningOrEnd;
             if (MyManagedProgressCallback != null) MyManagedProgressCallback(100, "Grid found");
             return EGridFinderResults.SUCCESS;
         }
 
-        /// <summary>Finds each block's grid, blocks split evenly over the bright area.</summary>
+        /// <summary>Finds each block's grid: the bright area split into the blocks at the block pitch.</summary>
         public EGridFinderResults RunOnBlocks()
         {
             double left, top, right, bottom;
@@ -80,18 +118,17 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
             {
                 return EGridFinderResults.FAILED;
             }
-            int bx = Math.Max(1, m_chamberInfo.NumOfBlocks.X), by = Math.Max(1, m_chamberInfo.NumOfBlocks.Y);
-            int cx = m_chamberInfo.NumOfChambersPerBlock.X, cy = m_chamberInfo.NumOfChambersPerBlock.Y;
-            double pitchX = bx * cx > 1 ? (right - left) / (bx * cx - 1) : 0;
-            double pitchY = by * cy > 1 ? (bottom - top) / (by * cy - 1) : 0;
+            Geometry g = ImageGeometry();
+            double spanX = (g.bx - 1) * g.blockX + (g.cx - 1) * g.pitchX, spanY = (g.by - 1) * g.blockY + (g.cy - 1) * g.pitchY;
+            double scaleX = spanX > 0 ? (right - left) / spanX : 1, scaleY = spanY > 0 ? (bottom - top) / spanY : 1;
             m_blockResults = new BlockGridFinderManagedVelnoRiaOutputs();
-            m_blockResults.ArrayBlockOutputs = new GridFinderManagedVelnoRiaOutputs[bx * by];
-            for (int i = 0; i < bx; i++)
+            m_blockResults.ArrayBlockOutputs = new GridFinderManagedVelnoRiaOutputs[g.bx * g.by];
+            for (int i = 0; i < g.bx; i++)
             {
-                for (int j = 0; j < by; j++)
+                for (int j = 0; j < g.by; j++)
                 {
-                    double l = left + i * cx * pitchX, t = top + j * cy * pitchY;
-                    m_blockResults.ArrayBlockOutputs[i * by + j] = PlaceGrid(l, t, l + (cx - 1) * pitchX, t + (cy - 1) * pitchY, cx, cy);
+                    double l = left + i * g.blockX * scaleX, t = top + j * g.blockY * scaleY;
+                    m_blockResults.ArrayBlockOutputs[i * g.by + j] = PlaceGrid(l, t, l + (g.cx - 1) * g.pitchX * scaleX, t + (g.cy - 1) * g.pitchY * scaleY, g.cx, g.cy);
                 }
             }
             if (MyManagedProgressCallback != null) MyManagedProgressCallback(100, "Grid found");
@@ -118,11 +155,9 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
                 }
             int x0, x1, y0, y1;
             if (!BrightSpan(cols, out x0, out x1) || !BrightSpan(rows, out y0, out y1)) return false;
-            double resX = m_image.PixelResolution.X > 0 ? m_image.PixelResolution.X : 1;
-            double resY = m_image.PixelResolution.Y > 0 ? m_image.PixelResolution.Y : 1;
-            double halfX = m_chamberInfo.ChamberSize.dX / resX / 2, halfY = m_chamberInfo.ChamberSize.dY / resY / 2;
-            left = x0 + halfX - 0.5; right = x1 - halfX + 0.5;
-            top = y0 + halfY - 0.5; bottom = y1 - halfY + 0.5;
+            Geometry g = ImageGeometry();
+            left = x0 + g.sizeX / 2 - 0.5; right = x1 - g.sizeX / 2 + 0.5;
+            top = y0 + g.sizeY / 2 - 0.5; bottom = y1 - g.sizeY / 2 + 0.5;
             return right >= left && bottom >= top;
         }
 
@@ -136,6 +171,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
             return max > min && first >= 0;
         }
 
+        /// <summary>Chamber centres spread evenly from (left, top) to (right, bottom); corners at the corner chambers' top-left.</summary>
         private GridFinderManagedVelnoRiaOutputs PlaceGrid(double left, double top, double right, double bottom, int nx, int ny)
         {
             GridFinderManagedVelnoRiaOutputs o = new GridFinderManagedVelnoRiaOutputs();
@@ -149,9 +185,8 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
                     o.WellXPositions[r, c] = (int)Math.Round(nx > 1 ? left + c * (right - left) / (nx - 1) : (left + right) / 2);
                     o.WellYPositions[r, c] = (int)Math.Round(ny > 1 ? top + r * (bottom - top) / (ny - 1) : (top + bottom) / 2);
                 }
-            double resX = m_image.PixelResolution.X > 0 ? m_image.PixelResolution.X : 1;
-            double resY = m_image.PixelResolution.Y > 0 ? m_image.PixelResolution.Y : 1;
-            int halfX = (int)(m_chamberInfo.ChamberSize.dX / resX / 2), halfY = (int)(m_chamberInfo.ChamberSize.dY / resY / 2);
+            Geometry g = ImageGeometry();
+            int halfX = (int)(g.sizeX / 2), halfY = (int)(g.sizeY / 2);
             o.CornerXPositions = new int[2, 2];
             o.CornerYPositions = new int[2, 2];
             for (int c = 0; c < 2; c++)
