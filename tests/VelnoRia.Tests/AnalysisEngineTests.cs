@@ -95,6 +95,23 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void PipelineNamingAnUnknownAlgorithmIsRefused()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "pipeline-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(file, "<VelnoRia><DataList><Data Name=\"R\" Type=\"2D2DBoxData\" /></DataList><ChoiceList />" +
+                "<AlgorithmList><Algorithm Name=\"NoSuchRipping\"><Output Name=\"R\" /></Algorithm></AlgorithmList></VelnoRia>");
+            try
+            {
+                CZenrevioAppDefinition definition = new CZenrevioAppDefinition { m_alDims = new ArrayList { 1, 1, 1, 1, 1, 1 } };
+                Assert.Equal(eAnalysisERROR.eALGORITHM_NOT_FOUND, definition.Initialize((CXMLElement)new CXMLParser(file).RootNodes[0]));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void CtIsTheCycleWhereTheAmplificationCurveCrossesItsThreshold()
         {
             ChipRun run = Run(VelnoRiaApplications.DigitalPCR, Fam);
