@@ -199,7 +199,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
             for (int i = 0; i < 4; i++) m_corners[i] = corners[i];
         }
 
-        /// <summary>Four corners per block, blocks row by row.</summary>
+        /// <summary>Four corners per block, block columns outermost.</summary>
         private void AddBlockBoxesToPre(CDAPrerequisite* pre, CPoint* corners)
         {
             int n = Math.Max(1, m_iNumXBlocks * m_iNumYBlocks) * 4;
@@ -221,9 +221,10 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
             m_wellTop = new double[m_iNumXWells, m_iNumYWells];
             int bx = Math.Max(1, m_iNumXBlocks), by = Math.Max(1, m_iNumYBlocks);
             int nx = m_iNumXWells / bx, ny = m_iNumYWells / by;
-            for (int j = 0; j < by; j++)
-                for (int i = 0; i < bx; i++)
-                    PlaceWells(pre, 4 * (j * bx + i), i * nx, j * ny, nx, ny);
+            // four corners per block, block columns outermost (as the block-based chamber finding gives them)
+            for (int i = 0; i < bx; i++)
+                for (int j = 0; j < by; j++)
+                    PlaceWells(pre, 4 * (i * by + j), i * nx, j * ny, nx, ny);
         }
 
         private void PlaceWells(CDAPrerequisite* pre, int first, int x0, int y0, int nx, int ny)
