@@ -82,6 +82,12 @@ namespace VelnoRia.Tests
                         double expected = (800.0 + 10 * i + 20 * j) / 800.0;
                         Assert.InRange((fam.ave - fam.aveBg) / (double)(first.ave - first.aveBg), expected - 0.02, expected + 0.02);
                     }
+
+                // the results are saved as the state machine saves them, and read back
+                ZenrevioDataSrialization.Write(analyzer.m_strDAResultsOutputFilename, analyzer.m_appDefinition, false);
+                CZenrevioAppDefinition saved = null;
+                Assert.Equal(eAnalysisERROR.eNOERROR, ZenrevioDataSrialization.Read(analyzer.m_strDAResultsOutputFilename, ref saved));
+                Assert.Equal(first.ave, ((C2D2DBoxData)saved.m_dataObjectList[saved.GetDataIndexFromName("RippingResults")]).m_data[0, 1].m_data[0, 0].ave);
             }
             finally
             {
