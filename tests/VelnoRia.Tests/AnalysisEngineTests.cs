@@ -55,45 +55,51 @@ namespace VelnoRia.Tests
             Directory.CreateDirectory(Path.Combine(folder, "Data"));
             try
             {
-                // as the state machine's real-time analysis: the analyzer's run starts without images
-                ChipRun run = Run(VelnoRiaApplications.GeneExpression, Fam);
-                run.iNumOfImageData = 2;
-                CZenrevioAlgFW analyzer = new CZenrevioAlgFW(Path.Combine(DATA_FILE_PATH.AnalysisConfigDirectory, "DataCollectionAnalysis.xml"), run, Path.Combine(folder, "run.bml"));
-                analyzer.DoNotUsePresentation = true;
-                Assert.Equal(eAnalysisERROR.eNOERROR, analyzer.InitFrameWork());
-
+                // a run of two image sets (reference and FAM per shot); the first shot's images have arrived
+                ChipRun run = Run(VelnoRiaApplications.GenotypingAssay, Fam);
+                run.ModelProtocol = new Pelmemex.VelnoRia.DataModel.Protocol.Templates.ProtocolModelTemplate();
+                var pcr = new Pelmemex.VelnoRia.DataModel.Protocol.Templates.ProtocolSegmentTemplate { PCRCycle = true, Repeat = 2 };
+                pcr.Slices.Add(new Pelmemex.VelnoRia.DataModel.Protocol.Templates.ProtocolSliceTemplate { Temperature = 60, CaptureImage = true });
+                run.ModelProtocol.Segments.Add(pcr);
                 run.ImageDataArrayList.Add(ChipImage(Path.Combine(folder, "Data"), "rox.tif", Rox, 0, (i, j) => 3000));
                 run.ImageDataArrayList.Add(ChipImage(Path.Combine(folder, "Data"), "fam.tif", Fam, 1, (i, j) => 1000 + 10 * i + 20 * j));
-                Algorithm.chamberFinder.ShotIndexesToProcess.Add(0);
-                analyzer.RefreshChipRunWrapperImageList();
-                Assert.Equal(eAnalysisERROR.eNOERROR, analyzer.m_appDefinition.ExcuteCommandList());
 
-                // every chamber is found where the image has it (its box around the 5 x 5 square),
-                // and its signal over the background follows the dye's intensity there
-                C2D2DBoxData results = (C2D2DBoxData)analyzer.m_appDefinition.m_dataObjectList[analyzer.m_appDefinition.GetDataIndexFromName("RippingResults")];
-                CBoxData first = results.m_data[0, 1].m_data[0, 0];
-                for (int i = 0; i < 48; i += 7)
-                    for (int j = 0; j < 48; j += 5)
+                StateMachine.VelnoRiaAnalysisEnvironment analysis = new StateMachine.VelnoRiaAnalysisEnvironment { ChipRun = run, NumberOfShots = 2, ChipRunPath = Path.Combine(folder, "run.bml") };
+                System.Collections.Generic.List<string> events = new System.Collections.Generic.List<string>();
+                foreach (System.Reflection.FieldInfo name in typeof(StateMachine.VelnoRiaAnalysisEventNames).GetFields())
+                    analysis.AddEvent(new StateMachine.TriggerEvent((string)name.GetValue(null)));
+                analysis.EventTriggered += (sender, e) => events.Add(e.TriggerEvent.Name);
+                analysis.CreateAnalyzer();
+                analysis.LoadNextShot();
+                analysis.ProcessShots();
+                analysis.Save();
+                Assert.Equal(new[] { "ANALYSIS_CREATED", "ANALYSIS_MORE_SHOTS", "ANALYSIS_PROCESSED", "ANALYSIS_SAVED" }, events);
+                Assert.True(analysis.IsProcessed(0));
+                Assert.False(analysis.IsProcessed(1));
+
+                // every chamber of an assay is found where the image has it (its box around the
+                // 5 x 5 square), and its signal over the background follows the dye there
+                foreach (StateMachine.AssayItem assay in new[] { analysis.Assays[0], analysis.Assays[30] })
+                {
+                    CBoxData[] fam = Assert.Single(analysis.GetAssayData(assay, 1)).Data, rox = analysis.GetAssayData(assay, 0)[0].Data;
+                    for (int k = 0; k < fam.Length; k++)
                     {
-                        CBoxData rox = results.m_data[0, 0].m_data[i, j], fam = results.m_data[0, 1].m_data[i, j];
-                        Assert.True(rox.bwellfound);
-                        Assert.InRange(20 + 10 * i - rox.wellx, 0, 4);
-                        Assert.InRange(20 + 10 * j - rox.welly, 0, 4);
-                        double expected = (800.0 + 10 * i + 20 * j) / 800.0;
-                        Assert.InRange((fam.ave - fam.aveBg) / (double)(first.ave - first.aveBg), expected - 0.02, expected + 0.02);
+                        int i = assay.ImageLocations[k].X, j = assay.ImageLocations[k].Y;
+                        Assert.True(rox[k].bwellfound);
+                        Assert.InRange(20 + 10 * i - rox[k].wellx, 0, 4);
+                        Assert.InRange(20 + 10 * j - rox[k].welly, 0, 4);
+                        double expected = (800.0 + 10 * i + 20 * j) / (800 + 10 * assay.ImageLocations[0].X + 20 * assay.ImageLocations[0].Y);
+                        Assert.InRange((fam[k].ave - fam[k].aveBg) / (double)(fam[0].ave - fam[0].aveBg), expected - 0.02, expected + 0.02);
                     }
-
-                // the results are saved as the state machine saves them, and read back
-                ZenrevioDataSrialization.Write(analyzer.m_strDAResultsOutputFilename, analyzer.m_appDefinition, false);
-                CZenrevioAppDefinition saved = null;
-                Assert.Equal(eAnalysisERROR.eNOERROR, ZenrevioDataSrialization.Read(analyzer.m_strDAResultsOutputFilename, ref saved));
-                Assert.Equal(first.ave, ((C2D2DBoxData)saved.m_dataObjectList[saved.GetDataIndexFromName("RippingResults")]).m_data[0, 1].m_data[0, 0].ave);
+                }
+                Assert.True(File.Exists(Path.Combine(folder, "ChipRun.Processed.bin")));
             }
             finally
             {
                 Directory.Delete(folder, true);
             }
         }
+
         private static T Data<T>(T data) where T : ZenrevioData_base
         {
             data.Init();
