@@ -1,7 +1,7 @@
 // Sigmoidal fit of one PCR amplification curve (namespace
 // Pelmemex.VelnoRia.AnalysisEngine.SigmoidalCurveFittingAlgorithm), written from the chamber
 // finder's calls: a four-parameter logistic F(t) = a + b / (1 + exp(-(t - c) / g)) is fitted by
-// least squares (MathNet.Numerics), Cq is the cycle of the fit's largest second derivative (or the
+// least squares (Levenberg-Marquardt of MathNet.Numerics), Cq is the cycle of the fit's largest second derivative (or the
 // baseline intercept of the tangent at the inflection point).
 using System;
 using System.Linq;
@@ -57,8 +57,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.SigmoidalCurveFittingAlgorithm
             double pa, pb, pc, pg;
             try
             {
-                var p = MathNet.Numerics.Fit.Curve(t, f, model, min, max - min, c0, 1.5, Math.Max(1e-9, MaximumErrorForConvergence), 2000);
-                pa = p.Item1; pb = p.Item2; pc = p.Item3; pg = Math.Abs(p.Item4);
+                double[] p = LeastSquaresCurveFit.Fit((x, q) => model(x, q[0], q[1], q[2], q[3]), t, f, new double[] { min, max - min, c0, 1.5 });
+                pa = p[0]; pb = p[1]; pc = p[2]; pg = Math.Abs(p[3]);
             }
             catch (Exception)
             {
@@ -87,6 +87,19 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.SigmoidalCurveFittingAlgorithm
             }
             Cq = cq;
             return true;
+        }
+    }
+
+    /// <summary>Levenberg-Marquardt least-squares fit of a model's parameters to points (MathNet.Numerics).</summary>
+    internal static class LeastSquaresCurveFit
+    {
+        internal static double[] Fit(Func<double, double[], double> model, double[] x, double[] y, double[] start)
+        {
+            var build = MathNet.Numerics.LinearAlgebra.Vector<double>.Build;
+            var objective = MathNet.Numerics.Optimization.ObjectiveFunction.NonlinearModel(
+                (p, xs) => build.Dense(xs.Count, i => model(xs[i], p.ToArray())), build.DenseOfArray(x), build.DenseOfArray(y));
+            var result = new MathNet.Numerics.Optimization.LevenbergMarquardtMinimizer(maximumIterations: 1000).FindMinimum(objective, build.DenseOfArray(start));
+            return result.MinimizingPoint.ToArray();
         }
     }
 }

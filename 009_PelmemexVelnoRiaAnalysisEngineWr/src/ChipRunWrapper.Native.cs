@@ -613,12 +613,11 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
         {
             double[] xs = new double[numDataPoints], ys = new double[numDataPoints];
             for (int i = 0; i < numDataPoints; i++) { xs[i] = x[i]; ys[i] = y[i]; }
-            Func<double, double, double, double, double, double, double> f =
-                (t, a, d, c, b, g) => a + (d - a) / Math.Pow(1 + Math.Pow(Math.Abs(t / c), b), g);
+            Func<double, double[], double> f = (t, q) => q[0] + (q[1] - q[0]) / Math.Pow(1 + Math.Pow(Math.Abs(t / q[2]), q[3]), q[4]);
             try
             {
-                var r = MathNet.Numerics.Fit.Curve(xs, ys, f, p[0], p[1], p[2], p[3], p[4], 1e-10, 5000);
-                p[0] = r.Item1; p[1] = r.Item2; p[2] = r.Item3; p[3] = r.Item4; p[4] = r.Item5;
+                double[] r = Pelmemex.VelnoRia.AnalysisEngine.SigmoidalCurveFittingAlgorithm.LeastSquaresCurveFit.Fit(f, xs, ys, new[] { p[0], p[1], p[2], p[3], p[4] });
+                for (int i = 0; i < 5; i++) p[i] = r[i];
             }
             catch (Exception)
             {
