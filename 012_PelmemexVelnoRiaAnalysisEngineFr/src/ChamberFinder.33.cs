@@ -3,16 +3,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Pelmemex.VelnoRia.DataModel;
-using AnalysisEngine.WrapperNativeCpp;
 using Pelmemex.VelnoRia.Common.ImagingProcessing.ClusteringMixtureModel;
-using Pelmemex.VelnoRia.AnalysisEngine.PCRSupport;
 using Pelmemex.VelnoRia.ErrorHandle;
 using static Pelmemex.VelnoRia.AnalysisEngine.Framework.AnalysisPropertyLabelConstants;
 using static Pelmemex.VelnoRia.AnalysisEngine.Framework.AnalysisDataLabelConstants;
-using AnalysisRunner = Pelmemex.VelnoRia.AnalysisEngine.Framework.AnalysisEngine;
-using Pelmemex.VelnoRia.Common.ImagingProcessing.NonlinearLeastSquares;
-using Pelmemex.VelnoRia.Common.ImagingProcessing.NonlinearLeastSquares.ParameterInitializer;
-using Pelmemex.VelnoRia.AnalysisEngine.DynamicTracking;
 using Pelmemex.VelnoRia.AnalysisEngine.GridRegistration;
 using Pelmemex.VelnoRia.AnalysisEngine.GenotypingClusteringAlgorithms;
 using Pelmemex.VelnoRia.AnalysisEngine.SigmoidalCurveFittingAlgorithm;
@@ -175,6 +169,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
         private enum GenotypingClusteringMethod
         {
             K_Means,
+            KMeans = K_Means,
             Variational_Bayes
         };
 
@@ -190,7 +185,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 
         public delegate bool CancellationPendingDelegate();
 
-        private enum DeltaCtCalculateTypes { Sample, Reagent } ;
+        private enum DeltaCtCalculateTypes { Sample, Reagent, Target = Sample } ;
 
         #region TrajectoryCovarianceEllipseFunctions
 

@@ -4,14 +4,12 @@ using System.Drawing;
 
 using Pelmemex.VelnoRia.Common.ImagingProcessing;
 using Pelmemex.VelnoRia.AnalysisEngine.SigmoidalCurveFittingAlgorithm;
-using EvolvingSpots.SpotTemplate;
 using ModuleManagement;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.Images;
 using Pelmemex.VelnoRia.DataModel.Protocol;
-using Pelmemex.VelnoRia.DataModel.Analysis;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
-using Pelmemex.VelnoRia.DataModel.ChipDefinition;
+using static Pelmemex.VelnoRia.DataModel.ChipDefinition;
 
 using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
 using Pelmemex.VelnoRia.AnalysisEngine.GenotypingClusteringAlgorithms;
@@ -138,7 +136,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             calculatedHeight_nanoliters += (numChambersY - 1) * intraBlockSpacing_Y;
             calculatedHeight_nanoliters += chamberSize_Y;
 
-            Pelmemex.VelnoRia.DataModel.Images._PixelResolution res;
+            Pelmemex.VelnoRia.DataModel.Images._PixelResolution res = new Pelmemex.VelnoRia.DataModel.Images._PixelResolution();
 
             if (widthOfChipToUse_pixels != 0 && heightOfChipToUse_pixels != 0)
             {

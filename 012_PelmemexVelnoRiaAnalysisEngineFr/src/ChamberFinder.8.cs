@@ -1,7 +1,7 @@
 using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
 using Pelmemex.VelnoRia.AnalysisEngine.GridRegistration;
 using Pelmemex.VelnoRia.Common.ImagingProcessing.ClusteringMixtureModel;
-using Pelmemex.VelnoRia.Common.ImagingProcessing.GridFinderManagedLayer;
+using static Pelmemex.VelnoRia.Common.ImagingProcessing.GridFinderManagedLayer;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.ErrorHandle;
 using System;
@@ -10,12 +10,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using Pelmemex.VelnoRia.DataModel.Images;
-using Pelmemex.VelnoRia.DataModel.ChipDefinition;
-using Pelmemex.VelnoRia.DataModel.Algorithm.AutomaticAnnotation.OutputToTsvFile;
-using Pelmemex.VelnoRia.AnalysisEngine.Utilities;
+using static Pelmemex.VelnoRia.DataModel.ChipDefinition;
 using Point = System.Drawing.Point;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
-using Algorithm.AutomaticAnnotation.Utilities;
 
 namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 {
@@ -277,7 +274,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     // The bounding box is filled as inclusive top-row, top-column, bottom-row and
                     // bottom-column image coordinates. These are passed on for the percentile
                     // threshold.
-                    double ctValue = AutoPanelThresholdByPercentile(inputCt, inputSingleCt, iTR, iTC, iBR, iBC, channel);
+                    double ctValue = AutoPanelThresholdByPercentile(inputCt, inputSingleCt, iTR, iTC, iBR, iBC, channel, 70);
                     outputCtWellBased.m_data[channel, iBlock] = ctValue;
                 }
 

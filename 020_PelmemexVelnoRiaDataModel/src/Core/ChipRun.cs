@@ -384,7 +384,7 @@ namespace Pelmemex.VelnoRia.DataModel
     }
 
     /// <summary>Holds the chip run being acquired.</summary>
-    public class ChipRunControl
+    public partial class ChipRunControl
     {
         private static ChipRunControl singleton;
         private ChipRun currentChipRun;
