@@ -1,6 +1,5 @@
 using System;
 
-using Pelmemex.VelnoRia.Automation;
 using Pelmemex.VelnoRia.Components;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.DataModel;
