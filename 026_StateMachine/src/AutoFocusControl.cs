@@ -27,7 +27,7 @@ namespace StateMachine
 		private int m_nNumberOfCaptures;
 		private double m_dTotalCaptureTime;
 		protected FunctionalImageCapture ObjFunctionalImageCapture = FunctionalImageCapture.GetSingleton();
-		protected Functional_Z_Stage_Control ObjFunctional_Z_Stage_Control = Functional_Z_Stage_Control.GetSingleton();
+		protected static Functional_Z_Stage_Control ObjFunctional_Z_Stage_Control = Functional_Z_Stage_Control.GetSingleton();
 		protected SystemCamera ObjSystemCamera = SystemCamera.GetSingleton();
 		
 		public AutoExposureManagedLayer ObjAutoExposureManagedLayer;

@@ -1356,7 +1356,7 @@ namespace StateMachine
             Logger.Log.ActiveLog.GetContext("VelnoRia").Begin("LoadChipToRun");
 
             // The tray is retracted only when it is not already in the retracted state.
-            if (this.ObjControlTransfer.CurrentState != (int)STATE_NAME.TRANSFER_RETRACT)
+            if (this.ObjControlTransfer.CurrentState != STATE_NAME.TRANSFER_RETRACT)
             {
                 if (ObjControlTransfer.SetState(STATE_NAME.TRANSFER_RETRACT) == -1)
                 {

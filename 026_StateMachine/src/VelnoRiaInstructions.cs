@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.Protocol.Templates;
 
@@ -37,10 +38,12 @@ namespace StateMachine
         public List<CaptureImageItem> Images = new List<CaptureImageItem>();
     }
 
-    /// <summary>One image of a capture: the dye, its exposure (s) and focus, and the run path.</summary>
+    /// <summary>One image of a capture: the dye, its filters, exposure (s) and focus, and the run path.</summary>
     public class CaptureImageItem
     {
         public Dye Dye;
+        public FilterTypeParameters EmissionFilter;
+        public FilterTypeParameters ExcitationFilter;
         public decimal ExposureTime;
         public decimal FocusPosition;
         public string Path;

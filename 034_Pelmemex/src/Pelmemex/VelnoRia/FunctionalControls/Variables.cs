@@ -89,6 +89,8 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         ALL_Pelmemex_AI_Channels,
         ALL_Pelmemex_CO_Channels,
         ALL_Pelmemex_CI_Channels,
+        // 026's name for resetting inputs and outputs together
+        eBoth = ALL_Pelmemex_Channels,
     }
 
     public enum eGripperPos
