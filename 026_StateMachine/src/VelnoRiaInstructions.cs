@@ -38,7 +38,7 @@ namespace StateMachine
         public List<CaptureImageItem> Images = new List<CaptureImageItem>();
     }
 
-    /// <summary>One image of a capture: the dye, its filters, exposure (s) and focus, and the run path.</summary>
+    /// <summary>One image of a capture: the dye, its filters, its exposure (s) and focus, and the run path.</summary>
     public class CaptureImageItem
     {
         public Dye Dye;
