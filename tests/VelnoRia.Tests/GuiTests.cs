@@ -24,10 +24,10 @@ namespace VelnoRia.Tests
             string app = Path.Combine(Path.GetTempPath(), "velnoria-args-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(app, "bin"));
             Directory.CreateDirectory(Path.Combine(app, "SystemConfig"));
-            string stubs = AppDomain.CurrentDomain.BaseDirectory;
+            string stubs = Path.GetDirectoryName(typeof(GuiTests).Assembly.Location);
             while (!Directory.Exists(Path.Combine(stubs, "stubs", "bin")))
                 stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
-            ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VelnoRiaDataCollection.exe") + " " + args)
+            ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(Path.GetDirectoryName(typeof(GuiTests).Assembly.Location), "VelnoRiaDataCollection.exe") + " " + args)
             {
                 WorkingDirectory = Path.Combine(app, "bin"),
                 UseShellExecute = false
