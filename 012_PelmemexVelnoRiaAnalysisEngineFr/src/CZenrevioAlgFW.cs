@@ -3,15 +3,12 @@ using System.Collections;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
-using Pelmemex.VelnoRia.AnalysisEngine.Algorithms.ChipInitialization;
-using Pelmemex.VelnoRia.AnalysisEngine.Framework.Definition;
-using Pelmemex.VelnoRia.AnalysisEngine.Framework.Utilities;
 using Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.Common.ImagingProcessing;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
-using Pelmemex.VelnoRia.DataModel.ChipDefinition;
+using static Pelmemex.VelnoRia.DataModel.ChipDefinition;
 using Pelmemex.VelnoRia.DataModel.Images;
 using Pelmemex.VelnoRia.DataModel.Protocol.Templates;
 using Pelmemex.VelnoRia.ErrorHandle;
@@ -2761,10 +2758,10 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 		/// </summary>
 		private eAnalysisERROR InitChipRunWrapper_fromBMLFile()
 		{
-			int num = m_strDataFile.LastIndexOf('\\');
+			int num = m_strDataFile.LastIndexOfAny(new char[] { '\\', '/' });
 			m_chiprunWrapper.m_strBMLFolder = m_strDataFile.Substring(0, num);
-			m_chiprunWrapper.m_strBMLFolder += "\\";
-			m_chiprunWrapper.m_strDataFolder = m_chiprunWrapper.m_strBMLFolder + "Data\\";
+			m_chiprunWrapper.m_strBMLFolder += Path.DirectorySeparatorChar;
+			m_chiprunWrapper.m_strDataFolder = m_chiprunWrapper.m_strBMLFolder + "Data" + Path.DirectorySeparatorChar;
 			if (!Directory.Exists(m_chiprunWrapper.m_strDataFolder))
 			{
 				m_chiprunWrapper.m_strDataFolder = m_chiprunWrapper.m_strBMLFolder;
