@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Pelmemex.VelnoRia;
 using Pelmemex.VelnoRia.Common;
@@ -64,8 +65,10 @@ namespace VelnoRiaDataCollection
             comboBoxApplication.Items.Clear();
             foreach (VelnoRiaApplicationItem app in env.Applications ?? new VelnoRiaApplicationItem[0])
             {
-                // Only the applications the chip definition lists (none listed: all of them).
-                if (env.ChipDefinitionApplicationTypes == 0 || (env.ChipDefinitionApplicationTypes & app.ApplicationType) != 0)
+                // Only the applications the chip definition lists (none listed: all of them), each
+                // once (the instrument lists one item per spelling of an application).
+                if ((env.ChipDefinitionApplicationTypes == 0 || (env.ChipDefinitionApplicationTypes & app.ApplicationType) != 0)
+                    && !comboBoxApplication.Items.Cast<VelnoRiaApplicationItem>().Any(a => a.ApplicationType == app.ApplicationType))
                 {
                     comboBoxApplication.Items.Add(app);
                     if (app.ApplicationType == info.Application)
