@@ -34,7 +34,7 @@ namespace VelnoRia.Tests
             var plate = (TemperatureBoard)typeof(PelmemexTCAutoCalibrationForm).GetField("ttfboard", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
             for (int i = 0; i < 16; i++)
                 plate.Temperatures[i] = 90 + i / 10.0;   // sensor row + 4 * column
-            PumpUntil(() => Find(form, "txtBoxTopRight").Text == "91.20");
+            PumpUntil(() => Find(form, "txtBoxMax").Text == "91.50");   // the graph's update, after the readings'
 
             Assert.Equal(new[] { "90.00", "90.30", "91.50", "90.00", "91.50", "1.50" },
                 new[] { "txtBoxTopLeft", "txtBoxBottomLeft", "txtBoxBottomRight", "txtBoxMin", "txtBoxMax", "txtBoxRange" }.Select(n => Find(form, n).Text));

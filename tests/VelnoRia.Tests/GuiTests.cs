@@ -79,6 +79,7 @@ namespace VelnoRia.Tests
         {
             VelnoRiaApplicationContext made = null;
             Form loop = null;
+            new Control().Dispose(); // WinForms' first thread (its invoke window, Exit's quit) must be this one, which outlives ui
             ui = new Thread(() =>
             {
                 made = create();
@@ -115,6 +116,7 @@ namespace VelnoRia.Tests
             Assert.True(stopped);
             try { host.Invoke((MethodInvoker)host.Close); } catch (Exception) { }
             Assert.True(ui.Join(30000));
+            Application.DoEvents(); // takes that quit off this thread's queue, or the next modal loop here ends at once
         }
 
         [Fact]
