@@ -160,9 +160,8 @@ namespace VelnoRia.Tests
             ((AsynchronousEnvironment)executor.Environment).Start("VelnoRia");
             executor.AnalysisEnvironment.Start("VelnoRia.Analysis");
             executor.Start("VelnoRia.Executor");
-            WaitUntilFree(8000);
             WaitUntilFree(7999);
-            VelnoRiaServer server = new VelnoRiaServer(executor);
+            VelnoRiaServer server = StateMachineTests.WhenFree(() => new VelnoRiaServer(executor));
             Thread ui;
             Form host;
             VelnoRiaApplicationContext context = null;

@@ -62,8 +62,7 @@ namespace VelnoRia.Tests
         {
             ServicePointManager.DefaultConnectionLimit = 64;
             VelnoRiaExecutor executor = Start(VelnoRiaExecutorMode.AutomaticSimulation);
-            WaitUntilFree(8000); // the server's fixed port; another test run on this machine may hold it
-            VelnoRiaServer server = new VelnoRiaServer(executor);
+            VelnoRiaServer server = WhenFree(() => new VelnoRiaServer(executor)); // the server's fixed port; another test run on this machine may hold it
             LocalClient gui = new LocalClient();
             server.AttachClient("velnoriagui.local", "gui", gui);
             Assert.True(server.Lock("velnoriagui.local", "gui"));
@@ -156,18 +155,16 @@ namespace VelnoRia.Tests
             }
         }
 
-        static void WaitUntilFree(int port)
+        // Binds once the port is free: a free port seen first may be taken by another run before the bind.
+        internal static T WhenFree<T>(Func<T> bind)
         {
-            for (int i = 0; i < 240; i++)
+            for (int i = 0; ; i++)
             {
                 try
                 {
-                    TcpListener listener = new TcpListener(IPAddress.Any, port);
-                    listener.Start();
-                    listener.Stop();
-                    return;
+                    return bind();
                 }
-                catch (SocketException)
+                catch (SocketException) when (i < 240)
                 {
                     Thread.Sleep(500);
                 }
