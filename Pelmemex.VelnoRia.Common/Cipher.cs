@@ -1,5 +1,5 @@
-// Reader of the encoded (".xmx") forms of configuration files. House rule: nothing is decoded and
-// no key ships, so every read is refused; callers read the plain XML file instead.
+// Stand-in for the reader of the encoded (".xmx") forms of configuration files: the encoding is the
+// product's own and is not reproduced, so every read is refused; callers read the plain XML file instead.
 using System;
 using System.IO;
 

@@ -179,13 +179,14 @@ namespace VelnoRia.Tests
             ((AsynchronousEnvironment)executor.Environment).Start("VelnoRia");
             executor.AnalysisEnvironment.Start("VelnoRia.Analysis");
             executor.Start("VelnoRia.Executor");
-            WaitUntilFree(7999);
-            VelnoRiaServer server = StateMachineTests.WhenFree(() => new VelnoRiaServer(executor));
+            VelnoRiaServer server = null;
             Thread ui;
             Form host;
             VelnoRiaApplicationContext context = null;
             try
             {
+                WaitUntilFree(7999);
+                server = StateMachineTests.WhenFree(() => new VelnoRiaServer(executor));
                 MainForm main = RunUntilStartPage(() => new VelnoRiaApplicationContext("127.0.0.1"), out ui, out context, out host);
                 Assert.NotNull(main);
                 Assert.True(server.HasLock);
@@ -219,7 +220,7 @@ namespace VelnoRia.Tests
                 executor.AnalysisEnvironment.Stop();
                 if (context != null)
                     FirstPartsTests.DropChannels(server, Field<GUIClient>(context, "client"));
-                else
+                else if (server != null)
                     FirstPartsTests.DropChannels(server);
             }
         }

@@ -159,18 +159,24 @@ namespace VelnoRia.Tests
       Storage.SaveXml(tcConfig, Path.Combine(XML_FILE_PATH.ConfigPrefixPath, "TCConfig.xml"));
 
       var tc = Functional_ThermalCycler.GetSingleton();
-      Assert.True(tc.Init(0, 0), tc.GetLastError());
-      Assert.IsType<PelmemexCycler>(tc.ThermalCycler);
-      Assert.Equal("FC1-25", tc.GetFirmwareVersion());
-      Assert.Equal(20M, board.Target);   // started at 20 °C
-      Assert.True(tc.SetTemperature(60f, Functional_ThermalCycler.eSetTemperatureState.Hold));
-      float temp = 0;
-      Assert.True(tc.GetTemperature(ref temp));
-      Assert.Equal(60f, temp, 2);
-      Assert.True(tc.CanReadVacuum);
-      Assert.False(tc.IsVacuumSensed());   // 14.7 psi: open to the atmosphere
-      tc.Close();
-      Functional_ThermalCycler.ReleaseSingleton();
+      try
+      {
+        Assert.True(tc.Init(0, 0), tc.GetLastError());
+        Assert.IsType<PelmemexCycler>(tc.ThermalCycler);
+        Assert.Equal("FC1-25", tc.GetFirmwareVersion());
+        Assert.Equal(20M, board.Target);   // started at 20 °C
+        Assert.True(tc.SetTemperature(60f, Functional_ThermalCycler.eSetTemperatureState.Hold));
+        float temp = 0;
+        Assert.True(tc.GetTemperature(ref temp));
+        Assert.Equal(60f, temp, 2);
+        Assert.True(tc.CanReadVacuum);
+        Assert.False(tc.IsVacuumSensed());   // 14.7 psi: open to the atmosphere
+      }
+      finally
+      {
+        tc.Close();
+        Functional_ThermalCycler.ReleaseSingleton();
+      }
     }
 
     [Fact]

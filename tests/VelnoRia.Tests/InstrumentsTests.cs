@@ -144,6 +144,22 @@ namespace VelnoRia.Tests
             Assert.NotEqual(-1, stage.SetState(STATE_NAME.Z_INIT));
         }
 
+        // The reader's serial port (COM3 in the system XML) is not on this machine, in simulation
+        // too: Init fails and the controller takes its error state; Init is taken again from there.
+        [Fact]
+        public void BarcodeInitWithoutItsPortGoesToErrorAndCanRetry()
+        {
+            ControlBarcode barcode = ControlBarcode.GetSingleton();
+            barcode.RegisterTransitionTable(XML_FILE_PATH.BarcodeXmlFile);
+            Assert.Equal((int)STATE_RETURN.STF, barcode.SetState(STATE_NAME.BARCODE_INIT));
+            Assert.Equal(STATE_NAME.ERROR, barcode.CurrentState);
+            Assert.Equal(eAcqERROR.VELNORIA_XP_BARCODE_INIT_FAILED, barcode.Error_ID);
+            Assert.Equal(-1, barcode.SetState(STATE_NAME.BARCODE_GET));
+            Assert.Equal(eAcqERROR.ACQ_INVALID_SECTOR_TRANISITION, barcode.Error_ID);
+            Assert.Equal((int)STATE_RETURN.STF, barcode.SetState(STATE_NAME.BARCODE_INIT));
+            Assert.Equal(eAcqERROR.VELNORIA_XP_BARCODE_INIT_FAILED, barcode.Error_ID);
+        }
+
         [Fact]
         public void ChipRunStatusReportsCycleAndProgress()
         {

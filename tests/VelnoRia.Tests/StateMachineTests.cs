@@ -62,14 +62,15 @@ namespace VelnoRia.Tests
         {
             ServicePointManager.DefaultConnectionLimit = 64;
             VelnoRiaExecutor executor = Start(VelnoRiaExecutorMode.AutomaticSimulation);
-            VelnoRiaServer server = WhenFree(() => new VelnoRiaServer(executor)); // the server's fixed port; another test run on this machine may hold it
-            LocalClient gui = new LocalClient();
-            server.AttachClient("velnoriagui.local", "gui", gui);
-            Assert.True(server.Lock("velnoriagui.local", "gui"));
-            Func<string, object[], ExecuteResult> execute = (command, args) => server.Execute("velnoriagui.local", "gui", command, args);
+            VelnoRiaServer server = null;
             AutomationAdapter second = null;
             try
             {
+                server = WhenFree(() => new VelnoRiaServer(executor)); // the server's fixed port; another test run on this machine may hold it
+                LocalClient gui = new LocalClient();
+                server.AttachClient("velnoriagui.local", "gui", gui);
+                Assert.True(server.Lock("velnoriagui.local", "gui"));
+                Func<string, object[], ExecuteResult> execute = (command, args) => server.Execute("velnoriagui.local", "gui", command, args);
                 Assert.Equal(ExecuteResult.OK, execute("TURN_ON", null));
                 WaitFor(executor, "IDLE");
                 Assert.Equal(ExecuteResult.OK, execute("EJECT", null));
@@ -127,7 +128,7 @@ namespace VelnoRia.Tests
                 Stop(executor);
                 if (second != null)
                     FirstPartsTests.DropChannels(server, second);
-                else
+                else if (server != null)
                     FirstPartsTests.DropChannels(server);
             }
         }
