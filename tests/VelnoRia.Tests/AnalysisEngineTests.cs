@@ -176,6 +176,24 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void MeltingCurveCallsAreLabelledByTheRunsAnalysis()
+        {
+            // a melting-curve run whose analysis settings were never edited: calls carry their own names
+            ChipRun run = Run(VelnoRiaApplications.MeltingCurve, Fam);
+            run.ApplicationData = new MeltingCurveAppData { AnalysisType = MeltingCurveAnalysisType.GD };
+            Algorithm.chamberFinder = new ChamberFinder { m_chipRun = run, m_chiprunWrapper = new ChipRunWrapper(), m_iNumShoots = 1, m_iNumColors = 2, m_iNumXWells = 2, m_iNumYWells = 1 };
+            C1D2DInt calls = Data(new C1D2DInt(new ArrayList { 2, 1, 1, 2 }));
+            calls.m_data[1] = Data(new C2DInt(new ArrayList { 2, 1 }));
+            calls.m_data[1].m_data[0, 0] = (int)MeltingCurveCallDefinition.HighTm;
+            calls.m_data[1].m_data[1, 0] = (int)MeltingCurveCallDefinition.NTC;
+            C1D2DString labels = Data(new C1D2DString(new ArrayList { 2, 1, 1, 2 }));
+            ArrayList output = new ArrayList { labels };
+            Assert.Equal(eAnalysisERROR.ANALYSIS_OK, Algorithm.ExcuteAlgorithm("MeltingCurveEnumToSymbolCall", new ArrayList { calls }, ref output, null));
+            Assert.Equal("HighTm", labels.m_data[1].m_data[0, 0]);
+            Assert.Equal("NTC", labels.m_data[1].m_data[1, 0]);
+        }
+
+        [Fact]
         public void PoissonCorrectedCountOfADigitalPanel()
         {
             // 300 positive chambers of 765 hold about 765 ln(765 / 465) = 381 copies

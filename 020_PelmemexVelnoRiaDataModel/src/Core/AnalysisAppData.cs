@@ -212,23 +212,30 @@ namespace Pelmemex.VelnoRia.DataModel
         public CompositeChipRunData CompositeChipRun;
         private readonly Dictionary<MeltingCurveAnalysisType, MeltingCurveAnalysis> m_analyses = new Dictionary<MeltingCurveAnalysisType, MeltingCurveAnalysis>();
 
-        /// <summary>The settings of the current analysis type, or null.</summary>
+        /// <summary>The settings of the current analysis type.</summary>
         public MeltingCurveAnalysis GetAnalysisObject()
         {
-            MeltingCurveAnalysis analysis;
-            return m_analyses.TryGetValue(AnalysisType, out analysis) ? analysis : null;
+            return GetAnalysisObject(AnalysisType);
         }
 
-        /// <summary>The settings of the given analysis type, or null.</summary>
+        /// <summary>The settings of the given analysis type; the kind's default settings are stored on first use.</summary>
         public MeltingCurveAnalysis GetAnalysisObject(MeltingCurveAnalysisType type)
         {
             MeltingCurveAnalysis analysis;
-            return m_analyses.TryGetValue(type, out analysis) ? analysis : null;
-        }
-
-        public void SetAnalysisObject(MeltingCurveAnalysisType type, MeltingCurveAnalysis analysis)
-        {
-            m_analyses[type] = analysis;
+            if (!m_analyses.TryGetValue(type, out analysis))
+            {
+                switch (type)
+                {
+                    case MeltingCurveAnalysisType.TM: analysis = MeltingCurveTMAnalysis.GetDefault(); break;
+                    case MeltingCurveAnalysisType.MD: analysis = MeltingCurveMDAnalysis.GetDefault(); break;
+                    case MeltingCurveAnalysisType.GD: analysis = MeltingCurveGenotypingDiploidAnalysis.GetDefault(); break;
+                    case MeltingCurveAnalysisType.GP: analysis = MeltingCurveGenotypingPolyploidAnalysis.GetDefault(); break;
+                    // stand-in: NPT, T21 and GenotypingAssay have no settings kind of their own here
+                    default: analysis = new MeltingCurveAnalysis { AnalysisType = type }; break;
+                }
+                m_analyses[type] = analysis;
+            }
+            return analysis;
         }
     }
 }
