@@ -1,6 +1,7 @@
 // Opens each control of the UI library with data made here: the image viewer (003) on a made
 // TIFF, the mini map (004), the allele settings dialog (005), the heat-map grid (014) and the
-// chamber-grid editor (035), and 002's FLEXsix usage-tracking form, which nothing in the program opens.
+// chamber-grid editor (035), and 002's FLEXsix usage-tracking form, which nothing in the program opens;
+// 015's quencher editor shows the shipped chemistry file (AppFolder, copied beside bin/Debug/net48).
 using System;
 using System.Collections;
 using System.Drawing;
@@ -8,10 +9,12 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
 using Pelmemex.VelnoRia;
+using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.DataModel;
 using Pelmemex.VelnoRia.ImageViewer;
 using Pelmemex.VelnoRia.MatrixUI;
 using Pelmemex.VelnoRia.UIControls;
+using Pelmemex.VelnoRia.UIControls.DyeQuencherProbeEditor;
 using Pelmemex.VelnoRia.UIControls.GridViewport;
 using VelnoRiaDataCollection;
 
@@ -93,6 +96,17 @@ static class Program
             viewport.SetTopGraphicsEntity(new Grid(1, 2, new SizeF(180, 180), new SizeF(380, 190), new PointF(200, 100), 0f, 4, 4, new SizeF(30, 30), false));
         });
         Add("FLEXsix usage tracking (002)", () => new FlexArrayUsageTrackingForm().ShowDialog(main));
+        Add("Quencher editor (015)", () =>
+        {
+            // The application folder holding the copied AppFolder; the editor shows the filters and
+            // quenchers (dyes and probes are needed only to save, which this example does not do).
+            DATA_FILE_PATH.ApplicationFolderPath = Path.GetDirectoryName(Application.StartupPath);
+            QuencherEditor editor = new QuencherEditor();
+            editor.AppData.LoadFilterDefinitions();
+            editor.AppData.LoadQuencherDefinitions();
+            Open("Quencher editor", editor);
+            editor.RefreshData();
+        });
         Application.Run(main);
     }
 }

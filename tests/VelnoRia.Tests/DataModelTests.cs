@@ -3,6 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Pelmemex.Common.Seldenor.Tools.Xml;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.DataModel;
@@ -11,6 +14,7 @@ using Pelmemex.VelnoRia.DataModel.AnalysisDataType;
 using Pelmemex.VelnoRia.DataModel.Images;
 using Pelmemex.VelnoRia.DataModel.SystemCalibrations;
 using Pelmemex.VelnoRia.DataModel.Protocol.Templates;
+using Pelmemex.VelnoRia.UIControls.DyeQuencherProbeEditor;
 using Xunit;
 
 namespace VelnoRia.Tests
@@ -151,6 +155,49 @@ namespace VelnoRia.Tests
             finally
             {
                 File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void QuencherEditorAddsAQuencherThatIsSavedAndReadBack()
+        {
+            // The editor works on copies of the shipped chemistry file and system file (its filters).
+            string appData = XML_FILE_PATH.strAppDataXmlfile, system = XML_FILE_PATH.strSystemXmlFile, oldFolder = DATA_FILE_PATH.ApplicationFolderPath;
+            DATA_FILE_PATH.ApplicationFolderPath = Path.Combine(Path.GetTempPath(), "quencher" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(XML_FILE_PATH.AppDataPath);
+            Directory.CreateDirectory(XML_FILE_PATH.ConfigPrefixPath);
+            File.Copy(appData, XML_FILE_PATH.strAppDataXmlfile);
+            File.Copy(system, XML_FILE_PATH.strSystemXmlFile);
+            try
+            {
+                using (Form form = new Form())
+                {
+                    QuencherEditor editor = new QuencherEditor { Dock = DockStyle.Fill };
+                    form.Controls.Add(editor);
+                    form.Show();
+                    // Saving rewrites dyes and probes too, so the host loads all four.
+                    editor.AppData.LoadFilterDefinitions();
+                    editor.AppData.LoadDyeDefinitions();
+                    editor.AppData.LoadQuencherDefinitions();
+                    editor.AppData.LoadProbeDefinitions();
+                    editor.RefreshData();
+                    ((Button)editor.Controls.Find("buttonAddDye", true)[0]).PerformClick();
+                    editor.Controls.Find("textBoxDyeName", true)[0].Text = "BHQ-1";
+                    typeof(QuencherEditor).GetMethod("textBoxDyeName_Validated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { null, EventArgs.Empty });
+                    Assert.True(editor.Modified);
+                    Assert.True(editor.AppData.SaveXMLFile());
+                }
+                AppDataXML back = new AppDataXML();
+                back.LoadQuencherDefinitions();
+                back.LoadProbeDefinitions();
+                Assert.Equal(new[] { "MGB-NFQ", "BHQ-1" }, back.Quenchers.Select(q => q.Name));
+                Assert.Equal(400, back.Quenchers[1].EmissionWaveLength);
+                Assert.Equal(2, back.Probes.Length);
+            }
+            finally
+            {
+                Directory.Delete(DATA_FILE_PATH.ApplicationFolderPath, true);
+                DATA_FILE_PATH.ApplicationFolderPath = oldFolder;
             }
         }
 
