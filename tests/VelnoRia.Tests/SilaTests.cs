@@ -1,15 +1,14 @@
 using System;
-using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.Remoting;
 using System.ServiceModel;
 using System.Threading;
 using Automation;
 using Dorbevio.SilaPrinciples.Contracts;
 using Dorbevio.SilaPrinciples.Contracts.ComplexTypes;
 using Pelmemex.VelnoriaSilaDriver.Service;
+using StateMachine;
 using VelnoRia_EP1_Remote;
 using VelnoriaSilaDriver.Common.Contracts.ClientProxies;
 using Xunit;
@@ -18,44 +17,38 @@ namespace VelnoRia.Tests
 {
     public class SilaTests
     {
-        // Stands for the program's VelnoRiaServer (not in the build yet): answers 019's reads, records commands.
-        class ProgramServer : AutomationServer
-        {
-            public readonly List<string> Commands = new List<string>();
-            public ProgramServer(int port) : base("velnoriaserver.rem", port) { }
-            protected override ExecuteResult Execute(string command, object[] arguments) { lock (Commands) Commands.Add(command); return ExecuteResult.OK; }
-            public override object Get(string parameter) { return parameter == "STATUS" ? "EJECTED" : (object)false; }
-        }
-
         [Fact]
         public void ProxyResetReachesTheProgramServer()
         {
             FirstPartsTests.DropChannels(); // 030's channels have fixed names: one of each per process
+            VelnoRiaExecutor executor = StateMachineTests.Start(VelnoRiaExecutorMode.AutomaticSimulation);
+            VelnoRiaServer server = null;
+            var driver = new VelnoriaDriver(new RemoteInterface()); // the program's server on 127.0.0.1:8000
+            ServiceHost host = null;
             try
             {
-                int port = FreePort();
-                var server = new ProgramServer(port);
-                var remote = new RemoteInterface { Port = port };
+                server = StateMachineTests.WhenFree(() => new VelnoRiaServer(executor));
                 // its callback channel on a free port instead of the fixed 7999, so that test runs side by side don't clash
-                typeof(RemoteInterface).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(remote, new PelmemexClient("velnoriaremote.rem", FreePort()));
-                var driver = new VelnoriaDriver(remote);
+                typeof(RemoteInterface).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(driver.Remote, new PelmemexClient("velnoriaremote.rem", FreePort()));
                 var uri = new Uri("http://localhost:" + FreePort() + "/VelnoriaDriver");
-                var host = Program.Open(driver, uri);
+                host = Program.Open(driver, uri);
                 var proxy = new VelnoriaDriverClientProxy(new EndpointAddress(uri));
+                Assert.Equal(LampStatus.OFF, server.Get("LAMP_STATUS"));
                 Assert.Equal(2, proxy.Reset(1, null, "VelnoRia", "http://localhost:" + FreePort() + "/events", "pms", "PT1M", false).returnCode);
                 for (int i = 0; i < 100 && driver.DeviceControl.StateWatcher == null; i++) Thread.Sleep(100); // reset done
-                Assert.Contains("LAMP_ON", server.Commands);
-                Assert.Equal(1, proxy.GetStatus(2, out string deviceId, out State state, out var subStates, out bool locked, out string pmsId, out DateTime now).returnCode);
+                Assert.True(server.HasLock);
+                Assert.Equal(LampStatus.WARMING_UP, server.Get("LAMP_STATUS")); // the Reset's LAMP_ON
+                Assert.Equal(1, proxy.GetStatus(2, out string deviceId, out var state, out var subStates, out bool locked, out string pmsId, out DateTime now).returnCode);
                 Assert.Equal("VelnoRia", deviceId);
-                driver.DeviceControl.StateWatcher.StopWatcher();
                 proxy.Abort();
-                host.Close();
-                driver.Remote.Disconnect();
-                RemotingServices.Disconnect(server);
             }
             finally
             {
-                FirstPartsTests.DropChannels();
+                if (driver.DeviceControl.StateWatcher != null) driver.DeviceControl.StateWatcher.StopWatcher();
+                if (host != null) host.Close();
+                driver.Remote.Disconnect();
+                StateMachineTests.Stop(executor);
+                if (server != null) FirstPartsTests.DropChannels(server); else FirstPartsTests.DropChannels();
             }
         }
 

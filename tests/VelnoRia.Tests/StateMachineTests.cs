@@ -25,7 +25,7 @@ namespace VelnoRia.Tests
             public void OnEvent(IAutomationServer sender, string eventCategory, string eventName, object eventMessage) { Events.Enqueue(eventName); }
         }
 
-        static VelnoRiaExecutor Start(VelnoRiaExecutorMode mode)
+        internal static VelnoRiaExecutor Start(VelnoRiaExecutorMode mode)
         {
             // 002's Main opens the "VelnoRia" log context the executor writes in
             if (Logger.Log.ActiveLog.GetContext("VelnoRia") == null)
@@ -37,7 +37,7 @@ namespace VelnoRia.Tests
             return executor;
         }
 
-        static void Stop(VelnoRiaExecutor executor)
+        internal static void Stop(VelnoRiaExecutor executor)
         {
             executor.Stop();
             ((AsynchronousEnvironment)executor.Environment).Stop();
