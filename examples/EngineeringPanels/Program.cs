@@ -50,6 +50,14 @@ static class Program
         Form main = new Form { Text = "VelnoRia engineering panels", Size = new Size(1100, 800) };
         main.Controls.Add(tabs);
         main.Controls.Add(calibration);
+        // 028's debug-log window, as the service tools use it: the controllers are Logs (022's
+        // CStateMachineBase), so LogBase.WriteLine (a filter's simulated move, a -1 dispatch result) reaches it.
+        main.Shown += (s, e) =>
+        {
+            Form log = Pelmemex.VelnoRia.Logging.FormLogManager.GetSingleton();
+            log.Location = new Point(main.Right - log.Width, main.Bottom - log.Height);   // clear of the tabs
+            log.Show(main);
+        };
         Application.Run(main);
     }
 }

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.IO;
 using System.Threading;
 using Logger;
 using Pelmemex.VelnoRia.Common;
@@ -8,6 +9,7 @@ using Pelmemex.VelnoRia.FunctionalControls;
 using Pelmemex.VelnoRia.Instruments;
 using Pelmemex.VelnoRia.Systems;
 using Xunit;
+using Logging = Pelmemex.VelnoRia.Logging;
 
 namespace VelnoRia.Tests
 {
@@ -84,6 +86,30 @@ namespace VelnoRia.Tests
             Walk(ControlExcitationFilter.GetSingleton(), XML_FILE_PATH.ExcitationFilterXmlFile,
                 STATE_NAME.EXCITATIONFILTER_INIT, 0, 0, STATE_NAME.EXCITATIONFILTER_HOME, 0, 0,
                 STATE_NAME.EXCITATIONFILTER_SET_POSITION_CMD, eExFilters.FAM_485_20, 0, STATE_NAME.EXCITATIONFILTER_IS_DONE, 0, 0);
+        }
+
+        // 028's log: the controller is a Log (022's CStateMachineBase), so its simulated move reaches
+        // the log's text (what the window's Save writes) and, logging to file on, the window's file.
+        // (The window is left unshown: a shown one takes later lines from other threads onto this thread by Invoke.)
+        [Fact]
+        public void ExcitationFilterMoveIsLoggedToTheLogWindowAndItsFile()
+        {
+            Logging.FormLogManager.GetSingleton();
+            string file = Path.GetTempFileName();
+            Logging.FormLogManager.LogFileName = file;
+            Logging.FormLogManager.IsLogToFile = true;
+            try
+            {
+                Walk(ControlExcitationFilter.GetSingleton(), XML_FILE_PATH.ExcitationFilterXmlFile,
+                    STATE_NAME.EXCITATIONFILTER_INIT, 0, 0, STATE_NAME.EXCITATIONFILTER_SET_POSITION_CMD, eExFilters.VIC_530_20, 0);
+            }
+            finally
+            {
+                Logging.FormLogManager.IsLogToFile = false;
+            }
+            Assert.Contains("]Set Filter to VIC_530_20\r\n", Logging.LogBase.LogMessage);
+            Assert.Contains("]Set Filter to VIC_530_20\r\n", File.ReadAllText(file));
+            File.Delete(file);
         }
 
         [Fact]
