@@ -63,6 +63,41 @@ namespace VelnoRia.Tests
             Assert.Equal(3.0, ControlImageCapture.TimeOut);
         }
 
+        // The real handlers: 034's driver for the shipped camera (Apogee) over 007 and the camera
+        // stand-in; the transferred image is written as TIFF at the camera's active-area size.
+        [Fact]
+        public void ImageCaptureRealModeWritesTheCameraImageAsTiff()
+        {
+            ControlImageCapture capture = ControlImageCapture.GetSingleton();
+            capture.RegisterTransitionTable(XML_FILE_PATH.ImageCaptureXmlFile);
+            DATA_FILE_PATH.InitAppDirectories();
+            IMAGE_TYPE fam = new IMAGE_TYPE { ImageTypeName = "FAM" };
+            fam.ExFilterInfo.ExposureTime = fam.EmFilterInfo.ExposureTime = 0.5;
+            string file = DATA_FILE_PATH.ImageDataPath + "FAM_" + 0.5.ToString("3.3") + ".tif";
+            double timeOut = ControlImageCapture.TimeOut;
+            uint cameraTimeOut = FunctionalImageCapture.TimeOut;
+            capture.SimulationMode = eSimulationMode.REAL;
+            FunctionalImageCapture.GetSingleton().SaveImageDataToFile = true;
+            try
+            {
+                object[] steps = { STATE_NAME.ICAPTURE_INIT, 0, STATE_NAME.ICAPTURE_CONFIG, 0, STATE_NAME.CAPTURE_ARM, fam,
+                    STATE_NAME.CAPTURE_START, 0, STATE_NAME.CAPTURE_STOP, 0, (STATE_NAME)3006, 0 };
+                for (int i = 0; i < steps.Length; i += 2)
+                    Assert.True(capture.SetState((int)(STATE_NAME)steps[i], steps[i + 1], 0) != -1, capture.Error_Msg);
+            }
+            finally
+            {
+                capture.SimulationMode = eSimulationMode.SIMULATION;
+                ControlImageCapture.TimeOut = timeOut;
+                FunctionalImageCapture.TimeOut = cameraTimeOut;
+                FunctionalImageCapture.ReleaseSingleton();
+            }
+            var image = new Pelmemex.VelnoRia.DataModel.Images.BMImage();
+            Assert.True(image.LoadFromFile(file));
+            Assert.Equal(SystemCamera.GetSingleton().ActiveArea.Size, image.size);
+            File.Delete(file);
+        }
+
         [Fact]
         public void EmissionShutterInitOpenClose()
         {
