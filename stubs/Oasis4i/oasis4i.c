@@ -35,8 +35,8 @@ int OI_MoveAxis(int a, double v, int wait) { return moveTo(a, v); }
 int OI_ReadAxis(int a, double *v) { if (!axis(a)) return 16; *v = pos[a]; return 0; }
 int OI_HaltAxis(int a) { return axis(a) ? 0 : 16; }
 int OI_WaitForAxisStopped(int a) { return axis(a) ? 0 : 16; }
-/* 0x8000: motor fitted; 128: last move went backwards; never 256 (moving) */
-int OI_ReadAxisStatus(int a, short *s) { if (!axis(a)) return 16; *s = (short)(0x8000 | (lastDirection[a] ? 128 : 0)); return 0; }
+/* 0x8000: motor fitted; 128 and 1: last move went backwards, onto the home (negative limit) switch; never 256 (moving) */
+int OI_ReadAxisStatus(int a, short *s) { if (!axis(a)) return 16; *s = (short)(0x8000 | (lastDirection[a] ? 129 : 0)); return 0; }
 int OI_GetAxisStepSize(int a, double *v) { if (!axis(a)) return 16; *v = stepSize[a]; return 0; }
 int OI_SetAxisStepSize(int a, double v) { if (!axis(a)) return 16; stepSize[a] = v; return 0; }
 int OI_GetAxisStepsPerRev(int a, int *v) { if (!axis(a)) return 16; *v = 200; return 0; }

@@ -8,6 +8,7 @@ using Pelmemex.VelnoRia.ErrorHandle;
 using Pelmemex.VelnoRia.FunctionalControls;
 using Pelmemex.VelnoRia.Instruments;
 using Pelmemex.VelnoRia.Systems;
+using Pelmemex.VelnoRia.Wrappers;
 using Xunit;
 using Logging = Pelmemex.VelnoRia.Logging;
 
@@ -44,6 +45,34 @@ namespace VelnoRia.Tests
             Walk(ControlZStage.GetSingleton(), XML_FILE_PATH.ZStageXmlFile,
                 STATE_NAME.Z_INIT, 0, 0, STATE_NAME.Z_HOME, 0, 0,
                 STATE_NAME.Z_MOVE, eZStagePos.Focus, 1250.0, STATE_NAME.Z_WAIT, 0, 0);
+        }
+
+        // Real mode: 031's handlers through 034's Z stage control to 013's OASIS-4i calls (the stand-in
+        // driver): init opens the card, home finds the home switch and goes to dHome, then the focus move.
+        [Fact]
+        public void ZStageInRealModeHomesAndMovesTheCardsZAxisToFocus()
+        {
+            ControlZStage stage = ControlZStage.GetSingleton();
+            Functional_Z_Stage_Control z = Functional_Z_Stage_Control.GetSingleton();
+            Walk(stage, XML_FILE_PATH.ZStageXmlFile);
+            stage.SimulationMode = eSimulationMode.REAL;
+            try
+            {
+                double pos = -1;
+                Assert.Equal(1, stage.SetState(STATE_NAME.Z_INIT));
+                Assert.Equal(1, stage.SetState(STATE_NAME.Z_HOME));
+                Assert.Equal(eZStagePos.HOME, z.CurrentZStagePosition);
+                Assert.Equal(0, Oasis4i.OI_ReadZ(ref pos));
+                Assert.Equal(z.HomePosition, pos);
+                Assert.Equal(1, stage.SetState(STATE_NAME.Z_MOVE, eZStagePos.Focus, 1250.0));
+                Assert.Equal(0, Oasis4i.OI_ReadZ(ref pos));
+                Assert.Equal(1250.0, pos);
+                Assert.Equal(eZStagePos.Focus, stage.CurrentZStagePosition);
+            }
+            finally
+            {
+                stage.SimulationMode = eSimulationMode.SIMULATION;
+            }
         }
 
         [Fact]
