@@ -2,6 +2,7 @@
    Oasis4i P/Invoke surface, called by 034): a card whose moves finish at once, keeping axis
    positions (X=1, Y=2, Z=3, F=4, T=5), axis settings and the filter changer in memory. Built as
    liboasis4i.so by stubs/Stubs.csproj; every call returns OI_OK (0) or OI_INVALIDARG (16). */
+#include <math.h>
 #include <stdio.h>
 #include <string.h>
 
@@ -10,10 +11,13 @@ static int isOpen, hardwareMode;
 static double pos[NAXES], stepSize[NAXES] = {1, 1, 1, 1, 1, 1}, pitchF = 1, pitchT = 1;
 static int ramp[NAXES], cruise[NAXES], sense[NAXES], backlash[NAXES], lastDirection[NAXES];
 static int filterCount = 1, filterPos = 1, filterChanger, filterHomeFound;
-static double filterHomeOffset, filterUnitsPerRev = 360;
+static double filterHomeOffset, filterHome, filterUnitsPerRev = 360000; /* one turn: 360 degrees in thousandths */
 
 static int axis(int a) { return a >= 1 && a < NAXES; }
-static int moveTo(int a, double v) { if (!axis(a)) return 16; lastDirection[a] = v < pos[a]; pos[a] = v; return 0; }
+/* changer 0 turns the F axis, changer 1 the T axis; its home switch is met at every whole turn from home (0),
+   and the home info keeps the last one a move passed */
+static void passHome(double from, double to) { double h = (to < from ? ceil(to / filterUnitsPerRev) : floor(to / filterUnitsPerRev)) * filterUnitsPerRev; if (h != from && (h - from) * (to - h) >= 0) filterHome = h; }
+static int moveTo(int a, double v) { if (!axis(a)) return 16; lastDirection[a] = v < pos[a]; if (a == 4 + filterChanger) passHome(pos[a], v); pos[a] = v; return 0; }
 
 int OI_CountCards(int *n) { *n = 1; return 0; }
 int OI_SetHardwareMode(int m) { hardwareMode = m; return 0; }
@@ -63,10 +67,12 @@ int OI_StepT(double d, int wait) { return moveTo(5, pos[5] + d); }
 int OI_SetPitchF(double mm) { pitchF = mm; return 0; }
 int OI_SetPitchT(double mm) { pitchT = mm; return 0; }
 
-int OI_SelectFilterChanger(int n) { filterChanger = n; return 0; }
+int OI_SelectFilterChanger(int n) { if (n < 0 || n > 1) return 16; filterChanger = n; return 0; }
 int OI_SetFilterCount(int n) { if (n < 1) return 16; filterCount = n; return 0; }
 int OI_SetFilterHomeOffset(double d) { filterHomeOffset = d; return 0; }
-int OI_InitFilterChanger(int method, double unitsPerRev) { if (unitsPerRev > 0) filterUnitsPerRev = unitsPerRev; filterHomeFound = 1; filterPos = 1; return 0; }
-int OI_ReadFilterHomeInfo(short *found, double *left, double *right) { *found = (short)filterHomeFound; *left = *right = filterHomeOffset; return 0; }
+/* homing finds the switch (the axis reads 0 there), then goes to filter 1 at the home offset */
+int OI_InitFilterChanger(int method, double unitsPerRev) { if (unitsPerRev > 0) filterUnitsPerRev = unitsPerRev; filterHomeFound = 1; filterHome = pos[4 + filterChanger] = 0; filterPos = 1; return moveTo(4 + filterChanger, filterHomeOffset); }
+int OI_ReadFilterHomeInfo(short *found, double *left, double *right) { *found = (short)filterHomeFound; *left = *right = filterHome; return 0; }
 int OI_ReadFilterChangerInfo(double *unitsPerRev, double *spacing) { *unitsPerRev = filterUnitsPerRev; *spacing = filterUnitsPerRev / filterCount; return 0; }
-int OI_MoveToFilter(int n, int wait) { if (n < 1 || n > filterCount) return 16; filterPos = n; return 0; }
+int OI_MoveToFilter(int n, int wait) { if (n < 1 || n > filterCount) return 16; filterPos = n; return moveTo(4 + filterChanger, filterHomeOffset + (n - 1) * filterUnitsPerRev / filterCount); }
+int OI_GetFilterPosition(int *n) { *n = filterPos; return 0; }

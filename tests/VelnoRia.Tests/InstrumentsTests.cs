@@ -184,6 +184,29 @@ namespace VelnoRia.Tests
                 STATE_NAME.EMISSIONFILTER_SET_POSITION_CMD, 1, 0, STATE_NAME.EMISSIONFILTER_IS_DONE, 0, 0);
         }
 
+        // Real mode: 031's handlers through 034's filter wheel control to 013's OASIS-4i filter changer
+        // calls (the stand-in driver): home finds the switch again after 1.25 turns, then the move.
+        [Fact]
+        public void EmissionFilterInRealModeHomesAndTheCardReportsTheSetPosition()
+        {
+            ControlEmissionFilter filter = ControlEmissionFilter.GetSingleton();
+            Walk(filter, XML_FILE_PATH.EmissionFilterXmlFile);
+            filter.SimulationMode = eSimulationMode.REAL;
+            try
+            {
+                int pos = -1;
+                Assert.Equal(1, filter.SetState(STATE_NAME.EMISSIONFILTER_INIT));
+                Assert.Equal(1, filter.SetState(STATE_NAME.EMISSIONFILTER_HOME));
+                Assert.Equal(1, filter.SetState(STATE_NAME.EMISSIONFILTER_SET_POSITION_CMD, 1, 0));
+                Assert.Equal(0, Oasis4i.OI_GetFilterPosition(ref pos));
+                Assert.Equal(2, pos);
+            }
+            finally
+            {
+                filter.SimulationMode = eSimulationMode.SIMULATION;
+            }
+        }
+
         [Fact]
         public void GripperInitOpenAndLoad()
         {
