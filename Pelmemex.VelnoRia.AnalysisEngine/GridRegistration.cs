@@ -114,7 +114,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.GridRegistration
                     rows[y] += v;
                 }
             int x0, x1, y0, y1;
-            if (!Span(cols, out x0, out x1) || !Span(rows, out y0, out y1)) return false;
+            if (!Pelmemex.VelnoRia.Common.ImagingProcessing.GridFinderManagedLayer.BrightSpan(cols, out x0, out x1)
+                || !Pelmemex.VelnoRia.Common.ImagingProcessing.GridFinderManagedLayer.BrightSpan(rows, out y0, out y1)) return false;
             int bc = Options.NumberOfBlockColumns, br = Options.NumberOfBlockRows;
             int cc = Options.NumberOfCellColumns, cr = Options.NumberOfCellRows;
             double cellW = (x1 - x0 + 1.0) / (bc * cc), cellH = (y1 - y0 + 1.0) / (br * cr);
@@ -131,16 +132,6 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.GridRegistration
                     m_blocks[bR, bC] = block;
                 }
             return true;
-        }
-
-        private static bool Span(double[] profile, out int first, out int last)
-        {
-            double min = double.MaxValue, max = double.MinValue;
-            foreach (double v in profile) { min = Math.Min(min, v); max = Math.Max(max, v); }
-            double level = (min + max) / 2;
-            first = Array.FindIndex(profile, v => v > level);
-            last = Array.FindLastIndex(profile, v => v > level);
-            return max > min && first >= 0;
         }
     }
 

@@ -161,7 +161,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
             return right >= left && bottom >= top;
         }
 
-        private static bool BrightSpan(double[] profile, out int first, out int last)
+        internal static bool BrightSpan(double[] profile, out int first, out int last)
         {
             double min = double.MaxValue, max = double.MinValue;
             foreach (double v in profile) { min = Math.Min(min, v); max = Math.Max(max, v); }

@@ -44,7 +44,8 @@ namespace apogeemetadata
         public int RoiStartY { get; set; }
         public int RoiPixelsH { get; set; }
         public int RoiPixelsV { get; set; }
-        public int ImagingColumns { get; }
-        public int ImagingRows { get; }
+        // The stand-in's sensor: 1024 x 1024 pixels, as the shipped system XML's camera.
+        public int ImagingColumns { get; } = 1024;
+        public int ImagingRows { get; } = 1024;
     }
 }
