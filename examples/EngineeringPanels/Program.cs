@@ -1,5 +1,6 @@
 // Runs 031's engineering panels, one tab each, on the shipped transition tables (SimulationMode 1,
-// as the system XML sets): start it from its output folder, whose parent holds SystemConfig/.
+// as the system XML sets): start it from its output folder, whose parent holds SystemConfig/, with
+// libseriallines.so preloaded for the barcode reader's stand-in.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -58,6 +59,8 @@ static class Program
             log.Location = new Point(main.Right - log.Width, main.Bottom - log.Height);   // clear of the tabs
             log.Show(main);
         };
-        Application.Run(main);
+        // The barcode reader's stand-in on the system XML's port, a chip in front of it
+        using (new Stubs.SerialBarcodeReader("COM3") { Barcode = "1130107033" })
+            Application.Run(main);
     }
 }

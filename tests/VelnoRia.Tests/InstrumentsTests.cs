@@ -257,10 +257,11 @@ namespace VelnoRia.Tests
             Assert.NotEqual(-1, stage.SetState(STATE_NAME.Z_INIT));
         }
 
-        // The reader's serial port (COM3 in the system XML) is not on this machine, in simulation
-        // too: Init fails and the controller takes its error state; Init is taken again from there.
+        // The reader's serial port (COM3 in the system XML) is opened in simulation too. Without it
+        // Init fails and the controller takes its error state; once the reader (stand-in) is on the
+        // port, Init is taken again from there and the walk reads the chip's barcode.
         [Fact]
-        public void BarcodeInitWithoutItsPortGoesToErrorAndCanRetry()
+        public void BarcodeInitFailsWithoutItsPortThenReadsTheChipOnceTheReaderIsThere()
         {
             ControlBarcode barcode = ControlBarcode.GetSingleton();
             barcode.RegisterTransitionTable(XML_FILE_PATH.BarcodeXmlFile);
@@ -269,8 +270,13 @@ namespace VelnoRia.Tests
             Assert.Equal(eAcqERROR.VELNORIA_XP_BARCODE_INIT_FAILED, barcode.Error_ID);
             Assert.Equal(-1, barcode.SetState(STATE_NAME.BARCODE_GET));
             Assert.Equal(eAcqERROR.ACQ_INVALID_SECTOR_TRANISITION, barcode.Error_ID);
-            Assert.Equal((int)STATE_RETURN.STF, barcode.SetState(STATE_NAME.BARCODE_INIT));
-            Assert.Equal(eAcqERROR.VELNORIA_XP_BARCODE_INIT_FAILED, barcode.Error_ID);
+            using (var reader = new Stubs.SerialBarcodeReader("COM3") { Barcode = "1130107033" })
+            {
+                Walk(barcode, XML_FILE_PATH.BarcodeXmlFile, STATE_NAME.BARCODE_INIT, 0, 0, STATE_NAME.BARCODE_ENABLE, 0, 0);
+                Thread.Sleep(500);
+                Walk(barcode, XML_FILE_PATH.BarcodeXmlFile, STATE_NAME.BARCODE_GET, 0, 0, STATE_NAME.BARCODE_DISABLE, 0, 0);
+                Assert.Equal("1130107033", barcode.BarcodeString);
+            }
         }
 
         [Fact]
