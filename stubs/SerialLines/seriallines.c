@@ -26,8 +26,6 @@ int ioctl(int fd, unsigned long request, ...)
         {
         case TIOCMGET: *arg = lines[fd]; return 0;
         case TIOCMSET: lines[fd] = *arg; return 0;
-        case TIOCMBIS: lines[fd] |= *arg; return 0;
-        case TIOCMBIC: lines[fd] &= ~*arg; return 0;
         }
     }
     return result;
