@@ -37,6 +37,7 @@ namespace Pelmemex.VelnoRia.UIControls
             AddButton(BMImageWidgetButtons.Map, "Map", (s, e) => ToggleMiniMap());
             statusStrip.Items.Add(statusLabel);
             imageWidget.MouseMove += (s, e) => UpdateStatus(imageWidget.ClientToImage(e.Location));
+            imageWidget.Paint += (s, e) => UpdateMiniMapArea();
             Controls.Add(imageWidget);
             Controls.Add(messageLabel);
             Controls.Add(toolStrip);
@@ -172,7 +173,8 @@ namespace Pelmemex.VelnoRia.UIControls
             {
                 if (dlg.ShowDialog(this) != DialogResult.OK) return;
                 BMImage image = new BMImage();
-                if (!image.LoadFromFile(dlg.FileName)) { ShowErrorMessage("Can't read " + dlg.FileName); return; }
+                try { if (!image.LoadFromFile(dlg.FileName)) { ShowErrorMessage("Can't read " + dlg.FileName); return; } }
+                catch (Exception ex) { ShowErrorMessage(ex.Message); return; }
                 LoadBMImageFromMemory(image, "");
                 RefreshActiveImage();
             }
@@ -185,6 +187,14 @@ namespace Pelmemex.VelnoRia.UIControls
             miniMap.FormClosed += (s, e) => miniMap = null;
             miniMap.Show(this);
             miniMap.SetImage(imageWidget.DrawImage);
+            UpdateMiniMapArea();
+        }
+
+        /// <summary>Hands the open mini map the part of the image the view shows (on every repaint: scroll, zoom, resize).</summary>
+        private void UpdateMiniMapArea()
+        {
+            Point topLeft = imageWidget.ClientToImage(Point.Empty), bottomRight = imageWidget.ClientToImage(new Point(imageWidget.ClientSize));
+            miniMap?.SetVisibleArea(Rectangle.FromLTRB(topLeft.X, topLeft.Y, bottomRight.X, bottomRight.Y));
         }
     }
 }

@@ -106,7 +106,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
 		public int discreteValue;
 		public Comparator minCompare = Comparator.GreaterEqual;
 		public Comparator maxCompare = Comparator.Less;
-		public CellShape shape = CellShape.Rectangle;
+		public CellShape shape = CellShape.Square;
 	}
 
 	/// <summary>

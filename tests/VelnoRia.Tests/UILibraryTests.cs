@@ -29,7 +29,7 @@ namespace VelnoRia.Tests
             items.Cast<ToolStripItem>().Select(i => i.Name == name ? i : i is ToolStripDropDownItem d ? FindItem(d.DropDownItems, name) : null).FirstOrDefault(i => i != null);
 
         [Fact]
-        public void ImageViewerLoadsTiffAndZooms()
+        public void ImageViewerLoadsTiffAndZoomsAndItsMapFollows()
         {
             string path = Path.Combine(Path.GetTempPath(), "viewer" + Guid.NewGuid().ToString("N") + ".tif");
             using (Bitmap bmp = new Bitmap(40, 30))
@@ -49,10 +49,56 @@ namespace VelnoRia.Tests
                 BMImageWidget widget = viewer.Controls.OfType<BMImageWidget>().Single();
                 float fitted = widget.ZoomScale();
                 ToolStrip toolbar = widget.Controls.OfType<ToolStrip>().First(t => !(t is StatusStrip));
+                toolbar.Items["Map"].PerformClick();
                 toolbar.Items["ZoomIn"].PerformClick();
                 Assert.Equal(fitted * 1.25f, widget.ZoomScale(), 3);
+
+                // The Map window's frame shows the part of the image in view (10 pixels smaller, as MiniMapDlg draws it).
+                ImageWidget view = widget.Controls.OfType<ImageWidget>().Single();
+                view.AutoScrollPosition = new Point(100, 60);
+                Application.DoEvents();
+                MiniMapDlg map = Application.OpenForms.OfType<MiniMapDlg>().Single();
+                ImageWidgetGraphicOverlay frame = (ImageWidgetGraphicOverlay)map.Controls.OfType<ImageWidget>().Single().ImageGraphicOverlays[0];
+                Point topLeft = view.ClientToImage(Point.Empty), bottomRight = view.ClientToImage(new Point(view.ClientSize));
+                Assert.NotEqual(Point.Empty, topLeft);
+                Assert.Equal(Rectangle.FromLTRB(topLeft.X, topLeft.Y, bottomRight.X - 10, bottomRight.Y - 10), frame.Bounds);
             }
             File.Delete(path);
+        }
+
+        [Fact]
+        public void ImageViewerReportsAFileThatIsNotAnImage()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "bad" + Guid.NewGuid().ToString("N") + ".tif");
+            File.WriteAllText(path, "not an image");
+            bool reported = false;
+            using (Form form = new Form())
+            using (Timer timer = new Timer { Interval = 200 })
+            {
+                ImageViewerControl viewer = new ImageViewerControl { Dock = DockStyle.Fill };
+                form.Controls.Add(viewer);
+                form.Show();
+                // The viewer's message box is closed once it shows.
+                timer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal && !(f is LoadFileProgressDialog)).ToList().ForEach(f => { reported = true; f.Close(); });
+                timer.Start();
+                viewer.LoadFiles(new[] { path });
+                Assert.True(reported);
+                Assert.Empty(viewer.images);
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void HeatMapLegendShowsColourSwatches()
+        {
+            MatrixGridUI ui = new MatrixGridUI();
+            ui.InitMatrixArray(1, 1);
+            ColorLookupTableGenerator table = new ColorLookupTableGenerator { MinValue = 0, MaxValue = 40, NumberOfColors = 4 };
+            table.CreateDefaultSpectrum();
+            ui.LoadColorTableFromGenerator(table);
+            // Rows are 15 pixels high from y = 4, each swatch 12 x 12 two pixels in: the second row (key 1) shows the first band's colour.
+            using (Bitmap legend = ((MatrixGridLegend)Find(ui, "matrixGridLegend1")).GetBitmap(new Size(80, 0)))
+                Assert.Equal(ui.GetColorLookup(1).color.ToArgb(), legend.GetPixel(12, 27).ToArgb());
         }
 
         [Fact]

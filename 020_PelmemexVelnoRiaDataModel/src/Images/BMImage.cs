@@ -22,7 +22,8 @@ namespace Pelmemex.VelnoRia.DataModel.Images
         /// Loads size and pixels from an image file. The camera's 16-bit single-channel
         /// uncompressed TIFFs are read sample by sample, since GDI+ reduces them to 8 bits; any
         /// other image is read through System.Drawing, each pixel the mean of its colour channels.
-        /// False when the file cannot be read.
+        /// False when the file cannot be opened; a file that is not an image throws (the image
+        /// viewer reports the exception's message).
         /// </summary>
         public override bool LoadFromFile(string fileName)
         {
@@ -42,7 +43,7 @@ namespace Pelmemex.VelnoRia.DataModel.Images
                 PixelData = pixels;
                 return true;
             }
-            catch (Exception)
+            catch (IOException)
             {
                 return false;
             }
