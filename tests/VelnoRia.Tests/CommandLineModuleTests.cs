@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ModuleManagement;
@@ -8,10 +9,13 @@ using Xunit;
 
 namespace VelnoRia.Tests
 {
-    /// <summary>Test engine: opens, hands out and saves one chip run file, as the command-line module asks.</summary>
+    /// <summary>Test engine: opens, hands out and saves one chip run file, as the command-line module asks;
+    /// keeps the values set on keys.</summary>
+    [ModuleIdentity("test-engine-1", "Test engine", "created by the module manager", "Pelmemex", ModuleType.Engine)]
     public class ChipRunFileEngine : IEngineModule
     {
         ChipRun run;
+        public List<string> Calls { get; } = new List<string>();
         public int LoadFile(string fileName, out string error) { error = ""; run = ChipRun.Open(fileName, true); return run == null ? 1 : 0; }
         public int SaveFile(string fileName) { ChipRun.SaveAs(run, run.Filename); run.CloseFile(); return 0; }
         public int GetData(string data, string guid, out object o) { o = run; return 0; }
@@ -21,7 +25,7 @@ namespace VelnoRia.Tests
         public int InitializeEngine() => 0;
         public int DeinitializeEngine() => 0;
         public int GetDataAt(string data, string key, string guid, out object o) { o = null; return 1; }
-        public int SetDataAt(string data, string key, string guid, object o) => 1;
+        public int SetDataAt(string data, string key, string guid, object o) { Calls.Add(data + " " + key + " " + o); return 0; }
         public int UpdateDataAt(string data, string key, string guid, object o) => 1;
         public int CloseFile() => 0;
         public int SaveFileAs(string fileName, string barcode) => 1;

@@ -153,6 +153,13 @@ namespace VelnoRia.Tests
             Assert.Equal("test-view-1", item.ID);
             Assert.Equal(typeof(DiscoverableTestModule).FullName, item.ClassType);
             Assert.Equal("test-parent-1", item.Children[0]);
+
+            // ModuleManager makes a found class from its library, as the module kind asked for only.
+            registry.ClearFilters();
+            registry.AddFilter(ModuleFilterType.ID, "test-engine-1");
+            ModuleItem engine = registry.GetTargetModuleItem();
+            Assert.Equal(typeof(ChipRunFileEngine).FullName, new ModuleManager().CreateEngineModule(engine).ModuleObject.GetType().FullName);
+            Assert.Null(new ModuleManager().CreateViewModule(engine));
             Directory.Delete(dir, true);
         }
 
