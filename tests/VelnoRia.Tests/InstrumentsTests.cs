@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Threading;
@@ -8,7 +9,9 @@ using Pelmemex.VelnoRia.ErrorHandle;
 using Pelmemex.VelnoRia.FunctionalControls;
 using Pelmemex.VelnoRia.Instruments;
 using Pelmemex.VelnoRia.Systems;
+using Pelmemex.VelnoRia.UI;
 using Pelmemex.VelnoRia.Wrappers;
+using StateMachine;
 using Xunit;
 using Logging = Pelmemex.VelnoRia.Logging;
 
@@ -72,6 +75,44 @@ namespace VelnoRia.Tests
             finally
             {
                 stage.SimulationMode = eSimulationMode.SIMULATION;
+            }
+        }
+
+        // Real mode's power check (026) reads the 24V input through 034's I/O card on the DAQ stand-in: 0 V, no power.
+        [Fact]
+        public void RealModeFindsNoInstrumentPowerOnTheDaqStandIn()
+        {
+            var environment = new VelnoRiaControl();
+            foreach (string name in new[] { VelnoRiaEventNames.PowerPresent, VelnoRiaEventNames.PowerNotPresent, VelnoRiaEventNames.MajorError })
+                environment.AddEvent(new TriggerEvent(name));
+            var raised = new List<string>();
+            environment.EventTriggered += (sender, args) => raised.Add(args.TriggerEvent.Name);
+            environment.VerifyPower();
+            Assert.Equal(new[] { VelnoRiaEventNames.PowerNotPresent }, raised);
+        }
+
+        // 031's vacuum-chuck panel reads the vacuum switch's input line through 034's I/O card on the DAQ stand-in.
+        [Fact]
+        public void VacuumChuckPanelReadsTheVacuumSwitchLine()
+        {
+            var io = DoseMeter_IO_Control.GetSingleton();
+            io.SetChannelDO(PELMEMEX_CHANNEL_NAMES.VACUUM_SENSED_PORT, true);   // the chuck holds vacuum
+            NI6229_IO_Control.GetSingleton().ReadDigitalInputs();
+            try
+            {
+                using (var form = new System.Windows.Forms.Form())
+                {
+                    var panel = new FormControlVacuumChuck();
+                    form.Controls.Add(panel);
+                    form.Show();
+                    ((System.Windows.Forms.Button)panel.Controls.Find("m_Btn_Read", true)[0]).PerformClick();
+                    Assert.True(((LED)panel.Controls.Find("m_Led_VACUUM_SW", true)[0]).LEDStatus);
+                    Assert.False(((LED)panel.Controls.Find("m_Led_ATM_SW", true)[0]).LEDStatus);
+                }
+            }
+            finally
+            {
+                io.SetChannelDO(PELMEMEX_CHANNEL_NAMES.VACUUM_SENSED_PORT, false);
             }
         }
 
