@@ -38,6 +38,7 @@ namespace VelnoRia.Tests
         [Fact]
         public void RegistryValueRoundTrip()
         {
+            using var kept = RegistryKept.ProgramSettings();
             string name = "CommonTests-" + Guid.NewGuid().ToString("N");
             Assert.True(RegistryAccess.SetValue(name, true));
             bool value = false;

@@ -113,8 +113,7 @@ namespace VelnoRia.Tests
         public void ChipUsageIsRecordedAndRemainingDaysCounted()
         {
             string file = Path.Combine(Path.GetTempPath(), "usage-" + Guid.NewGuid().ToString("N") + ".xml");
-            string previous;
-            RegistryAccess.GetValue(RegistryAccess.FlexArrayUsageTrackingFileName, out previous);
+            using var kept = RegistryKept.ProgramSettings();
             try
             {
                 Assert.True(new ChipUsageDB().SaveAs(file));
@@ -130,7 +129,6 @@ namespace VelnoRia.Tests
             }
             finally
             {
-                RegistryAccess.SetValue(RegistryAccess.FlexArrayUsageTrackingFileName, previous ?? "");
                 File.Delete(file);
             }
         }

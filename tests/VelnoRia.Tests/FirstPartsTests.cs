@@ -66,6 +66,7 @@ namespace VelnoRia.Tests
     [Fact]
     public void LampSettingsRoundTripThroughTheRegistry()
     {
+      using var kept = RegistryKept.LampService();
       var server = new LampServerConfig { Port = 7311, BulbLifetimeSecs = 1234.5, ShutdownLampAfterIdleSeconds = 99 };
       Assert.True(server.WriteToRegistry());
       var back = LampServerConfig.ReadFromRegistry();

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using FirmwareInterface;
 using FunctionalControls.Thermocycler;
+using Microsoft.Win32;
 using Pelmemex.VelnoRia.Common;
 using Pelmemex.VelnoRia.FunctionalControls;
 using Pelmemex.VelnoRia.LampService;
@@ -83,6 +84,37 @@ namespace VelnoRia.Tests
 
     public override byte ReadByte() { return output.Dequeue(); }
     public override bool HasReceivedBytes() { return output.Count > 0; }
+  }
+
+  /// <summary>Holds what a registry key (Mono's shared registry) held and puts it back when disposed.</summary>
+  sealed class RegistryKept : IDisposable
+  {
+    public static RegistryKept LampService() => new RegistryKept(Registry.LocalMachine, @"Software\Pelmemex\VelnoRia\LampService");
+    public static RegistryKept ProgramSettings() => new RegistryKept(Registry.CurrentUser, @"Software\Pelmemex\" + RegistryAccess.ApplicationKey);
+
+    readonly RegistryKey root;
+    readonly string path;
+    readonly Dictionary<string, object> saved;
+    RegistryKept(RegistryKey root, string path)
+    {
+      this.root = root;
+      this.path = path;
+      using (var key = root.OpenSubKey(path))
+        saved = key?.GetValueNames().ToDictionary(name => name, name => key.GetValue(name));
+    }
+    public void Dispose()
+    {
+      if (saved == null)
+      {
+        root.DeleteSubKeyTree(path, false);
+        return;
+      }
+      using (var key = root.CreateSubKey(path))
+      {
+        foreach (string name in key.GetValueNames().Except(saved.Keys)) key.DeleteValue(name);
+        foreach (var value in saved) key.SetValue(value.Key, value.Value);
+      }
+    }
   }
 
   public class HardwareTests
@@ -209,8 +241,11 @@ namespace VelnoRia.Tests
     [Fact]
     public void LampServerAndClientTalkOverLoopback()
     {
+      using var kept = RegistryKept.LampService();
       int port = FreePort();
-      new LampServerConfig { Port = port, BulbLifetimeSecs = 500, ShutdownLampAfterIdleSeconds = 600, ShutdownLampAfterHourSeconds = 600 }.WriteToRegistry();
+      // The service's in-use check writes its settings to the registry every CheckLampStateInterval s, and Stop
+      // leaves it running: none in this test run.
+      new LampServerConfig { Port = port, BulbLifetimeSecs = 500, ShutdownLampAfterIdleSeconds = 600, ShutdownLampAfterHourSeconds = 600, CheckLampStateInterval = 86400 }.WriteToRegistry();
       var io = DoseMeter_IO_Control.GetSingleton();
       io.SetChannelDO(NI6229_IO_Control_V2.LAMP_FAN_OK_PORT, true);   // the lamp fan runs
       Lamp_IO_Control.ReleaseSingleton();

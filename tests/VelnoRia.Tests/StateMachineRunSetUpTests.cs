@@ -12,6 +12,7 @@ namespace VelnoRia.Tests
         [Fact]
         public void RunSetUpRefusesWhatItCannotLoadAndCachesANetworkRun()
         {
+            using var kept = RegistryKept.ProgramSettings();
             VelnoRiaAutomaticSimulation environment = new VelnoRiaAutomaticSimulation();
             string invalid = VelnoRiaEventNames.InvalidLoadParameters;
             foreach (string name in new[] { invalid, VelnoRiaEventNames.NewRunLoaded, "PROTOCOL_LOADED", VelnoRiaEventNames.RecoveryLoaded, VelnoRiaEventNames.AutomationProtocolLoaded })
