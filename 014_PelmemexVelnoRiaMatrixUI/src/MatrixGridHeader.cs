@@ -577,9 +577,6 @@ namespace Pelmemex.VelnoRia.MatrixUI
 
 						StringFormat sf = new StringFormat(StringFormatFlags.NoWrap);
 					
-						if (VertText)
-							sf.FormatFlags = StringFormatFlags.DirectionVertical | StringFormatFlags.NoWrap;
-
 						sf.Alignment = StringAlignment.Center;
 						sf.LineAlignment = StringAlignment.Center;
 
@@ -594,7 +591,17 @@ namespace Pelmemex.VelnoRia.MatrixUI
 							theText = (string) gridctrl.ColumnNames[colIndex];
 						}
 
-						gc.DrawString(theText, ftText, Brushes.Black, textRect, sf);
+						if (VertText)
+						{
+							// Vertical text is drawn turned a quarter (libgdiplus places DirectionVertical text at the wrong x).
+							System.Drawing.Drawing2D.GraphicsState state = gc.Save();
+							gc.TranslateTransform(textRect.X + textRect.Width / 2, textRect.Y + textRect.Height / 2);
+							gc.RotateTransform(90);
+							gc.DrawString(theText, ftText, Brushes.Black, new RectangleF(-textRect.Height / 2, -textRect.Width / 2, textRect.Height, textRect.Width), sf);
+							gc.Restore(state);
+						}
+						else
+							gc.DrawString(theText, ftText, Brushes.Black, textRect, sf);
 					}
 
 				}

@@ -102,6 +102,25 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void HeatMapColumnNumbersStandOverTheirColumns()
+        {
+            using (Form form = new Form { Size = new Size(600, 400) })
+            {
+                MatrixGridUI ui = new MatrixGridUI { Dock = DockStyle.Fill };
+                form.Controls.Add(ui);
+                form.Show();
+                ui.InitMatrixArray(24, 2);
+                ui.RefreshGrid();
+                MatrixGridHeader header = (MatrixGridHeader)Find(ui, "matrixGridHeader1");
+                Assert.True(header.VertText);   // narrow columns: the numbers are turned
+                int width = header.GridCtrl.CellSize.Width;
+                using (Bitmap bmp = header.GetBitmap())
+                    foreach (int column in new[] { 0, 23 })
+                        Assert.Contains(Enumerable.Range(column * width + 1, width - 2), x => Enumerable.Range(1, bmp.Height - 2).Any(y => bmp.GetPixel(x, y).GetBrightness() < 0.3f));
+            }
+        }
+
+        [Fact]
         public void HeatMapColoursCellsByValueAndReportsSelection()
         {
             using (Form form = new Form { Size = new Size(600, 400) })
