@@ -4,7 +4,9 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using FunctionalControls.Thermocycler;
 using Logger;
+using Pelmemex.VelnoRia.FunctionalControls;
 using Pelmemex.VelnoRia.Instruments;
 using Pelmemex.VelnoRia.Systems;
 using VelnoRiaDataCollection;
@@ -44,7 +46,12 @@ static class Program
             button.Click += (s, e) => show();
             calibration.Controls.Add(button);
         }
-        // 011's thermocycler calibration forms, on the program's started cycler (Functional_ThermalCycler)
+        // 011's thermocycler calibration forms, on the program's started cycler (Functional_ThermalCycler),
+        // started as 026 starts it, on the thermocycler board's stand-in whose current calibration is done
+        TCBoard.CreateInterface = config => new StandInBoard();
+        Functional_ThermalCycler tc = Functional_ThermalCycler.GetSingleton();
+        if (tc.Init(0, 0))
+            ((PelmemexCycler)tc.ThermalCycler).Board.WriteMagicNumber();
         Open("TC calibration", () => { var f = new PelmemexTCCalibrationForm(); f.Show(); if (f.SetupPelmemexCyclerFromSingleton()) f.StartCalibration(); });
         Open("TC auto calibration", () => { var f = new PelmemexTCAutoCalibrationForm(); f.Show(); if (f.SetupPelmemexCyclerFromSingleton()) f.CheckAfterShowingForm(); });
 

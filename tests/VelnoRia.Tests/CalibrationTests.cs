@@ -25,6 +25,55 @@ namespace VelnoRia.Tests
             Assert.True(done());
         }
 
+        /// <summary>The program's thermal cycler started on the board's stand-in, uncalibrated, its current calibration done.</summary>
+        static Functional_ThermalCycler StartCycler()
+        {
+            TCBoard.CreateInterface = config => new StandInBoard();
+            Directory.CreateDirectory(XML_FILE_PATH.ConfigPrefixPath);
+            var tcConfig = HardwareConfiguration.CreateDefaultConfiguration();
+            tcConfig.BootDelay = 0;
+            Storage.SaveXml(tcConfig, Path.Combine(XML_FILE_PATH.ConfigPrefixPath, "TCConfig.xml"));
+            File.Delete(XML_FILE_PATH.strSystemTCCalFile);
+            var tc = Functional_ThermalCycler.GetSingleton();
+            Assert.True(tc.Init(0, 0), tc.GetLastError());
+            ((PelmemexCycler)tc.ThermalCycler).Board.WriteMagicNumber();
+            return tc;
+        }
+
+        static void Disconnect(PelmemexTCAutoCalibrationForm form)
+        {
+            ((Button)Find(form, "butTTFDisconnect")).PerformClick();
+            PumpUntil(() => Find(form, "butTTFConnect").Enabled);
+            System.Threading.Thread.Sleep(600);   // the plate's last frame is in
+            Application.DoEvents();
+            form.Close();
+        }
+
+        [Fact]
+        public void AutomaticCalibrationsPlateReadsTheStartedCyclersBlockUnderEachHeater()
+        {
+            var tc = StartCycler();
+            var form = new PelmemexTCAutoCalibrationForm();
+            try
+            {
+                form.Show();
+                Assert.True(form.SetupPelmemexCyclerFromSingleton());
+                TCBoard board = ((PelmemexCycler)tc.ThermalCycler).Board;
+                board.SetTargetTemp(60);
+                board.SetHeaterFactors(0, 0, 0.004M, 0.1M);   // top-left heater: 0.7 °C * (0.004 * (60 - 35) + 0.1) = 0.14 °C up
+                ((Button)Find(form, "butTTFConnect")).PerformClick();
+                PumpUntil(() => Find(form, "txtBoxTopLeft").Text == "60.14");
+                Assert.Equal(new[] { "60.00", "60.00", "60.00", "0.14" },
+                    new[] { "txtBoxTopRight", "txtBoxBottomLeft", "txtBoxBottomRight", "txtBoxRange" }.Select(n => Find(form, n).Text));
+                Disconnect(form);
+            }
+            finally
+            {
+                tc.Close();
+                Functional_ThermalCycler.ReleaseSingleton();
+            }
+        }
+
         [Fact]
         public void AutomaticCalibrationShowsThePlateReadingsPerRow()
         {
@@ -44,25 +93,13 @@ namespace VelnoRia.Tests
                 Assert.Equal(Enumerable.Range(0, 4).Select(column => 90 + (row + 4 * column) / 10.0), rows[row].Points.Select(p => p.Y));
             Assert.Equal(91.5 + 0.15, ((PlotView)Find(form, "chartUniformity")).ActualModel.Axes[1].Maximum, 6);
 
-            ((Button)Find(form, "butTTFDisconnect")).PerformClick();
-            PumpUntil(() => Find(form, "butTTFConnect").Enabled);
-            System.Threading.Thread.Sleep(600);
-            Application.DoEvents();
-            form.Close();
+            Disconnect(form);
         }
     
         [Fact]
         public void ManualCalibrationFitsTheCorrectionsAndSavesThem()
         {
-            TCBoard.CreateInterface = config => new StandInBoard();
-            Directory.CreateDirectory(XML_FILE_PATH.ConfigPrefixPath);
-            var tcConfig = HardwareConfiguration.CreateDefaultConfiguration();
-            tcConfig.BootDelay = 0;
-            Storage.SaveXml(tcConfig, Path.Combine(XML_FILE_PATH.ConfigPrefixPath, "TCConfig.xml"));
-            File.Delete(XML_FILE_PATH.strSystemTCCalFile);
-            var tc = Functional_ThermalCycler.GetSingleton();
-            Assert.True(tc.Init(0, 0), tc.GetLastError());
-            ((PelmemexCycler)tc.ThermalCycler).Board.WriteMagicNumber();   // the current calibration is done
+            var tc = StartCycler();
             var form = new PelmemexTCCalibrationForm();
             var yes = new Timer { Interval = 50, Enabled = true };   // answers every message box with Yes
             yes.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) box.DialogResult = DialogResult.Yes; };

@@ -12,52 +12,6 @@ using Xunit;
 
 namespace VelnoRia.Tests
 {
-  /// <summary>
-  /// Stand-in thermocycler board: answers the firmware protocol (ACK, then DONE with values) on
-  /// the frames the host queues, as the firmware would over the serial line.
-  /// </summary>
-  public class StandInBoard : MessageInterface
-  {
-    public int Silent;   // commands left unanswered, as on a noisy line: the host must resend them
-    public readonly List<string> Frames = new List<string>();
-    public decimal Target = 25;
-    readonly Dictionary<int, int> eeprom = new Dictionary<int, int>();
-    volatile bool open;
-
-    public override void Open()
-    {
-      if (open) return;
-      open = true;
-      new Thread(() => { while (open) { txEvent.WaitOne(50); Message m; while ((m = TryDequeue()) != null) Answer(m.ToString()); } }) { IsBackground = true }.Start();
-    }
-
-    public override void Close() { open = false; }
-
-    void Answer(string frame)
-    {
-      lock (Frames) Frames.Add(frame);
-      Message m = Message.FromString(frame, out int id, out MessageErrorCodes code);
-      if (m.MessageType != MessageTypes.Normal) return;
-      if (Silent > 0) { Silent--; return; }
-      Reply(new Message(MessageTypes.Ack, id));
-      var p = m.Parameters;
-      char sub = p.Count > 0 && p[0] is CharParameter c ? c.Character : ' ';
-      var done = new Message(MessageTypes.Done, id);
-      if (m.Name == "echo") done.Parameters.AddRange(p);
-      else if (m.Name == "getconf") done.Parameters.AddRange(new MessageParameter[] { new IntParameter(1), new IntParameter(25) });
-      else if (m.Name == "getraw") done.Parameters.AddRange(new MessageParameter[] { new IntParameter(300), new IntParameter(300), new IntParameter(300) });
-      else if (m.Name == "temp" && sub == 'T') Target = ((DecimalParameter)p[1]).Value;
-      else if (m.Name == "temp" && sub == 'R') done.Parameters.AddRange(new[] { new DecimalParameter(Target), new DecimalParameter(Target), new DecimalParameter(Target) });
-      else if (m.Name == "temp" && sub == 'A') done.Parameters.Add(new DecimalParameter(22M));   // room temperature
-      else if (m.Name == "vac" && sub == 'R') done.Parameters.Add(new DecimalParameter(14.7M));
-      else if (m.Name == "ee" && sub == 'W') eeprom[((IntParameter)p[1]).Value] = ((IntParameter)p[2]).Value;
-      else if (m.Name == "ee" && sub == 'R') done.Parameters.Add(new IntParameter(eeprom.TryGetValue(((IntParameter)p[1]).Value, out int w) ? w : 0xFFFF));
-      Reply(done);
-    }
-
-    void Reply(Message m) { Receive(Message.FromString(m.ToString(), out int id, out MessageErrorCodes code)); }
-  }
-
   /// <summary>Stand-in HC908 boot loader: echoes the boot image, then acknowledges command bytes with 0xFF.</summary>
   class StandInBootLoader : BootInterface
   {
