@@ -59,6 +59,7 @@ namespace VelnoRia.Tests
                 Application.DoEvents();
                 MiniMapDlg map = Application.OpenForms.OfType<MiniMapDlg>().Single();
                 ImageWidgetGraphicOverlay frame = (ImageWidgetGraphicOverlay)map.Controls.OfType<ImageWidget>().Single().ImageGraphicOverlays[0];
+                map.Close();   // a window of its own (owned by the widget, not the form)
                 Point topLeft = view.ClientToImage(Point.Empty), bottomRight = view.ClientToImage(new Point(view.ClientSize));
                 Assert.NotEqual(Point.Empty, topLeft);
                 Assert.Equal(Rectangle.FromLTRB(topLeft.X, topLeft.Y, bottomRight.X - 10, bottomRight.Y - 10), frame.Bounds);
