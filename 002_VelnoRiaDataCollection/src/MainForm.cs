@@ -153,7 +153,7 @@ namespace VelnoRiaDataCollection
             buttonNext.Enabled = gui.PreviewTriggerEvent(GUIEventNames.NextStep);
             buttonExit.Enabled = gui.PreviewTriggerEvent(GUIEventNames.Exit);
             buttonSlave.Text = slavePage.Visible ? "Exit Slave Mode" : "Slave Mode";
-            buttonSlave.Enabled = gui.PreviewTriggerEvent(slavePage.Visible ? GUIEventNames.SlaveOff : GUIEventNames.SlaveOn);
+            buttonSlave.Enabled = slavePage.Visible ? gui.PreviewTriggerEventWithoutCondition(GUIEventNames.SlaveOff) : gui.PreviewTriggerEvent(GUIEventNames.SlaveOn);
             UserControl page;
             if (wizardPages.TryGetValue(currentPage, out page) && page is IPageUpdate)
             {
