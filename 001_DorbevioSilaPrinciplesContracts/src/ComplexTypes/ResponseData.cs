@@ -44,6 +44,12 @@ namespace Dorbevio.SilaPrinciples.Contracts.ComplexTypes
             itemsList = new List<object>();
         }
 
+        [OnDeserializing]
+        private void InitializeOnDeserializing(StreamingContext context)
+        {
+            itemsList = new List<object>();
+        }
+
         public void AddItem(Object item)
         {
             itemsList.Add(item);
