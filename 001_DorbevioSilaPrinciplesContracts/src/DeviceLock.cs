@@ -92,8 +92,11 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 // keeps whatever value it had before.
                 DeviceControl = deviceControl;
 
-                // A new timer is made on every timed Lock. Each call also subscribes to the static
-                // StateChanged again, and Unlock never removes that handler.
+                // A new timer is made on every timed Lock. Any earlier timer is disposed first, and
+                // the handler is subscribed to the static StateChanged only once.
+                if (LockTimer != null)
+                    LockTimer.Dispose();
+                SilaStateMachine.StateChanged -= SilaStateMachineStateChanged;
                 LockTimer = new Timer();
                 LockTimer.Interval = lockTimeout.TotalMilliseconds;
                 LockTimer.Elapsed += LockTimerCallback;
@@ -164,8 +167,8 @@ namespace Dorbevio.SilaPrinciples.Contracts
         public void Unlock()
         {
             Logger.WriteDebug("Performing unlock.");
-            // Unlock clears every field and disposes the timer, but LockTimer keeps pointing at
-            // the disposed timer.
+            // Unlock clears every field, disposes and releases the timer, and removes the
+            // state change handler.
             Locked = false;
             LockId = string.Empty;
             PmsId = string.Empty;
@@ -175,8 +178,10 @@ namespace Dorbevio.SilaPrinciples.Contracts
             if (LockTimer != null)
             {
                 LockTimer.Dispose();
+                LockTimer = null;
                 Logger.WriteDebug("LockTimer disposed.");
             }
+            SilaStateMachine.StateChanged -= SilaStateMachineStateChanged;
         }
 
         /// <summary>
