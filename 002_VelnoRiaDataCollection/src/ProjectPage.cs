@@ -234,10 +234,15 @@ namespace VelnoRiaDataCollection
             // A page opened with a project setting always treats the run as new, matching the
             // import option being disabled just above.
             useNewRun = !env.ChipRunInformation.UseTemplate || env.ProjectSetting != null;
-            // Checked raises CheckedChanged only on an actual change, so the handlers reset the
-            // name and location filled above only when the run type switches here.
+            // Checked raises CheckedChanged only on an actual change, so the handlers run only
+            // when the run type switches here; the name and location filled above are put back
+            // afterwards.
+            string shownName = textBoxProjectName.Text;
+            string shownLocation = textBoxProjectLocation.Text;
             radioButtonNewChipRun.Checked = useNewRun;
             radioButtonImportChipRun.Checked = !useNewRun;
+            textBoxProjectName.Text = shownName;
+            textBoxProjectLocation.Text = shownLocation;
 
             ChipDefinition chip = VelnoRiaChip.GetChipDef(env.ChipDefinitionName);
             if (chip.ChipBlockTracking)
