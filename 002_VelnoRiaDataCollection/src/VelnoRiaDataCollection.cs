@@ -492,9 +492,8 @@ namespace VelnoRiaDataCollection
                     proc.StartInfo.RedirectStandardOutput = true;
                     proc.Start();
 
-                    // The rule is taken to exist unless a line of netsh output, with its spaces
-                    // removed, starts with "Norulesmatch". Any other output, including an error
-                    // message, counts as the rule existing.
+                    // The rule is taken to be missing if a line of netsh output, with its spaces
+                    // removed, starts with "Norulesmatch", or if netsh exits with a non-zero code.
                     while ((result = proc.StandardOutput.ReadLine()) != null)
                     {
                         // Check rule is exisit or not
@@ -503,6 +502,11 @@ namespace VelnoRiaDataCollection
                             return false;
                         }
 
+                    }
+                    proc.WaitForExit();
+                    if (proc.ExitCode != 0)
+                    {
+                        return false;
                     }
                 }
             }
