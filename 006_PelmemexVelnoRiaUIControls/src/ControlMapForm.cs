@@ -502,6 +502,9 @@ namespace Pelmemex.VelnoRia.UIControls
 		/// <param name="e">the parameters of the event</param>
 		private void panelOverlay_MouseDown(object sender, MouseEventArgs e)
 		{
+			if ( ctrlParent == null )
+				return;
+
 			// offset to the top left of the visible extents
 			System.Drawing.Point pt = ClientToCanvas( e.Location );
 			// Subtracting half the visible size puts the clicked point at the centre of the view.
