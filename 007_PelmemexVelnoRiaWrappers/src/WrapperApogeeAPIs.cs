@@ -167,6 +167,7 @@ namespace Pelmemex.VelnoRia.Wrappers
       try
       {
         m_Camera.Close();
+        m_Camera = null;
         bRes = true;
       }
       catch (Exception e)
@@ -501,10 +502,18 @@ namespace Pelmemex.VelnoRia.Wrappers
 
       // This runs even when the read throws, so the port line is dropped whenever the camera has
       // no shutter and the line is still set.
-      if ((true == m_bNoShutter) && (0 != m_Camera.IoPortData))
+      try
       {
-        // We "close" the 16-bit shutter so the camera doesn't open it
-        m_Camera.IoPortData = 0;
+        if ((true == m_bNoShutter) && (0 != m_Camera.IoPortData))
+        {
+          // We "close" the 16-bit shutter so the camera doesn't open it
+          m_Camera.IoPortData = 0;
+        }
+      }
+      catch (Exception e)
+      {
+        m_szLastError = e.Message;
+        bRes = false;
       }
 
       return bRes;
