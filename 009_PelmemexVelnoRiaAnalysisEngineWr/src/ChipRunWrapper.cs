@@ -48,8 +48,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
         {
             // Only native objects are released here. Dispose and the finalizer both come through
             // this path.
-            if (m_pImage != null) ReleaseCBasicImage(m_pImage);
-            if (m_pPre != null) ReleaseCDAPrerequisite(m_pPre);
+            if (m_pImage != null) { ReleaseCBasicImage(m_pImage); m_pImage = null; }
+            if (m_pPre != null) { ReleaseCDAPrerequisite(m_pPre); m_pPre = null; }
         }
         protected virtual void Dispose(bool disposing)
         {
