@@ -274,8 +274,10 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.HierarchicalClusteringAlgorithm
 
         private void M_Step(GeneralMatrix mu, GeneralMatrix S)
         {
-            // Assigns only the local copies of mu and S, so the updated values never reach the
-            // next E_Step.
+            // Builds new mu and S, then copies them into the caller's matrices so the next
+            // E_Step reads the updated values.
+            GeneralMatrix muTarget = mu;
+            GeneralMatrix STarget = S;
             mu = (CalculateSampleMean().Multiply(N)) + (m_k.Multiply(beta_0));
             mu.MultiplyEquals(1.0 / beta_k);
 
@@ -297,6 +299,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.HierarchicalClusteringAlgorithm
             // Division by nu_k - D. With nu_0 = D this equals N.
             double S_divisor = nu_k - D;
             S.MultiplyEquals(1.0 / S_divisor);
+            muTarget.SetMatrix(0, (int)D - 1, 0, 0, mu);
+            STarget.SetMatrix(0, (int)D - 1, 0, (int)D - 1, S);
         }
 
         private void ReCalculateInitialHyperparameters(GeneralMatrix mu, GeneralMatrix S)
