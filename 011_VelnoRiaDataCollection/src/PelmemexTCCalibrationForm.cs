@@ -857,9 +857,12 @@ namespace VelnoRiaDataCollection
                 // Save xml file on PC
                 string fit = XML_FILE_PATH.strSystemTCCalFile;
                 // The attributes are reset so that a read-only file can be overwritten.
-                // File.SetAttributes throws if the file does not exist, and the outer catch then
-                // shows the reason and leaves the form open.
-                File.SetAttributes(fit, FileAttributes.Normal);
+                // When the file does not exist yet, the attributes are left alone and the file
+                // is created by the save.
+                if (File.Exists(fit))
+                {
+                    File.SetAttributes(fit, FileAttributes.Normal);
+                }
                 Storage.SaveXml(hcfg, fit);
 
                 // Only a cycler created by this form is stopped and disposed. A shared singleton
