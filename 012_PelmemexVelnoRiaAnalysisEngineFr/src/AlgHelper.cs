@@ -105,8 +105,13 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 return eAnalysisERROR.EA_SUCCESS; // all values are default
             }
             double Sx = 0.0, Sy = 0.0, Sxx = 0.0, Sxy = 0.0, Syy = 0.0;
+            bool bSameX = true;
             for (int i = 0; i < nNum; ++i)
             {
+                if (px[i] != px[0])
+                {
+                    bSameX = false;
+                }
                 Sx += px[i];
                 Sy += py[i];
                 Sxx += px[i] * px[i];
@@ -114,6 +119,10 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 Syy += py[i] * py[i];
             }
             // compute the Beta which satisfy the equation: A'(Y-A*Beta) = 0;
+            if (bSameX)
+            {
+                return eAnalysisERROR.ERR_WRONG_INPUT_PARAM_VALUE;
+            }
             double B = (Sxy - (Sx * Sy / nNum)) / (Sxx - (Sx * Sx / nNum));
             // If all x are equal, the slope's denominator is zero.
             pRet[1] = B;
