@@ -24,7 +24,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             else
             {
                 // avoid NaN error
-                if (p == 0.5)
+                if (p == 0.0)
                 {
                     return 0.0;
                 }
