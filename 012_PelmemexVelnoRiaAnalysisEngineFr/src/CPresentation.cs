@@ -936,7 +936,6 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                      {
                          return error;
                      }
-                     m_CalibratorIntensities.Add(-1);
 
                  }
              }
@@ -1227,6 +1226,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                                  DisplayName = attribute.m_strValue;
                              }
                          }
+                             lb.Label = DisplayName;
                              if (lb.Label.Contains("[Probe Type Name]"))
                              {
                                  lb.Label = lb.Label.Replace("[Probe Type Name]", probeTypeName);
@@ -1709,9 +1709,9 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                      InitSummarySampleOrExperimentInfoSample(temp, ref lb);
                  }
              }
-             // A summary group is kept only with at least two child labels. Its leaf entries have
-             // already been added to the used and index lists either way.
-             if (lb.List.Count > 1)
+             // A summary group is kept when it has at least one child label, so its leaf entries
+             // in the used and index lists always have a header.
+             if (lb.List.Count > 0)
              {
                  m_summaryTableHeader.Add(lb);
              }
@@ -1786,7 +1786,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                  }
                  else if (temp.m_strElementName == "ProbeType")
                  {
-                     InitSecondarySampleInfoProbeType(temp, ref lb);
+                     InitSecondarySampleInfoProbeType(temp, secondaryTableHeaderUsed, secondaryTableIndex, ref lb);
                  }
                  else
                  {
@@ -2259,7 +2259,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
          /// <param name="xe">CXMLElement</param>
          /// <param name="lbOut">HeirarchyLabel</param>
          /// <returns></returns>
-         private eAnalysisERROR InitSecondarySampleInfoProbeType(CXMLElement xe, ref HeirarchyLabel lbOut)
+         private eAnalysisERROR InitSecondarySampleInfoProbeType(CXMLElement xe, List<string> secondaryTableHeaderUsed, List<int> secondaryTableIndex, ref HeirarchyLabel lbOut)
          {
              string Attr1 = "";
              string Attr2 = "";
@@ -2291,8 +2291,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                          sublabel.Label = tempAttr1;
                          sublabel.FieldName = lbprobeTypeName.FieldName + "." + tempAttr1;
                          lbprobeTypeName.List.Add(sublabel);
-                         m_secondaryTableIndex.Add(iIndex);
-                         m_secondaryTableHeaderUsed.Add(sublabel.FieldName);
+                         secondaryTableIndex.Add(iIndex);
+                         secondaryTableHeaderUsed.Add(sublabel.FieldName);
                      }
                  }
                  // Secondary and table headers keep empty dye groups, unlike the summary ones.
@@ -2649,7 +2649,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                          lb3.Type = tt;
                          lb3.Label = replaceLabel;
                          // keep the orginal track
-                         lb3.FieldName = lb.FieldName + "." + replaceLabel;
+                         lb3.FieldName = lb2.FieldName + "." + replaceLabel;
 
                          lb2.List.Add(lb3);
                          lb2.Type = lb3.Type;
