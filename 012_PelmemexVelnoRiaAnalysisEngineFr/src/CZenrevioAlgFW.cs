@@ -2258,7 +2258,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 			{
 				eAnalysisERROR = LoadChipRunWrapperFromBmlFile();
 			}
-			if (m_chipRun == null)
+			else if (m_chipRun == null)
 			{
 				eAnalysisERROR = LoadChipRunWrapperFromBmlFile();
 			}
