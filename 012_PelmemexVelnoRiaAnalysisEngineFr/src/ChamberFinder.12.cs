@@ -559,18 +559,14 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                         traceArr[i] = boxdata.m_data[i, 0].m_data[wellx, welly].aveBg;
                     }
                     
-                    // Color 0 background is fitted for any shot count. Color 1 background is
-                    // filled in only in the single-shot case below.
+                    // Color 0 and color 1 backgrounds are fitted for any shot count.
                     outputBGMean.m_data[0].m_data[wellx, welly] = ConstrainedQuadraticCurveFitting(traceArr, zHeights, smoothPosition[wellx, welly]);
 
-                    if (m_iNumShoots == 1)  // single shoot case
+                    for (int i = 0; i < m_iNumShoots; i++)
                     {
-                        for (int i = 0; i < m_iNumShoots; i++)
-                        {
-                            traceArr[i] = boxdata.m_data[0, 1].m_data[wellx, welly].aveBg;
-                        }
-                        outputBGMean.m_data[1].m_data[wellx, welly] = ConstrainedQuadraticCurveFitting(traceArr, zHeights, smoothPosition[wellx, welly]);
+                        traceArr[i] = boxdata.m_data[i, 1].m_data[wellx, welly].aveBg;
                     }
+                    outputBGMean.m_data[1].m_data[wellx, welly] = ConstrainedQuadraticCurveFitting(traceArr, zHeights, smoothPosition[wellx, welly]);
 
                     // Standard errors are copied only when there is one shot. With more shots
                     // these outputs keep the values set by Init.
