@@ -220,11 +220,12 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                                 else   // already has a label, assign the minimum label value throughout the connected component
                                 {
                                     int minLabel = Math.Min(patchSpeckleLabel[tempJ, tempI], patchSpeckleLabel[thisPixelLoc.Y, thisPixelLoc.X]);
+                                    int neighbourLabel = patchSpeckleLabel[tempJ, tempI];
                                     for (int kkk = 0; kkk < maskHeight; kkk++)
                                     {
                                         for (int lll = 0; lll < maskWidth; lll++)
                                         {
-                                            if (patchSpeckleLabel[kkk, lll] == patchSpeckleLabel[tempJ, tempI])
+                                            if (patchSpeckleLabel[kkk, lll] == neighbourLabel)
                                             {
                                                 patchSpeckleLabel[kkk, lll] = minLabel;
                                             }
@@ -640,7 +641,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 {
                     // Offsets follow sin and cos of the line angle. For a horizontal line (angle
                     // 0) the band extends in y only, and for a vertical line in x only.
-                    int xS = (int)(xx + w * sinAngle + 0.5);
+                    int xS = (int)(xx - w * sinAngle + 0.5);
                     int yS = (int)(yy + w * cosAngle + 0.5);
                     xS = Math.Max(xS, 0);
                     xS = Math.Min(xS, maskWidth - 1);
