@@ -529,6 +529,10 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             for (int flagIndex = 0; flagIndex < dirtyAssaysParameter.SelectionValues.Count; ++flagIndex)
             {
                 int imageIndex = GetImageIndexFromReagentInletIndex(flagIndex);
+                if (0 > imageIndex)
+                {
+                    continue;
+                }
                 localMappedDirtyFlags[imageIndex] = (bool)dirtyAssaysParameter.SelectionValues[flagIndex];
             }            
 
@@ -1028,8 +1032,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             // Calculate STD on working peaks.
             int N_STD = 0;
             // The slots are indexed by N_STD from 1 upward after the summing call increments it,
-            // hence the extra entry; the size uses the X well count squared, not X by Y.
-            double[] Std = new double[m_iNumXWells * m_iNumXWells + 1];
+            // hence the extra entry; the size is the X by Y well count.
+            double[] Std = new double[m_iNumXWells * m_iNumYWells + 1];
             double STDsum = 0.0;
             double Std2 = 0.0;
 
