@@ -38,8 +38,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             {
                 iSlidingWindowSize = (int)pars[4];
             }
-            double dGlobalMaximum = (double)pars[5];		// log scale
-            double dGlobalMinimum = (double)pars[6];		// log scale
+            double dGlobalMaximum = pars.Count > 5 ? (double)pars[5] : double.NaN;		// log scale
+            double dGlobalMinimum = pars.Count > 6 ? (double)pars[6] : double.NaN;		// log scale
 
             // The sliding window is forced to at least 2 points before it reaches the native
             // corner detection.
