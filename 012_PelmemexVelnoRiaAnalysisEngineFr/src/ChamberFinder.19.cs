@@ -494,6 +494,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             else
             {
                 sampleCalibratorData.MeanCq = sampleCalibratorData.MeanE = sampleCalibratorData.CalibratorFactor = Double.NaN;
+                bIsCalculationNeeded = false;
             }
 
             return bIsCalculationNeeded;
