@@ -177,11 +177,11 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                                 doseMeterReading = m_chipRun.FindBMImageFromDyeAndIndex(m_strDyeNames[iColor], iShoot).NormalizedDoseMeterReading;
                                 if (doseMeterReading == 0) doseMeterReading = 1.0;
 
-                                subtract[j, i] += (int)(ddBox.m_data[iShoot, 1].m_data[j, i].ave / doseMeterReading + 0.5);
+                                subtract[j, i] += (int)(ddBox.m_data[iShoot, iColor].m_data[j, i].ave / doseMeterReading + 0.5);
                                 continue;
                             }
 
-                            subtract[j, i] += (int)(ddBox.m_data[iShoot, 1].m_data[j, i].ave / doseMeterReading + 0.5);
+                            subtract[j, i] += (int)(ddBox.m_data[iShoot, iColor].m_data[j, i].ave / doseMeterReading + 0.5);
                         }
                         subtract[j, i] /= hhold;
                     }
@@ -458,6 +458,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                             // Background is subtracted and rounded to the nearest whole count. For
                             // example, 812.3 - 200.0 + 0.5 gives 612.
                             double correcV = ddBox.m_data[s, c].m_data[j, i].ave - ddBox.m_data[s, c].m_data[j, i].aveBg;
+                            if (correcV < 0) correcV = 0;
                             correctedData.m_data[s, c].m_data[j, i] = (ushort)(correcV + 0.5);
                         }
                     }
