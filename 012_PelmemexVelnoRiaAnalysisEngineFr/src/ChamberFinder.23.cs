@@ -206,6 +206,10 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 }
 
                 // Num is the count of chambers above 1e-6 for this color.
+                if (Num == 0)
+                {
+                    continue;
+                }
                 double mean = sum / (double)Num;
 
                 for (int x = 0; x < m_iNumXWells; x++)
@@ -368,7 +372,11 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     // The names of the combined runs are filled only when both the name and
                     // barcode lists exist. When a composite run exists without them, both cells
                     // get an empty string.
-                    if (appData != null && appData.CompositeChipRun != null && appData.CompositeChipRun.ChipRunNames != null && appData.CompositeChipRun.ChipRunBarcodes != null)
+                    if (combinedRunName == null)
+                    {
+                        // No combined run grids were passed, so there is nothing to fill.
+                    }
+                    else if (appData != null && appData.CompositeChipRun != null && appData.CompositeChipRun.ChipRunNames != null && appData.CompositeChipRun.ChipRunBarcodes != null)
                     {
                         // The index picks the original chip run that the chamber came from. Names
                         // and barcodes are read at the same index, so the two lists must be
