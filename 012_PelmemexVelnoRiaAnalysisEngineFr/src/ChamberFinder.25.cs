@@ -663,7 +663,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 
             GeneralMatrix rotationMatrix = GetRotationMatrix(majorAxisAngle);
             GeneralMatrix majorAxisAngleMatrix = rotationMatrix * majorAxisLengths;
-            GeneralMatrix minorAxisAngleMatrix = rotationMatrix.Transpose() * minorAxisLengths;
+            GeneralMatrix minorAxisAngleMatrix = rotationMatrix * minorAxisLengths;
 
             majorAxisVector[0] = majorAxisAngleMatrix[0, 0];
             majorAxisVector[1] = majorAxisAngleMatrix[1, 0];
