@@ -394,7 +394,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             {
                 int inletInt = assayChambersIterator.AssayInletIndex;
                 snpInfoInDatabase = assayClassifiers.GetClassifierByInletIndex(inletInt);
-                if ((snpInfoInDatabase != null) && (snpInfoInDatabase.NTC.numPoints > 0))
+                if ((snpInfoInDatabase != null) && (snpInfoInDatabase.NTC != null) && (snpInfoInDatabase.NTC.numPoints > 0))
                 {
                     // centroid NTC to mean NTC form the NTC-cluster-database, for this assay
                     double[] NTCcenter = snpInfoInDatabase.NTC.AlleleBasedCenter;
