@@ -268,12 +268,10 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             int numClusters = snpOutputClusterModel.m_data[snp].m_numAutoClusters;
             for (int i = 0; i < numClusters; i++)
             {
-                // A label's local mean is used only when that genotype has points. The counts
-                // checked here are the ones stored by
-                // ModifyLocalCovaraincesByWeightingAgainstGlobalCovarainces, so that method has to
-                // run first. When the call order is switched, XX and YY have been swapped in that
-                // storage.
-                if (snpOutputClusterModel.m_data[snp].m_numberOfPointsXX != 0
+                // A label's local mean is used only when that genotype has points. The XX and YY
+                // counts checked here are the local counts in num, which, like lmean, are never
+                // swapped by the call order.
+                if (num.XX != 0
                     && snpOutputClusterModel.m_data[snp].m_clusterAlleleIdentification[i] == (int)MixtureIdentification.MixIdentification.MIX_ALLELE1_ALLELE1)
                 {
                     foundCenter.XX[0] = lmean.XX[0];
@@ -285,7 +283,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     foundCenter.XY[0] = lmean.XY[0];
                     foundCenter.XY[1] = lmean.XY[1];
                 }
-                else if (snpOutputClusterModel.m_data[snp].m_numberOfPointsYY != 0
+                else if (num.YY != 0
                     && snpOutputClusterModel.m_data[snp].m_clusterAlleleIdentification[i] == (int)MixtureIdentification.MixIdentification.MIX_ALLELE2_ALLELE2)
                 {
                     foundCenter.YY[0] = lmean.YY[0];
