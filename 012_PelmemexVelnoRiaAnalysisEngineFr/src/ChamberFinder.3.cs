@@ -52,8 +52,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                                           ybegin,
                                           yend,
                                           nNumYWellsPerBlock,
-                                          gapThreshold,
                                           spatialCurveFittingErrorThreshold,
+                                          gapThreshold,
                                           inputData,
                                           badData);
 
@@ -1067,7 +1067,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                                                                                                     ref intensities,
                                                                                                     ref chamberCoordinates);
 
-            double standardDeviation = this.GetStandardDeviationFromBiquadraticSurface(badChambers, boxDataArray, ref interpolatedIntensities);
+            double standardDeviation = this.GetStandardDeviationFromBiquadraticSurface(badChambers, intensities, ref interpolatedIntensities);
 
             double deviationMultiplier = 2.33;
 
@@ -1082,9 +1082,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                         // For example, surface 800 with σ 40 keeps values from 706.8 to 893.2.
                         double maxIntensity = interpolatedIntensity + deviationMultiplier * standardDeviation;
                         double minIntensity = interpolatedIntensity - deviationMultiplier * standardDeviation;
-                        // The test uses the raw ave, while the array being trimmed may hold
-                        // background-subtracted values.
-                        double chamberIntensity = boxDataArray[i, j].ave;
+                        // The test uses the same intensities that the surface was fitted to.
+                        double chamberIntensity = intensities[i, j];
 
                         if (chamberIntensity > maxIntensity || chamberIntensity < minIntensity)
                         {
