@@ -83,9 +83,9 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 // Please refer to Defect Analysis/Defect #250970 SNP / Cluster order is wrong for inverted SNPs
                 int alleleID = componentIndexToClusterIDMap[i];
                 // With x = 3 a switched call order maps 0 to 2, 1 to 1 and 2 to 0. An unassigned
-                // -1 would become 3 under the switch, which is not a valid genotype index.
+                // -1 is kept as -1, since the switch would make it 3, which is not a valid genotype index.
                 int x = 3;
-                clustersInSingleSNP.m_clusterAlleleIdentification[i] = isCallOrderSwitch ? x - alleleID - 1 : alleleID;
+                clustersInSingleSNP.m_clusterAlleleIdentification[i] = (isCallOrderSwitch && alleleID != -1) ? x - alleleID - 1 : alleleID;
             }
         }
 
