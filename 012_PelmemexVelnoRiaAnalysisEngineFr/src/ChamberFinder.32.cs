@@ -486,8 +486,11 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     {
                         // Turns the summed coordinates into the mean cluster center for each
                         // cycle, assay and call.
-                        clusterTraj.m_data[cycle, a].m_data[c, 0] /= validSamples[a, c];
-                        clusterTraj.m_data[cycle, a].m_data[c, 1] /= validSamples[a, c];
+                        if (validSamples[a, c] > 0)
+                        {
+                            clusterTraj.m_data[cycle, a].m_data[c, 0] /= validSamples[a, c];
+                            clusterTraj.m_data[cycle, a].m_data[c, 1] /= validSamples[a, c];
+                        }
 
                     }
                 }
