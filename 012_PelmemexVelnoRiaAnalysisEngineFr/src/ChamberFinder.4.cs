@@ -780,7 +780,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     {
                         for (int x = 0; x < width; ++x)
                         {
-                            CBoxData cbox = ddBox.m_data[i, j].m_data[y, x];
+                            CBoxData cbox = ddBox.m_data[i, j].m_data[x, y];
                             int wellx = cbox.wellx;
                             int welly = cbox.welly;
                             logWriter.Write(",");
@@ -841,10 +841,10 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     iThreshold = Math.Min(mean + 5 * sigma, dMax);
                 else
                 {
-                    // Locally, the mean is compared with half the span dMax - dMin. Below it, the
+                    // Locally, the mean is compared with the centre of the range dMin to dMax. Below it, the
                     // threshold sits 5σ above the mean, capped at dMax. Otherwise it sits 5σ
                     // below, floored at 0.
-                    double midPoint = (dMax - dMin) / 2;
+                    double midPoint = (dMax + dMin) / 2;
                     if (mean < midPoint)
                         iThreshold = Math.Min((mean + 5 * sigma), dMax);
                     else
