@@ -877,7 +877,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     {
                         // The block box is passed in so neighbour lookups stay inside the
                         // chamber's own block.
-                        SetPerChamberEndPointQualityScore(x, y, minX, maxX, minY, maxY, RippingValues, QualityScores, bkStdLowThre, bkStdUpThre, vStdLowThre, vStdUpThre);
+                        SetPerChamberEndPointQualityScore(x, y, minX, maxX, minY, maxY, RippingValues, QualityScores, vStdLowThre, vStdUpThre, bkStdLowThre, bkStdUpThre);
                     }
                 }
             }
