@@ -599,12 +599,12 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             currentBlockResults.CornerXPositions[0, 1] = (int)(topLeftChamberLocation.X - chamberSpacingHalfWidth - chamberHalfWidth + 0.5f);
             currentBlockResults.CornerYPositions[0, 1] = (int)(topLeftChamberLocation.Y - chamberHalfHeight + 0.5f);
             firstCellRow = blockRow * cellsPerChamber;
-            lastCellColumn = firstCellColumn + middleColumnIndex - 1;
+            lastCellColumn = firstCellColumn + middleColumnIndex;
             topLeftChamberLocation = block[firstCellRow, lastCellColumn].Center;
             currentBlockResults.CornerXPositions[1, 0] = (int)(topLeftChamberLocation.X - chamberSpacingHalfWidth - chamberHalfWidth + 0.5f);
             currentBlockResults.CornerYPositions[1, 0] = (int)(topLeftChamberLocation.Y - chamberHalfHeight + 0.5f);
             lastCellRow = firstCellRow + cellsPerChamber - 1;
-            lastCellColumn = firstCellColumn + middleColumnIndex - 1;
+            lastCellColumn = firstCellColumn + middleColumnIndex;
             topLeftChamberLocation = block[lastCellRow, lastCellColumn].Center;
             currentBlockResults.CornerXPositions[1, 1] = (int)(topLeftChamberLocation.X - chamberSpacingHalfWidth - chamberHalfWidth + 0.5f);
             currentBlockResults.CornerYPositions[1, 1] = (int)(topLeftChamberLocation.Y - chamberHalfHeight + 0.5f);
