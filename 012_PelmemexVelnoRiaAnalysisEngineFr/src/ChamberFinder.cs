@@ -281,8 +281,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
         private void RestoreInterlacedBoxDataFromBoxData(C2D2DBoxData ddBox, int i, int j, ArrayList al, C2D2DBoxData ddBoxInterlaced)
         {
             C2DBoxData dBox = ddBox.m_data[i, j];
-            // Init runs on the whole interlaced container before one cell is filled in.
-            ddBoxInterlaced.Init();
+            // Only this one cell of the interlaced container is replaced; the others are kept.
             ddBoxInterlaced.m_data[i, j] = new C2DBoxData(al);
             ddBoxInterlaced.m_data[i, j].Init();
             C2DBoxData dBoxInterlaced = ddBoxInterlaced.m_data[i, j];
@@ -385,6 +384,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             // The last listed shot that has colour 1 data decides which shot supplies the data for
             // the non-reference colours.
             int cycleIndex = GetRestoreCycleIndex(ddBox, 1);
+            ddBoxInterlaced.Init();
             for (int i = 0; i < m_iNumShoots; i++)
             {
                 if (ddBox.m_data[i, 0] != null)
@@ -392,9 +392,9 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     RestoreInterlacedBoxDataFromBoxData(ddBox, i, 0, al, ddBoxInterlaced);
                 }
             }
-            // Colours 1 and above are restored only from that one shot. The value 0 is excluded
-            // along with -1 (none found).
-            if (cycleIndex > 0)
+            // Colours 1 and above are restored only from that one shot. The value -1 (none found)
+            // is excluded.
+            if (cycleIndex >= 0)
             {
                 for (int j = 1; j < m_iNumColors; j++)
                 {
@@ -747,8 +747,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
         /// Smooths the background with a three-point median along each column and then along each
         /// row. The edge wells keep their values. Updates happen in place, so a well sees the value
         /// its neighbour already has after smoothing. Example: backgrounds 100, 300, 120 make the
-        /// middle value 120. Only the box at colour index 0 is read and written, for every colour
-        /// pass.
+        /// middle value 120. Each colour pass reads and writes the box of that colour.
         /// </summary>
         private void doBKGCorrection(C2D2DBoxData raw)
         {
@@ -761,20 +760,20 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     {
                         for (int k = 1; k < m_iNumYWells - 1; k++)
                         {
-                            ushort k_1 = raw.m_data[i, 0].m_data[j, k - 1].aveBg;
-                            ushort k_0 = raw.m_data[i, 0].m_data[j, k].aveBg;
-                            ushort k1 = raw.m_data[i, 0].m_data[j, k + 1].aveBg;
+                            ushort k_1 = raw.m_data[i, color].m_data[j, k - 1].aveBg;
+                            ushort k_0 = raw.m_data[i, color].m_data[j, k].aveBg;
+                            ushort k1 = raw.m_data[i, color].m_data[j, k + 1].aveBg;
                             if ((k_1 <= k_0 && k_0 <= k1) || (k_1 >= k_0 && k_0 >= k1))
                             {
-                                raw.m_data[i, 0].m_data[j, k].aveBg = k_0;
+                                raw.m_data[i, color].m_data[j, k].aveBg = k_0;
                             }
                             else if ((k_0 <= k_1 && k_1 <= k1) || (k_0 >= k_1 && k_1 >= k1))
                             {
-                                raw.m_data[i, 0].m_data[j, k].aveBg = k_1;
+                                raw.m_data[i, color].m_data[j, k].aveBg = k_1;
                             }
                             else
                             {
-                                raw.m_data[i, 0].m_data[j, k].aveBg = k1;
+                                raw.m_data[i, color].m_data[j, k].aveBg = k1;
                             }
                         }
                     }
@@ -782,20 +781,20 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     {
                         for (int k = 1; k < m_iNumXWells - 1; k++)
                         {
-                            ushort k_1 = raw.m_data[i, 0].m_data[k - 1, j].aveBg;
-                            ushort k_0 = raw.m_data[i, 0].m_data[k, j].aveBg;
-                            ushort k1 = raw.m_data[i, 0].m_data[k + 1, j].aveBg;
+                            ushort k_1 = raw.m_data[i, color].m_data[k - 1, j].aveBg;
+                            ushort k_0 = raw.m_data[i, color].m_data[k, j].aveBg;
+                            ushort k1 = raw.m_data[i, color].m_data[k + 1, j].aveBg;
                             if ((k_1 <= k_0 && k_0 <= k1) || (k_1 >= k_0 && k_0 >= k1))
                             {
-                                raw.m_data[i, 0].m_data[k, j].aveBg = k_0;
+                                raw.m_data[i, color].m_data[k, j].aveBg = k_0;
                             }
                             else if ((k_0 <= k_1 && k_1 <= k1) || (k_0 >= k_1 && k_1 >= k1))
                             {
-                                raw.m_data[i, 0].m_data[k, j].aveBg = k_1;
+                                raw.m_data[i, color].m_data[k, j].aveBg = k_1;
                             }
                             else
                             {
-                                raw.m_data[i, 0].m_data[k, j].aveBg = k1;
+                                raw.m_data[i, color].m_data[k, j].aveBg = k1;
                             }
                         }
                     }
