@@ -82,8 +82,15 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             }
             set
             {
-                // This does not clear cached histograms or resize the histogram length.
+                // A different count discards all cached histograms and resizes the histogram length.
+                if (m_nTotalNumChamber != value)
+                {
+                    m_Histograms = null;
+                    m_RatioHistograms = null;
+                    m_DiffHistograms = null;
+                }
                 m_nTotalNumChamber = value;
+                nProbabilityHistSize = Math.Max(nMinProbabilityHistSize, value * 5);
             }
         }
 
