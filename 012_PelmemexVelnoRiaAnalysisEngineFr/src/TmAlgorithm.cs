@@ -146,9 +146,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 {
                     if (assayOrBlockIndex == -1 || mappedDirtyAssayFlags[s])
                     {
-                        // These start as the fw window and are replaced only on the tmAnalysis
-                        // path; on the other path the detected bounds go into locals and are not
-                        // written back, so the stored range stays the fw window.
+                        // These start as the fw window and are replaced by the stored or
+                        // detected window on either path.
                         double realMinT = lowerBound;
                         double realMaxT = upperBound;
 
@@ -167,6 +166,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                             // baseline and normalises fData; the derivatives stored afterwards
                             // come from the rebuilt fData.
                             FirstDerivativesPreprocessor(sampleType, ratio, c, s, ref detectedLowerBound, ref detectedUpperBound, origionalDerivative);
+                            realMinT = detectedLowerBound;
+                            realMaxT = detectedUpperBound;
                         }
                         assayRange2DLowerBound.m_data[c, s] = realMinT;
                         assayRange2DUpperBound.m_data[c, s] = realMaxT;
@@ -595,13 +596,14 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 this.leftFilterSize = (int)(1.0 * savitzkyGolaySize / 2.0 + 0.5);
                 this.rightFilterSize = this.leftFilterSize;
                 savitzkyGolaySize = this.leftFilterSize * 2 + 1;
+                leftFilterSize = this.leftFilterSize;
+                rightFilterSize = this.rightFilterSize;
             }
 
             savitzkyGolay = new double[savitzkyGolaySize];
 
-            // Receives the ref arguments, not the widened fields, so after widening it is still
-            // given the caller's window sizes while the array has the widened length.
-            chipRunWrapper.LocalPolynomialRegressionCoefficients(savitzkyGolay, leftFilterSize, rightFilterSize, orderOfDerivatives, degreeOfPolynomials);
+            // Receives the window sizes actually used, matching the array length.
+            chipRunWrapper.LocalPolynomialRegressionCoefficients(savitzkyGolay, this.leftFilterSize, this.rightFilterSize, orderOfDerivatives, degreeOfPolynomials);
         }
 
         /// <summary>
