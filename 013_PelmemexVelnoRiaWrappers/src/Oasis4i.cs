@@ -796,7 +796,7 @@ namespace Pelmemex.VelnoRia.Wrappers
     public static extern int OI_ReadVideoResults(int nMode, ref int pdwArea, ref short pwMaxChord);
 
     [DllImport("oasis4i", CharSet = CharSet.Ansi, ExactSpelling = true, SetLastError = true)]
-    public static extern int OI_ReadVideoResultsEx(object nMode, ref int pdwArea, ref short pwMaxChord, ref short pwMaxGradient);
+    public static extern int OI_ReadVideoResultsEx(int nMode, ref int pdwArea, ref short pwMaxChord, ref short pwMaxGradient);
 
     /// <summary>
     /// pdResults and pdPositions are passed by ref to their first element, so the caller must
