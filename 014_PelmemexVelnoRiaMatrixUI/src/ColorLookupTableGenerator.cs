@@ -523,7 +523,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
                 // the short way round.
                 if (arColors.Count == 2)
                 {
-                    return GenerateTable(hashtable, (Color)arColors[0], (Color)arColors[1], steps, false);
+                    return GenerateTable(hashtable, (Color)arColors[0], (Color)arColors[1], steps, true);
                 }
 
                 int key = 0;
