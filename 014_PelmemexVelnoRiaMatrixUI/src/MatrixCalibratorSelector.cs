@@ -446,14 +446,14 @@ namespace Pelmemex.VelnoRia.MatrixUI
             foreach (string s in toolStripComboBox1.Items)
             {
                 int width = TextRenderer.MeasureText(s, this.Font).Width;
-                if (width > newWidth)
+                if (width + extraWidth > newWidth)
                 {
-                    newWidth = width;
+                    newWidth = width + extraWidth;
                 }
             }
             // The width starts from the current drop-down width, so the list never gets narrower.
             // For example, a width of 121 with a widest item of 150 pixels gives 160.
-            toolStripComboBox1.DropDownWidth = newWidth + extraWidth;
+            toolStripComboBox1.DropDownWidth = newWidth;
         }
 
         private void toolStripComboBox1_SelectedIndexChanged(object sender, EventArgs e)
@@ -472,12 +472,12 @@ namespace Pelmemex.VelnoRia.MatrixUI
             foreach (string s in toolStripComboBox2.Items)
             {
                 int width = TextRenderer.MeasureText(s, this.Font).Width;
-                if (width > newWidth)
+                if (width + extraWidth > newWidth)
                 {
-                    newWidth = width;
+                    newWidth = width + extraWidth;
                 }
             }
-            toolStripComboBox2.DropDownWidth = newWidth + extraWidth;
+            toolStripComboBox2.DropDownWidth = newWidth;
         }
 
         private void ComboBox2_SelectedIndexChanged(object sender, EventArgs e)
