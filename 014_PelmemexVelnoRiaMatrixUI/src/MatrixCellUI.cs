@@ -337,6 +337,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
 						path.AddLine(barRect.Right, barRect.Top + barRect.Height / 2,
 							barRect.Left + barRect.Width / 2, barRect.Top);
 						gc.FillPath(barBrush, path);
+						path.Dispose();
 					}
 					barBrush.Dispose();
 				}
@@ -369,6 +370,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
 					path.AddLine(rc.Right, rc.Top + rc.Height / 2,
 						rc.Left + rc.Width / 2, rc.Top);
 					gc.FillPath(brush, path);
+					path.Dispose();
 				}
 				brush.Dispose();
 			}
