@@ -407,15 +407,16 @@ namespace Pelmemex.VelnoRia.MatrixUI
 			if (this.MatrixSize.Height == 0)
 				return this.Zoom;
 
-			// The height is converted to an equivalent width through the base aspect ratio, and
-			// FitToWidth does the rest. The result is still divided by the column count, not by
-			// the row count.
-			int suggestedCellHeight = (int)Math.Floor(height * ((float)this.baseCellSize.Height / (float)this.baseCellSize.Width));
+			// The height is divided by the row count, the cell height is converted to a cell width
+			// through the base aspect ratio, and FitToWidth does the rest with the matching total
+			// width.
+			int suggestedCellHeight = (int)Math.Floor((float)(height - 20) / (float)this.MatrixSize.Height);
+			int suggestedCellWidth = (int)Math.Floor(suggestedCellHeight * ((float)this.baseCellSize.Width / (float)this.baseCellSize.Height));
 
 			if (this.showCellText)
-				suggestedCellHeight = (int)Math.Floor(height * ((float)this.baseCellTextSize.Height / (float)this.baseCellTextSize.Width));
+				suggestedCellWidth = (int)Math.Floor(suggestedCellHeight * ((float)this.baseCellTextSize.Width / (float)this.baseCellTextSize.Height));
 
-			return this.FitToWidth(suggestedCellHeight);
+			return this.FitToWidth(suggestedCellWidth * this.MatrixSize.Width + 20);
 		}
 
 		public int FitToWidth(int width)
