@@ -866,41 +866,43 @@ namespace Pelmemex.VelnoRia.MatrixUI
 				bitmapGraphics.FillRectangle(Brushes.LightGray, combinedimageRect);
 				//add header bitmaps to final combined image
 
+				int ypos = 0;
+				if ( !splitContainer3.Panel1Collapsed )
+				{
+					Rectangle rtitle	= new Rectangle(0,
+						0,
+						splitContainer3.Panel1.Width,
+						splitContainer3.Panel1.Height);
+
+					Rectangle rtitlesrc = new Rectangle(0, 0, rtitle.Width, rtitle.Height);
+					Rectangle rpaint	= new Rectangle(0, 0, rtitle.Width, rtitle.Height);
+
+					PaintEventArgs		e	= new PaintEventArgs( bitmapGraphics, rpaint );
+					// The title is drawn into its own bitmap sized to the title panel, then
+					// copied to the top of the image so the rest is placed below it.
+					Bitmap				bitmaptitle = new Bitmap(rtitle.Width, rtitle.Height,
+						System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+					Graphics			bitmaptitlegc		= Graphics.FromImage(bitmaptitle);
+					DrawTitleHeader( bitmaptitlegc, e, rpaint );
+
+					bitmapGraphics.DrawImage(bitmaptitle, rtitlesrc, rpaint, GraphicsUnit.Pixel);
+					bitmaptitlegc.Dispose();
+					bitmaptitle.Dispose();
+					ypos = splitContainer3.Panel1.Height;
+				}
+
 				if ( bShowHeaders  )
 				{
-					bitmapGraphics.DrawImage(bitmapcorner, 0, 0);
+					bitmapGraphics.DrawImage(bitmapcorner, 0, ypos);
 					// The column header starts one pixel right of the corner and the row header
 					// one pixel below it, so the matrix sits diagonally from the corner.
-					bitmapGraphics.DrawImage(bitmapheaderx, bitmapcorner.Width + 1, 0);
-					bitmapGraphics.DrawImage(bitmapheadery, 0, bitmapcorner.Height + 1);
-					bitmapGraphics.DrawImage(bitmapmatrix, bitmapcorner.Width + 1,  bitmapcorner.Height + 1);
+					bitmapGraphics.DrawImage(bitmapheaderx, bitmapcorner.Width + 1, ypos);
+					bitmapGraphics.DrawImage(bitmapheadery, 0, ypos + bitmapcorner.Height + 1);
+					bitmapGraphics.DrawImage(bitmapmatrix, bitmapcorner.Width + 1,  ypos + bitmapcorner.Height + 1);
 
 				}
 				else
 				{
-					int ypos = 0;
-					if ( !splitContainer3.Panel1Collapsed )
-					{
-						Rectangle rtitle	= new Rectangle(0,
-							0,
-							splitContainer3.Panel1.Width,
-							splitContainer3.Panel1.Height);
-
-						Rectangle rtitlesrc = new Rectangle(0, 0, rtitle.Width, rtitle.Height);
-						Rectangle rpaint	= new Rectangle(0, 0, rtitle.Width, rtitle.Height);
-
-						PaintEventArgs		e	= new PaintEventArgs( bitmapGraphics, rpaint );
-						// The title is drawn into its own bitmap sized to the title panel, then
-						// copied to the top of the image so the matrix is placed below it.
-						Bitmap				bitmaptitle = new Bitmap(rtitle.Width, rtitle.Height,
-							System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-						Graphics			bitmaptitlegc		= Graphics.FromImage(bitmaptitle);
-						DrawTitleHeader( bitmaptitlegc, e, rpaint );
-
-						bitmapGraphics.DrawImage(bitmaptitle, rtitlesrc, rpaint, GraphicsUnit.Pixel);
-						bitmaptitle.Dispose();
-						ypos = splitContainer3.Panel1.Height;
-					}
 					bitmapGraphics.DrawImage(bitmapmatrix, 0, ypos);
 				}
 			}
