@@ -2167,6 +2167,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
                 ColorLookupTableGenerator newGenerator = source;
                 if (newGenerator == null)
                     newGenerator = new ColorLookupTableGenerator();
+                this.sourceColorTable = newGenerator;
 
                 newGenerator.TableName = generator.TableName;
                 newGenerator.MaxValue = generator.MaxValue;
