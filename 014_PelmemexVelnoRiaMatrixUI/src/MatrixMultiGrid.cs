@@ -207,6 +207,8 @@ namespace Pelmemex.VelnoRia.MatrixUI
         public GridLayout GetMatrixGrid(System.Drawing.Point pt)
         {
             // X is the table column and Y the row, matching gridLayout[column, row].
+            if (gridLayout == null)
+                return null;
             if (pt.X >= numberOfColumns)
                 return null;
             if (pt.Y >= numberOfRows)
@@ -256,11 +258,11 @@ namespace Pelmemex.VelnoRia.MatrixUI
             else
             {
                 numberOfColumns = 2;
-                // Two columns, with the row count from Math.Round, which rounds halves to even. 4
+                // Two columns, with the row count from Math.Ceiling, which rounds any fraction up. 4
                 // grids give 2 rows; 3 grids give 1.5, which rounds to 2 rows. InitMatrixGrids
                 // then fills every slot, so 3 grids produce 4 layouts. A count of 0, as at
                 // construction, gives 2 columns and 0 rows, so no layouts are made.
-                numberOfRows = (int)System.Math.Round((double)numberOfGrids / (double)numberOfColumns);
+                numberOfRows = (int)System.Math.Ceiling((double)numberOfGrids / (double)numberOfColumns);
             }
 
             InitMatrixGrids();
@@ -930,7 +932,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
             if (arMatrixGrids.Count == 0)
                 return null;
 
-            Bitmap bmpgrid = ((GridLayout)(arMatrixGrids[0])).GetBitmap(hideSelection);
+            Bitmap bmpgrid = ((GridLayout)(arMatrixGrids[0])).GetFullBitmap();
             if (bmpgrid == null)
                 return null;
             // Only the size of the first full rendering is kept. The table counts come from
@@ -2023,7 +2025,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
         /// <returns></returns>
         public Bitmap GetBitmap(bool bHideSelection)
         {
-            return GetBitmap();
+            return GetBitmap(this.ClientRectangle.Width, bHideSelection);
         }
 
         public MatrixCellUI GetCellUnderMouse()
@@ -2081,7 +2083,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
         {
             for (int i = 0; i < arMatrixGrids.Count; i++)
             {
-                matrixctrl.ColorCodes.Clear();
+                ((GridLayout)arMatrixGrids[i]).MatrixCtrl.ColorCodes.Clear();
             }
         }
 
