@@ -171,8 +171,9 @@ namespace CNVddCtClusteringAlgorithms
                 {
                     double likelihood = ((mixtureComponents[k] as IGaussianMixtureComponent).Likelihood(dataPoint.Coordinates));
                     double pi = pi_k[k][0];
-                    // A zero weight excludes a component from both the maximum and the normaliser.
-                    if (!ApproximatelyEqual(pi, 0))
+                    // A zero weight or an undefined likelihood excludes a component from both the
+                    // maximum and the normaliser.
+                    if (!ApproximatelyEqual(pi, 0) && !double.IsNaN(likelihood))
                     {
                         double numerator = likelihood * pi;
                         denominator_sum += numerator;
