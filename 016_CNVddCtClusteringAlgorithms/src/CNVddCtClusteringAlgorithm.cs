@@ -125,7 +125,7 @@ namespace CNVddCtClusteringAlgorithms
                 dataPoint.ClusterIndex = (clusterIndex < 0 && clusterIndex != -1) ? 0 : clusterIndex;
                 if (dataPoint.ClusterIndex >= 0)
                 {
-                    N_k[clusterIndex]++;
+                    N_k[dataPoint.ClusterIndex]++;
                 }
                 dataPoints.Add(dataPoint);
             }
@@ -296,7 +296,7 @@ namespace CNVddCtClusteringAlgorithms
                 componentIndexToClusterIDMap.Add(-1);
             }
             // Copy numbers are matched in this priority order, so 2 takes its nearest component
-            // first; entries at or above K stop the loop.
+            // first; entries at or above K are skipped.
             int[] targetCopyNumbers = new int[] { 2, 3, 1, 4, 0, 5, 6, 7, 8, 9, 10 };
             List<int> assignedComponents = new List<int>();
             for (int i = 0; i < targetCopyNumbers.Length; i++)
@@ -304,7 +304,7 @@ namespace CNVddCtClusteringAlgorithms
                 int targetCopyNumber = targetCopyNumbers[i];
                 if (targetCopyNumber >= this.centers.Length)
                 {
-                    break;
+                    continue;
                 }
                 // Targets are the prior centres, not the integers; copy number 4 looks near 3.5.
                 double center = this.centers[targetCopyNumber];
