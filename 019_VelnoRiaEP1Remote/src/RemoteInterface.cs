@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Threading;
 using Automation;
 using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
 
 namespace VelnoRia_EP1_Remote
 {
@@ -47,6 +48,7 @@ namespace VelnoRia_EP1_Remote
 
         private object errorLock = new object();
         private object statusLock = new object();
+        private Exception workerError;
 
         private bool skipSystemWarmUp = false;
         /// <summary>
@@ -274,7 +276,7 @@ namespace VelnoRia_EP1_Remote
                     // The device call runs on a new thread that is joined right away, so the
                     // caller still blocks; the new thread copies the caller's thread name. Results
                     // come back only through the captured retValue and the lastRemote* fields.
-                    Thread threadProcess = new Thread(
+                    Thread threadProcess = new Thread(CatchWorkerError(
                     () =>
                     {
                         Automation.ExecuteResult result;
@@ -350,10 +352,11 @@ namespace VelnoRia_EP1_Remote
                             retValue = false;
                         }
                     }
-                    ) { Name = Thread.CurrentThread.Name };
+                    )) { Name = Thread.CurrentThread.Name };
 
                     threadProcess.Start();
                     threadProcess.Join();
+                    ThrowWorkerError();
                 }
                 else
                 {
@@ -385,7 +388,7 @@ namespace VelnoRia_EP1_Remote
                 RefreshStatus();
                 if (remoteDeviceStatus == PelmemexClient.VelnoRiaStatus.LOADED)
                 {
-                    Thread threadProcess = new Thread(
+                    Thread threadProcess = new Thread(CatchWorkerError(
                     () =>
                     {
                         if (client.Engage() == ExecuteResult.OK)
@@ -423,9 +426,10 @@ namespace VelnoRia_EP1_Remote
                             Console.WriteLine(lastRemoteError);
                             retValue = false;
                         }
-                    }) { Name = Thread.CurrentThread.Name };
+                    })) { Name = Thread.CurrentThread.Name };
                     threadProcess.Start();
                     threadProcess.Join();
+                    ThrowWorkerError();
                 }
                 else
                 {
@@ -623,7 +627,7 @@ namespace VelnoRia_EP1_Remote
                     {
                         if (client.RunIFCChipRun(ChipRunName, FileLocation) == ExecuteResult.OK)
                         {
-                            Thread threadProcess = new Thread(
+                            Thread threadProcess = new Thread(CatchWorkerError(
                             () =>
                             {
                                 int count = 0;
@@ -666,10 +670,11 @@ namespace VelnoRia_EP1_Remote
                                 Console.WriteLine(lastRemoteError);
                                 retValue = false;
                             }
-                            ) { Name = Thread.CurrentThread.Name };
+                            )) { Name = Thread.CurrentThread.Name };
 
                             threadProcess.Start();
                             threadProcess.Join();
+                            ThrowWorkerError();
                         }
                         else
                         {
@@ -735,7 +740,7 @@ namespace VelnoRia_EP1_Remote
                         // validated here.
                         if (client.RunIFCProject(protocolFileFullPath, FileLocation) == ExecuteResult.OK)
                         {
-                            Thread threadProcess = new Thread(
+                            Thread threadProcess = new Thread(CatchWorkerError(
                             () =>
                             {
                                 int count = 0;
@@ -772,10 +777,11 @@ namespace VelnoRia_EP1_Remote
                                 lastRemoteErrorCode = RemoteInstrumentError.FailedToExecuteCommand;
                                 Console.WriteLine(lastRemoteError);
                                 retValue = false;
-                            }) { Name = Thread.CurrentThread.Name };
+                            })) { Name = Thread.CurrentThread.Name };
 
                             threadProcess.Start();
                             threadProcess.Join();
+                            ThrowWorkerError();
                         }
                         else
                         {
@@ -817,7 +823,7 @@ namespace VelnoRia_EP1_Remote
 
             try
             {
-                Thread threadProcess = new Thread(
+                Thread threadProcess = new Thread(CatchWorkerError(
                     () =>
                     {
                         DateTime startTime = DateTime.UtcNow;
@@ -874,9 +880,10 @@ namespace VelnoRia_EP1_Remote
                         lastRemoteError = "Run protocol complete exceed time out.";
                         lastRemoteErrorCode = RemoteInstrumentError.FailedToExecuteCommand;
                         retValue = false;
-                    }) { Name = Thread.CurrentThread.Name };
+                    })) { Name = Thread.CurrentThread.Name };
                 threadProcess.Start();
                 threadProcess.Join();
+                ThrowWorkerError();
             }
             catch (Exception ex)
             {
@@ -906,7 +913,7 @@ namespace VelnoRia_EP1_Remote
                     {
                         if (client.AbortRunProtocol() == ExecuteResult.OK)
                         {
-                            Thread threadProcess = new Thread(
+                            Thread threadProcess = new Thread(CatchWorkerError(
                             () =>
                             {
                                 int count = 0;
@@ -936,10 +943,11 @@ namespace VelnoRia_EP1_Remote
                                 lastRemoteErrorCode = RemoteInstrumentError.FailedToExecuteCommand;
                                 retValue = false;
                             }
-                            ) { Name = Thread.CurrentThread.Name };
+                            )) { Name = Thread.CurrentThread.Name };
 
                             threadProcess.Start();
                             threadProcess.Join();
+                            ThrowWorkerError();
                         }
                         else
                         {
@@ -1103,7 +1111,7 @@ namespace VelnoRia_EP1_Remote
                         LastError = null;
                         if (remoteDeviceStatus == PelmemexClient.VelnoRiaStatus.EJECTED)
                         {
-                            Thread threadProcess = new Thread(
+                            Thread threadProcess = new Thread(CatchWorkerError(
                             () =>
                             {
                                 // Retracting with no chip clears the per-chip settings the same
@@ -1153,10 +1161,11 @@ namespace VelnoRia_EP1_Remote
                                     retValue = false;
                                 }
                             }
-                            ) { Name = Thread.CurrentThread.Name };
+                            )) { Name = Thread.CurrentThread.Name };
 
                             threadProcess.Start();
                             threadProcess.Join();
+                            ThrowWorkerError();
                         }
                         else
                         {
@@ -1266,6 +1275,29 @@ namespace VelnoRia_EP1_Remote
             remoteDeviceStatus = (PelmemexClient.VelnoRiaStatus)Enum.Parse(typeof(PelmemexClient.VelnoRiaStatus), client.GetStatus());
         }
 
+        private ThreadStart CatchWorkerError(ThreadStart body)
+        {
+            return () =>
+            {
+                try
+                {
+                    body();
+                }
+                catch (Exception ex)
+                {
+                    workerError = ex;
+                }
+            };
+        }
+
+        private void ThrowWorkerError()
+        {
+            Exception ex = workerError;
+            workerError = null;
+            if (ex != null)
+                ExceptionDispatchInfo.Capture(ex).Throw();
+        }
+
         private bool? IsIFCPresent()
         {
             bool? retValue = null;
@@ -1273,7 +1305,7 @@ namespace VelnoRia_EP1_Remote
             try
             {
                 LastError = null;
-                Thread threadProcess = new Thread(
+                Thread threadProcess = new Thread(CatchWorkerError(
                     () =>
                     {
                         RefreshStatus();
@@ -1324,9 +1356,10 @@ namespace VelnoRia_EP1_Remote
                             }
                         }
                     }
-                    ) { Name = Thread.CurrentThread.Name };
+                    )) { Name = Thread.CurrentThread.Name };
                 threadProcess.Start();
                 threadProcess.Join();
+                ThrowWorkerError();
             }
             catch (Exception ex)
             {
@@ -1344,7 +1377,7 @@ namespace VelnoRia_EP1_Remote
             try
             {
                 LastError = null;
-                Thread threadProcess = new Thread(
+                Thread threadProcess = new Thread(CatchWorkerError(
                 () =>
                 {
                     // Clearing the run settings here means the next load starts without the
@@ -1453,9 +1486,10 @@ namespace VelnoRia_EP1_Remote
                         }
                     }
                 }
-                ) { Name = Thread.CurrentThread.Name };
+                )) { Name = Thread.CurrentThread.Name };
                 threadProcess.Start();
                 threadProcess.Join();
+                ThrowWorkerError();
             }
             catch (Exception ex)
             {
