@@ -251,28 +251,28 @@ namespace Pelmemex.VelnoRia.DataModel
         {
             get
             {
-                return 729.9f * (1.0f / 3.0f - zai) * (1 - zai_2) * (1.0f / 3.0f - eta) * (1 - eta_2) / 256.0;
+                return 729 * (1.0f / 3.0f - zai) * (1 - zai_2) * (1.0f / 3.0f - eta) * (1 - eta_2) / 256.0;
             }
         }
         private double N14
         {
             get
             {
-                return 729.9f * (1.0f / 3.0f + zai) * (1 - zai_2) * (1.0f / 3.0f - eta) * (1 - eta_2) / 256.0;
+                return 729 * (1.0f / 3.0f + zai) * (1 - zai_2) * (1.0f / 3.0f - eta) * (1 - eta_2) / 256.0;
             }
         }
         private double N15
         {
             get
             {
-                return 729.9f * (1.0f / 3.0f + zai) * (1 - zai_2) * (1.0f / 3.0f + eta) * (1 - eta_2) / 256.0;
+                return 729 * (1.0f / 3.0f + zai) * (1 - zai_2) * (1.0f / 3.0f + eta) * (1 - eta_2) / 256.0;
             }
         }
         private double N16
         {
             get
             {
-                return 729.9f * (1.0f / 3.0f - zai) * (1 - zai_2) * (1.0f / 3.0f + eta) * (1 - eta_2) / 256.0;
+                return 729 * (1.0f / 3.0f - zai) * (1 - zai_2) * (1.0f / 3.0f + eta) * (1 - eta_2) / 256.0;
             }
         }
     #endregion
