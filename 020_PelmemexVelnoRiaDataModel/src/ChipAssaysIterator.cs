@@ -78,6 +78,8 @@ namespace Pelmemex.VelnoRia.DataModel
         {
             if ((chipRun == null) || (chipRun.CCDCamera == null))
             {
+                assayChambersIterators = new List<AssayChambersIterator>();
+                assayChambersIteratorsByInletOrder = new List<AssayChambersIterator>();
                 return;
             }
 
