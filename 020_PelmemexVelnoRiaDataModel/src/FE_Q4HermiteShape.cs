@@ -55,8 +55,8 @@ namespace Pelmemex.VelnoRia.DataModel
                 shapeFactors[3] = d2N(localNodeIndex).Item3;
                 for (int d = 0; d < dof; d++)
                 {
-                    double temp = shapeMatrix.GetElement(rowIndex, globalColumnIndex + d) + shapeFactors[d];
-                    shapeMatrix.SetElement(rowIndex, globalColumnIndex + d, temp * factor);
+                    double temp = shapeMatrix.GetElement(rowIndex, globalColumnIndex + d) + shapeFactors[d] * factor;
+                    shapeMatrix.SetElement(rowIndex, globalColumnIndex + d, temp);
                 }
             }
         }
