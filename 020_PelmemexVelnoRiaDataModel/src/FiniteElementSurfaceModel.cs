@@ -622,7 +622,7 @@ namespace Pelmemex.VelnoRia.DataModel
             // 4
             if (elementRowIndex < n - 1 && elementColumnIndex > 0)
             {
-                SetShapeMatrix(validDataPointsCount, e - 1 - m, +1, -1, factor);
+                SetShapeMatrix(validDataPointsCount, e - 1 + m, +1, -1, factor);
             }
         }
 
