@@ -64,17 +64,16 @@ namespace Pelmemex.VelnoRia.DataModel
             for (int i = 0; i < n; i++)
             {
                 // For each row
-                var firstOne = (n + 1) * i;
+                var firstOne = (m + 1) * i;
                 for (int j = 0; j < m; j++)
                 {
                     // For each column
                     var index = firstOne + j;
                     localToGlobal[count, 0] = index;
                     localToGlobal[count, 1] = index + 1;
-                    // The row stride here uses n + 1 nodes. That is the lattice width only when n
-                    // equals m.
-                    localToGlobal[count, 2] = index + (n + 1) + 1;
-                    localToGlobal[count, 3] = index + (n + 1);
+                    // The row stride here uses m + 1 nodes, the lattice width.
+                    localToGlobal[count, 2] = index + (m + 1) + 1;
+                    localToGlobal[count, 3] = index + (m + 1);
                     count++;
                 }
             }
@@ -84,10 +83,10 @@ namespace Pelmemex.VelnoRia.DataModel
         {
             // Total number of elements = n * m
             localToGlobal = new int[numberOfElements, nen];
-            // The lattice row stride is built from n, although m sets the element columns. Each
+            // The lattice row stride is built from m, which sets the element columns. Each
             // element steps 2 nodes across and 2 * n9 nodes down. For example, with n = m = 1, n9
             // = 3 and element 0 has corners 0, 2, 8, 6 and centre 4.
-            var n9 = n * 2 + 1;
+            var n9 = m * 2 + 1;
             int count = 0;
             for (int i = 0; i < n; i++)
             {
