@@ -577,7 +577,7 @@ namespace Pelmemex.VelnoRia.DataModel.SystemCalibrations
 			// then compares each fitted grid with the average across chips.
 			if (chipBarcode.ToUpper() == "ALL")
 			{
-				List<string> l_barcodes = GetChipBarcodes();
+				List<string> l_barcodes = GetChipBarcodes() ?? new List<string>();
 				double[,,] locs = null;
 				ArrayList l_ratios = new ArrayList();
 				List<string> l_barcodes_added = new List<string>();
