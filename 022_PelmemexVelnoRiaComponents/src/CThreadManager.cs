@@ -271,11 +271,11 @@ namespace Pelmemex.VelnoRia.Components
 
             m_threadArray[iTreadIndex].threadHandle.Suspend();
             // Busy-waits without sleeping for up to 100000 polls, then throws. The state must
-            // become exactly Suspended to end the wait.
+            // carry the Suspended or SuspendRequested flag to end the wait.
             int iWaitcnt = 100000;
             for (; ; )
             {
-                if (m_threadArray[iTreadIndex].threadHandle.ThreadState == ThreadState.Suspended)
+                if ((m_threadArray[iTreadIndex].threadHandle.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0)
                 {
                     break;
                 }
