@@ -105,6 +105,7 @@ namespace Pelmemex.VelnoRia.Components
                 }
                 m_DispatchFunctions = null;
             }
+            m_iNumOfDispatchFunctions = 0;
 
             Logger.Log.Append("TimeDispatcher was successfully stopped");
         }
@@ -114,6 +115,10 @@ namespace Pelmemex.VelnoRia.Components
             if (objRegFunction == null)
             {
                 return -1;
+            }
+            if (m_DispatchFunctions == null)
+            {
+                m_DispatchFunctions = new DISPATCH_FUNCTION[MAX_DISPATCH_FUNCTIONS];
             }
             m_DispatchFunctions[m_iNumOfDispatchFunctions].functionDispatch = objRegFunction;
             m_DispatchFunctions[m_iNumOfDispatchFunctions].iTimeToDispatchInMs = iEventTimeInMs;
@@ -176,7 +181,6 @@ namespace Pelmemex.VelnoRia.Components
             lock (syncLock)
             {
                 instance = null;
-                syncLock = null;
             }
         }
 
