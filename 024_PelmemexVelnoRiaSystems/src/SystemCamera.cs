@@ -611,7 +611,6 @@ namespace Pelmemex.VelnoRia.Systems
             lock (syncLock)
             {
                 SystemCamera.instance = null;
-                SystemCamera.syncLock = null;
             }
         }
     }
