@@ -431,7 +431,8 @@ namespace Pelmemex.VelnoRia.Systems
             }
             bool bVacuum = false;
             // Inputs are read from Input1 to InputN, each with every attribute required. Each
-            // input is appended to monitorInputs. The list is not cleared here.
+            // input is appended to monitorInputs. The list is cleared first.
+            monitorInputs.Clear();
             for (int i = 0; i < numInputs; i++) {
                 MonitorInput mi = new MonitorInput();
                 string sTemp = "";
@@ -676,7 +677,6 @@ namespace Pelmemex.VelnoRia.Systems
             lock (syncLock)
             {
                 instance = null;
-                syncLock = null;
                 m_SystemLogControl = null;
                 m_ErrorLogControl = null;
             }
