@@ -545,9 +545,9 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
                 {
                     BottomUpCluster BUC1 = (BottomUpCluster)clusters[i];
 
-                    // Only the upper triangle is scanned. The merge updates only the row for
-                    // Cluster1, so the entry read here is the one for the lower index, which was
-                    // kept current.
+                    // Only the upper triangle is scanned. The merge updates both the row and the
+                    // column for Cluster1, so the entry read here for the lower index is kept
+                    // current.
                     for (int j = i + 1; j < clusters.Count; j++)
                     {
                         double dist = (double)BUC1.distances[j];
@@ -585,6 +585,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
                     BottomUpCluster BUC = (BottomUpCluster)clusters[i];
                     double dist = L2distance(Cluster1.averageCurve, BUC.averageCurve);
                     Cluster1.distances[i] = dist;
+                    BUC.distances[foundIdx1] = dist;
                 }
 
                 //** Remove Cluster2 from further consideration
