@@ -286,7 +286,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
             return numPasses;
         }
 
-        // Find the distance at one third of all sorted pairwise distances. Used for checking separation between clusters
+        // Find the distance at fraction k of all sorted pairwise distances. Used for checking separation between clusters
         private double GetKthDistance(double k)
         {
             // Find distances between all usable points
@@ -308,8 +308,8 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
                 }
             }
 
-            Array.Sort(distances);
-            int answerLocation = (int)(distances.Length / 3);
+            Array.Sort(distances, 0, numDist);
+            int answerLocation = (int)(numDist * k);
             // Distances are squared, so the square root turns the result back into a plain
             // distance.
             return Math.Sqrt(distances[answerLocation]);
