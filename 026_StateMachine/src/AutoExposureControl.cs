@@ -286,7 +286,7 @@ namespace StateMachine
                         PassiveReferenceDye.dTargetInitialDesiredIntensity,
                         PassiveReferenceDye.dTargetInitialUpperIntensity,
                         (double)(double)referenceExposure,
-                        false,
+                        true,
                         ref dSecondPassExposureTime);
                     if (strStatus != "OK")
                     {
