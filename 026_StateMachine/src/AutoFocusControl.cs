@@ -93,12 +93,11 @@ namespace StateMachine
 			// the remainder. Example: range 100, step 30 gives 3 steps and 4 positions. A zero
 			// step yields infinity or NaN before the cast.
 			int numOfSteps = (int)(dRange / dStepSize);
-			// The half-span uses dStepSize truncated to an int, while the list below steps by the
-			// full double, so a fractional step makes the list run off-centre. Example: range 10,
-			// step 2.5 gives 4 steps, a half-span of 2*2 = 4, so positions run from base-4 up to
-			// base+6.
-			double dUpperPosition = dBasePosition + (numOfSteps / 2) * (int)dStepSize;
-			double dLowerPosition = dBasePosition - (numOfSteps / 2) * (int)dStepSize;
+			// The half-span uses the full double step size, and the upper bound is the last
+			// position the list below will reach. Example: range 10, step 2.5 gives 4 steps, so
+			// positions run from base-5 up to base+5.
+			double dLowerPosition = dBasePosition - (numOfSteps / 2) * dStepSize;
+			double dUpperPosition = dLowerPosition + numOfSteps * dStepSize;
 			// The upper bound must stay strictly below the stage limit and the lower bound
 			// strictly above the vacuum-on position; touching either limit rejects the whole list.
 			if (dUpperPosition >= ObjFunctional_Z_Stage_Control.PositionUpperLimit)
