@@ -480,7 +480,7 @@ namespace StateMachine {
             set { name = value; }
         }
 
-        protected Dictionary<MachineObjectProperty, PropertyInfo> propertyInfos = new Dictionary<MachineObjectProperty, PropertyInfo>();
+        protected Dictionary<MachineObjectProperty, PropertyInfo> propertyInfos = null;
         protected Dictionary<string, MachineObjectProperty> properties = new Dictionary<string, MachineObjectProperty>();
 
         public MachineObject() {
