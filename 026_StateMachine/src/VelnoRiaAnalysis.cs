@@ -132,7 +132,8 @@ namespace StateMachine
         public virtual void DestroyAnalyzer()
         {
             chipRunInternal = null;
-            toProcess.Clear();
+            lock (toProcess)
+                toProcess.Clear();
             // Collection runs after dropping the analyzer and internal run, so their image data
             // can be freed before Stopped is raised.
             GC.Collect();
