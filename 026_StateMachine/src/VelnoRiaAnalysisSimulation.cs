@@ -75,8 +75,8 @@ namespace StateMachine
             for (int index = 0; index < tab.Length; ++index)
             {
                 BMImage img = (BMImage)tab[index];
-                // Each new image is added once on its own, and again with the rest of its shot
-                // once that shot completes.
+                // Each new image is added once; a completed shot adds only those of its images
+                // not already in the list.
                 if (!chipRunInternal.ImageDataArrayList.Contains(img))
                 {
                     chipRunInternal.ImageDataArrayList.Add(img);
@@ -93,7 +93,7 @@ namespace StateMachine
                         {
                             // Add proper shot to cache
                             for (int i = 0; i < chipRun.ImageDataArrayList.Count; ++i)
-                                if (i / picturesToFind == shotIndex)
+                                if (i / picturesToFind == shotIndex && !chipRunInternal.ImageDataArrayList.Contains(chipRun.ImageDataArrayList[i]))
                                     chipRunInternal.ImageDataArrayList.Add(chipRun.ImageDataArrayList[i]);
                             // Signal the new shot to real-time analyst
                             shotToProcess.Add(shotIndex);
