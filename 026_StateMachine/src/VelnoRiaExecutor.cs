@@ -1032,12 +1032,17 @@ namespace StateMachine
                     Logger.Log.ActiveLog.EnterActivationSection("ChipRun");
                 })));
             protocolValidating.EntryActions.Add(new CommandAction(new DelegateCommand("Validating Protocol", () => { bm.ValidateProtocol(); })));
-            // The two-hour system-ready watchdog starts on any exit from validation, including a
-            // protocol invalid exit. It is stopped on entering calibration, on abort while
-            // waiting, and on leaving ON.
-            protocolValidating.ExitActions.Add(new TriggerEventAction("Starting System Ready Timer", systemReadyTimerWatchdog, TimerTriggerEvents.Start));
+            // The two-hour system-ready watchdog starts only on the validated exit from
+            // validation, so a protocol invalid or abort exit leaves it stopped. It is stopped on
+            // entering calibration, on abort while waiting, and on leaving ON.
             velnoriaOnMachine.Transitions.Add(new Transition(protocolValidating, protocolLoadErrorJunction, protocolInvalidEvent));
-            velnoriaOnMachine.Transitions.Add(new Transition(protocolValidating, systemReadyCheck, protocolValidatedEvent));
+            velnoriaOnMachine.Transitions.Add(new Transition()
+            {
+                SourceNode = protocolValidating,
+                DestinationNode = systemReadyCheck,
+                Events = new List<Event>() { protocolValidatedEvent },
+                TransitionActions = new List<Action>() { new TriggerEventAction("Starting System Ready Timer", systemReadyTimerWatchdog, TimerTriggerEvents.Start) }
+            });
 
             // The system is ready once the camera has a temperature reading, is ready, and the
             // lamp reports READY. An OFF lamp is switched on here as a side effect, and the
