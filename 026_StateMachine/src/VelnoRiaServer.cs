@@ -964,6 +964,10 @@ namespace StateMachine
 
 			if ( parameter == "CHIP_DEFINITION_APPLICATION_TYPES" )
 			{
+				if (executor.VelnoRiaEnvironment.ChipDefinition == null)
+				{
+					return default(VelnoRiaApplications);
+				}
 				return (VelnoRiaApplications) executor.VelnoRiaEnvironment.ChipDefinition.ApplicationTypes;
 			}
 
