@@ -29,9 +29,13 @@ namespace StateMachine
             foreach (Process driverProd in allDriverProcesses)
             {
                 driverProd.CloseMainWindow();
-                // Waits with no timeout, so this call blocks until every matching process has
-                // exited.
-                driverProd.WaitForExit();
+                // Waits a short time for a graceful exit, then ends the process if it is still
+                // running.
+                if (!driverProd.WaitForExit(2000))
+                {
+                    driverProd.Kill();
+                    driverProd.WaitForExit();
+                }
             }
         }
 
