@@ -344,7 +344,9 @@ namespace Pelmemex.VelnoRia.Logging
         }
         private void button_BrowseFile_Click(object sender, EventArgs e)
         {
+            m_saveFileDialog.FileOk -= new System.ComponentModel.CancelEventHandler(this.SaveLogFile);
             m_saveFileDialog.ShowDialog();
+            m_saveFileDialog.FileOk += new System.ComponentModel.CancelEventHandler(this.SaveLogFile);
             if (m_saveFileDialog.FileName.Length > 0)
             {
                 this.textBox_LogFileName.Text = m_saveFileDialog.FileName;
