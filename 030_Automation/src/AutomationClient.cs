@@ -108,7 +108,8 @@ namespace Automation
     {
       IPAddress[] addresses = Dns.GetHostAddresses(Dns.GetHostName());
       if (addresses.Length == 0) throw new ApplicationException("No IP address found for client");
-      return string.Format("http://{0}:{1}/{2}", addresses[0].ToString(), port, relativeAddress);
+      string host = addresses[0].AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? "[" + addresses[0].ToString() + "]" : addresses[0].ToString();
+      return string.Format("http://{0}:{1}/{2}", host, port, relativeAddress);
     }
 
     public virtual void OnEvent(IAutomationServer sender, string eventCategory, string eventName, object eventMessage)
