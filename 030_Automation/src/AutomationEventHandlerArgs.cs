@@ -78,7 +78,7 @@ namespace Automation
       }
       IPAddress[] addresses = Dns.GetHostAddresses(Dns.GetHostName());
       if (addresses.Length == 0) throw new ApplicationException("No IP address found for client");
-      localAddress = addresses[0].ToString();
+      localAddress = addresses[0].AddressFamily == AddressFamily.InterNetworkV6 ? "[" + addresses[0].ToString() + "]" : addresses[0].ToString();
       listener = new HttpListener();
       listener.Prefixes.Add(string.Format("http://{0}/{1}/", localAddress, relativeAddress));
       memory = new MemoryStream();
