@@ -122,8 +122,8 @@ namespace Pelmemex.VelnoRia.Instruments
 			int iStateIndex 		= (int)Obj1;
 			int iTransitionIndex	= (int)Obj2;
 
-			// Example: state 2, transition 3 returns 7.
-			return iStateIndex * iTransitionIndex + 1;
+			// Returns the same success code as the hardware Release.
+			return 1;
 		}
 
 		public int ErrorHandle_Simulation(object Obj1, object      Obj2)
