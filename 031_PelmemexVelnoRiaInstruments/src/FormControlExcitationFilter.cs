@@ -430,6 +430,8 @@ namespace Pelmemex.VelnoRia.Instruments
             int iTemp2;
             // Index 0 (ROX) is sent as enum value 0. SetExFilter adds 1 to it, so it becomes wheel
             // position 1.
+            if (m_ComboBox_FilterType.SelectedIndex < 0)
+                return;
             eExFilters eTemp = (eExFilters)m_ComboBox_FilterType.SelectedIndex;
             // Second argument to the mapped handlers. The real SetExFilter does not read it.
             iTemp2 = 0;
