@@ -1049,9 +1049,11 @@ namespace Pelmemex.VelnoRia.Instruments
         {
             FileStream fileStream = new FileStream(m_saveFileDialog.FileName, System.IO.FileMode.Create);
             System.IO.StreamWriter streamWriter = new StreamWriter(fileStream);
-            // The row count comes from the Capture Times box as it reads now, not from the number
-            // of items in the lists.
+            // The row count comes from the Capture Times box as it reads now, limited to the
+            // number of items in the shortest list.
             int captureTimes = Int32.Parse(m_TB_CaptureTimes.Text);
+            captureTimes = Math.Min(captureTimes, Math.Min(Math.Min(listBox_DoseMeterCount.Items.Count, m_LB_ArmTimeList.Items.Count),
+                Math.Min(m_LB_InterationAndDataTx.Items.Count, listBox_ExposureTime.Items.Count)));
 
             // Tab-separated header. Its column order must match the order of the values written
             // for each row below.
