@@ -333,9 +333,9 @@ namespace Pelmemex.VelnoRia.Instruments
 		{
 			ObjControlLightSource.SetState(STATE_NAME.LAMP_OFF);
 			m_TB_WarmUpTimeSetting.Enabled = true;
-			// The elapsed counter is not reset here, so the next Lamp On continues from the
-			// previous count.
+			// The elapsed counter is reset here, so the next Lamp On counts from zero.
 			m_timer_ElapsedTime.Enabled    = false;
+			LampOnElapsedTimerState.uiCounter = 0;
 			m_Btn_GetState_Click(sender, e);
 		}
 
