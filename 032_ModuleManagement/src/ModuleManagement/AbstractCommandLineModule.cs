@@ -235,9 +235,8 @@ namespace ModuleManagement
                     {
                         WireTap("Setting analysis configuration file to engine.");
                         // Position $0 is the analysis configuration file and replaces the one
-                        // LoadEngineModule set. Later, LoadChipRun resets ANALYSIS_CONFIG_FILE to
-                        // "config" or to the default file, so this value does not last through a
-                        // load.
+                        // LoadEngineModule set. Later, LoadChipRun sets ANALYSIS_CONFIG_FILE again
+                        // from this same argument when no "config" option is given.
                         if (m_EngineModuleInstance.EngineModuleInterface.SetData("ANALYSIS_CONFIG_FILE", ModuleUtility.ModuleGUID(this), arguments.PositionArguments("$0")) != 0)
                         {
                             szMessage = "Can't set analysis configuration file in engine.";
@@ -757,6 +756,10 @@ namespace ModuleManagement
 
             // An explicit "config" option takes precedence over the default file found by
             // CheckDefaultAnalysisConfigurationFile.
+            if (String.IsNullOrEmpty(configFilename) && arguments.HasPositionArguments)
+            {
+                configFilename = arguments.PositionArguments("$0");
+            }
             if (String.IsNullOrEmpty(configFilename))
             {
                 configFilename = defaultAnalysisConfigurationFile;
