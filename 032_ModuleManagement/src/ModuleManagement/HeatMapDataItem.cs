@@ -18,8 +18,7 @@ namespace ModuleManagement
 		}
 
 		/// <summary>
-		/// This constructor does not create the explicit color list, so ExplicitColors returns null
-		/// for items built this way.
+		/// This constructor sets the key, value and pass flag, with empty label and explicit color lists.
 		/// </summary>
 		public		HeatMapDataItem (object oKey, object oValue, bool bIsPass)
 		{
@@ -27,6 +26,7 @@ namespace ModuleManagement
 			this.m_oValue = oValue;
 			this.m_bIsPass = bIsPass;
 			this.m_listLabels = new List<string>();
+			this.m_listExplicitCellColors = new List<Color>();
 		}
 		public void	Add(string szLabel)
 		{
