@@ -110,6 +110,7 @@ namespace ModuleManagement
 			// The list is rebuilt on each refresh, so filters added since the last one take
 			// effect.
 			ModuleItems.Clear();
+			m_aFileInfo = null;
 
 			// Make sure we have module dll to look through
 			if (m_aFileInfo == null)
