@@ -237,10 +237,10 @@ namespace ModuleManagement
 										break;
 
 					case ModuleFilterType.Container:
-						// A module is rejected when its Container flag equals the filter value, so
-						// a filter value of true keeps only non-container modules.
+						// A module is rejected when its Container flag differs from the filter value,
+						// so a filter value of true keeps only container modules.
 						bool isContainer = (bool) filter.Value;
-						if (moduleItem.Container == isContainer)
+						if (moduleItem.Container != isContainer)
 						{
 							isMatch = false;
 						}
