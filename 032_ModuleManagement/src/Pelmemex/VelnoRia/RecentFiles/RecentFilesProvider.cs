@@ -335,17 +335,20 @@ public class RecentFilesProvider : Component, IPersistComponentSettings
 	}
 
 	/// <summary>
-	/// This is a depth-first search returning the first child whose full path contains the version
-	/// text. It returns empty when nothing matches.
+	/// This is a depth-first search returning the first child named after the version whose parent
+	/// folder belongs to this executable. It returns empty when nothing matches.
 	/// </summary>
 	private string SerachForAssemblyVersionDirectory(string version, string directory)
 	{
 		string outputDirectory = String.Empty;
+		// The settings folder starts with the executable's name, which .NET cuts to 25 characters.
+		string exePrefix = Path.GetFileNameWithoutExtension(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+		exePrefix = exePrefix.Substring(0, Math.Min(exePrefix.Length, 25));
 
 		string[] childDirectories = Directory.GetDirectories(directory);
 		foreach (string childDirectory in childDirectories)
 		{
-			if (childDirectory.Contains(version) == false)
+			if ((Path.GetFileName(childDirectory) == version && Path.GetFileName(directory).StartsWith(exePrefix, StringComparison.OrdinalIgnoreCase)) == false)
 			{                
                 outputDirectory = SerachForAssemblyVersionDirectory(version, childDirectory);
 				if (string.IsNullOrEmpty(outputDirectory))
