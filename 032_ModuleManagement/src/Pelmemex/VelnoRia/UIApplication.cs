@@ -144,10 +144,16 @@ namespace Pelmemex.VelnoRia
             AppXmlReader.VelnoRiaAppXmlReader.AppXmlTreeNodeDefinition rootNode = currentNode.DataTableItem("nodeDefinition") as AppXmlReader.VelnoRiaAppXmlReader.AppXmlTreeNodeDefinition;
             if (rootNode != null && !string.IsNullOrEmpty(rootNode.RemovalKey))
             {
-                object wasRemoved;
+                object wasRemoved = null;
                 // Asks the engine whether this node's view is removed for the loaded file. A null
                 // answer means the engine has no opinion, and the node is left as it is.
-                m_EngineModuleInstance.EngineModuleInterface.GetDataAt("Can View Be Removed", rootNode.RemovalKey, ModuleUtility.ModuleGUID(this), out wasRemoved);
+                foreach (string key in rootNode.RemovalKey.Split(':'))
+                {
+                    object keyRemoved;
+                    m_EngineModuleInstance.EngineModuleInterface.GetDataAt("Can View Be Removed", key, ModuleUtility.ModuleGUID(this), out keyRemoved);
+                    if (keyRemoved != null && (wasRemoved == null || !(bool)wasRemoved))
+                        wasRemoved = keyRemoved;
+                }
 
                 if (wasRemoved != null)
                 {
@@ -285,9 +291,9 @@ namespace Pelmemex.VelnoRia
 
             // Only the first instance of a viewType is recorded, so later duplicates of the same
             // type can never be referenced by a dual view.
-            if (!singleViewHashTable.ContainsKey(viewDef.viewType))
+            if (!singleViewHashTable.ContainsKey(viewDef.viewType) || FindModuleInstanceByID((string)singleViewHashTable[viewDef.viewType]) == null)
             {
-                singleViewHashTable.Add(viewDef.viewType, module.ModuleInstanceID);
+                singleViewHashTable[viewDef.viewType] = module.ModuleInstanceID;
             }
 
             // assign view tag to instance 
@@ -1587,7 +1593,7 @@ namespace Pelmemex.VelnoRia
             {
                 taskAttribute.AttributeID = instance.ViewModuleInterface.AttributeID;
                 taskAttribute.AttributeName = instance.ViewModuleInterface.AttributeName;
-                taskAttribute.Tag1 = instance.ViewModuleInterface.Tag2;
+                taskAttribute.Tag1 = instance.ViewModuleInterface.Tag1;
                 taskAttribute.Tag2 = instance.ViewModuleInterface.Tag2;
             }
 
@@ -2653,11 +2659,11 @@ namespace Pelmemex.VelnoRia
                 return;
             }
             bool needsRefresh = false;
-            for (int i = 0; i < treeModuleTreeRoot.ChildNodes.Count; ++i)
+            foreach (DataTree childNode in treeModuleTreeRoot.ChildNodeListCopy())
             {
                  // Each top-level branch is checked against the engine's current removal answers.
                  // The root itself is never replaced.
-                 if (UpdateDisplayTreeRemovableNodes(treeModuleTreeRoot, treeModuleTreeRoot.ChildNodes[i]))
+                 if (UpdateDisplayTreeRemovableNodes(treeModuleTreeRoot, childNode))
                     needsRefresh = true;
             }
             // The visible tree is rebuilt only when at least one node was swapped, which keeps the
