@@ -629,17 +629,22 @@ namespace Pelmemex.VelnoRia
         // Recording is stopped only after the loop, so the change list covers exactly the calls
         // made above.
         ViewNavigationState vns = GetCurrentViewState();
-        //after calls, capture what was recorded and store it into the momento
-        vns.ChangeList = recorder.StopRecordingUndoableEvents();
-        vns.SelectionProvider = GetSelectionProviderName(sender as IViewModule);
-        vns.Selection= GetKeyListByValueFromTable(hashSelection);
-        vns.DisplayAction = "Call";
-        vns.DisplayName = "key";
+        if (vns == null)
+          recorder.StopRecordingUndoableEvents();
+        else
+        {
+          //after calls, capture what was recorded and store it into the momento
+          vns.ChangeList = recorder.StopRecordingUndoableEvents();
+          vns.SelectionProvider = GetSelectionProviderName(sender as IViewModule);
+          vns.Selection= GetKeyListByValueFromTable(hashSelection);
+          vns.DisplayAction = "Call";
+          vns.DisplayName = "key";
 
-        UndoMemento.PushUndo(vns);
+          UndoMemento.PushUndo(vns);
 
-        // A new action invalidates redo history, so redo is cleared after the push.
-        UndoMemento.ClearRedo();
+          // A new action invalidates redo history, so redo is cleared after the push.
+          UndoMemento.ClearRedo();
+        }
       }
 
       // A fresh args object carries the provider name and the keys actually used.
@@ -689,6 +694,8 @@ namespace Pelmemex.VelnoRia
         return szSelectionProvider;
 
       int index = m_szSelectionProviders.IndexOf(szSelectionProvider);
+      if (index < 0)
+        return null;
       szSelectionProvider = m_szSelectionProviders[index];
 
       if (String.IsNullOrEmpty(szSelectionProvider))
@@ -717,6 +724,8 @@ namespace Pelmemex.VelnoRia
         return m_keyHashtable;
 
       int index = m_szSelectionProviders.IndexOf(szSelectionProvider);
+      if (index < 0)
+        return m_keyHashtable;
       szSelectionProvider = m_szSelectionProviders[index];
 
       if (String.IsNullOrEmpty(szSelectionProvider))
