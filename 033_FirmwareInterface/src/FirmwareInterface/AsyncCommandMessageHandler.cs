@@ -65,8 +65,8 @@ namespace FirmwareInterface
     public class AsyncCommandMessageHandler : AsyncMessageHandler
     {
         /// <summary>
-        /// One auto-reset event serves all commands. A Set meant for another command can wake this
-        /// waiter, so Wait checks its own state again.
+        /// One auto-reset event is set on every command completion. Wait uses the handle of its own
+        /// command, so a completion of another command does not wake it.
         /// </summary>
         protected EventWaitHandle commandWaitHandle; // object/event to we can wait for responses to commands.
         
@@ -84,6 +84,7 @@ namespace FirmwareInterface
             commandResult.OriginalCommand = command;
             commandResult.ErrorCode = null;
             commandResult.Result = null;
+            commandResult.WaitHandle = new ManualResetEvent(false);
 
             // Overwrites any ID the caller set. Dictionary.Add throws if that ID is still pending,
             // so each Begin needs an End before the IDs wrap.
@@ -121,7 +122,7 @@ namespace FirmwareInterface
             while (commandResult.State == CommandMessageStates.Running && totalTicks < timeout)
             {
                 // wait for a signal or timeout
-                if (!commandWaitHandle.WaitOne(timeout - totalTicks))
+                if (!commandResult.WaitHandle.WaitOne(timeout - totalTicks))
                     return false; // timeout
 
                 // check if command done
@@ -130,10 +131,10 @@ namespace FirmwareInterface
 
                 // if still running, signal was received that wasn't the expected one (so count ticks as well).
                 tickStop = Environment.TickCount;
-                totalTicks += tickStop - tickStart;
+                totalTicks = tickStop - tickStart;
             }
 
-            return false;
+            return commandResult.State != CommandMessageStates.Running;
         }
 
         /// <summary>
@@ -191,6 +192,7 @@ namespace FirmwareInterface
                     // State changes only after Result is filled, so a waiter that sees Done reads
                     // a complete result.
                     commandResult.State = CommandMessageStates.Done;
+                    commandResult.WaitHandle.Set();
                     commandWaitHandle.Set();
                 }
                 else if (message.MessageType == MessageTypes.Error)
@@ -201,6 +203,7 @@ namespace FirmwareInterface
                     commandResult.ErrorCode = errorCode;
                     commandResult.Result = null;
                     commandResult.State = CommandMessageStates.Error;
+                    commandResult.WaitHandle.Set();
                     commandWaitHandle.Set();
                 }
             }
