@@ -242,6 +242,12 @@ namespace FirmwareInterface
                 // digits.
                 nameStart = 5;
 
+                if (message.Length < 5)
+                {
+                    errorCode = MessageErrorCodes.InvalidFormat;
+                    return null;
+                }
+
                 Out.ID = (message[3] - '0') * 10 + (message[4] - '0');
             }
             else
