@@ -223,7 +223,13 @@ namespace FirmwareInterface
                         if (s.Length <= maxMessageLength)
                         {
                             s.CopyTo(0, txBuffer, 0, s.Length);
-                            serialPort.Write(txBuffer, 0, s.Length);
+                            try
+                            {
+                                serialPort.Write(txBuffer, 0, s.Length);
+                            }
+                            catch (TimeoutException) { }
+                            catch (System.IO.IOException) { }
+                            catch (InvalidOperationException) { }
                         }
                     }
                 }
