@@ -325,6 +325,7 @@ namespace TCInstrument
 
             if (dataLength < 0 || dataLength > 0x2710)
             {
+                EndEEPROM();
                 return false;
             }
 
@@ -379,6 +380,7 @@ namespace TCInstrument
 
             if (dataLength < 0 || dataLength > 0x2710 || dataLength > this.dataBuffer.Length)
             {
+                EndEEPROM();
                 throw new MicrocontrollerDeviceException("Wrong data length or buffer too small");
             }
 
