@@ -158,7 +158,7 @@ public class HexFile
                 count += block.AppendData(wordAddress + paddress + count, words, count, (byteCount / 2) - count);
               }
               f.StartAddress = Math.Min(f.StartAddress, wordAddress + paddress);
-              f.EndAddress = Math.Max(f.EndAddress, wordAddress + paddress + byteCount);
+              f.EndAddress = Math.Max(f.EndAddress, wordAddress + paddress + byteCount / 2);
             }
             break;
 
