@@ -111,10 +111,16 @@ public class SerialPortMessageInterface : MessageInterface
   {
     // close thread
     doAbort = true;
-    // The flag and the event end the wait loop. Abort also ends a thread that is inside Write, and
-    // its ThreadAbortException is caught in TransmitThread. Join returns before the port closes.
+    // The flag and the event end the wait loop. Where the runtime supports it, Abort also ends a
+    // thread that is inside Write, and its ThreadAbortException is caught in TransmitThread;
+    // otherwise Write returns after WriteTimeout. Join returns before the port closes.
     abortEvent.Set();
-    transmitThread.Abort();
+    try
+    {
+      transmitThread.Abort();
+    }
+    catch (System.PlatformNotSupportedException)
+    { }
     transmitThread.Join();
 
     // close interface
