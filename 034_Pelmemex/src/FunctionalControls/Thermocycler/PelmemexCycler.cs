@@ -147,7 +147,7 @@ namespace FunctionalControls.Thermocycler
 							decimal coldTemp = heaterCal.A * 60 * 60 + heaterCal.B * 60;
 							decimal factorA = 0M;
 							decimal factorB = (coldTemp - hotTemp) / (60-25);
-							decimal factorC = hotTemp - factorB * 60;
+							decimal factorC = hotTemp - factorB * 25;
 							board.SetHeaterFactors(heaterInfo.Index, factorA, factorB, factorC);
 						}
 						else
