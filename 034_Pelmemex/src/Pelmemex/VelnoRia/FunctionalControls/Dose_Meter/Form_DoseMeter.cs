@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using System.Globalization;
 using NationalInstruments.DAQmx;
 namespace Pelmemex.VelnoRia.FunctionalControls.Dose_Meter
 {
@@ -84,8 +85,15 @@ namespace Pelmemex.VelnoRia.FunctionalControls.Dose_Meter
 
         private void button_Arm_Click(object sender, EventArgs e)
         {
+            double ExposureTime;
+            if (!double.TryParse(textBox_ExposureTiming.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out ExposureTime)
+                && !double.TryParse(textBox_ExposureTiming.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out ExposureTime))
+            {
+                MessageBox.Show("Invalid exposure time.");
+                return;
+            }
             bool Status = ObjDoseMeter.ArmDoseMeterCount(NI6229_IO_Control_V2.COUNTER_IO_CTR1, NI6229_IO_Control_V2.DOSE_METER_READING_PORT,
-                NI6229_IO_Control_V2.DOSE_METER_TRIGGER_PORT, textBox_ExposureTiming.Enabled, Convert.ToDouble(textBox_ExposureTiming.Text));
+                NI6229_IO_Control_V2.DOSE_METER_TRIGGER_PORT, textBox_ExposureTiming.Enabled, ExposureTime);
             if (Status)
             {
                 button_ReadDoseMeter.Enabled = true;
