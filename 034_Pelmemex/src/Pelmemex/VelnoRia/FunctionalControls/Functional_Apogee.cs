@@ -187,7 +187,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         /// <returns>true if success, false if fail</returns>
         public override bool ResetCCD()
         {
-            if (m_ApogeeAPIs.ResetSystem())
+            if (!m_ApogeeAPIs.ResetSystem())
             {
                 ErrorMsg = "Reset System failed :" + m_ApogeeAPIs.GetLastError() + "\n";
                 Logger.Log.AppendError("Unable to reset camera", Logger.Log.FormatContent("Last error", m_ApogeeAPIs.GetLastError()));
