@@ -162,7 +162,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
                     
                     //the Finger Lakes API returns defects for the whole chip and not just the ROI... which makes sense.
                     //so we need to filter any points or lines that are outside of the desired ROI
-                    if (readout.ActiveArea.Contains(pixel.X, pixel.Y))
+                    if (activeROI.Contains(pixel.X, pixel.Y))
                     {
                         readout.DefectiveAreas.Add(pixel);
                     }
@@ -175,12 +175,12 @@ namespace Pelmemex.VelnoRia.FunctionalControls
                     // A column defect covers the full active-area height, whatever part of the
                     // chip the camera reported.
                     rect.X = rect.EndX = defectPixels[i + 1];
-                    rect.Y = readout.ActiveArea.Top;
-                    rect.EndY = readout.ActiveArea.Bottom;
+                    rect.Y = activeROI.Top;
+                    rect.EndY = activeROI.Bottom;
 
                     //the Finger Lakes API returns defects for the whole chip and not just the ROI... which makes sense.
                     //so we need to filter any points or lines that are outside of the desired ROI
-                    if (readout.ActiveArea.Left <= rect.X && rect.X <= readout.ActiveArea.Right)
+                    if (activeROI.Left <= rect.X && rect.X <= activeROI.Right)
                     {
                         readout.DefectiveAreas.Add(rect);
                     }
@@ -246,7 +246,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         public override bool ResetCCD()
         {
             // Reset the CCD 
-            if (m_FingerLakesAPIs.ResetSystem())
+            if (!m_FingerLakesAPIs.ResetSystem())
             {
                 ErrorMsg = "Reset System failed :" + m_FingerLakesAPIs.GetLastError() + "\n";
                 Log.AppendError("Unable to reset camera", Log.FormatContent("Last error", m_FingerLakesAPIs.GetLastError()));
