@@ -182,8 +182,8 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         /// </returns>
         public override unsafe int BeginCapture()
         {
-            // Stays -1 unless the native capture call runs. The returned code is not checked after
-            // that; only the polling loop decides the result.
+            // Stays -1 unless the native capture call runs. A fatal returned code ends the capture
+            // at once; otherwise the polling loop decides the result.
             int result = -1;
 
             // Pins the full-size frame buffer that InitHardware allocates. The native call writes
@@ -191,6 +191,13 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             fixed (ushort* imageArray = m_pPeregrineCCDImageArray)
             {
                 result = PeregrineAPIs.FLD_SingleImageBufferCapture((sbyte*)imageArray, m_nPeregrineCCDImageArrayWidth, m_nPeregrineCCDImageArrayHeight);
+            }
+            if ((PeregrineAPIsStatus)result == PeregrineAPIsStatus.E_NeedsReset ||
+                (PeregrineAPIsStatus)result == PeregrineAPIsStatus.E_Error)
+            {
+                ErrorMsg = "CCD capture failed. Status = " + GetCCDStatusToString(result) + "\n";
+                Logger.Log.AppendError("Unable to capture image", Logger.Log.FormatContent("Last error", GetCCDStatusToString(result)));
+                return -1;
             }
 
             // E_Idle      = 23
@@ -349,7 +356,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             // The full-frame buffer is sized from the camera after initialization, so it holds the
             // whole output buffer, not just the active area.
             m_nPeregrineCCDImageArrayWidth = PeregrineAPIs.FLD_GetOutputBufferWidth();
-            m_nPeregrineCCDImageArrayHeight = PeregrineAPIs.FLD_GetOutputBufferWidth();
+            m_nPeregrineCCDImageArrayHeight = PeregrineAPIs.FLD_GetOutputBufferHeight();
             m_pPeregrineCCDImageArray = new ushort[m_nPeregrineCCDImageArrayWidth * m_nPeregrineCCDImageArrayHeight];
 
             Logger.Log.Append("Peregrine was properly initialized");
