@@ -186,7 +186,11 @@ namespace Pelmemex.VelnoRia.FunctionalControls
                 {
                     retVal = Oasis4i.OI_HaltAxis((int)m_AxisID);
                 }
-                ReadStatus();
+                if (ReadStatus() == -1)
+                {
+                    Oasis4i.OI_HaltAxis((int)m_AxisID);
+                    return -1;
+                }
             }
 
             // Slow nudges of dSlowerStep while the switch is still active. The count is bounded by
@@ -252,10 +256,18 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             // Returns to the last position read before the halt and waits, so the zero below is
             // set where the switch tripped.
             retVal = Move(dAxisPosition , true, false, 0);
+            if (retVal == -1)
+            {
+                return -1;
+            }
 
             // Declares the current spot to be nominal home plus its offset. The negative physical
             // limit becomes 0 in these units.
-            SetPosition(dAxisHomeOffset);
+            retVal = SetPosition(dAxisHomeOffset);
+            if (retVal == -1)
+            {
+                return -1;
+            }
             m_dLimNeg = 0;
 
             retVal = SelectSpeed(dDefaultSpeed, false);
