@@ -122,8 +122,8 @@ namespace Pelmemex.VelnoRia.FunctionalControls
                
                 // Init Stage
                 int iHomeResult = InitStage();
-                // When InitStage returns -1 the HOME move is skipped, yet the method still
-                // switches power off and returns 1.
+                // When InitStage returns -1 the HOME move is skipped, power is switched off
+                // and the method returns -1.
                 if(iHomeResult != -1)
                 {
                     bool MoveResult = SetPosition(eZStagePos.HOME, 0);
@@ -133,6 +133,12 @@ namespace Pelmemex.VelnoRia.FunctionalControls
                         // This early return leaves the optics power line on.
                         return -1;
                     }
+                }
+                else
+                {
+                    FuncIoCtrl.DO_OPTOS_PWR = false;
+                    Logger.Log.ActiveLog.GetContext("VelnoRia").End();
+                    return -1;
                 }
 
                 // Power off Lamp kit ( OPTOS PWR)
