@@ -755,6 +755,9 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         // In this case, lock is helpful to guarantee the data is properly exchanged
         public bool[] ReadDigitalInputs()
         {
+            // bypass if simulation, all inputs read as off
+            if (m_bSimulationON)
+                return new bool[m_iNumber_DI_Channels];
 			// Shares the lock with the timer callback so a user read and a poll never use the DI
 			// reader at the same time.
 			lock (ReadDIChannelsObjectSync)
