@@ -257,14 +257,15 @@ namespace Pelmemex.VelnoRia.FunctionalControls
                 System.Threading.Thread.Sleep((int)(m_dExposuretimeInSec * 1000));
             }
 
-            // The task is disposed after reading but the field is not cleared, so a second read
-            // without re-arming uses a disposed task.
+            // The task is disposed after reading and the field is cleared, so a second read
+            // without re-arming returns a count of 0.
             if (m_CI_Channel_Task != null)
             {
                 // Read counter.
                 uiCount = m_CI_DoseMeterReader.ReadSingleSampleUInt32();
                 m_CI_Channel_Task.Stop();
                 m_CI_Channel_Task.Dispose();
+                m_CI_Channel_Task = null;
             }
 
             return true;
