@@ -114,9 +114,8 @@ namespace Pelmemex.VelnoRia.UIControls.GridViewport
         public BackgroundWorker BackgroundWorker { get { return backgroundWorker; } set { backgroundWorker = value; } }
 
         /// <summary>
-        /// This constructor never fills blocks. The array stays full of nulls, and the chamber
-        /// design pass that follows will dereference a null block unless one of the dimensions is
-        /// zero.
+        /// This constructor builds the blocks with the default chamber layout before the chamber
+        /// design pass runs.
         /// </summary>
         public Grid(int numberOfBlockRows, int numberOfBlockColumns, SizeF blockSize, SizeF gridSize, PointF center, float angle)
         {
@@ -141,7 +140,7 @@ namespace Pelmemex.VelnoRia.UIControls.GridViewport
             }
 
             BlockSize = blockSize;
-            blocks = new Block[NumberOfBlockRows, NumberOfBlockColumns];
+            InitializeChildElements();
      
             bool unevenColumns = false; //controlled by follow-on constructor
             SetDesignLocationsForUniformLagrangeInterpolatedMaterialConfiguration(unevenColumns);
