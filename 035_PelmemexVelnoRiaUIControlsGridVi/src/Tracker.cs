@@ -390,7 +390,7 @@ namespace Pelmemex.VelnoRia.UIControls.GridViewport
 
             if (trackingMode == TrackingMode.ROISelection)
             {
-                this.Canvas.SelectInRectangle(Rectangle.Empty);
+                this.Canvas.SelectInRectangle(this.Canvas.SelectionRectangle);
                 this.Canvas.DrawSelectionRectangle = false;
             }
 
