@@ -76,5 +76,71 @@ namespace VelnoRia.Tests
             var driver = new VelnoriaDriver(new RemoteInterface());
             Assert.Equal(ReturnCodes.CommandNotAllowedInThisState, driver.ReadPlate(1, null).returnCode);
         }
+
+        [Fact]
+        public void ASecondTimedLockOutlastsTheFirstOnesTimeout()
+        {
+            var machine = new VelnoriaStateMachine();
+            var control = new DeviceControl(machine, new VelnoriaSubStateMachine());
+            var receiver = new EndpointAddress("http://localhost:18434/events");
+            var deviceLock = new DeviceLock();
+            deviceLock.Lock("A", "pms", receiver, TimeSpan.FromMilliseconds(300), control);
+            ToIdle(machine); // the lock's countdown runs while the device is idle
+            deviceLock.Lock("A", "pms", receiver, TimeSpan.FromMinutes(1), control);
+            Thread.Sleep(1000);
+            Assert.True(deviceLock.Locked);
+            deviceLock.Unlock();
+        }
+
+        [Fact]
+        public void StateChangesAfterATimedLockWasUnlockedAndAPermanentOneTaken()
+        {
+            var receiver = new EndpointAddress("http://localhost:18434/events");
+            var deviceLock = new DeviceLock();
+            deviceLock.Lock("A", "pms", receiver, TimeSpan.FromMinutes(1), null);
+            deviceLock.Unlock();
+            deviceLock.Lock("A", "pms", receiver, TimeSpan.Zero, null);
+            ToIdle(new VelnoriaStateMachine());
+            Assert.True(deviceLock.Locked);
+            deviceLock.Unlock();
+        }
+
+        static void ToIdle(SilaStateMachine machine)
+        {
+            foreach (var state in new[] { Dorbevio.SilaPrinciples.Contracts.State.resetting, Dorbevio.SilaPrinciples.Contracts.State.standby,
+                                          Dorbevio.SilaPrinciples.Contracts.State.initializing, Dorbevio.SilaPrinciples.Contracts.State.idle })
+                Assert.True(machine.SetState(state));
+        }
+
+        class StatusServer : AutomationServer
+        {
+            public string Status = "EJECTED";
+            public StatusServer(int port) : base("status.rem", port) { }
+            public override object Get(string parameter) { return parameter == "STATUS" ? Status : (object)true; }
+        }
+
+        [Fact]
+        public void AnUnlistedStatusFailsTheCommandInsteadOfEndingTheProcess()
+        {
+            FirstPartsTests.DropChannels();
+            int port = FreePort();
+            var server = new StatusServer(port);
+            var client = new PelmemexClient("velnoriaremote.rem", FreePort());
+            var remote = new RemoteInterface { Port = port, RelativeAddress = "status.rem" };
+            typeof(RemoteInterface).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(remote, client);
+            try
+            {
+                Assert.True(remote.Connect());
+                server.Status = "SELF_TEST"; // a status name the client's list lacks
+                Assert.False(remote.PrepareForInput()); // the presence check's worker thread meets it
+                Assert.Equal(RemoteInstrumentError.FailedToExecuteCommand, remote.LastRemoteErrorCode);
+            }
+            finally
+            {
+                server.Status = "EJECTED";
+                remote.Disconnect();
+                FirstPartsTests.DropChannels(server, client);
+            }
+        }
     }
 }
