@@ -628,7 +628,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             GeneralMatrix tempA =  rotationMatrix * A;
             majorAxis[0] = tempA[0, 0];
             majorAxis[1] = tempA[1, 0];
-            GeneralMatrix tempB = rotationMatrix.Transpose() * B;
+            GeneralMatrix tempB = rotationMatrix * B;
             minorAxis[0] = tempB[0, 0];
             minorAxis[1] = tempB[1, 0];        
         }
@@ -642,7 +642,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             double theta = Math.Atan2(y, x);
 
             GeneralMatrix rotationMatrix = GetRotationMatrix( - theta);
-            GeneralMatrix C = rotationMatrix.Transpose() * B;
+            GeneralMatrix C = rotationMatrix * B;
             minorAxis = new double[2];
             minorAxis[0] = C[0, 0];
             minorAxis[1] = C[1, 0];            
