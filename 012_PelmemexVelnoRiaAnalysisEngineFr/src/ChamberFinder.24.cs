@@ -84,7 +84,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                         var assayClassifier = assayClassifiers.GetClassifierByInletIndex(assayInletIndex);
                         // The stored classifier centre is only used when it was built from at
                         // least one point; an empty classifier leaves the assay marked invalid.
-                        if ((assayClassifier != null) && (assayClassifier.NTC.numPoints > 0))
+                        if ((assayClassifier != null) && (assayClassifier.NTC != null) && (assayClassifier.NTC.numPoints > 0))
                         {
                             // no alignment is needed for the NTC
                             var ntcSumA1ratio = assayClassifier.NTC.AlleleBasedCenter;
@@ -615,7 +615,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 
                 // since NTC for this assay is different from the default NTC of percassay database added last run
                 // let's use this to refine its NTC if valid
-                if (assayClassifier.NTC.numPoints > 0)
+                if (assayClassifier.NTC != null && assayClassifier.NTC.numPoints > 0)
                 {
                     ntcSumA1 = assayClassifier.NTC.ntcSumA1 / (double)assayClassifier.NTC.numPoints;          // average of ntcSumA1
                     ntcSumA2 = assayClassifier.NTC.ntcSumA2 / (double)assayClassifier.NTC.numPoints;          // average of ntcSumA2

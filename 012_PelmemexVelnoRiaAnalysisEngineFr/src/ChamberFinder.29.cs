@@ -513,7 +513,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     numInterRefiningPoints++;
             }
             bool doMethodB = true;
-            if (numInterRefiningPoints == 0 && assayInfo.NTC.numPoints == 0)
+            if (numInterRefiningPoints == 0 && (assayInfo.NTC == null || assayInfo.NTC.numPoints == 0))
                 doMethodB = false;
 
             double sumConfA = 0;
