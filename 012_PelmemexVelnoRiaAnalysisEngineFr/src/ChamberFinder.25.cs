@@ -571,7 +571,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 int temp = clusterMap[i];
                 int totalClusters = 3;
                 // With three clusters, call-order switching maps ids 0, 1, 2 to 2, 1, 0.
-                c.m_clusterAlleleIdentification[i] = isCallOrderSwitch ? totalClusters - temp - 1 : temp;
+                c.m_clusterAlleleIdentification[i] = (isCallOrderSwitch && temp != -1) ? totalClusters - temp - 1 : temp;
             }
 
             c.m_pointLabels = new int[numPointsTotal];
