@@ -176,6 +176,52 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void TmOfAChipWithMoreChambersInYThanInX()
+        {
+            ChipRun run = Run(VelnoRiaApplications.MeltingCurve, Fam);
+            run.ModelProtocol = new Pelmemex.VelnoRia.DataModel.Protocol.Templates.ProtocolModelTemplate();
+            var melt = new Pelmemex.VelnoRia.DataModel.Protocol.Templates.ProtocolSegmentTemplate { Name = "Melt", Repeat = 71 };
+            melt.Slices.Add(new Pelmemex.VelnoRia.DataModel.Protocol.Templates.ProtocolSliceTemplate { Temperature = 60, TempIncrementEndSlice = 95, CaptureImage = true });
+            run.ModelProtocol.Segments.Add(melt);
+            CZenrevioAlgFW fw = new CZenrevioAlgFW("", run, "") { m_appDefinition = new CZenrevioAppDefinition { m_algList = new CZenrevioAlgorithm[0] } };
+            Algorithm.chamberFinder = new ChamberFinder { m_chipRun = run, m_fw = fw, m_chiprunWrapper = new ChipRunWrapper(), m_iNumShoots = 71, m_iNumColors = 2, m_iNumXWells = 1, m_iNumYWells = 2 };
+            // one column of two chambers whose -dF/dT peak at 78.3 and 84.6 degrees
+            C2D2DDouble derivative = Data(new C2D2DDouble(new ArrayList { 1, 2, 71, 2 }));
+            for (int k = 0; k < 71; k++)
+                for (int c = 0; c < 2; c++)
+                {
+                    derivative.m_data[k, c] = Data(new C2DDouble(new ArrayList { 1, 2 }));
+                    for (int y = 0; y < 2; y++)
+                        derivative.m_data[k, c].m_data[0, y] = 1000 * Math.Exp(-Math.Pow(60 + 0.5 * k - (y == 0 ? 78.3 : 84.6), 2) / 4.5);
+                }
+            C1D2DDouble tms = Data(new C1D2DDouble(new ArrayList { 1, 2, 71, 2 }));
+            ArrayList output = new ArrayList { tms, Data(new C1D2DDouble(new ArrayList { 1, 2, 71, 2 })), Data(new C1D2DInt(new ArrayList { 1, 2, 71, 2 })), Data(new C1D2DDouble(new ArrayList { 1, 2, 71, 2 })) };
+            Assert.Equal(eAnalysisERROR.Success, Algorithm.ExcuteAlgorithm("CalculateTm", new ArrayList { derivative }, ref output, null));
+            Assert.Equal(78.3, tms.m_data[1].m_data[0, 0], 1);
+            Assert.Equal(84.6, tms.m_data[1].m_data[0, 1], 1);
+        }
+
+        [Fact]
+        public void BackgroundCorrectionGivesAnEmptyChamberZero()
+        {
+            // one shot; chamber 0 is empty (its background is above its mean), chamber 1 is 1000 over its background
+            ChipRun run = Run(VelnoRiaApplications.GenotypingAssay, Fam);
+            Algorithm.chamberFinder = new ChamberFinder { m_chipRun = run, m_chiprunWrapper = new ChipRunWrapper(), m_iNumShoots = 1, m_iNumColors = 2, m_iNumXWells = 2, m_iNumYWells = 1 };
+            C2D2DBoxData boxes = Data(new C2D2DBoxData(new ArrayList { 2, 1, 1, 2 }));
+            for (int c = 0; c < 2; c++)
+            {
+                boxes.m_data[0, c] = Data(new C2DBoxData(new ArrayList { 2, 1 }));
+                boxes.m_data[0, c].m_data[0, 0] = new CBoxData { ave = 190, aveBg = 200 };
+                boxes.m_data[0, c].m_data[1, 0] = new CBoxData { ave = 1200, aveBg = 200 };
+            }
+            C2D2DUshort corrected = Data(new C2D2DUshort(new ArrayList { 2, 1, 1, 2 }));
+            ArrayList output = new ArrayList { corrected };
+            Assert.Equal(eAnalysisERROR.Success, Algorithm.ExcuteAlgorithm("AutoCrossTalkAndBackgroundCorrection", new ArrayList { boxes }, ref output, new ArrayList { 0 }));
+            Assert.Equal(0, corrected.m_data[0, 1].m_data[0, 0]);
+            Assert.Equal(1000, corrected.m_data[0, 1].m_data[1, 0]);
+        }
+
+        [Fact]
         public void MeltingCurveCallsAreLabelledByTheRunsAnalysis()
         {
             // a melting-curve run whose analysis settings were never edited: calls carry their own names
