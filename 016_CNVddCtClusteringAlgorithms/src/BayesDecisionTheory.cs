@@ -97,7 +97,7 @@ namespace CNVddCtClusteringAlgorithms
                 dataPoint.ClusterIndex = (clusterIndex < 0 && clusterIndex != -1) ? 0 : clusterIndex;
                 if (dataPoint.ClusterIndex >= 0)
                 {
-                    N_k[clusterIndex]++;
+                    N_k[dataPoint.ClusterIndex]++;
                 }
                 dataPoints.Add(dataPoint);
             }
