@@ -55,6 +55,38 @@ namespace VelnoRia.Tests
             }
         }
 
+        [Theory]
+        [InlineData(StatisticalDistributionType.Gaussian)]
+        [InlineData(StatisticalDistributionType.Student)]
+        public void CNVddCtFitCallsCopyNumbersZeroAndOne(StatisticalDistributionType type)
+        {
+            // ratios about 0 and 1 only, and one about -2, which counts as copy number 0
+            double[] data = Enumerable.Range(0, 24).Select(i => (i < 12 ? 0.0 : 1.0) + Noise(0.3)).Concat(new[] { -2.0 }).ToArray();
+            var algorithm = new CNVddCtClusteringAlgorithm(data, type);
+            algorithm.Run();
+
+            for (int i = 0; i < data.Length; i++)
+            {
+                int component = algorithm.MixtureModel.DataPoints[i].ClusterIndex;
+                Assert.Equal(i >= 12 && i < 24 ? 1 : 0, algorithm.ComponentIndexToClusterIDMap[component]);
+            }
+        }
+
+        [Fact]
+        public void BottomUpClusteringMergesByTheCurrentDistances()
+        {
+            // once curves 1 and 2 have merged, curve 3 is nearer to them than curve 0 is
+            double[][] curves = { new[] { 5.0, 0, 0, 0 }, new[] { 0, 0, 0, 10.0 }, new[] { 0, 0, 0, 12.0 }, new[] { 0, 0, 0, 22.5 }, new[] { 40.0, 0, 0, 0 } };
+            int[] labels = new int[5];
+            double[] confidences = new double[5];
+            int numClusters;
+            Assert.True(Clustering.CurveBottomUpClustering(curves, ref labels, ref confidences, out numClusters, 0.9));
+
+            Assert.Equal(3, numClusters);
+            Assert.Equal(labels[1], labels[3]);
+            Assert.NotEqual(labels[0], labels[1]);
+        }
+
         [Fact]
         public void KMeansFindsTheThreeGenotypeCentres()
         {
