@@ -2424,12 +2424,12 @@ namespace Pelmemex.VelnoRia.MatrixUI
             foreach (string name in toolStripComboBox1.Items)
             {
                 int flen = TextRenderer.MeasureText(name, this.Font).Width;
-                if (flen > width)
+                if (flen + border > width)
                 {
-                    width = flen;
+                    width = flen + border;
                 }
             }
-            toolStripComboBox1.DropDownWidth = width + border;
+            toolStripComboBox1.DropDownWidth = width;
         }
 
         /// <summary>
