@@ -2780,6 +2780,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
 						gp.AddLine(myRc.Right, myRc.Top + myRc.Height / 2, myRc.Left + myRc.Width / 2, myRc.Top);
 
                         gc.FillPath(brush, gp);
+                        gp.Dispose();
 					}
 
 					brush.Dispose();
@@ -2836,6 +2837,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
 
 
                 gc.FillPath(colorbrush, gp);
+                gp.Dispose();
 			}
 
 			colorbrush.Dispose();

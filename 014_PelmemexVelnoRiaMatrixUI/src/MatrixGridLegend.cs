@@ -312,6 +312,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
                 path.AddLine(rc.Left + rc.Width / 2, rc.Bottom, rc.Right, rc.Top + rc.Height / 2);
                 path.AddLine(rc.Right, rc.Top + rc.Height / 2, rc.Left + rc.Width / 2, rc.Top);
                 gc.FillPath(brush, path);
+                path.Dispose();
             }
             brush.Dispose();
         }
