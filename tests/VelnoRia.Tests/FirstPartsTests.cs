@@ -113,6 +113,20 @@ namespace VelnoRia.Tests
       }
     }
 
+    [Fact]
+    public void ControlMapClickOverAViewOutsideAScrollingParentDoesNotThrow()
+    {
+      using (var box = new GroupBox())
+      {
+        var view = new Panel { Size = new Size(1600, 1200) };
+        box.Controls.Add(view);
+        var map = new ControlMapForm("map", null, view);
+        typeof(ControlMapForm).GetMethod("panelOverlay_MouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+          .Invoke(map, new object[] { map, new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0) });
+        map.Dispose();
+      }
+    }
+
     /// <summary>Each process may hold one server ("http") and one adapter channel: free both.</summary>
     internal static void DropChannels(params MarshalByRefObject[] objects)
     {
