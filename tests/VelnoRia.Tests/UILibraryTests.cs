@@ -147,6 +147,38 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void TwoColourHslScaleTakesTheShortWayRoundTheHue()
+        {
+            Hashtable table = new Hashtable();
+            ColorLookupTableGenerator.GenerateTable(table, new ArrayList { Color.Red, Color.Lime }, 3, ColorLookupTableGenerator.ColorTransition.HSL);
+            // Red (hue 0) to green (hue 120) passes yellow (60), not blue (240).
+            Assert.Equal(60f, ((Color)table[1]).GetHue(), 0);
+        }
+
+        [Fact]
+        public void HeatMapFitToHeightFitsTheRowsIntoTheHeight()
+        {
+            GridLayout grid = new GridLayout();
+            grid.MatrixCtrl.InitMatrixArray(24, 4);
+            grid.FitToHeight(200);
+            int height = grid.MatrixCtrl.CellSize.Height * 4;
+            Assert.InRange(height, 150, 200);
+        }
+
+        [Fact]
+        public void MultiGridMakesEveryGridAndClearsTheColourCodesOfEach()
+        {
+            MatrixMultiGrid multi = new MatrixMultiGrid();
+            multi.NumberOfGrids = 5;
+            Assert.NotNull(multi.GetMatrixGrid(4));
+            multi.GetMatrixGrid(1).MatrixCtrl.ColorCodes["A"] = Color.Red;
+            multi.ClearColorCodes();
+            Assert.Empty(multi.GetMatrixGrid(1).MatrixCtrl.ColorCodes);
+            multi.Clear();
+            Assert.Null(multi.GetMatrixGrid(new Point(0, 0)));
+        }
+
+        [Fact]
         public void GridEditorMovesABlock()
         {
             Grid grid = new Grid(1, 2, new SizeF(40, 40), new SizeF(100, 40), new PointF(60, 30), 0f, 2, 2, new SizeF(8, 8), false);
