@@ -16,9 +16,8 @@ namespace FirmwareInterface
 		
 		public AsyncCommandMessageHandler(List<MessageInterface> messageInterfaces) : base(messageInterfaces)
 		{
-			// A single auto-reset handle is shared by all pending commands. One Set releases one
-			// waiter, so a signal meant for another command just makes Wait check its own state
-			// again.
+			// This auto-reset handle is set on every completion. Wait uses the handle of its own
+			// command, so a completion of another command does not wake it.
 			this.commandWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
 		}
 
@@ -30,6 +29,7 @@ namespace FirmwareInterface
 			cmdr.OriginalCommand = command;
 			cmdr.ErrorCode = null;
 			cmdr.Result = null;
+			cmdr.WaitHandle = new ManualResetEvent(false);
 			
 			// no problem sending for all interfaces, because if there is only one interface in the list
 			// then the ID will be replaced by that of the interface
@@ -62,7 +62,7 @@ namespace FirmwareInterface
 			{
 				// Returns false as soon as the handle is not signalled within the remaining time.
 				// The state is not checked again after such a timeout.
-				if(!commandWaitHandle.WaitOne(timeout - totalDelay, false))
+				if(!cmdr.WaitHandle.WaitOne(timeout - totalDelay, false))
 					return false;
 				if(cmdr.State != CommandMessageStates.Running)
 					return true;
@@ -126,6 +126,7 @@ namespace FirmwareInterface
 						// State is set last, after Result or ErrorCode, because Wait and End
 						// decide on State alone.
 						cmdr.State = CommandMessageStates.Done;
+                        cmdr.WaitHandle.Set();
                         this.commandWaitHandle.Set();
 					}
 					else if (message.MessageType == MessageTypes.Error)
@@ -136,6 +137,7 @@ namespace FirmwareInterface
 						cmdr.ErrorCode = errcode;
 						cmdr.Result = null;
 						cmdr.State = CommandMessageStates.Error;
+                        cmdr.WaitHandle.Set();
                         this.commandWaitHandle.Set();
 					}
 				}
