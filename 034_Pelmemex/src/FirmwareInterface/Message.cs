@@ -202,8 +202,11 @@ namespace FirmwareInterface
 			if(!m.IsDebug)
 			{
 				index = 5;
-				// A normal frame is assumed to be at least 5 characters long. Shorter input
-				// starting with '#' throws here.
+				if(message.Length < 5)
+				{
+					errorCode = MessageErrorCodes.InvalidFormat;
+					return null;
+				}
 				m.ID = (message[3] - '0')*10 + (message[4] - '0');
 				len = (message[1] - 'A')*26 + (message[2] - 'A');
 			}
