@@ -284,7 +284,13 @@ public class SerialPortMessageInterface : MessageInterface
           if (txstring.Length <= maxMessageLength)
           {
             txstring.CopyTo(0, transmitBuffer, 0, txstring.Length);
-            serialPort.Write(transmitBuffer, 0, txstring.Length);
+            try
+            {
+              serialPort.Write(transmitBuffer, 0, txstring.Length);
+            }
+            catch (System.TimeoutException) { }
+            catch (System.IO.IOException) { }
+            catch (System.InvalidOperationException) { }
           }
         }
       }
