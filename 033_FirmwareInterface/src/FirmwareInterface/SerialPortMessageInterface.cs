@@ -74,9 +74,13 @@ namespace FirmwareInterface
             doAbort = true;
             abortEvent.Set();
             
-            // The flag and event let the thread leave on its own. Abort ends it if it is blocked
-            // in Write, which can last up to WriteTimeout (2000 ms).
-            transmitThread.Abort();
+            // The flag and event let the thread leave on its own. Where the runtime supports it,
+            // Abort ends it if it is blocked in Write, which can last up to WriteTimeout (2000 ms).
+            try
+            {
+                transmitThread.Abort();
+            }
+            catch (PlatformNotSupportedException) { }
             transmitThread.Join();
 
             serialPort.Close();
