@@ -138,9 +138,7 @@ namespace FirmwareInterface
                                         c += hfb.AppendData(address + offset + c, data, c, byteCount / 2 - c);
                                     }
                                 hexFile.StartAddress = Math.Min(hexFile.StartAddress, address + offset);
-                                // EndAddress adds the byte count to an address that advances by
-                                // words per block.
-                                hexFile.EndAddress = Math.Max(hexFile.EndAddress, address + offset + byteCount);
+                                hexFile.EndAddress = Math.Max(hexFile.EndAddress, address + offset + byteCount / 2);
                                 break;
                             case 1:
                                 lastLine = true;
