@@ -408,7 +408,10 @@ namespace FunctionalControls.Thermocycler
             // The length comes from a 16-bit word, so it is never negative; the 10000 cap only
             // rejects some bad values.
             if ((length < 0) || (length > 10000))   // Some rediculous number
+            {
+                EndEEPROM();
                 return false;
+            }
 
             // The four extra bytes take in the last word when length is odd.
             byte[] buffer = new byte[length + 4];
@@ -462,7 +465,10 @@ namespace FunctionalControls.Thermocycler
 
             // There was a problem veryfing, throw the error so that it can be handled
             if ((length < 0) || (length > 10000) || (length > dataBuffer.Length))   // Some rediculous number
+            {
+                EndEEPROM();
                 throw new MicrocontrollerDeviceException("Wrong data length or buffer too small");
+            }
             byte[] buffer = new byte[length + 4];
             for (int i = 0; i < length; i += 2)
             {
