@@ -112,6 +112,13 @@ namespace VelnoRia.Tests
     }
 
     [Fact]
+    public void FirmwareFrameShorterThanItsIdIsRefusedAsInvalidFormat()
+    {
+      Assert.Null(Message.FromString("#AB1", out int id, out MessageErrorCodes code));
+      Assert.Equal(MessageErrorCodes.InvalidFormat, code);
+    }
+
+    [Fact]
     public void HexFileParsesAndBootLoaderProgramsIt()
     {
       string path = Path.GetTempFileName();
@@ -162,6 +169,38 @@ namespace VelnoRia.Tests
       {
         tc.Close();
         Functional_ThermalCycler.ReleaseSingleton();
+      }
+    }
+
+    [Fact]
+    public void PelmemexCyclerLinearisesAQuadraticHeaterCalibrationThroughItsValuesAt25And60()
+    {
+      var board = new StandInBoard();
+      TCBoard.CreateInterface = config => board;
+      Directory.CreateDirectory(XML_FILE_PATH.ConfigPrefixPath);
+      var tcConfig = HardwareConfiguration.CreateDefaultConfiguration();
+      tcConfig.BootDelay = 0;
+      Storage.SaveXml(tcConfig, Path.Combine(XML_FILE_PATH.ConfigPrefixPath, "TCConfig.xml"));
+      var cal = Systems.SystemConfigManager.HardwareCalibrationConfiguration.CreateDefaultConfiguration();
+      cal.HeaterCalibrations.Add(new Systems.SystemConfigManager.HeaterCalibration { Index = 0, A = 0.0001M });   // 0.0625 at 25, 0.36 at 60
+      Storage.SaveXml(cal, XML_FILE_PATH.strSystemTCCalFile);
+
+      var tc = Functional_ThermalCycler.GetSingleton();
+      try
+      {
+        Assert.True(tc.Init(0, 0), tc.GetLastError());
+        Message heater0;
+        lock (board.Frames)
+          heater0 = board.Frames.Select(f => Message.FromString(f, out int id, out MessageErrorCodes code))
+            .First(m => m.Name == "cal" && ((CharParameter)m.Parameters[0]).Character == 'H' && ((IntParameter)m.Parameters[1]).Value == 0);
+        // slope (0.36 - 0.0625) / 35 = 0.0085, offset 0.0625 - 25 * 0.0085 (factors are sent times 10000)
+        Assert.Equal(new[] { 0M, 85M, -1500M }, heater0.Parameters.Skip(2).Select(p => ((DecimalParameter)p).Value));
+      }
+      finally
+      {
+        tc.Close();
+        Functional_ThermalCycler.ReleaseSingleton();
+        File.Delete(XML_FILE_PATH.strSystemTCCalFile);
       }
     }
 
