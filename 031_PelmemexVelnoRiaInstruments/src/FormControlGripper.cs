@@ -265,7 +265,9 @@ namespace Pelmemex.VelnoRia.Instruments
 
             // The list index is sent rather than the text, so the order of items added at load
             // sets the position meaning. If the operator has typed text, the index can be -1, and
-            // that value is passed on as it stands.
+            // nothing is sent.
+            if (this.m_ComboBox_GripperPosition.SelectedIndex < 0)
+                return;
             int iObj1 = this.m_ComboBox_GripperPosition.SelectedIndex;
             int iObj2 = 0;
 
