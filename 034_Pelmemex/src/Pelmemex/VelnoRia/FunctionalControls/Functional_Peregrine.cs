@@ -96,7 +96,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             {
                 Logger.Log.AppendError("Unable to reset camera", Logger.Log.FormatContent("Last error", GetCCDStatusToString()));
             }
-            return System.Convert.ToBoolean(liResult);
+            return (1 == liResult);
         }
 
 
