@@ -18,8 +18,7 @@ namespace Pelmemex.VelnoRia.Wrappers
         public bool SetCameraBinningAndSize(int nBin, int nStartX, int nStartY, int nWidth, int nHeight) { return false; }
         public void GetDefectPixels(int* pDefects, int nLength) { if (nLength > 0) pDefects[0] = DefectEnd; }
         public bool SetupControlLines(bool bExternalShutter, bool bExternalTrigger) { return false; }
-        /// <summary>True means the reset failed, as its caller reads it.</summary>
-        public bool ResetSystem() { return true; }
+        public bool ResetSystem() { return false; }
         public bool GetCameraVersion(ref string version) { return false; }
         public bool StartCapture(double dExposure, double dTimeout) { return false; }
         public int GetImagingStatus() { return NoCamera; }
