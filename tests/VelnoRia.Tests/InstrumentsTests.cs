@@ -168,6 +168,25 @@ namespace VelnoRia.Tests
             File.Delete(file);
         }
 
+        // Reset CCD on the shipped camera (Apogee over 007 and the camera stand-in): a reset that works is reported as done.
+        [Fact]
+        public void ImageCaptureRealModeReportsAWorkingCameraResetAsDone()
+        {
+            ControlImageCapture capture = ControlImageCapture.GetSingleton();
+            capture.RegisterTransitionTable(XML_FILE_PATH.ImageCaptureXmlFile);
+            capture.SimulationMode = eSimulationMode.REAL;
+            try
+            {
+                Assert.True(capture.SetState((int)STATE_NAME.ICAPTURE_INIT, 0, 0) != -1, capture.Error_Msg);
+                Assert.True(capture.ResetDevice());
+            }
+            finally
+            {
+                capture.SimulationMode = eSimulationMode.SIMULATION;
+                FunctionalImageCapture.ReleaseSingleton();
+            }
+        }
+
         [Fact]
         public void EmissionShutterInitOpenClose()
         {
