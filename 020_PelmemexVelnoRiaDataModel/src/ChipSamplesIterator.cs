@@ -73,6 +73,8 @@ namespace Pelmemex.VelnoRia.DataModel
         {
             if ((chipRun == null) || (chipRun.CCDCamera == null))
             {
+                sampleChambersIterators = new List<SampleChambersIterator>();
+                sampleChambersIteratorsByInletOrder = new List<SampleChambersIterator>();
                 return;
             }
 
