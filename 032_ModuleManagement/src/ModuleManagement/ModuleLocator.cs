@@ -212,11 +212,11 @@ namespace ModuleManagement
 							string.Compare((string)filter.Value,moduleItem.Name,true,System.Threading.Thread.CurrentThread.CurrentCulture))
 							bMatches = false;
 						break;
-					// Keeps only modules whose Container flag differs from the value given.
-					// Example: a value of true keeps non-containers.
+					// Keeps only modules whose Container flag equals the value given.
+					// Example: a value of true keeps containers.
 					case ModuleFilterType.Container:
 						bool bValue = (bool)filter.Value;
-						if (moduleItem.Container == bValue)
+						if (moduleItem.Container != bValue)
 							bMatches = false;
 						break;
 					case ModuleFilterType.ID:
