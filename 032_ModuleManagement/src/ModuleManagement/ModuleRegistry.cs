@@ -100,13 +100,14 @@ namespace ModuleManagement
 			}
 		}
 		/// <summary>
-		/// Rebuilds the module list. The file list is read from disk only once, so a later change
-		/// of ModuleDirectory or new files on disk are not seen after the first call.
+		/// Rebuilds the module list. The file list is read from disk again on each call, so a
+		/// later change of ModuleDirectory or new files on disk are seen.
 		/// </summary>
 		public bool RefreshData()
 		{
 			// Cleared first so repeated refreshes do not duplicate items.
 			ModuleItems.Clear();
+			m_aFileInfo = null;
 
 			if (m_aFileInfo == null)
 			{
