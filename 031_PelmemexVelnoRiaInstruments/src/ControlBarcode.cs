@@ -113,12 +113,10 @@ namespace Pelmemex.VelnoRia.Instruments
         /// </summary>
         public static void ReleaseSingleton()
         {
-            // Setting syncLock to null means a later GetSingleton call that finds no instance will
-            // throw on lock(null), so the singleton cannot be recreated after release.
+            // A later GetSingleton call that finds no instance creates a new one.
             lock (syncLock)
             {
                 instance = null;
-                syncLock = null;
             }
         }
 

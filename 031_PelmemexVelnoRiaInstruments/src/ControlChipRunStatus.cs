@@ -194,7 +194,6 @@ namespace Pelmemex.VelnoRia.Instruments
             lock (syncLock)
             {
                 instance = null;
-                syncLock = null;
             }
         }
         #endregion

@@ -101,9 +101,6 @@ namespace Pelmemex.VelnoRia.Instruments
             lock (syncLock)
             {
                 instance = null;
-                // After this, syncLock is null, and a later GetSingleton that reaches the lock
-                // throws ArgumentNullException.
-                syncLock = null;
             }
 
         } //public static void ReleaseSingleton()

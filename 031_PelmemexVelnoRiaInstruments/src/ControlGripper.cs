@@ -120,12 +120,10 @@ namespace Pelmemex.VelnoRia.Instruments
         /// </summary>
         public static void ReleaseSingleton()
         {
-            // After this runs, instance and syncLock are both null. Any later call that reaches a
-            // lock statement then throws ArgumentNullException.
+            // After this runs, instance is null, and the next GetSingleton call creates a new one.
             lock (syncLock)
             {
                 instance = null;
-                syncLock = null;
             }
         }
 

@@ -120,15 +120,13 @@ namespace Pelmemex.VelnoRia.Instruments
         }
 
         /// <summary>
-        /// Nulls syncLock too, so any later GetSingleton or ReleaseSingleton that reaches the lock
-        /// throws.
+        /// After this, the next GetSingleton call creates a new instance.
         /// </summary>
         public static void ReleaseSingleton()
         {
             lock (syncLock)
             {
                 instance = null;
-                syncLock = null;
             }
         }
 

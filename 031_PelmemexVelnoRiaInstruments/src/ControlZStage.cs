@@ -151,8 +151,7 @@ namespace Pelmemex.VelnoRia.Instruments
 
 
         /// <summary>
-        /// Sets syncLock to null as well as the instance. After this, a GetSingleton call that
-        /// finds instance null locks on null and throws, and so does a second ReleaseSingleton.
+        /// Sets the instance to null. After this, the next GetSingleton call creates a new one.
         /// </summary>
         public static void ReleaseSingleton()
         {
@@ -160,7 +159,6 @@ namespace Pelmemex.VelnoRia.Instruments
             {
 
                 instance = null;
-                syncLock = null;
             }
         }
 

@@ -146,14 +146,13 @@ namespace Pelmemex.VelnoRia.Systems.AutoExposure
 
         #region ReleaseSingleton
         /// <summary>
-        /// Nulls syncLock too, so locking after release throws.
+        /// A later GetSingleton creates a new instance.
         /// </summary>
         public static void ReleaseSingleton()
         {
             lock (syncLock)
             {
                 instance = null;
-                syncLock = null;
             }
         } 
         #endregion

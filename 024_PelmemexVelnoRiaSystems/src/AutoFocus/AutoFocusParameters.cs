@@ -205,15 +205,13 @@ namespace Pelmemex.VelnoRia.Systems.AutoFocus
 
         #region ReleaseSingleton
         /// <summary>
-        /// Also nulls syncLock, so a later GetSingleton that finds no instance will throw when it
-        /// tries to lock on null.
+        /// A later GetSingleton that finds no instance creates a new one.
         /// </summary>
         public static void ReleaseSingleton()
         {
             lock (syncLock)
             {
                 instance = null;
-                syncLock = null;
             }
         } 
         #endregion

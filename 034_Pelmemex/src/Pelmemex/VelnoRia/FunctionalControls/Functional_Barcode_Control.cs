@@ -119,8 +119,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         /// <returns>Functional_Barcode_Control:this class instance</returns>
         public static Functional_Barcode_Control GetSingleton()
         {
-            // Double-checked lock. ReleaseSingleton sets syncLock to null, so a later GetSingleton
-            // that needs to create an instance will throw on lock.
+            // Double-checked lock.
             if (instance == null)
             {
                 lock (syncLock)
@@ -142,7 +141,6 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             lock (syncLock)
             {
                 instance = null;
-                syncLock = null;
                 // This also releases the shared reader, but the reader's serial port is not closed
                 // here.
                 Opticon_Barcode_Reader.ReleaseSingleton();
@@ -229,8 +227,6 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             lock (syncLock)
             {
                 instance = null;
-                // After this, any GetSingleton that finds no instance will fail on the null lock.
-                syncLock = null;
             }
         }
 

@@ -166,9 +166,6 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             lock (syncLock)
             {
                 instance = null;
-                // After release, syncLock is null, so a later GetSingleton call that reaches its
-                // lock throws.
-                syncLock = null;
             }
         }
 
