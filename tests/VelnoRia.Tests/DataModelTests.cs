@@ -257,6 +257,23 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void BicubicSurfaceOfEqualControlValuesIsFlat()
+        {
+            double[] u = Enumerable.Repeat(2.0, 16).ToArray();
+            Assert.Equal(2.0, new BicubicSurface(u).CalculateValueFromImagePixelCoordinates(500, 400, 1000, 800), 5);
+        }
+
+        [Fact]
+        public void NodeMapOfMoreColumnsThanRowsNumbersEveryNode()
+        {
+            foreach (int nen in new[] { 4, 9 })
+            {
+                NodeMap map = new NodeMap(1, 2, nen);
+                Assert.Equal(Enumerable.Range(0, map.NumberOfNodes), map.LocalToGlobal.Cast<int>().Distinct().OrderBy(i => i));
+            }
+        }
+
+        [Fact]
         public void SystemCalibrationFitsGainAndOffsetPerChamber()
         {
             Dye rox = new Dye { Name = "ROX", dExcitationFilterWaveLength = 580, dEmissionFilterWaveLength = 645 };
