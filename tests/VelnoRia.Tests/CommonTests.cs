@@ -68,6 +68,21 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void TimeDispatcherRegistersAgainAfterStop()
+        {
+            var dispatcher = new TimeDispatcher();
+            dispatcher.Register(ms => { }, 40);
+            dispatcher.Start(20);
+            dispatcher.Stop();
+            int calls = 0;
+            dispatcher.Register(ms => Interlocked.Increment(ref calls), 40);
+            dispatcher.Start(20);
+            Thread.Sleep(400);
+            dispatcher.Stop();
+            Assert.InRange(calls, 2, 12);
+        }
+
+        [Fact]
         public void ApproximationInterpolatesExtrapolatesAndTakesTheReference()
         {
             double[] x = { 500, 600, 700 }, y = { 10, 20, 40 };
