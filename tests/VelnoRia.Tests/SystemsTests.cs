@@ -90,6 +90,25 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void MonitorInputsAreReadOnceWhenAFailedReadIsRetried()
+        {
+            Assert.Equal(1, SystemConfigManager.GetSingleton().ReadSystemParameters());
+            string chips = XML_FILE_PATH.ChipDefinitionsPath;
+            SystemConfigManager config = new SystemConfigManager();
+            Directory.Move(chips, chips + ".aside");
+            try
+            {
+                Assert.Equal(-1, config.ReadSystemParameters());
+            }
+            finally
+            {
+                Directory.Move(chips + ".aside", chips);
+            }
+            Assert.Equal(1, config.ReadSystemParameters());
+            Assert.Equal(4, config.MonitorInputs.Count);
+        }
+
+        [Fact]
         public void CalibrationCodesSurviveTheXmlFileAndTellChangedFactors()
         {
             var cal = Systems.SystemConfigManager.HardwareCalibrationConfiguration.CreateDefaultConfiguration();
