@@ -262,6 +262,34 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void ModuleSearchSeesANewDirectoryAndKeepsNonContainers()
+        {
+            string empty = Path.Combine(Path.GetTempPath(), "modules" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "modules" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(empty);
+            Directory.CreateDirectory(dir);
+            File.Copy(typeof(DiscoverableTestModule).Assembly.Location, Path.Combine(dir, "Pelmemex.TestModules.dll"));
+            try
+            {
+                ModuleLocator locator = new ModuleLocator { ModuleDirectory = empty + Path.DirectorySeparatorChar };
+                locator.RefreshData();
+                locator.ModuleDirectory = dir + Path.DirectorySeparatorChar;
+                locator.RefreshData();
+                Assert.NotEqual(0, locator.ModuleCount);
+
+                ModuleRegistry registry = new ModuleRegistry { ModuleDirectory = dir + Path.DirectorySeparatorChar };
+                registry.RefreshData();
+                registry.AddFilter(ModuleFilterType.Container, false);
+                Assert.NotNull(registry.GetTargetModuleItem());
+            }
+            finally
+            {
+                Directory.Delete(empty, true);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void EventHubDeliversAnEventToItsHandler()
         {
             object sender = null;
