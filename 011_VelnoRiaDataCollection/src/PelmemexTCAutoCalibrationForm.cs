@@ -436,8 +436,11 @@ namespace VelnoRiaDataCollection
                 // write to file anyway.
                 string path = XML_FILE_PATH.strSystemTCCalFile;
                 // Clears read-only and other attributes so the file can be overwritten. A missing
-                // file throws here, and the outer catch keeps the form open.
-                File.SetAttributes(path, FileAttributes.Normal);
+                // file is left alone and created by the save.
+                if (File.Exists(path))
+                {
+                    File.SetAttributes(path, FileAttributes.Normal);
+                }
                 Storage.SaveXml(calNew, path);                
 
                 // A cycler this form created is stopped and released here. A shared one is
