@@ -44,9 +44,12 @@ namespace StateMachine
             // eg 36 = 4 shots * (1 passive + 8 probes)
             chipRunInternal.iNumOfImageData = numberOfShots * (1 + chipRun.probeTypeArray.Length); 
 
-            toProcess.Clear();
-            for (int i = 0; i < numberOfShots; ++i)
-                toProcess.Add(i);
+            lock (toProcess)
+            {
+                toProcess.Clear();
+                for (int i = 0; i < numberOfShots; ++i)
+                    toProcess.Add(i);
+            }
             shotToProcess.Clear();
 
             try
@@ -128,7 +131,8 @@ namespace StateMachine
                 }
                 // Delay per shot to mimic analysis time.
                 Thread.Sleep(800);
-                toProcess.Remove(shotIndex);
+                lock (toProcess)
+                    toProcess.Remove(shotIndex);
                 this.OnProcessListChanged();
             }
             shotToProcess.Clear();
