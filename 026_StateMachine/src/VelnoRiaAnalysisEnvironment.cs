@@ -58,9 +58,12 @@ namespace StateMachine
 
                 // Every shot starts pending; IsProcessed is true only once a shot leaves this
                 // list.
-                toProcess.Clear();
-                for (int i = 0; i < numberOfShots; ++i)
-                    toProcess.Add(i);
+                lock (toProcess)
+                {
+                    toProcess.Clear();
+                    for (int i = 0; i < numberOfShots; ++i)
+                        toProcess.Add(i);
+                }
 
                 analyzer = new CZenrevioAlgFW(System.IO.Path.Combine(Pelmemex.VelnoRia.Common.DATA_FILE_PATH.AnalysisConfigDirectory, "DataCollectionAnalysis.xml"), chipRunInternal, chipRunPath);
                 analyzer.DoNotUsePresentation = true;
