@@ -156,6 +156,46 @@ namespace VelnoRia.Tests
             }
         }
 
+        [Fact]
+        public void AnInvalidProtocolLeavesTheSystemReadyWatchdogStopped()
+        {
+            VelnoRiaExecutor executor = Start(VelnoRiaExecutorMode.AutomaticSimulation);
+            string folder = Path.Combine(Path.GetTempPath(), "velnoria-run-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                executor.QueueEvent(VelnoRiaEventNames.TurnOn);
+                WaitFor(executor, "IDLE");
+                executor.QueueEvent(VelnoRiaEventNames.Eject);
+                WaitFor(executor, "EJECTED");
+                executor.VelnoRiaEnvironment.ChipBarcode = "1234567890"; // a chip no definition claims
+                executor.QueueEvent("LOAD_CHIP_WITH_BARCODE");
+                WaitFor(executor, "READY_RUN");
+                executor.QueueEvent(VelnoRiaEventNames.EngageThermocyler);
+                WaitFor(executor, "READY_PROTOCOL");
+                Assert.True(executor.VelnoRiaEnvironment.CreateNewRun(folder));
+                WaitFor(executor, "NEW_RUN_LOADED");
+
+                bool invalid = false;
+                executor.VelnoRiaEnvironment.Events[VelnoRiaEventNames.InvalidProtocol].Triggered += (s, a) => invalid = true;
+                ChipRunInformation run = new ChipRunInformation { Name = "sim", Path = folder };
+                run.ReferenceDye = Array.Find(executor.VelnoRiaEnvironment.Dyes, d => d.bCanBeUsedAsPassiveReference);
+                run.Probes.Add(executor.VelnoRiaEnvironment.Probes[0]);
+                executor.VelnoRiaEnvironment.LoadProtocol(run);
+                for (int i = 0; i < 100 && !invalid; i++)
+                    Thread.Sleep(50);
+                Assert.True(invalid);
+                WaitFor(executor, "NEW_RUN_LOADED");
+                Thread.Sleep(500);
+                Assert.Equal("RESET", executor.CurrentActiveStates[executor.SystemReadyWatchdogTimer].Name);
+            }
+            finally
+            {
+                Stop(executor);
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+            }
+        }
+
         // Binds once the port is free: a free port seen first may be taken by another run before the bind.
         internal static T WhenFree<T>(Func<T> bind)
         {
