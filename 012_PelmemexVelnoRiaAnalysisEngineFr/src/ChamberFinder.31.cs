@@ -83,9 +83,9 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 // Please refer to Defect Analysis/Defect #250970 SNP / Cluster order is wrong for inverted SNPs
                 int alleleID = componentIndexToClusterIDMap[i];
                 // With x = 3 a switched call order maps 0 to 2, 1 to 1 and 2 to 0. An unassigned
-                // -1 would become 3 under the switch, which is not a valid genotype index.
+                // -1 is kept as -1, since the switch would make it 3, which is not a valid genotype index.
                 int x = 3;
-                clustersInSingleSNP.m_clusterAlleleIdentification[i] = isCallOrderSwitch ? x - alleleID - 1 : alleleID;
+                clustersInSingleSNP.m_clusterAlleleIdentification[i] = (isCallOrderSwitch && alleleID != -1) ? x - alleleID - 1 : alleleID;
             }
         }
 
@@ -628,7 +628,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             GeneralMatrix tempA =  rotationMatrix * A;
             majorAxis[0] = tempA[0, 0];
             majorAxis[1] = tempA[1, 0];
-            GeneralMatrix tempB = rotationMatrix.Transpose() * B;
+            GeneralMatrix tempB = rotationMatrix * B;
             minorAxis[0] = tempB[0, 0];
             minorAxis[1] = tempB[1, 0];        
         }
@@ -642,7 +642,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
             double theta = Math.Atan2(y, x);
 
             GeneralMatrix rotationMatrix = GetRotationMatrix( - theta);
-            GeneralMatrix C = rotationMatrix.Transpose() * B;
+            GeneralMatrix C = rotationMatrix * B;
             minorAxis = new double[2];
             minorAxis[0] = C[0, 0];
             minorAxis[1] = C[1, 0];            

@@ -97,7 +97,7 @@ namespace CNVddCtClusteringAlgorithms
                 dataPoint.ClusterIndex = (clusterIndex < 0 && clusterIndex != -1) ? 0 : clusterIndex;
                 if (dataPoint.ClusterIndex >= 0)
                 {
-                    N_k[clusterIndex]++;
+                    N_k[dataPoint.ClusterIndex]++;
                 }
                 dataPoints.Add(dataPoint);
             }
@@ -171,8 +171,9 @@ namespace CNVddCtClusteringAlgorithms
                 {
                     double likelihood = ((mixtureComponents[k] as IGaussianMixtureComponent).Likelihood(dataPoint.Coordinates));
                     double pi = pi_k[k][0];
-                    // A zero weight excludes a component from both the maximum and the normaliser.
-                    if (!ApproximatelyEqual(pi, 0))
+                    // A zero weight or an undefined likelihood excludes a component from both the
+                    // maximum and the normaliser.
+                    if (!ApproximatelyEqual(pi, 0) && !double.IsNaN(likelihood))
                     {
                         double numerator = likelihood * pi;
                         denominator_sum += numerator;

@@ -44,9 +44,12 @@ namespace StateMachine
             // eg 36 = 4 shots * (1 passive + 8 probes)
             chipRunInternal.iNumOfImageData = numberOfShots * (1 + chipRun.probeTypeArray.Length); 
 
-            toProcess.Clear();
-            for (int i = 0; i < numberOfShots; ++i)
-                toProcess.Add(i);
+            lock (toProcess)
+            {
+                toProcess.Clear();
+                for (int i = 0; i < numberOfShots; ++i)
+                    toProcess.Add(i);
+            }
             shotToProcess.Clear();
 
             try
@@ -75,8 +78,8 @@ namespace StateMachine
             for (int index = 0; index < tab.Length; ++index)
             {
                 BMImage img = (BMImage)tab[index];
-                // Each new image is added once on its own, and again with the rest of its shot
-                // once that shot completes.
+                // Each new image is added once; a completed shot adds only those of its images
+                // not already in the list.
                 if (!chipRunInternal.ImageDataArrayList.Contains(img))
                 {
                     chipRunInternal.ImageDataArrayList.Add(img);
@@ -93,7 +96,7 @@ namespace StateMachine
                         {
                             // Add proper shot to cache
                             for (int i = 0; i < chipRun.ImageDataArrayList.Count; ++i)
-                                if (i / picturesToFind == shotIndex)
+                                if (i / picturesToFind == shotIndex && !chipRunInternal.ImageDataArrayList.Contains(chipRun.ImageDataArrayList[i]))
                                     chipRunInternal.ImageDataArrayList.Add(chipRun.ImageDataArrayList[i]);
                             // Signal the new shot to real-time analyst
                             shotToProcess.Add(shotIndex);
@@ -128,7 +131,8 @@ namespace StateMachine
                 }
                 // Delay per shot to mimic analysis time.
                 Thread.Sleep(800);
-                toProcess.Remove(shotIndex);
+                lock (toProcess)
+                    toProcess.Remove(shotIndex);
                 this.OnProcessListChanged();
             }
             shotToProcess.Clear();

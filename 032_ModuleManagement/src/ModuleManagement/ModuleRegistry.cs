@@ -100,13 +100,14 @@ namespace ModuleManagement
 			}
 		}
 		/// <summary>
-		/// Rebuilds the module list. The file list is read from disk only once, so a later change
-		/// of ModuleDirectory or new files on disk are not seen after the first call.
+		/// Rebuilds the module list. The file list is read from disk again on each call, so a
+		/// later change of ModuleDirectory or new files on disk are seen.
 		/// </summary>
 		public bool RefreshData()
 		{
 			// Cleared first so repeated refreshes do not duplicate items.
 			ModuleItems.Clear();
+			m_aFileInfo = null;
 
 			if (m_aFileInfo == null)
 			{
@@ -237,10 +238,10 @@ namespace ModuleManagement
 										break;
 
 					case ModuleFilterType.Container:
-						// A module is rejected when its Container flag equals the filter value, so
-						// a filter value of true keeps only non-container modules.
+						// A module is rejected when its Container flag differs from the filter value,
+						// so a filter value of true keeps only container modules.
 						bool isContainer = (bool) filter.Value;
-						if (moduleItem.Container == isContainer)
+						if (moduleItem.Container != isContainer)
 						{
 							isMatch = false;
 						}
