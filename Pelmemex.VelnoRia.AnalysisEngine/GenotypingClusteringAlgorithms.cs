@@ -1,7 +1,7 @@
 // Bayesian genotyping clustering of two-dye SNP data (namespace
 // Pelmemex.VelnoRia.AnalysisEngine.GenotypingClusteringAlgorithms), written from the chamber
 // finder's calls: data filters take out the points near the no-template (NTC) centre, then a
-// three-component variational-Bayes mixture (025's VariationalBayesEM[G|S]MM) is fitted and its
+// three-component variational-Bayes mixture (ImagingProcessing's VariationalBayesEM[G|S]MM) is fitted and its
 // components are named allele X, XY and Y by their angle (X along the first dye axis).
 using System;
 using System.Collections.Generic;

@@ -21,7 +21,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 			eFailedTooManyAttempts = 4,
 			eWrongParameters = 5,
 			eReconfirmationFailed = 6,
-			// The names 026 uses.
+			// The names StateMachine.AutoExposureControl uses.
 			eET_Success = eSuccess,
 			eET_Pending = eTryAgain
 		};

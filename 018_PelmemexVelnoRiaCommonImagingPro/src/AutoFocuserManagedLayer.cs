@@ -16,7 +16,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 		{
 			eTwoPassWithGridFinder = 0,
 			eOnePassNoGridFinder = 1,
-			// The names 026 uses.
+			// The names StateMachine.AutoFocusControl and AutoExposureControl use.
 			TwoPassWithGridFinder = eTwoPassWithGridFinder,
 			eET2Pass_Grid = eTwoPassWithGridFinder
 		};
@@ -26,7 +26,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 			eCouldNotUseGridFinder = 1,
 			ePointerIsNULL = 2,
 			eAlgorithmFailure = 3,
-			// The names 026 uses.
+			// The names StateMachine.AutoFocusControl uses.
 			FailCouldNotFindGrid = eCouldNotUseGridFinder,
 			FailPointerNull = ePointerIsNULL,
 			Fail = eAlgorithmFailure,

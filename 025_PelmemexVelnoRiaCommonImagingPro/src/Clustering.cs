@@ -69,7 +69,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
             CallNTC = 3,
             CallNoCall = 4,
             CallInvalid = 5,
-            // Names used by the analysis framework (012) for the same calls.
+            // Names used by the analysis framework (Pelmemex.VelnoRia.AnalysisEngine.Framework) for the same calls.
             QuadrantCallType_X = Call10,
             QuadrantCallType_XY = Call11,
             QuadrantCallType_Y = Call01,
