@@ -67,7 +67,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
         {
             sbyte* sFileName = (sbyte*)Marshal.AllocHGlobal(1024);
             StrToLPSTR(pFileName, sFileName, 1024);
-            CTextLogFileReader* pTextLogFileReader = (CTextLogFileReader*)Marshal.AllocHGlobal((int)sizeof(CTextLogFileReader));
+            CTextLogFileReader* pTextLogFileReader = (CTextLogFileReader*)Marshal.AllocHGlobal(sizeof(CTextLogFileReader));
             pTextLogFileReader = CTextLogFileReader_Construct(pTextLogFileReader);
             if (CTextLogFileReader_LoadFileNameFromLogFile(pTextLogFileReader, sFileName) == 0)
             {
@@ -81,7 +81,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
             int iMaxShoots = 25500 / 255;
             // The color limit follows from how many 255-byte names fit between offset 76520 and
             // the end of the reader struct.
-            int iMaxColors = ((int)sizeof(CTextLogFileReader) - 76520) / 255;
+            int iMaxColors = (sizeof(CTextLogFileReader) - 76520) / 255;
             // A count of zero shots is accepted and yields empty name lists. Zero colors is
             // rejected, because the target array needs m_iNumColors - 1 entries.
             if (iNumShoots < 0 || iNumShoots > iMaxShoots || iNumColors < 1 || iNumColors > iMaxColors)
@@ -153,7 +153,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
         [return: MarshalAs(UnmanagedType.U1)]
         public bool InitDAPrerequisite(System.Collections.ArrayList pars)
         {
-            CFindWellPars* pInitialWell = (CFindWellPars*)Marshal.AllocHGlobal((int)sizeof(CFindWellPars));
+            CFindWellPars* pInitialWell = (CFindWellPars*)Marshal.AllocHGlobal(sizeof(CFindWellPars));
             *pInitialWell = new CFindWellPars(); 
 
             // pars must hold boxed ints. Any other boxed type makes these casts throw.
@@ -232,7 +232,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
                     if (pIndicator == xID)
                     {
                         m_iNumXDetectableWells = (int)pars[i + 1];
-                        m_pXWellPositions = (int*)Marshal.AllocHGlobal((int)(numLength * sizeof(int)));
+                        m_pXWellPositions = (int*)Marshal.AllocHGlobal(numLength * sizeof(int));
                         for (int j = 0; j < numLength; j++)
                         {
                             int iParam = (int)pars[i + 2 + j];
@@ -242,7 +242,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
                     else if (pIndicator == yID)
                     {
                         m_iNumYDetectableWells = (int)pars[i + 1];
-                        m_pYWellPositions = (int*)Marshal.AllocHGlobal((int)(numLength * sizeof(int)));
+                        m_pYWellPositions = (int*)Marshal.AllocHGlobal(numLength * sizeof(int));
                         for (int j = 0; j < numLength; j++)
                         {
                             int iParam = (int)pars[i + 2 + j];
@@ -256,7 +256,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
             // have created it.
             if (m_pPre == null)
             {
-                CDAPrerequisite* pPre = (CDAPrerequisite*)Marshal.AllocHGlobal((int)sizeof(CDAPrerequisite));
+                CDAPrerequisite* pPre = (CDAPrerequisite*)Marshal.AllocHGlobal(sizeof(CDAPrerequisite));
                 pPre = CDAPrerequisite_Construct(pPre);
                 m_pPre = pPre;
             }
@@ -336,7 +336,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
         {
             if(m_pPre ==null)
             {
-                CDAPrerequisite* pPre = (CDAPrerequisite*)Marshal.AllocHGlobal((int)sizeof(CDAPrerequisite));
+                CDAPrerequisite* pPre = (CDAPrerequisite*)Marshal.AllocHGlobal(sizeof(CDAPrerequisite));
                 pPre = CDAPrerequisite_Construct(pPre);
                 m_pPre = pPre;
             }
@@ -404,7 +404,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
         public bool ReleaseCppImageBlock()
         {
             // With no image loaded this does nothing and still returns true.
-            CSingleImage* pImage = (CSingleImage*)m_pImage;
+            CSingleImage* pImage = m_pImage;
             if (pImage != null)
                 CSingleImage_ReleaseCppImageBlock(pImage);
             return true;
@@ -416,8 +416,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
             C1D2DInt CornerPt, C1D2DDouble quality,
             C2D2DDouble ctcurves, C1D2DDouble ctThreshols)
         {
-            double* aCurve = (double*)Marshal.AllocHGlobal((int)(iE * sizeof(double)));
-            double* aCurveCorrected = (double*)Marshal.AllocHGlobal((int)(iE * sizeof(double)));
+            double* aCurve = (double*)Marshal.AllocHGlobal(iE * sizeof(double));
+            double* aCurveCorrected = (double*)Marshal.AllocHGlobal(iE * sizeof(double));
             int m, n,  j, c, k;
             // Color 0 is skipped, so only colors 1 and up get thresholds and corrected curves.
             // ratio is indexed [cycle, color] and then [x, y], and each curve holds the first iE
@@ -454,8 +454,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
             C1D2DInt CornerPt, C1D2DDouble quality, 
             C2D2DDouble ctcurves, C1D2DDouble ctThreshols)
         {
-            double* aCurve = (double*)Marshal.AllocHGlobal((int)(iE * sizeof(double)));
-            double* aCurveCorrected = (double*)Marshal.AllocHGlobal((int)(iE * sizeof(double)));
+            double* aCurve = (double*)Marshal.AllocHGlobal(iE * sizeof(double));
+            double* aCurveCorrected = (double*)Marshal.AllocHGlobal(iE * sizeof(double));
             int m, n, j, c, k;
             for (c = 1; c < m_iNumColors; c++)
             {
@@ -486,8 +486,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
             C1D2DInt CornerPt, C1D2DDouble quality,
             C2D2DDouble ctcurves, C1D2DDouble ctThreshols)
         {
-            double* aCurve = (double*)Marshal.AllocHGlobal((int)(iE * sizeof(double)));
-            double* aCurveCorrected = (double*)Marshal.AllocHGlobal((int)(iE * sizeof(double)));
+            double* aCurve = (double*)Marshal.AllocHGlobal(iE * sizeof(double));
+            double* aCurveCorrected = (double*)Marshal.AllocHGlobal(iE * sizeof(double));
             int m, n, j, c, k;
             for (c = 1; c < m_iNumColors; c++)
             {
@@ -518,8 +518,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
             C1D2DInt CornerPt, C1D2DDouble quality,
             C2D2DDouble ctcurves, C1D2DDouble ctThreshols)
         {
-            double* aCurve = (double*)Marshal.AllocHGlobal((int)(iE * sizeof(double)));
-            double* aCurveCorrected = (double*)Marshal.AllocHGlobal((int)(iE * sizeof(double)));
+            double* aCurve = (double*)Marshal.AllocHGlobal(iE * sizeof(double));
+            double* aCurveCorrected = (double*)Marshal.AllocHGlobal(iE * sizeof(double));
             int m, n, j, c, k;
             double dFRef = 0, dAve = 0;
             for (c = 1; c < m_iNumColors; c++)
@@ -574,13 +574,13 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
             C1D2DInt CornerPt, C1D2DDouble quality,double qualityThreshold,
             C2D2DDouble ctcurves, C1D2DDouble ctThreshols, [MarshalAs(UnmanagedType.U1)] bool bIndvCorr, int* chamberLocationsSampleBySampleArray, int d0, int d1, int d2)
         {
-            double* aCurve = (double*)Marshal.AllocHGlobal((int)(iE * sizeof(double)));
-            double* aCurveCorrected = (double*)Marshal.AllocHGlobal((int)(iE * sizeof(double)));
+            double* aCurve = (double*)Marshal.AllocHGlobal(iE * sizeof(double));
+            double* aCurveCorrected = (double*)Marshal.AllocHGlobal(iE * sizeof(double));
             // One mean and one deviation are stored per sample. These are filled in the first
             // sample loop and read back in the second, so both loops must walk the samples in the
             // same order.
-            double* dAverage = (double*)Marshal.AllocHGlobal((int)(d0 * sizeof(double)));
-            double* dStdDev = (double*)Marshal.AllocHGlobal((int)(d0 * sizeof(double)));
+            double* dAverage = (double*)Marshal.AllocHGlobal(d0 * sizeof(double));
+            double* dStdDev = (double*)Marshal.AllocHGlobal(d0 * sizeof(double));
             int m, n, j, c, k, l;
             double dAveFerGlobal;
             int iNum;
@@ -874,8 +874,8 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
             C1D2DInt CornerPt, C1D2DDouble quality, double qualityThreshold,
             C2D2DDouble ctcurves, C1D2DDouble ctThreshols)
         {
-            double* aCurve = (double*)Marshal.AllocHGlobal((int)(iE * sizeof(double)));
-            double* aCurveCorrected = (double*)Marshal.AllocHGlobal((int)(iE * sizeof(double)));
+            double* aCurve = (double*)Marshal.AllocHGlobal(iE * sizeof(double));
+            double* aCurveCorrected = (double*)Marshal.AllocHGlobal(iE * sizeof(double));
             int m, n, j, c, k;
             double dAve, dStdError, dAveSub, dStdSub;
             int iNum;
@@ -1008,9 +1008,9 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
         public double CalculateTmUseSecondDegreePolynomialFit(System.Double[] pPeakData, int nLength)
         {
             int i;
-            double* pX = (double*)Marshal.AllocHGlobal((int)(nLength * sizeof(double)));
-            double* pY = (double*)Marshal.AllocHGlobal((int)(nLength * sizeof(double)));
-            double* px = (double*)Marshal.AllocHGlobal((int)(3 * sizeof(double)));
+            double* pX = (double*)Marshal.AllocHGlobal(nLength * sizeof(double));
+            double* pY = (double*)Marshal.AllocHGlobal(nLength * sizeof(double));
+            double* px = (double*)Marshal.AllocHGlobal(3 * sizeof(double));
             for (i = 0; i < nLength; i++)
             {
                 // The x values are sample indices 0 to nLength - 1, so the fitted position is
@@ -1044,9 +1044,9 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
         public bool FiveParametersRegression(int numParameters, double[] start, int numDataPoints, double[] xdata, double[] ydata)
         {
             int i;
-            double* p = (double*)Marshal.AllocHGlobal((int)(numParameters * sizeof(double)));
-            double* x = (double*)Marshal.AllocHGlobal((int)(numDataPoints * sizeof(double)));
-            double* y = (double*)Marshal.AllocHGlobal((int)(numDataPoints * sizeof(double)));
+            double* p = (double*)Marshal.AllocHGlobal(numParameters * sizeof(double));
+            double* x = (double*)Marshal.AllocHGlobal(numDataPoints * sizeof(double));
+            double* y = (double*)Marshal.AllocHGlobal(numDataPoints * sizeof(double));
 
             for (i = 0; i < numParameters; i++)
             {

@@ -70,13 +70,13 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 
         public void SetValidExposureTimeRange(double low, double high)
         {
-            LowestExposureTime = (double)low;
-            HighestExposureTime = (double)high;
+            LowestExposureTime = low;
+            HighestExposureTime = high;
         }
 
         public void BeginAutoExposureTesting()
         {
-            MaxRetryCount = (int)10;
+            MaxRetryCount = 10;
             RetryCounter = 0;
             PreviousIntensityStatus = EIntensityTestStatus.eBegin;
 			IsConsistentLowOrHigh = true;
@@ -90,7 +90,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
             // 20 gives 16, and 5 gives 5.
             MaxRetryCount = 16;
             if (MaxCount < SIZE_OF_HISTORY)
-                MaxRetryCount = (int)MaxCount;
+                MaxRetryCount = MaxCount;
         }
 
         public AutoExposureManagedLayer.EAutoExposureStatusResults

@@ -212,8 +212,8 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 			{
 				// The first accepted image with nonzero resolution in both axes fixes the pixel
 				// scale. Every later image must match it exactly.
-				MicronsPerPixelX = (double)bmImg.PixelResolution.X;
-				MicronsPerPixelY = (double)bmImg.PixelResolution.Y;
+				MicronsPerPixelX = bmImg.PixelResolution.X;
+				MicronsPerPixelY = bmImg.PixelResolution.Y;
 			}
 			return (true);
 

@@ -498,7 +498,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
                 // Population variance computed as sum of squares minus count times mean squared,
                 // then divided by count.
                 double varianceEstimator = sumSquare - (count * expectedValue * expectedValue);
-                varianceEstimator = (double)Math.Sqrt(varianceEstimator / count);
+                varianceEstimator = Math.Sqrt(varianceEstimator / count);
 
                 for (int i = 0; i < this.cluster.numPoints; i++)
                 {
@@ -685,7 +685,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 
                 // Compute standard deviation
                 double standardDev = sumSquareOfRadialDists - (numCountOfWellsWithinFirstFewQuads * mean * mean);
-                standardDev = (double)Math.Sqrt(standardDev / numCountOfWellsWithinFirstFewQuads);
+                standardDev = Math.Sqrt(standardDev / numCountOfWellsWithinFirstFewQuads);
 
                 for (int i = 0; i < this.cluster.numPoints; i++)
                 {
@@ -738,7 +738,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
                         }
                     }
 
-                    double varianceEstimator = (double)Math.Sqrt(mean / count);
+                    double varianceEstimator = Math.Sqrt(mean / count);
                     
                     for (int i = 0; i < this.cluster.numPoints; i++)
                     {
