@@ -78,12 +78,12 @@ namespace Pelmemex.VelnoRia.Wrappers
         if (m_bNoShutter == true)         // For Herschel, make sure the shutter is open
         {
           m_Camera.IoPortAssignment = 0;
-          m_Camera.IoPortDirection = 0x0002;
+          m_Camera.IoPortDirection = Port_02;
         }
         else
         {
-          m_Camera.IoPortAssignment = 0x0002;
-          m_Camera.IoPortDirection = 0x0002;
+          m_Camera.IoPortAssignment = Port_02;
+          m_Camera.IoPortDirection = Port_02;
         }
         // This pause gives the camera time after the IO port changes before the next command is
         // sent.
@@ -135,7 +135,7 @@ namespace Pelmemex.VelnoRia.Wrappers
         if (true == m_bNoShutter)         // For Herschel, MUST have control of the  fixed shutter!!
         {
           m_Camera.IoPortAssignment = 0;
-          m_Camera.IoPortDirection = 0x0002;
+          m_Camera.IoPortDirection = Port_02;
         }
         else if (true == bExternalTrigger)
         {
@@ -145,8 +145,8 @@ namespace Pelmemex.VelnoRia.Wrappers
         }
         else
         {
-          m_Camera.IoPortAssignment = 0x0002;
-          m_Camera.IoPortDirection = 0x0002;
+          m_Camera.IoPortAssignment = Port_02;
+          m_Camera.IoPortDirection = Port_02;
         }
         Thread.Sleep(100);
 
@@ -435,7 +435,7 @@ namespace Pelmemex.VelnoRia.Wrappers
           // With no shutter, the port line goes low before the exposure and is driven to 0x0002
           // straight after Expose is called.
           m_Camera.Expose(dExposure, true);
-          m_Camera.IoPortData = 0x0002;
+          m_Camera.IoPortData = Port_02;
         }
         else
         {

@@ -88,7 +88,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
             RetryCounter = 0;
             // The limit defaults to 16 and takes MaxCount only when it is smaller. A MaxCount of
             // 20 gives 16, and 5 gives 5.
-            MaxRetryCount = 16;
+            MaxRetryCount = SIZE_OF_HISTORY;
             if (MaxCount < SIZE_OF_HISTORY)
                 MaxRetryCount = MaxCount;
         }
