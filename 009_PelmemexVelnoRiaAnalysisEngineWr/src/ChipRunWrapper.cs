@@ -758,13 +758,13 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
                             // This uses integer arithmetic and is capped at 30. For example, iE =
                             // 40 gives 80 / 3 = 26, so the cap stays 26. With iE = 60 the result
                             // is 40, and the cap is 30.
-                            int chamberPerWell = (iE * 2 / 3);
+                            int twoThirdsOfCycles = (iE * 2 / 3);
                             // A threshold that ends below twice the global average is set to 0
                             // further down.
                             double  dAveDest = avgFERGlobal * 2; 
                             int* cls = cCLS;
-                            double maxUpdate_lt30dates;
-                            maxUpdate_lt30dates = 30 > chamberPerWell ? chamberPerWell : 30;
+                            double maxLengthUpTo30;
+                            maxLengthUpTo30 = 30 > twoThirdsOfCycles ? twoThirdsOfCycles : 30;
                             for (int u = 0; u < d1; u++, cls += d2)
                             {
                                 n = cls[0];
@@ -778,7 +778,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
                                 // Only half of the sample deviation is used as the tolerance band.
                                 double dStd = dStdDev[j] * 0.5; 
                                 double x;
-                                x = ThresholdOfBaselineLinearRemoval(iB, iE, iMinLength, (int)maxUpdate_lt30dates, avgFERGlobal, aCurve, false);
+                                x = ThresholdOfBaselineLinearRemoval(iB, iE, iMinLength, (int)maxLengthUpTo30, avgFERGlobal, aCurve, false);
                                 if (x < 100) {
                                     // With bIndvCorr the chamber's own value replaces the sample
                                     // mean outright. Otherwise the value is only pulled toward x
@@ -803,7 +803,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
                                     // no value below 100, a third try follows with the minimum
                                     // length fixed at 7.
                                     double  newGlobalAverage =  avgFERGlobal * 3;
-                                    x = ThresholdOfBaselineLinearRemoval(iB, iE, iMinLength, (int)maxUpdate_lt30dates, newGlobalAverage, aCurve, false);
+                                    x = ThresholdOfBaselineLinearRemoval(iB, iE, iMinLength, (int)maxLengthUpTo30, newGlobalAverage, aCurve, false);
                                     if (x < 100)
                                     {
                                         if (bIndvCorr)
@@ -824,7 +824,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
                                     }
                                     else
                                     {
-                                        x = ThresholdOfBaselineLinearRemoval(iB, iE, 7, (int)maxUpdate_lt30dates, newGlobalAverage, aCurve, false);
+                                        x = ThresholdOfBaselineLinearRemoval(iB, iE, 7, (int)maxLengthUpTo30, newGlobalAverage, aCurve, false);
                                         if (x < 100){
                                             if (bIndvCorr)
                                                 dAve = x;
