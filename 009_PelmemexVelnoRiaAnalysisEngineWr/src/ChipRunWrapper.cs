@@ -763,7 +763,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
                             // further down.
                             double  dAveDest = avgFERGlobal * 2; 
                             int* cls = cCLS;
-                            double maxLengthUpTo30;
+                            int maxLengthUpTo30;
                             maxLengthUpTo30 = 30 > twoThirdsOfCycles ? twoThirdsOfCycles : 30;
                             for (int u = 0; u < d1; u++, cls += d2)
                             {
@@ -778,7 +778,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
                                 // Only half of the sample deviation is used as the tolerance band.
                                 double dStd = dStdDev[j] * 0.5; 
                                 double x;
-                                x = ThresholdOfBaselineLinearRemoval(iB, iE, iMinLength, (int)maxLengthUpTo30, avgFERGlobal, aCurve, false);
+                                x = ThresholdOfBaselineLinearRemoval(iB, iE, iMinLength, maxLengthUpTo30, avgFERGlobal, aCurve, false);
                                 if (x < 100) {
                                     // With bIndvCorr the chamber's own value replaces the sample
                                     // mean outright. Otherwise the value is only pulled toward x
@@ -803,7 +803,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
                                     // no value below 100, a third try follows with the minimum
                                     // length fixed at 7.
                                     double  newGlobalAverage =  avgFERGlobal * 3;
-                                    x = ThresholdOfBaselineLinearRemoval(iB, iE, iMinLength, (int)maxLengthUpTo30, newGlobalAverage, aCurve, false);
+                                    x = ThresholdOfBaselineLinearRemoval(iB, iE, iMinLength, maxLengthUpTo30, newGlobalAverage, aCurve, false);
                                     if (x < 100)
                                     {
                                         if (bIndvCorr)
@@ -824,7 +824,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
                                     }
                                     else
                                     {
-                                        x = ThresholdOfBaselineLinearRemoval(iB, iE, 7, (int)maxLengthUpTo30, newGlobalAverage, aCurve, false);
+                                        x = ThresholdOfBaselineLinearRemoval(iB, iE, 7, maxLengthUpTo30, newGlobalAverage, aCurve, false);
                                         if (x < 100){
                                             if (bIndvCorr)
                                                 dAve = x;
