@@ -2560,34 +2560,34 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
             {
                 return -1;
             }
-            double sum_of_squaresx = 0;
-            double sumx = 0;
-            double sum_of_squaresy = 0;
-            double sumy = 0;
+            double sum1x = 0;
+            double sum1y = 0;
+            double sum2x = 0;
+            double sum2y = 0;
             for (int j = 0; j < N1; j++)
             {
-                sum_of_squaresx += R[j][0];
-                sumx += R[j][1];
+                sum1x += R[j][0];
+                sum1y += R[j][1];
             }
 
             for (int j = 0; j < N2; j++)
             {
-                sum_of_squaresy += RRef[j][0];
-                sumy += RRef[j][1];
+                sum2x += RRef[j][0];
+                sum2y += RRef[j][1];
             }
 
-            var mean1x = sum_of_squaresx / (N1);
-            var mean1y = sumx / (N1);
-            var mean2x = sum_of_squaresy / (N2);
-            var mean2y = sumy / (N2);
+            var mean1x = sum1x / (N1);
+            var mean1y = sum1y / (N1);
+            var mean2x = sum2x / (N2);
+            var mean2y = sum2y / (N2);
 
-            var xmiy = mean1x - mean2x;
-            var ymiy = mean1y - mean2y;
+            var diffX = mean1x - mean2x;
+            var diffY = mean1y - mean2y;
 
             double[,] CovM1 = Clustering.CovarianceMatrix2x2(R);
             double[,] CovM2 = Clustering.CovarianceMatrix2x2(RRef);
 
-            double[,] inv = new double[2, 2];
+            double[,] pooledCov = new double[2, 2];
             for (int i = 0; i < 2; i++)
             {
                 for (int j = 0; j < 2; j++)
@@ -2595,15 +2595,15 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
                     // This pools the two population covariances, averaged over N1 + N2 - 2.
                     // Because each was already divided by its N, the scale is smaller than the
                     // usual pooled estimator.
-                    inv[i, j] = CovM1[i, j] + CovM2[i, j];
-                    inv[i, j] /= (N1 + N2 - 2);
+                    pooledCov[i, j] = CovM1[i, j] + CovM2[i, j];
+                    pooledCov[i, j] /= (N1 + N2 - 2);
                 }
             }
 
-            double[,] Invinv = Clustering.InverseMatrix2x2(inv);
-            double tempx = xmiy * Invinv[0, 0] + ymiy * Invinv[1, 0];
-            double tempy = xmiy * Invinv[0, 1] + ymiy * Invinv[1, 1];
-            double mult = tempx * xmiy + tempy * ymiy;
+            double[,] pooledCovInverse = Clustering.InverseMatrix2x2(pooledCov);
+            double tempx = diffX * pooledCovInverse[0, 0] + diffY * pooledCovInverse[1, 0];
+            double tempy = diffX * pooledCovInverse[0, 1] + diffY * pooledCovInverse[1, 1];
+            double mult = tempx * diffX + tempy * diffY;
 
             mult = (N1 * N2) / (N1 + N2) * mult;
 
