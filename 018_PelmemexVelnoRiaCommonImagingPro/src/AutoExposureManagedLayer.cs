@@ -21,7 +21,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 			eFailedTooManyAttempts = 4,
 			eWrongParameters = 5,
 			eReconfirmationFailed = 6,
-			// The names 026 uses.
+			// The names StateMachine.AutoExposureControl uses.
 			eET_Success = eSuccess,
 			eET_Pending = eTryAgain
 		};
@@ -70,13 +70,13 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 
         public void SetValidExposureTimeRange(double low, double high)
         {
-            LowestExposureTime = (double)low;
-            HighestExposureTime = (double)high;
+            LowestExposureTime = low;
+            HighestExposureTime = high;
         }
 
         public void BeginAutoExposureTesting()
         {
-            MaxRetryCount = (int)10;
+            MaxRetryCount = 10;
             RetryCounter = 0;
             PreviousIntensityStatus = EIntensityTestStatus.eBegin;
 			IsConsistentLowOrHigh = true;
@@ -88,9 +88,9 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
             RetryCounter = 0;
             // The limit defaults to 16 and takes MaxCount only when it is smaller. A MaxCount of
             // 20 gives 16, and 5 gives 5.
-            MaxRetryCount = 16;
+            MaxRetryCount = SIZE_OF_HISTORY;
             if (MaxCount < SIZE_OF_HISTORY)
-                MaxRetryCount = (int)MaxCount;
+                MaxRetryCount = MaxCount;
         }
 
         public AutoExposureManagedLayer.EAutoExposureStatusResults

@@ -16,7 +16,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 		{
 			eTwoPassWithGridFinder = 0,
 			eOnePassNoGridFinder = 1,
-			// The names 026 uses.
+			// The names StateMachine.AutoFocusControl and AutoExposureControl use.
 			TwoPassWithGridFinder = eTwoPassWithGridFinder,
 			eET2Pass_Grid = eTwoPassWithGridFinder
 		};
@@ -26,7 +26,7 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 			eCouldNotUseGridFinder = 1,
 			ePointerIsNULL = 2,
 			eAlgorithmFailure = 3,
-			// The names 026 uses.
+			// The names StateMachine.AutoFocusControl uses.
 			FailCouldNotFindGrid = eCouldNotUseGridFinder,
 			FailPointerNull = ePointerIsNULL,
 			Fail = eAlgorithmFailure,
@@ -212,8 +212,8 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 			{
 				// The first accepted image with nonzero resolution in both axes fixes the pixel
 				// scale. Every later image must match it exactly.
-				MicronsPerPixelX = (double)bmImg.PixelResolution.X;
-				MicronsPerPixelY = (double)bmImg.PixelResolution.Y;
+				MicronsPerPixelX = bmImg.PixelResolution.X;
+				MicronsPerPixelY = bmImg.PixelResolution.Y;
 			}
 			return (true);
 
