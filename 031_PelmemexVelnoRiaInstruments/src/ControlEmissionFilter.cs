@@ -7,7 +7,7 @@ using Pelmemex.VelnoRia.Common;
 namespace Pelmemex.VelnoRia.Instruments
 {
     /// <summary>
-    /// Emission filter wheel state machine (026 VelnoRiaControl and AutoFocusControl use it), the
+    /// Emission filter wheel state machine (StateMachine's VelnoRiaControl and AutoFocusControl use it), the
     /// twin of ControlExcitationFilter on FunctionalEmissionFilterWheel: init, home, set position
     /// (Obj1 = zero-based position) and is-done.
     /// </summary>

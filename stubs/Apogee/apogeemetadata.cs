@@ -1,5 +1,5 @@
 // Stand-in for the Apogee camera's COM interop (apogeemetadata, the tlbimp of Apogee's ActiveX
-// driver Apogee.Camera2) used by 007 WrapperApogeeAPIs. No camera here: settings are kept, an
+// driver Apogee.Camera2) used by WrapperApogeeAPIs. No camera here: settings are kept, an
 // exposure is ready at once, the cooler reaches its set point and the image read leaves the buffer as is.
 namespace apogeemetadata
 {

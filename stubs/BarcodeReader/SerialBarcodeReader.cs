@@ -1,4 +1,4 @@
-// Stand-in for the chip barcode reader on its serial port (the Opticon reader that 034's
+// Stand-in for the chip barcode reader on its serial port (the Opticon reader that
 // Opticon_Barcode_Reader drives; a device, not to be had): the far end of a pseudo-terminal that
 // answers as the reader does. Commands come as ESC <code> CR; on the trigger command "Z" it reads
 // the chip in front of it and sends that chip's Barcode and CR (nothing while Barcode is null).

@@ -1,5 +1,5 @@
 // Stand-in for the FreeImage image-file wrapper (Pelmemex.VelnoRia.Wrappers.FreeImageAPIs over the
-// native FreeImage library) used by 034 FunctionalImageCapture. It writes what the program saves:
+// native FreeImage library) used by FunctionalImageCapture. It writes what the program saves:
 // one uncompressed grayscale TIFF of 16-bit (or 8-bit) samples, whatever the file extension.
 using System.IO;
 

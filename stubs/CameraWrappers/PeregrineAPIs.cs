@@ -1,5 +1,5 @@
 // Stand-in for the Peregrine camera API (Pelmemex.VelnoRia.Wrappers.PeregrineAPIs over the native
-// FLD_* driver) used by 034 Functional_Peregrine. The driver can't be had here: no camera answers,
+// FLD_* driver) used by Functional_Peregrine. The driver can't be had here: no camera answers,
 // so every call reports E_NotConnected.
 namespace Pelmemex.VelnoRia.Wrappers
 {

@@ -1,5 +1,5 @@
 // Stand-in for the FingerLakes (FLI) camera wrapper (Pelmemex.VelnoRia.Wrappers.WrapperFingerLakesLibrary
-// over FLI's native driver) used by 034 Functional_FingerLake. The driver can't be had here: no camera
+// over FLI's native driver) used by Functional_FingerLake. The driver can't be had here: no camera
 // answers, so every camera call fails with that reason in GetLastError.
 namespace Pelmemex.VelnoRia.Wrappers
 {

@@ -1,6 +1,7 @@
 // Stands in for Dorbevio.API (the SiLA framework maker's in-house utility library, not to be had):
 // the logger, the ISO 8601 duration converter, the XML serializer and the two web-service
-// attributes that parts 001 and 023 use, with only the members they call.
+// attributes that the SiLA contracts (Dorbevio.SilaPrinciples.Contracts, VelnoriaSilaDriver.Common.Contracts)
+// use, with only the members they call.
 using System;
 using System.Diagnostics;
 using System.IO;

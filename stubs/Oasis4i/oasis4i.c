@@ -1,5 +1,5 @@
-/* Stand-in for oasis4i.dll, the driver of the Objective Imaging OASIS-4i motion card (013's
-   Oasis4i P/Invoke surface, called by 034): a card whose moves finish at once, keeping axis
+/* Stand-in for oasis4i.dll, the driver of the Objective Imaging OASIS-4i motion card (the
+   Oasis4i P/Invoke surface in Pelmemex.VelnoRia.Wrappers, called by the functional controls): a card whose moves finish at once, keeping axis
    positions (X=1, Y=2, Z=3, F=4, T=5), axis settings and the filter changer in memory. Built as
    liboasis4i.so by stubs/Stubs.csproj; every call returns OI_OK (0) or OI_INVALIDARG (16). */
 #include <math.h>

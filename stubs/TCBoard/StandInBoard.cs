@@ -1,5 +1,5 @@
-// Stand-in for the thermocycler controller board (034's TCBoard and its firmware; the board is a device,
-// not to be had): an in-process board answering 034's firmware protocol on the frames the host queues
+// Stand-in for the thermocycler controller board (the board that TCBoard drives, and its firmware; the board is a device,
+// not to be had): an in-process board answering the FirmwareInterface protocol on the frames the host queues
 // (ACK, then DONE with its values), as the firmware would over the serial line. It is handed in through
 // TCBoard.CreateInterface, as Mono never raises SerialPort.DataReceived. The block is at the set
 // temperature (temp T) at once, and temp R reads it; each heater's zone of the block sits above it by

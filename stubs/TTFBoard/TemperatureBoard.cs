@@ -5,7 +5,7 @@
 // lies on its block: sensor row + 4 * column reads the block's zone of the heater on its side (left
 // columns and top rows at negative X and Y), as the cycler's board reads them (getraw T); otherwise
 // 25 °C each until whoever drives the stand-in sets them. Built into the program (not Stubs.dll)
-// because its frames are 011's TemperaturePoint.
+// because its frames are the program's TemperaturePoint.
 using System;
 using System.Linq;
 using System.Threading;

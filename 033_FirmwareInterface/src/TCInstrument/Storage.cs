@@ -1,5 +1,5 @@
-// The one class of 033's TCInstrument in the build, in the namespace of 034's thermocycler classes
-// that call it (034 and 011); the rest of TCInstrument is an older copy of those classes.
+// The one class of this TCInstrument folder in the build, in the namespace of the thermocycler classes
+// that call it (FunctionalControls.Thermocycler and VelnoRiaDataCollection); the rest of TCInstrument is an older copy of those classes.
 namespace FunctionalControls.Thermocycler
 {
     using System;

@@ -5,7 +5,7 @@ using FunctionalControls.Thermocycler;
 namespace Pelmemex.VelnoRia.FunctionalControls
 {
     /// <summary>
-    /// Singleton over the instrument's thermal cycler (034's PelmemexCycler, or the Eppendorf one
+    /// Singleton over the instrument's thermal cycler (FunctionalControls.Thermocycler's PelmemexCycler, or the Eppendorf one
     /// when the Pelmemex board does not start). Temperatures here are design (chip) temperatures;
     /// the cycler converts them to and from its own (chuck) temperatures.
     /// </summary>

@@ -31,7 +31,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         public enum eLampState
         {
             ON, OFF,
-            // the names callers use (026, 029, 031)
+            // the names callers use (StateMachine, LampService, Instruments)
             UNKNOWN, LAMP_ON = ON, eBulb_On = ON, WarmUp = ON, LAMP_OFF = OFF, eBulb_Off = OFF, Off = OFF
         }
 

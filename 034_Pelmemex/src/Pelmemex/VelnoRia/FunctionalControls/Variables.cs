@@ -72,7 +72,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         /// </summary>
         CI_DOSE_FREQ = 0,       // LED frequency count, compare with FLT calibration DAT file
         CO_EX_SH_TRIGGER = 0,   // One-shot pulse to trigger FLT EX shutter
-        ThermalCyclerPowerC = DO_TC_PWR_CTRL, // the name 026 uses
+        ThermalCyclerPowerC = DO_TC_PWR_CTRL, // the name StateMachine uses
     }
 
     public enum eImageFilePrefix
@@ -89,7 +89,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         ALL_Pelmemex_AI_Channels,
         ALL_Pelmemex_CO_Channels,
         ALL_Pelmemex_CI_Channels,
-        // 026's name for resetting inputs and outputs together
+        // StateMachine's name for resetting inputs and outputs together
         eBoth = ALL_Pelmemex_Channels,
     }
 
@@ -98,7 +98,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         HOME,       // Gripper's initial location, at start up or after power cycle
         GRIP,       // Position to engage / disengage with transfer stage
         RELEASE,    // Released gripper position
-        // the names 026 and 031 use (031's panel lists Close, SemiOpen, Open in this order)
+        // the names StateMachine and Instruments use (FormControlGripper lists Close, SemiOpen, Open in this order)
         Open = RELEASE, Loaded = GRIP, Release = RELEASE,
         enGripperPosClose = HOME, enGripperPosSemiOpen = GRIP, enGripperPosOpen = RELEASE,
     }
@@ -114,7 +114,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         HANDOFF,    // Chip hand off position within reach of gripper (if GRIP_POS_RELEASE)
         HOME,       // Normal "ready" position within Chamber
         UNKNOWN,    // Transfer stage position is unknown
-        // the names 031 uses
+        // the names Instruments uses
         E_TRANSFER_POS_POWER_ON = INIT, E_TRANSFER_POS_TRAY_OUT = EJECT, E_TRANSFER_POS_PICK_UP = HANDOFF, E_TRANSFER_POS_NOT_DEF = UNKNOWN,
     }
 
@@ -132,7 +132,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         /// UNKNOWN comes after USER_DEFINE, so its value is 6 and depends on every member above it.
         /// </summary>
         UNKNOWN,    // Z-Stage position is unknown
-        // the names 026 and 031 use; those that pass a position of their own move to it (USER_DEFINE)
+        // the names StateMachine and Instruments use; those that pass a position of their own move to it (USER_DEFINE)
         Home = HOME, HomePosition = HOME, E_Z_ZERO = HOME, DownPosition = DOWN, E_Z_BDL = DOWN,
         ContactPosition = CHIP_CONTACT, Vacuum_On = VACUUM_ON, VacuumOnPosition = VACUUM_ON,
         eDefaultFocus = FOCUS, DefaultFocusPosition = FOCUS,
@@ -159,7 +159,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         EMISSION_FILTER,    // 4
         EXCITATION_FILTER,  // 5
         FIFTH_AXIS,         // the XA1 board of the fifth (T) axis, as IsMotorDetected reads it
-        // the names 031 and 034 use
+        // the names Instruments and FunctionalControls use
         STAGE_Z = Z_STAGE, AXIS_F_FILTER_CONROUSEL = EMISSION_FILTER, AXIS_ID_T = EXCITATION_FILTER, AXIS_T_FILTER_TURRET = EXCITATION_FILTER,
         // 0 is reserved for FLT internal use
     }
