@@ -54,7 +54,7 @@ namespace Pelmemex.VelnoRia.Instruments
         {
             // Both mapping arrays are sized from this count and filled by index, so adding an ID
             // means raising it and filling both arrays.
-            NumOfInternalMapping = (int)5;
+            NumOfInternalMapping = 5;
             m_FucMapping = new FUNCTION_MAPPING[NumOfInternalMapping];
             m_FucMapping[0].iFM_ID = (int)eFSM_Mapping.MFID_Init;
             m_FucMapping[0].funDelegate = new FunctionDelegate(Init);

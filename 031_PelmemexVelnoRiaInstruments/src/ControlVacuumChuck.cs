@@ -273,6 +273,6 @@ namespace Pelmemex.VelnoRia.Instruments
 	/// </summary>
 	public enum eVacMotorState
 	{
-		LOCATE = (int)STATE_NAME.FS_VAC_HOLD,
+		LOCATE = STATE_NAME.FS_VAC_HOLD,
 	}
 }

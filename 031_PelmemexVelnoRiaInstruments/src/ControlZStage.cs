@@ -432,7 +432,7 @@ namespace Pelmemex.VelnoRia.Instruments
                 strDebugMsg = "<<Z-Stage Control>>"
                     + "Moving Position =" + dPos.ToString()
                     + " > UpperLimit=" + objZStage.PositionUpperLimit.ToString();
-                Logger.Log.AppendError((Enum)(eAcqERROR.ERR_GENERAL_EXCEPTION + (-14400)), strDebugMsg);
+                Logger.Log.AppendError(eAcqERROR.ERR_GENERAL_EXCEPTION + (-14400), strDebugMsg);
                 return false;
             }
 
@@ -441,7 +441,7 @@ namespace Pelmemex.VelnoRia.Instruments
                 strDebugMsg = "<<Z-Stage Control>>"
                     + "Moving Position=" + dPos.ToString()
                     + " < VacuumOnPosition=" + objZStage.VacuumOnPosition.ToString();
-                Logger.Log.AppendError((Enum)(eAcqERROR.ERR_GENERAL_EXCEPTION + (-14401)), strDebugMsg);
+                Logger.Log.AppendError(eAcqERROR.ERR_GENERAL_EXCEPTION + (-14401), strDebugMsg);
                 return false;
             }
 

@@ -470,7 +470,7 @@ namespace Pelmemex.VelnoRia.Instruments
             Info.dCurrentPosition = -1;
             Info.dStepSize = -1;
             Info.iStepsPerRev = -1;
-            Info.siStatusWord = (short)-1;
+            Info.siStatusWord = -1;
             Info.iRampLUTIndex = -1;
             Info.iAxisMaxMove = -1;
             FunctionalMotionControlBaseClass.GetMotorInfo(ref Info);

@@ -1159,7 +1159,7 @@ namespace Pelmemex.VelnoRia.Instruments
 			// The selected index is passed as the position kind, so it depends on the item order
 			// set in LoadControlZStage (0 Down, 1 Home, 2 Contact, 3 VacuumOn, 4 DefaultFocus, 5
 			// WallOut). Reordering those items changes which position is requested.
-			ObjControlZStage.SetState(STATE_NAME.SET_ZSTAGE, m_ComboBox_ZStageHeight.SelectedIndex, (double)dPosition);	
+			ObjControlZStage.SetState(STATE_NAME.SET_ZSTAGE, m_ComboBox_ZStageHeight.SelectedIndex, dPosition);	
 			m_Btn_GetState_Click(sender, e);
 			
 			//Check the final position and make adjustments if required.

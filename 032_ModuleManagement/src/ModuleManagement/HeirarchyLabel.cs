@@ -47,7 +47,7 @@ namespace ModuleManagement
         /// </summary>
         public HeirarchyLabel this[int index]
         {
-            get { return listLabel[index] as HeirarchyLabel; }
+            get { return listLabel[index]; }
             set { listLabel[index] = value; }
         }
 

@@ -83,7 +83,7 @@ namespace ModuleManagement
 				for (int x = 0; x < szExecutablePath.Length;x++)
 				{
 					string szTemp = szExecutablePath[x].ToString();
-					if (delimiter == (char)szTemp[0])
+					if (delimiter == szTemp[0])
 						nLastPos = x;
 				}
 

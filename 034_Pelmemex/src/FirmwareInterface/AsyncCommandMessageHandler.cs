@@ -133,7 +133,7 @@ namespace FirmwareInterface
 					{
 						// Error replies must carry an IntParameter first. Any other reply shape
 						// throws here on the receive path.
-						int errcode = (int)((IntParameter)message.Parameters[0]).Value;
+						int errcode = ((IntParameter)message.Parameters[0]).Value;
 						cmdr.ErrorCode = errcode;
 						cmdr.Result = null;
 						cmdr.State = CommandMessageStates.Error;

@@ -292,7 +292,7 @@ namespace FirmwareInterface
 					// only parameter for nack and error is the actual integer error code
 					if(m.Parameters.Count > 0 && m.Parameters[0] is IntParameter)
 					{
-						int errcode = (int)((IntParameter)m.Parameters[0]).Value;
+						int errcode = ((IntParameter)m.Parameters[0]).Value;
 						// Device codes that are not defined in MessageErrorCodes are reported as
 						// Undefined.
 						if(Enum.IsDefined(typeof(MessageErrorCodes), errcode))

@@ -28,7 +28,7 @@ namespace FirmwareInterface
 			p = new IntParameter(0);
 			parameterTypes.Add(p.Prefix, p);
 			
-			p = new DecimalParameter((decimal)0);
+			p = new DecimalParameter(0);
 			parameterTypes.Add(p.Prefix, p);
 			
 			p = new CharParameter('c');

@@ -177,8 +177,8 @@ namespace FirmwareInterface
 			msg.Name = "getconf";
 			CommandMessageResult result = messageHandler.Execute(msg);
 
-			this.setupCount = (int)((IntParameter)result.Parameters[0]).Value;
-            int firmwareRevision = (int)((IntParameter)result.Parameters[1]).Value;
+			this.setupCount = ((IntParameter)result.Parameters[0]).Value;
+            int firmwareRevision = ((IntParameter)result.Parameters[1]).Value;
 		    // The revision is stored as a decimal string; the version checks convert it back with
 		    // Convert.ToInt32.
 		    firmwareVersion = firmwareRevision.ToString();
@@ -220,9 +220,9 @@ namespace FirmwareInterface
 			
 			result = messageHandler.Execute(msg);
         
-            fanLid = (int)((IntParameter)result.Parameters[0]).Value;
-            fanHeatSink = (int)((IntParameter)result.Parameters[1]).Value;
-            fanChassis = (int)((IntParameter)result.Parameters[2]).Value;
+            fanLid = ((IntParameter)result.Parameters[0]).Value;
+            fanHeatSink = ((IntParameter)result.Parameters[1]).Value;
+            fanChassis = ((IntParameter)result.Parameters[2]).Value;
         
             return true; // good data
         }

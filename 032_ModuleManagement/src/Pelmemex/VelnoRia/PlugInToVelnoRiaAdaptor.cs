@@ -25,7 +25,7 @@ namespace Pelmemex.VelnoRia
 		{
 			foreach (var mef in plugInService.PlugInMenuList)
 			{
-				if (!((IPlugInAttribute)mef.Metadata).Disabled)
+				if (!mef.Metadata.Disabled)
 					Console.AddPlugInSubMenuItem(mef.Value.BarItem);
 			}
 

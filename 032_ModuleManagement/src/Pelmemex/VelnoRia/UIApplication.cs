@@ -881,11 +881,11 @@ namespace Pelmemex.VelnoRia
                 }
                 else if (currentDataNode.DataTableItem("displayIcon") is System.Drawing.Bitmap)
                 {
-                    m_Console.TreeView.ImageList.Images.Add((System.Drawing.Image)(currentDataNode.DataTableItem("displayIcon") as System.Drawing.Bitmap));
+                    m_Console.TreeView.ImageList.Images.Add(currentDataNode.DataTableItem("displayIcon") as System.Drawing.Bitmap);
                 }
                 else if (currentDataNode.DataTableItem("displayIcon") is System.Drawing.Icon)
                 {
-                    m_Console.TreeView.ImageList.Images.Add((System.Drawing.Icon)(currentDataNode.DataTableItem("displayIcon") as System.Drawing.Icon));
+                    m_Console.TreeView.ImageList.Images.Add(currentDataNode.DataTableItem("displayIcon") as System.Drawing.Icon);
                 }
                 // The new image is the last one in the list, so its index is Count - 1. Example:
                 // with 4 images before the Add, the new one gets index 4 and is keyed by the
@@ -1064,7 +1064,7 @@ namespace Pelmemex.VelnoRia
 
         public virtual void ChangeRootNameToOriginal()
         {
-            ((TreeNode)(m_Console.TreeView.Nodes[0])).Text = "Chip Run Summary";
+            m_Console.TreeView.Nodes[0].Text = "Chip Run Summary";
             return;
         }
 
@@ -2008,7 +2008,7 @@ namespace Pelmemex.VelnoRia
                 m_Timer.Start();
                 // The file name is passed to the worker as its argument, and
                 // OnLoadChipRunFileBackground casts it back to a string.
-                this.m_BackgroundWorker.RunWorkerAsync((object)szFileName);
+                this.m_BackgroundWorker.RunWorkerAsync(szFileName);
                 return true;
             }
             else
@@ -2079,7 +2079,7 @@ namespace Pelmemex.VelnoRia
                 }
                 else if (treeModuleTreeRoot.DataTableItem("displayIcon") is System.Drawing.Bitmap)
                 {
-                    m_Console.TreeView.ImageList.Images.Add((System.Drawing.Image)(treeModuleTreeRoot.DataTableItem("displayIcon") as System.Drawing.Bitmap));
+                    m_Console.TreeView.ImageList.Images.Add(treeModuleTreeRoot.DataTableItem("displayIcon") as System.Drawing.Bitmap);
                 }
                 else if (treeModuleTreeRoot.DataTableItem("displayIcon") is System.Drawing.Icon)
                 {

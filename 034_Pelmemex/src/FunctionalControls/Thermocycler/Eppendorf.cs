@@ -603,7 +603,7 @@ namespace FunctionalControls.Thermocycler
                 tempBuff[tempBuffIndex] = (byte)text[i];
                 tempBuffIndex++;
             }
-            tempBuff[tempBuffIndex] = (byte)ETX;
+            tempBuff[tempBuffIndex] = ETX;
             tempBuffIndex++;
             // Checksum is XOR from the first command char through ETX, skipping EOT, addresses and
             // STX.

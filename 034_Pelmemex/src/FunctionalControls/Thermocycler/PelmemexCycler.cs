@@ -197,8 +197,8 @@ namespace FunctionalControls.Thermocycler
 					UInt16 hcAdjust = board.ReadEEPROM(20);
 					UInt16 ccAdjust = board.ReadEEPROM(22);
 					board.EndEEPROM();
-					hardwareConfig.Calibration.HeatingAdjust = ((decimal)hcAdjust - 1000M) / 1000M;
-					hardwareConfig.Calibration.CoolingAdjust = ((decimal)ccAdjust - 1000M) / 1000M;
+					hardwareConfig.Calibration.HeatingAdjust = (hcAdjust - 1000M) / 1000M;
+					hardwareConfig.Calibration.CoolingAdjust = (ccAdjust - 1000M) / 1000M;
 
 				}
 				catch (Exception ex)

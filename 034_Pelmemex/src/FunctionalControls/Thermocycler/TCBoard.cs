@@ -172,7 +172,7 @@ namespace FunctionalControls.Thermocycler
                         // Take the next byte
                         byte2 = ByteString[Bytepointer];
                         // And combine it with the first to create one data word.
-                        data = (UInt16)(((UInt16)byte2 * 256) + byte1);
+                        data = (UInt16)((byte2 * 256) + byte1);
                         // Write the new data location to EEProm
                         WriteEEPROM((UInt16)(EEAddr + BoardSerialNumberEEPROMAddress), data);
                         //Bump the string pointer
@@ -275,8 +275,8 @@ namespace FunctionalControls.Thermocycler
             if (ReadEEPROM(RampRateAdjustmentAddress) == 0x4731)
             {
                 // This reverses the write encoding: 1050 gives (1050-1000)/1000 = 0.05.
-                heat_delta = ((decimal)ReadEEPROM(RampRateAdjustmentAddress + 2) - new decimal(1000)) / new decimal(1000);
-                cool_delta = ((decimal)ReadEEPROM(RampRateAdjustmentAddress + 4) - new decimal(1000)) / new decimal(1000);
+                heat_delta = (ReadEEPROM(RampRateAdjustmentAddress + 2) - new decimal(1000)) / new decimal(1000);
+                cool_delta = (ReadEEPROM(RampRateAdjustmentAddress + 4) - new decimal(1000)) / new decimal(1000);
             }
             SetRampRateDelta(heat_delta, cool_delta);
 
@@ -295,7 +295,7 @@ namespace FunctionalControls.Thermocycler
         public void ClearCalibrationStored()
         {
             BeginEEPROM();
-            WriteEEPROM(CalibrationStoredEEPROMAddress, (UInt16)0);
+            WriteEEPROM(CalibrationStoredEEPROMAddress, 0);
             EndEEPROM();
         }
 

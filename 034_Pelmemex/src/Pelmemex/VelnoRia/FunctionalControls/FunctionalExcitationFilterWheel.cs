@@ -264,7 +264,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
                     return this.m_EX_FilterTypeParameters[i].Wavelength;
                 }
             }
-            return (double)0;
+            return 0;
         }
 
         #endregion // private methods

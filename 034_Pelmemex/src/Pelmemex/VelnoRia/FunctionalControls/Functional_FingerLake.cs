@@ -409,7 +409,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
                             uuu[i] = FindClosestPixel(x, y, xdirection[i], ydirection[i], out xx[i], out yy[i]);
                             if (uuu[i])
                             {
-                                ddd[i] = (float)Math.Sqrt((float)((x - xx[i]) * (x - xx[i]) + (y - yy[i]) * (y - yy[i])));
+                                ddd[i] = (float)Math.Sqrt((x - xx[i]) * (x - xx[i]) + (y - yy[i]) * (y - yy[i]));
                                 ddists += ddd[i];
                             }
                             else

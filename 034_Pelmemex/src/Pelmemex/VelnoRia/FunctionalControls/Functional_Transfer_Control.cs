@@ -107,7 +107,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
                     Log.ActiveLog.GetContext("VelnoRia").End();
                     return -1;
                 }
-                NI6229_IO_Control IO_Control = NI6229_IO_Control.GetSingleton() as NI6229_IO_Control;
+                NI6229_IO_Control IO_Control = NI6229_IO_Control.GetSingleton();
 
                 // The DO_OPTOS_PWR output is switched off before InitStage runs.
                 IO_Control.SetDOChannel(ePelmemex_Signal_Names.DO_OPTOS_PWR, false);

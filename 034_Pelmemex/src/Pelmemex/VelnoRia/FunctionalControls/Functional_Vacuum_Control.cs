@@ -32,12 +32,12 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             get
             {
                 // The device is fetched again on each access rather than stored in a field.
-                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton() as Functional_IO_CONTROL;
+                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton();
                 return localHalDevice.DO_VAC_PMP_CTRL;
             }
             set
             {
-                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton() as Functional_IO_CONTROL;
+                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton();
                 localHalDevice.DO_VAC_PMP_CTRL = value;
             }
         }
@@ -49,12 +49,12 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         {
             get
             {
-                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton() as Functional_IO_CONTROL;
+                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton();
                 return localHalDevice.DO_VAC_VALVE_CTRL;
             }
             set
             {
-                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton() as Functional_IO_CONTROL;
+                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton();
                 localHalDevice.DO_VAC_VALVE_CTRL = value;
             }
         }
@@ -66,7 +66,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         {
             get
             {
-                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton() as Functional_IO_CONTROL;
+                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton();
                 return localHalDevice.DI_VACUUM_SENSED;
             }
         }
@@ -75,7 +75,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         {
             get
             {
-                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton() as Functional_IO_CONTROL;
+                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton();
                 return localHalDevice.DI_ATM_SENSED;
             }
         }
@@ -87,7 +87,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         {
             get
             {
-                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton() as Functional_IO_CONTROL;
+                Functional_IO_CONTROL localHalDevice = Functional_IO_CONTROL.GetSingleton();
                 return localHalDevice.AI_VAC_SW_ANALOG_OUT;
             }
         }

@@ -187,8 +187,8 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             }
 
             Logger.Log.Append("Moving Z axis",
-                Logger.Log.FormatContent("Z position name", (object)ZStagePos),
-                Logger.Log.FormatContent("Actual position", (object)dPosToGo));
+                Logger.Log.FormatContent("Z position name", ZStagePos),
+                Logger.Log.FormatContent("Actual position", dPosToGo));
 
             //Save it to the memory for disaply purpose
             Utilities.ZCurrentStagePos = dPosToGo;

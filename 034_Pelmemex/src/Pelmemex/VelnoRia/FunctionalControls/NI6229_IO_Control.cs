@@ -267,7 +267,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
 
                 // Takes one input snapshot before the 500 ms poll is registered, so DI and AI
                 // arrays hold hardware values as soon as construction returns.
-                ReadAllInputs_WorkerTimer_Callback((object)this);
+                ReadAllInputs_WorkerTimer_Callback(this);
                 {
                     // The handler is static and added with +=, so each new instance after
                     // ReleaseSingleton adds another handler rather than replacing one;
@@ -944,13 +944,13 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         public void OnCheckAIInput(Int32 iExpectDispatchInMs)
         {
             if (CheckAIInputAction != null)
-                CheckAIInputAction((object)iExpectDispatchInMs);
+                CheckAIInputAction(iExpectDispatchInMs);
         }
 
 
         public void ReadAllInputs_WorkerTimer_Callback(Int32 iExpectDispatchInMs)
         {
-            ReadAllInputs_WorkerTimer_Callback((object)this);
+            ReadAllInputs_WorkerTimer_Callback(this);
         }
 
         static private Object ReadDIChannelsObjectSync = new Object();

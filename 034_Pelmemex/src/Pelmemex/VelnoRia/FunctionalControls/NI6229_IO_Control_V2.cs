@@ -241,7 +241,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
                 ArmDoseMeterCount(COUNTER_IO_CTR1, DOSE_METER_READING_PORT, DOSE_METER_TRIGGER_PORT, false, 0);
 
                 System.Diagnostics.Trace.WriteLine("Dose Meter is reading without Trigger.\nWait for 1 second..");
-                System.Threading.Thread.Sleep((int)(1000)); //1 sec
+                System.Threading.Thread.Sleep(1000); //1 sec
             }
             else
             {
