@@ -148,8 +148,7 @@ public class SerialPortBootInterface : BootInterface
   {
     // Throws TimeoutException when nothing arrives within ReadTimeout; AutoBaudLock catches it to
     // retry.
-    byte d = (byte)serialPort.ReadByte();
-    return d;
+    return (byte)serialPort.ReadByte();
   }
 
   public override bool HasReceivedBytes()

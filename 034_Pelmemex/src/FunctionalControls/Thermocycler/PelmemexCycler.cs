@@ -583,8 +583,7 @@ namespace FunctionalControls.Thermocycler
 
 		public override decimal VacuumValue()
 		{
-			decimal p = Math.Max(-101.5M, Math.Min(0M, 6.894757293168361M * (board.ReadVacuum() - 14.7M)));
-			return p;
+			return Math.Max(-101.5M, Math.Min(0M, 6.894757293168361M * (board.ReadVacuum() - 14.7M)));
 		}
 
 		public override bool IsAtmSensed()

@@ -317,8 +317,7 @@ namespace FunctionalControls.Thermocycler
             UInt16 tmpCode1 = ReadEEPROM(CalibrationCode1EEPROMAddress);
             UInt16 tmpCode2 = ReadEEPROM(CalibrationCode2EEPROMAddress);
             EndEEPROM();
-            bool rv = ((code1 == tmpCode1) && (code2 == tmpCode2));
-            return rv;
+            return ((code1 == tmpCode1) && (code2 == tmpCode2));
         }
 
         public void SaveCalibrationCode(UInt16 code1, UInt16 code2)

@@ -91,8 +91,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
 
         private int GetNumOfBytesReceived()
         {
-            int iBytesReceived = ObjOpticon_Barcode_Reader.GetNumOfBytesReceived();
-            return iBytesReceived;
+            return ObjOpticon_Barcode_Reader.GetNumOfBytesReceived();
         }
 
         /// <summary>
@@ -494,8 +493,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         /// <returns></returns>
         public int GetNumOfBytesReceived()
         {
-            int iBytesReceived = m_SerialPort.BytesToRead;
-            return iBytesReceived;
+            return m_SerialPort.BytesToRead;
         }
 
         public bool Receive(ref Byte[] ReceivedData)
