@@ -197,8 +197,8 @@ namespace FunctionalControls.Thermocycler
 					UInt16 hcAdjust = board.ReadEEPROM(20);
 					UInt16 ccAdjust = board.ReadEEPROM(22);
 					board.EndEEPROM();
-					hardwareConfig.Calibration.HeatingAdjust = ((decimal)hcAdjust - 1000M) / 1000M;
-					hardwareConfig.Calibration.CoolingAdjust = ((decimal)ccAdjust - 1000M) / 1000M;
+					hardwareConfig.Calibration.HeatingAdjust = (hcAdjust - 1000M) / 1000M;
+					hardwareConfig.Calibration.CoolingAdjust = (ccAdjust - 1000M) / 1000M;
 
 				}
 				catch (Exception ex)
@@ -583,8 +583,7 @@ namespace FunctionalControls.Thermocycler
 
 		public override decimal VacuumValue()
 		{
-			decimal p = Math.Max(-101.5M, Math.Min(0M, 6.894757293168361M * (board.ReadVacuum() - 14.7M)));
-			return p;
+			return Math.Max(-101.5M, Math.Min(0M, 6.894757293168361M * (board.ReadVacuum() - 14.7M)));
 		}
 
 		public override bool IsAtmSensed()
