@@ -452,8 +452,8 @@ namespace Pelmemex.VelnoRia.UIControls
 
 			// Inverse of CanvasToClient. The result is truncated to whole canvas pixels, so it can
 			// be off by one pixel.
-			return new System.Drawing.Point( (int)( (float)( pt.X / ratioX ) + (float)rcControl.Left ),
-				(int)( (float)( pt.Y / ratioY ) + (float)rcControl.Top ) );
+			return new System.Drawing.Point( (int)( pt.X / ratioX + (float)rcControl.Left ),
+				(int)( pt.Y / ratioY + (float)rcControl.Top ) );
 		}
 
 		#endregion Form View Paint Methods

@@ -403,7 +403,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
                 }
                 else
                 {
-                    lookup.minimum = (float)(minvalue + steprange * s);
+                    lookup.minimum = minvalue + steprange * s;
                     lookup.minCompare = ColorLookup.Comparator.GreaterEqual;
                     // Middle bands are labelled with their centre value. For example, the 2.5-wide
                     // band starting at 5 is labelled 6.25.
@@ -421,7 +421,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
                 }
                 else
                 {
-                    lookup.maximum = (float)(minvalue + steprange * (s + 1));
+                    lookup.maximum = minvalue + steprange * (s + 1);
                     lookup.maxCompare = ColorLookup.Comparator.Less;
                 }
 

@@ -304,7 +304,7 @@ namespace Pelmemex.VelnoRia.MatrixUI
 				// Draw a section for as many cell colors that exist
 				for (int i = 0; i < thisItem.Cell.SpecifiedColors.Count; i++)
 				{
-					Color theColor = (Color)thisItem.Cell.SpecifiedColors[i];
+					Color theColor = thisItem.Cell.SpecifiedColors[i];
 					// With an empty colour list the loop never runs and nothing is drawn, so the
 					// division by zero is never reached.
 					int barWidth = width / thisItem.Cell.SpecifiedColors.Count;
