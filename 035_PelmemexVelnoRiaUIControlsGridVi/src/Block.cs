@@ -108,10 +108,8 @@ namespace Pelmemex.VelnoRia.UIControls.GridViewport
 			// the width and height.
 			set
 			{
-				SizeF blockSize = value;
-
-				this.blockSize.Width =  blockSize.Width;
-				this.blockSize.Height = blockSize.Height;
+				this.blockSize.Width =  value.Width;
+				this.blockSize.Height = value.Height;
 
 				float links = this.blockSize.Width / 2.0F; // Left is negative.
 				float oben = this.blockSize.Height / 2.0F; // Up is negative.

@@ -92,9 +92,8 @@ namespace Pelmemex.VelnoRia.UIControls.GridViewport
         {
             get { return gridSize; }
             set {
-                var gs = value;
-                gridSize.Width = gs.Width;
-                gridSize.Height = gs.Height;
+                gridSize.Width = value.Width;
+                gridSize.Height = value.Height;
                 float halfWidth = gridSize.Width / 2f;
                 float halfHeight = gridSize.Height / 2f;
                 SetInitialHandlesMaterialCoordinates(X[0], halfWidth, halfHeight);

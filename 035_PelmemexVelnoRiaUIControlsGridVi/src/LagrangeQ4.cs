@@ -21,9 +21,8 @@ namespace Pelmemex.VelnoRia.UIControls.GridViewport
             get { return new PointF(zai, eta); }
             set
             {
-                var z = value;
-                zai = z.X;
-                eta = z.Y;
+                zai = value.X;
+                eta = value.Y;
             }
         }
 
