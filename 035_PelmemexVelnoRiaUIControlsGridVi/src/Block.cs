@@ -111,10 +111,10 @@ namespace Pelmemex.VelnoRia.UIControls.GridViewport
 				this.blockSize.Width =  value.Width;
 				this.blockSize.Height = value.Height;
 
-				float links = this.blockSize.Width / 2.0F; // Left is negative.
-				float oben = this.blockSize.Height / 2.0F; // Up is negative.
+				float halfWidth = this.blockSize.Width / 2.0F; // Left is negative.
+				float halfHeight = this.blockSize.Height / 2.0F; // Up is negative.
 
-				SetInitialHandlesMaterialCoordinates(X[0], links, oben);
+				SetInitialHandlesMaterialCoordinates(X[0], halfWidth, halfHeight);
 			}
 		}
 
@@ -146,10 +146,10 @@ namespace Pelmemex.VelnoRia.UIControls.GridViewport
 			X = new PointF[10];      // "Actual physical coordinates for block".
 			X[0] = center;         // This is the center.
 
-			float links = this.blockSize.Width / 2.0F; // Left is negative.
-			float oben = this.blockSize.Height / 2.0F; // Up is negative.
+			float halfWidth = this.blockSize.Width / 2.0F; // Left is negative.
+			float halfHeight = this.blockSize.Height / 2.0F; // Up is negative.
 
-			SetInitialHandlesMaterialCoordinates(X[0], links, oben);
+			SetInitialHandlesMaterialCoordinates(X[0], halfWidth, halfHeight);
 
 			u = new PointF[TotalHandles];
 
@@ -380,10 +380,10 @@ namespace Pelmemex.VelnoRia.UIControls.GridViewport
 				//  If we are loosing handles, we most recover the hidden ones.
 				// We recover our to a rectangular shape.
 
-				float links = blockSize.Width / 2.0F; // Left is negative.
-				float oben = blockSize.Height / 2.0F; // Up is negative.
+				float halfWidth = blockSize.Width / 2.0F; // Left is negative.
+				float halfHeight = blockSize.Height / 2.0F; // Up is negative.
 
-				SetInitialHandlesMaterialCoordinates(X[0], links, oben);
+				SetInitialHandlesMaterialCoordinates(X[0], halfWidth, halfHeight);
 			}
 
 			// This is here to enable "move while undegenerating."
