@@ -215,7 +215,7 @@ namespace Pelmemex.VelnoRia.UIControls.GridViewport
                     foreach (GraphicsEntity entity in ActiveGraphicsEntities)
                     {
                         // The first entity whose body is hit wins.
-                        if (entity.HitTest(startPoint) == 0)
+                        if (entity.HitTest(startPoint) == (int)Reg.Inside)
                         {
                             editingGraphicsEntity = entity;
                             break;
