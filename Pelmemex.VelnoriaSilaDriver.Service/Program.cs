@@ -7,8 +7,8 @@ using VelnoriaSilaDriver.Common.Contracts.ServiceContract;
 namespace Pelmemex.VelnoriaSilaDriver.Service
 {
     /// <summary>
-    /// Hosts the SiLA driver on loopback until its (minimized) window is closed, which is how 026's
-    /// SiLAService.KillSilaService ends it; then releases the program's remoting lock.
+    /// Hosts the SiLA driver on loopback until its (minimized) window is closed, which is how
+    /// StateMachine.SiLAService.KillSilaService ends it; then releases the program's remoting lock.
     /// </summary>
     public static class Program
     {

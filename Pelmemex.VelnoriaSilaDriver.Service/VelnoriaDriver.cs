@@ -16,8 +16,8 @@ namespace Pelmemex.VelnoriaSilaDriver.Service
     public class VelnoriaSubStateMachine : SilaSubStateMachine { }
 
     /// <summary>
-    /// The SiLA driver: the mandatory commands run on 001's DeviceControl, the device commands drive
-    /// the running VelnoRia program through 019's RemoteInterface (Reset connects to it).
+    /// The SiLA driver: the mandatory commands run on DeviceControl, the device commands drive
+    /// the running VelnoRia program through RemoteInterface (Reset connects to it).
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class VelnoriaDriver : IVelnoriaDriver
