@@ -52,7 +52,7 @@ namespace VelnoRiaDataCollection
 			// The executor is created only after the lock is held, so events that arrive before
 			// this point find it null and are not queued.
 			executor = new GUIExecutor(this);
-			((StateMachine.StateMachineExecutor)executor).Environment.Start();
+			executor.Environment.Start();
 			executor.Start("GUI.Executor");
 		}
 
@@ -122,7 +122,7 @@ namespace VelnoRiaDataCollection
 			// another client holds the lock.
 			Lock();
 
-			(((StateMachine.StateMachineExecutor)executor).Environment as AsynchronousEnvironment).Start("GUI");
+			(executor.Environment as AsynchronousEnvironment).Start("GUI");
 			executor.Start("GUI.Executor");
 		}
 
