@@ -102,8 +102,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
         /// </summary>
         public bool CheckDeviceIdOk(string deviceId)
         {
-	        var result = DeviceId.Equals(deviceId, StringComparison.InvariantCultureIgnoreCase);
-			return result;
+	        return DeviceId.Equals(deviceId, StringComparison.InvariantCultureIgnoreCase);
         }
 
         /// <summary>

@@ -173,9 +173,7 @@ namespace VelnoRiaDataCollection
 
 		public ExecuteResult Execute(string command, object[] arguments)
 		{
-			ExecuteResult rv = server.Execute("velnoriagui.local", guid, command, arguments);
-
-			return rv;
+			return server.Execute("velnoriagui.local", guid, command, arguments);
 		}
 
 		public void Set(string parameter, object value)

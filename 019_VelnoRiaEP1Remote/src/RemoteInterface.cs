@@ -1616,8 +1616,7 @@ namespace VelnoRia_EP1_Remote
             // Combines the event name with the instrument's own text, for example "NO_CHIP:
             // <client text>". Returns null when there is no event, so timeout branches set their
             // own messages.
-            string result = lastError + ": " +client.GetLastError();
-            return result;
+            return lastError + ": " +client.GetLastError();
         }
     }
 }
