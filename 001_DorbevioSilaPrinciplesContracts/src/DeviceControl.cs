@@ -191,7 +191,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
             {
                 return new ComplexTypes.SiLAReturnValue
                            {
-                               returnCode = 6,
+                               returnCode = ReturnCodes.ErrorOnRequestId,
                                message = string.Format("{0} error on request id", MethodInfo.GetCurrentMethod().Name)
                            };
             }
@@ -200,7 +200,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
             // identification before this success path is reached.
             return new ComplexTypes.SiLAReturnValue
                        {
-                           returnCode = 1,
+                           returnCode = ReturnCodes.Success,
                            deviceClass = DeviceIdentification.SiLADeviceClass,
                            message = string.Format("{0} success", MethodInfo.GetCurrentMethod().Name),
                        };
@@ -234,7 +234,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                     currentTime = DateTime.Now;
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 6,
+                                       returnCode = ReturnCodes.ErrorOnRequestId,
                                        message = string.Format("{0} error on request id", MethodInfo.GetCurrentMethod().Name)
                                    };
                     return response;
@@ -252,7 +252,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                     currentTime = DateTime.Now;
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 1,
+                                       returnCode = ReturnCodes.Success,
                                        message = string.Format("{0} success", MethodInfo.GetCurrentMethod().Name)
                                    };
                     return response;
@@ -293,7 +293,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 6,
+                                       returnCode = ReturnCodes.ErrorOnRequestId,
                                        message = string.Format("{0} error on request id", MethodInfo.GetCurrentMethod().Name)
                                    };
                     return response;
@@ -304,7 +304,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response =  new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 5,
+                                       returnCode = ReturnCodes.ErrorOnLockId,
                                        message = string.Format("{0} error on lock id", MethodInfo.GetCurrentMethod().Name)
                                    };
                     return response;
@@ -318,7 +318,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 9,
+                                       returnCode = ReturnCodes.CommandNotAllowedInThisState,
                                        message =
                                            string.Format("{0} command not allowed in this state",
                                                          MethodInfo.GetCurrentMethod().Name)
@@ -338,7 +338,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 11,
+                                       returnCode = ReturnCodes.InvalidCommandParameter,
                                        message =
                                            string.Format("{0} parameter eventReceiverUri is invalid. Reason: {1}",
                                                          MethodInfo.GetCurrentMethod().Name, ex.Message)
@@ -408,7 +408,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                 asyncReturnValue.message = "Unable switched to STANDBY state through reset.";
                                 StateMachine.ErrorMe((asyncReturnValue.message));
                                 var end1 = DateTime.Now;
-                                asyncReturnValue.returnCode = 12;
+                                asyncReturnValue.returnCode = ReturnCodes.FinishedWithWarning;
                                 asyncReturnValue.duration = XmlConvert.ToString(end1 - start);
                             }
                             else
@@ -435,7 +435,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                 StateWatcher = new StateWatcher(eventReceiverUri);
                                 StateWatcher.StartWatcher();
                                 var end = DateTime.Now;
-                                asyncReturnValue.returnCode = 3;
+                                asyncReturnValue.returnCode = ReturnCodes.AsynchronousCommandHasFinished;
                                 asyncReturnValue.message = "Successfully switched to STANDBY state through reset.";
                                 asyncReturnValue.duration = XmlConvert.ToString(end - start);
                             }
@@ -445,7 +445,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                             asyncReturnValue.message = "Reset command failed.";
                             StateMachine.ErrorMe((asyncReturnValue.message));
                             var end = DateTime.Now;
-                            asyncReturnValue.returnCode = 12;
+                            asyncReturnValue.returnCode = ReturnCodes.FinishedWithWarning;
                             asyncReturnValue.duration = XmlConvert.ToString(end - start);
                         }
                         // The duration is parsed back into a TimeSpan just for the log line. Every
@@ -517,7 +517,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
 
                 response = new ComplexTypes.SiLAReturnValue
                                {
-                                   returnCode = 2
+                                   returnCode = ReturnCodes.AsynchronousCommandAccepted
                                };
                 return response;
             }
@@ -545,7 +545,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 5,
+                                       returnCode = ReturnCodes.ErrorOnLockId,
                                        message = string.Format("{0} error on lock id", MethodInfo.GetCurrentMethod().Name)
                                    };
                     return response;
@@ -558,7 +558,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 6,
+                                       returnCode = ReturnCodes.ErrorOnRequestId,
                                        message =
                                            string.Format("{0} error on request id",
                                                          MethodInfo.GetCurrentMethod().Name)
@@ -587,7 +587,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                              DeviceLock.Lock(lockId, pmsId, new EndpointAddress(eventReceiverUri),
                                                              lockTimeout, this);
                                              Log.WriteDebug("== {0} execution finished {1}", commandDescription.commandName, TimeSpanEx.ToTimeSpan(asyncReturnValue.duration));
-                                             asyncReturnValue.returnCode = 3;
+                                             asyncReturnValue.returnCode = ReturnCodes.AsynchronousCommandHasFinished;
                                              asyncReturnValue.message = "Successfully locked the device.";
                                              var end = DateTime.Now;
                                              asyncReturnValue.duration = XmlConvert.ToString(end - start);
@@ -638,7 +638,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
 
                 response = new ComplexTypes.SiLAReturnValue
                                {
-                                   returnCode = 2
+                                   returnCode = ReturnCodes.AsynchronousCommandAccepted
                                };
                 return response;
             }
@@ -666,7 +666,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 6,
+                                       returnCode = ReturnCodes.ErrorOnRequestId,
                                        message = string.Format("{0} error on request id", MethodInfo.GetCurrentMethod().Name)
                                    };
                     return response;
@@ -677,7 +677,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response =  new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 5,
+                                       returnCode = ReturnCodes.ErrorOnLockId,
                                        message = string.Format("{0} error on lock id", MethodInfo.GetCurrentMethod().Name)
                                    };
                     return response;
@@ -703,7 +703,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                                 var asyncReturnValue = new ComplexTypes.SiLAReturnValue
                                                                        {
                                                                            deviceClass = DeviceIdentification.SiLADeviceClass,
-                                                                           returnCode = 3,
+                                                                           returnCode = ReturnCodes.AsynchronousCommandHasFinished,
                                                                        };
                                                 var responseData = new ComplexTypes.ResponseData();
 
@@ -717,7 +717,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                                 if (!StateMachine.CanSet(State.idle))
                                                 {
                                                     var end1 = DateTime.Now;
-                                                    asyncReturnValue.returnCode = 9;
+                                                    asyncReturnValue.returnCode = ReturnCodes.CommandNotAllowedInThisState;
                                                     asyncReturnValue.message =
                                                         "Failed to switch to IDLE state through initialize.";
                                                     asyncReturnValue.duration = XmlConvert.ToString(end1 - start);
@@ -734,7 +734,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                                     {
                                                         StateMachine.SetState(State.idle);
                                                         var end = DateTime.Now;
-                                                        asyncReturnValue.returnCode = 3;
+                                                        asyncReturnValue.returnCode = ReturnCodes.AsynchronousCommandHasFinished;
                                                         asyncReturnValue.message =
                                                             "Successfully switched to IDLE state through initialize.";
                                                         asyncReturnValue.duration = XmlConvert.ToString(end - start);
@@ -744,7 +744,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                                         asyncReturnValue.message = "Initialize command failed.";
                                                         StateMachine.ErrorMe(asyncReturnValue.message);
                                                         var end = DateTime.Now;
-                                                        asyncReturnValue.returnCode = 12;
+                                                        asyncReturnValue.returnCode = ReturnCodes.FinishedWithWarning;
                                                         asyncReturnValue.duration = XmlConvert.ToString(end - start);
                                                     }
                                                 }
@@ -813,7 +813,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                     taskFactory.StartNew(action);
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 2
+                                       returnCode = ReturnCodes.AsynchronousCommandAccepted
                                    };
                     return response;
                 }
@@ -822,7 +822,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 // registered and no event is sent.
                 response = new ComplexTypes.SiLAReturnValue
                                {
-                                   returnCode = 9
+                                   returnCode = ReturnCodes.CommandNotAllowedInThisState
                                };
                 return response;
             }
@@ -848,7 +848,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 5,
+                                       returnCode = ReturnCodes.ErrorOnLockId,
                                        message = string.Format("{0} error on lock id", MethodInfo.GetCurrentMethod().Name)
                                    };
                     return response;
@@ -859,7 +859,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 6,
+                                       returnCode = ReturnCodes.ErrorOnRequestId,
                                        message =
                                            string.Format("{0} error on request id",
                                                          MethodInfo.GetCurrentMethod().Name)
@@ -883,7 +883,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                              // Unlock is unconditional here. The lock id was only
                                              // validated before the task started.
                                              DeviceLock.Unlock();
-                                             asyncReturnValue.returnCode = 3;
+                                             asyncReturnValue.returnCode = ReturnCodes.AsynchronousCommandHasFinished;
                                              asyncReturnValue.message = "Successfully unlocked the device.";
                                              var end = DateTime.Now;
                                              asyncReturnValue.duration = XmlConvert.ToString(end - start);
@@ -932,7 +932,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 // Abort.
                 response = new ComplexTypes.SiLAReturnValue
                                {
-                                   returnCode = 2,
+                                   returnCode = ReturnCodes.AsynchronousCommandAccepted,
                                    message =
                                        string.Format(
                                            "{0} asynchronous command asynchronous command accepted",
@@ -962,7 +962,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 5,
+                                       returnCode = ReturnCodes.ErrorOnLockId,
                                        message = string.Format("{0} error on lock id", MethodInfo.GetCurrentMethod().Name)
                                    };
                     return response;
@@ -973,7 +973,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 6,
+                                       returnCode = ReturnCodes.ErrorOnRequestId,
                                        message =
                                            string.Format("{0} error on request id",
                                                          MethodInfo.GetCurrentMethod().Name)
@@ -999,12 +999,12 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                              var result = StateMachine.SetState(State.paused);
                                              if (result)
                                              {
-                                                 asyncReturnValue.returnCode = 3;
+                                                 asyncReturnValue.returnCode = ReturnCodes.AsynchronousCommandHasFinished;
                                                  asyncReturnValue.message = "Successfully paused the device.";
                                              }
                                              else
                                              {
-                                                 asyncReturnValue.returnCode = 9;
+                                                 asyncReturnValue.returnCode = ReturnCodes.CommandNotAllowedInThisState;
                                                  asyncReturnValue.message =
                                                      string.Format("Unable to pause device while in state {0}.",
                                                                    StateMachine.CurrentState);
@@ -1051,7 +1051,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
 
                 response = new ComplexTypes.SiLAReturnValue
                                {
-                                   returnCode = 2,
+                                   returnCode = ReturnCodes.AsynchronousCommandAccepted,
                                    message =
                                        string.Format(
                                            "{0} asynchronous command asynchronous command accepted",
@@ -1081,7 +1081,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 5,
+                                       returnCode = ReturnCodes.ErrorOnLockId,
                                        message = string.Format("{0} error on lock id", MethodInfo.GetCurrentMethod().Name)
                                    };
                     return response;
@@ -1092,7 +1092,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 6,
+                                       returnCode = ReturnCodes.ErrorOnRequestId,
                                        message =
                                            string.Format("{0} error on request id",
                                                          MethodInfo.GetCurrentMethod().Name)
@@ -1116,12 +1116,12 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                              var result = StateMachine.SetState(State.idle);
                                              if (result)
                                              {
-                                                 asyncReturnValue.returnCode = 3;
+                                                 asyncReturnValue.returnCode = ReturnCodes.AsynchronousCommandHasFinished;
                                                  asyncReturnValue.message = "Successfully continued the device.";
                                              }
                                              else
                                              {
-                                                 asyncReturnValue.returnCode = 9;
+                                                 asyncReturnValue.returnCode = ReturnCodes.CommandNotAllowedInThisState;
                                                  asyncReturnValue.message =
                                                      string.Format("Unable to continue device while in state {0}.",
                                                                    StateMachine.CurrentState);
@@ -1168,7 +1168,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
 
                 response = new ComplexTypes.SiLAReturnValue
                                {
-                                   returnCode = 2,
+                                   returnCode = ReturnCodes.AsynchronousCommandAccepted,
                                    message =
                                        string.Format(
                                            "{0} asynchronous command asynchronous command accepted",
@@ -1199,7 +1199,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 6,
+                                       returnCode = ReturnCodes.ErrorOnRequestId,
                                        message = string.Format("{0} error on request id", MethodInfo.GetCurrentMethod().Name)
                                    };
                     return response;
@@ -1210,7 +1210,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 5,
+                                       returnCode = ReturnCodes.ErrorOnLockId,
                                        message = string.Format("{0} error on lock id", MethodInfo.GetCurrentMethod().Name)
                                    };
                     return response;
@@ -1235,7 +1235,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                                 var asyncReturnValue = new ComplexTypes.SiLAReturnValue
                                                                        {
                                                                            deviceClass = DeviceIdentification.SiLADeviceClass,
-                                                                           returnCode = 3,
+                                                                           returnCode = ReturnCodes.AsynchronousCommandHasFinished,
                                                                        };
                                                 var responseData = new ComplexTypes.ResponseData();
 
@@ -1269,14 +1269,14 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                                         // The value 7 goes into the response data only on a
                                                         // successful abort.
                                                         responseData.AddItem(7);
-                                                        asyncReturnValue.returnCode = 3;
+                                                        asyncReturnValue.returnCode = ReturnCodes.AsynchronousCommandHasFinished;
                                                         asyncReturnValue.message = "Abort successful: Switched to IDLE state through abort. Abort Action returned true.";
                                                         asyncReturnValue.duration = XmlConvert.ToString(end - start);
                                                     }
                                                     else
                                                     {
                                                         var end = DateTime.Now;
-                                                        asyncReturnValue.returnCode = 12;
+                                                        asyncReturnValue.returnCode = ReturnCodes.FinishedWithWarning;
                                                         asyncReturnValue.message = "Unable to Abort: Abort Action returned failed/false.";
                                                         asyncReturnValue.duration = XmlConvert.ToString(end - start);
                                                     }
@@ -1284,7 +1284,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                                 else
                                                 {
                                                     var end = DateTime.Now;
-                                                    asyncReturnValue.returnCode = 9;
+                                                    asyncReturnValue.returnCode = ReturnCodes.CommandNotAllowedInThisState;
                                                     asyncReturnValue.message =
                                                         "Unable to Abort: No Abort Action defined. Unable to switch to IDLE state through abort.";
                                                     asyncReturnValue.duration = XmlConvert.ToString(end - start);
@@ -1348,7 +1348,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                     taskFactory.StartNew(action);
                     response = new ComplexTypes.SiLAReturnValue
                                    {
-                                       returnCode = 2
+                                       returnCode = ReturnCodes.AsynchronousCommandAccepted
                                    };
                     return response;
                 }
@@ -1357,7 +1357,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 // synchronously and no event follows.
                 response = new ComplexTypes.SiLAReturnValue
                                {
-                                   returnCode = 9
+                                   returnCode = ReturnCodes.CommandNotAllowedInThisState
                                };
                 return response;
             }
@@ -1399,9 +1399,9 @@ namespace Dorbevio.SilaPrinciples.Contracts
             // Later checks overwrite earlier ones, so a bad lock id (5) takes precedence over a
             // bad request id (6), and either replaces the accepted code 2. Example: requestId
             // already in use and lockId wrong gives 5 with "Error on lock id".
-            commandResult.returnCode = 2;
-            commandResult.returnCode = requestIsValid ? commandResult.returnCode : 6;
-            commandResult.returnCode = lockIsValid ? commandResult.returnCode : 5;
+            commandResult.returnCode = ReturnCodes.AsynchronousCommandAccepted;
+            commandResult.returnCode = requestIsValid ? commandResult.returnCode : ReturnCodes.ErrorOnRequestId;
+            commandResult.returnCode = lockIsValid ? commandResult.returnCode : ReturnCodes.ErrorOnLockId;
 
             // The message follows the same precedence as the return code, so code and message
             // always come from the same failed check.
