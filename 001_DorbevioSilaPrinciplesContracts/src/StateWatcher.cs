@@ -82,7 +82,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                     string deviceId = string.Empty;
                     SiLAReturnValue returnValue = new SiLAReturnValue()
                     {
-                        returnCode = (int)ReturnCodes.Success
+                        returnCode = ReturnCodes.Success
                     };
                     StatusEvent statusEvent = new StatusEvent()
                     {
