@@ -1,5 +1,5 @@
-// The program's logging library (namespace Logger), written from its callers in 002, 011, 022,
-// 024, 026, 031 and 034. Entries go to plain text files; the configuration is plain XML.
+// The program's logging library (namespace Logger), written from its callers throughout the
+// program. Entries go to plain text files; the configuration is plain XML.
 using System;
 using System.Collections.Generic;
 using System.Text;

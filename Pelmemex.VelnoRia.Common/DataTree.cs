@@ -1,5 +1,5 @@
-// A tree of data nodes with a table of named items per node, written from its callers in 014
-// (menu items) and 032 (the module tree).
+// A tree of data nodes with a table of named items per node, written from its callers in the
+// matrix UI (menu items) and module management (the module tree).
 using System.Collections;
 using System.Collections.Generic;
 

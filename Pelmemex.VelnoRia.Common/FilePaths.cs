@@ -1,5 +1,5 @@
 // The program's folders and files, written from their callers. The application folder is the
-// parent of the working folder (the program starts in <application>\bin), as 024's
+// parent of the working folder (the program starts in <application>\bin), as
 // SystemConfigManager also takes it; every other path is derived from it on each read.
 using System.IO;
 

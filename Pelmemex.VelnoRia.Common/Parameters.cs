@@ -1,4 +1,5 @@
-// Analysis parameters kept with a chip run (012, 020, 032), written from their callers. A
+// Analysis parameters kept with a chip run (analysis engine, data model, module management),
+// written from their callers. A
 // parameter has a value (the low end when it is a range), an optional maximum and divide value,
 // selection values, a value range and named sub-parameters ("<probe>::<inlet>").
 using System;

@@ -1,6 +1,7 @@
-// Names shared by the state-machine controllers (022 base, 031 controllers, 026 callers).
+// Names shared by the state-machine controllers (CStateMachineBase, the instrument controllers,
+// their StateMachine callers).
 // STATE_NAME numbers are the Source/Target numbers of the transition tables: one block of one
-// hundred per device (state = its handler's MFID - 80000: e.g. vacuum Hold is 2901, as 031's
+// hundred per device (state = its handler's MFID - 80000: e.g. vacuum Hold is 2901, as
 // ControlGripper checks). Names that callers use for the same step of one device share a number.
 namespace Pelmemex.VelnoRia.Common
 {
@@ -43,7 +44,7 @@ namespace Pelmemex.VelnoRia.Common
         GRIPPER_OPEN = 2451, STATE_GRIPPER_DEFAULTPOSITION = 2451,
         GRIPPER_ACTION_CMD = 2452, STATE_GRIPPER_SETPOSITION = 2452,
 
-        // Emission filter (026's ControlEmissionFilter)
+        // Emission filter (ControlEmissionFilter)
         EMISSIONFILTER_INIT = 2500,
         EMISSIONFILTER_HOME = 2501,
         EMISSIONFILTER_SET_POSITION_CMD = 2502,

@@ -636,7 +636,8 @@ namespace Pelmemex.VelnoRia.Systems
 
 
         /// <summary>
-        /// The spectral cross-talk of Systems.SystemConfigManager under the name 012 uses.
+        /// The spectral cross-talk of Systems.SystemConfigManager under the name the analysis engine
+        /// framework uses (SystemConfigManager.SpectralCrossTalk).
         /// </summary>
         public class SpectralCrossTalk : global::Systems.SystemConfigManager.SpectralCrossTalk { }
 

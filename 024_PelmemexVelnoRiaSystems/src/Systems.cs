@@ -67,7 +67,7 @@ namespace Pelmemex.VelnoRia.Systems
         Temperature = 0,
         Vacuum,
         Voltage,
-        // The name 026 and the system XML use for a supply voltage input such as "24V".
+        // The name the state machine (VelnoRiaControl) and the system XML use for a supply voltage input such as "24V".
         Current = Voltage
     }
     #endregion
@@ -89,7 +89,7 @@ namespace Pelmemex.VelnoRia.Systems
         Filter8,
         Filter9,
         Filter10,
-        // The names 031 uses for the same ten positions.
+        // The names the instrument forms (FormControlExcitationFilter) use for the same ten positions.
         eExFilter_ROX = ROX_580_25,
         eExFilter_VIC = VIC_530_20,
         eExFilter_FAM = FAM_485_20,
@@ -142,7 +142,7 @@ namespace Pelmemex.VelnoRia.Systems.AutoFocus
     {
         CoarseFocusImage = 0,
         FineFocusImage,
-        // The names 026 uses.
+        // The names the state machine's focus controls use.
         eCoarse = CoarseFocusImage,
         eFine = FineFocusImage,
         eFT_Coarse = CoarseFocusImage,
