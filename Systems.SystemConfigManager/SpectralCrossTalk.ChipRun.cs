@@ -9,7 +9,7 @@ namespace Systems.SystemConfigManager
         public static SpectralCrossTalk GetChipRunSpectralCrossTalk(ChipRun chipRun)
         {
             SpectralCrossTalk crossTalk = new SpectralCrossTalk();
-            string systemConfig = chipRun == null ? null : chipRun.SystemConfig as string;
+            string systemConfig = chipRun == null ? null : chipRun.SystemConfig;
             if (string.IsNullOrEmpty(systemConfig))
                 return crossTalk;
             XmlDocument document = new XmlDocument();

@@ -62,7 +62,7 @@ namespace Pelmemex.VelnoRia.DataModel
                 }
                 nodalValuesMultipledByIntegralWeights += weightFactors[k] * nodalValue;
             }
-            double nodalValuesMultipledByIntegralWeightsAverage = nodalValuesMultipledByIntegralWeights / (double)n;
+            double nodalValuesMultipledByIntegralWeightsAverage = nodalValuesMultipledByIntegralWeights / n;
             for (int m = 0; m < n * n; m++)
             {
                 u[m] /= nodalValuesMultipledByIntegralWeightsAverage;

@@ -120,7 +120,7 @@ namespace Pelmemex.VelnoRia.DataModel
                     bool accept = IsGoodData(invalid, intensity);
                     if (accept)
                     {
-                        filteredList.Add(((double)intensity, index));
+                        filteredList.Add((intensity, index));
                     }
 
                     index++;

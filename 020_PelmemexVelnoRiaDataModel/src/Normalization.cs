@@ -1121,8 +1121,8 @@ namespace Pelmemex.VelnoRia.DataModel.SystemCalibrations
 				for (int x = 0; x < xn; x++)
 				{
 					// Well positions are truncated to whole pixels.
-					prev_loc[x, y].X = (int)cData.m_data[cyc_idx, color_indx].m_data[x, y].wellx;
-					prev_loc[x, y].Y = (int)cData.m_data[cyc_idx, color_indx].m_data[x, y].welly;
+					prev_loc[x, y].X = cData.m_data[cyc_idx, color_indx].m_data[x, y].wellx;
+					prev_loc[x, y].Y = cData.m_data[cyc_idx, color_indx].m_data[x, y].welly;
 				}
 			}
 		}
@@ -1141,8 +1141,8 @@ namespace Pelmemex.VelnoRia.DataModel.SystemCalibrations
 					int dx = Math.Abs(prev_loc[x, y].X - cData.m_data[cyc_idx, color_indx].m_data[x, y].wellx);
 					int dy = Math.Abs(prev_loc[x, y].Y - cData.m_data[cyc_idx, color_indx].m_data[x, y].welly);
 					MaxScanShift = Math.Max(MaxScanShift, Math.Max(dx, dy));
-					prev_loc[x, y].X = (int)cData.m_data[cyc_idx, color_indx].m_data[x, y].wellx;
-					prev_loc[x, y].Y = (int)cData.m_data[cyc_idx, color_indx].m_data[x, y].welly;
+					prev_loc[x, y].X = cData.m_data[cyc_idx, color_indx].m_data[x, y].wellx;
+					prev_loc[x, y].Y = cData.m_data[cyc_idx, color_indx].m_data[x, y].welly;
 				}
 			}
 			return MaxScanShift;

@@ -201,8 +201,8 @@ namespace Pelmemex.VelnoRia.Systems
         private bool ReadSystemControlParameters()
         {
             // System simulation information
-            if (GetAttributeValue((string)eSimulation_XMLElements.Simulation.ToString(),
-                                        (string)eSimulation_XMLAttributes.bSystemSimulationON.ToString(),
+            if (GetAttributeValue(eSimulation_XMLElements.Simulation.ToString(),
+                                        eSimulation_XMLAttributes.bSystemSimulationON.ToString(),
                                         ref m_SystemSimulation.bSystemSimulationOn) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve Simulation Configuratin: " + eSimulation_XMLElements.Simulation.ToString() + "->" +
@@ -210,8 +210,8 @@ namespace Pelmemex.VelnoRia.Systems
                 return false;
             }
 
-            if (GetAttributeValue((string)eSimulation_XMLElements.Simulation.ToString(),
-                                        (string)eSimulation_XMLAttributes.bIOCardSimulationON.ToString(),
+            if (GetAttributeValue(eSimulation_XMLElements.Simulation.ToString(),
+                                        eSimulation_XMLAttributes.bIOCardSimulationON.ToString(),
                                         ref m_SystemSimulation.bIOCardSimulationON) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve Simulation Configuratin: " + eSimulation_XMLElements.Simulation.ToString() + "->" +
@@ -220,8 +220,8 @@ namespace Pelmemex.VelnoRia.Systems
             }
 
             // Auto focus information
-            if (GetAttributeValue((string)eAutoFocus_XMLElements.AutoFocus.ToString(),
-                                        (string)eAutoFocus_XMLAttributes.bAutoFocusON.ToString(),
+            if (GetAttributeValue(eAutoFocus_XMLElements.AutoFocus.ToString(),
+                                        eAutoFocus_XMLAttributes.bAutoFocusON.ToString(),
                                         ref m_AutoFocusControl.bAutoFocusON) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve AutoFocus Configuratin: " + eAutoFocus_XMLElements.AutoFocus.ToString() + "->" +
@@ -229,8 +229,8 @@ namespace Pelmemex.VelnoRia.Systems
                 return false;
             }
 
-            if (GetAttributeValue((string)eAutoFocus_XMLElements.AutoFocus.ToString(),
-                                        (string)eAutoFocus_XMLAttributes.bUseGridAlgorithm.ToString(),
+            if (GetAttributeValue(eAutoFocus_XMLElements.AutoFocus.ToString(),
+                                        eAutoFocus_XMLAttributes.bUseGridAlgorithm.ToString(),
                                         ref m_AutoFocusControl.bUseGridAlgorithm) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve UseGridAlgorithm Configuratin: " + eAutoFocus_XMLElements.AutoFocus.ToString() + "->" +
@@ -238,8 +238,8 @@ namespace Pelmemex.VelnoRia.Systems
                 return false;
             }
 
-            if (GetAttributeValue((string)eAutoFocus_XMLElements.AutoFocus.ToString(),
-                                        (string)eAutoFocus_XMLAttributes.bSaveToFile.ToString(),
+            if (GetAttributeValue(eAutoFocus_XMLElements.AutoFocus.ToString(),
+                                        eAutoFocus_XMLAttributes.bSaveToFile.ToString(),
                                         ref m_AutoFocusControl.bSaveToFile) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve AutoFocus Configuratin: " + eAutoFocus_XMLElements.AutoFocus.ToString() + "->" +
@@ -248,8 +248,8 @@ namespace Pelmemex.VelnoRia.Systems
             }
 
             // Auto exposure information
-            if (GetAttributeValue((string)eAutoExposure_XMLElements.AutoExposure.ToString(),
-                                        (string)eAutoExposure_XMLAttributes.bAutoExposureON.ToString(),
+            if (GetAttributeValue(eAutoExposure_XMLElements.AutoExposure.ToString(),
+                                        eAutoExposure_XMLAttributes.bAutoExposureON.ToString(),
                                         ref m_AutoExposureControl.bAutoExposureON) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve AutoExposure Configuratin: " + eAutoExposure_XMLElements.AutoExposure.ToString() + "->" +
@@ -266,8 +266,8 @@ namespace Pelmemex.VelnoRia.Systems
                 return false;
             }
 
-            if (GetAttributeValue((string)eAutoExposure_XMLElements.AutoExposure.ToString(),
-                                        (string)eAutoExposure_XMLAttributes.dMinimumExposureTime.ToString(),
+            if (GetAttributeValue(eAutoExposure_XMLElements.AutoExposure.ToString(),
+                                        eAutoExposure_XMLAttributes.dMinimumExposureTime.ToString(),
                                         ref m_AutoExposureControl.dMinimumExposureTime) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve AutoExposure Configuratin: " + eAutoExposure_XMLElements.AutoExposure.ToString() + "->" +
@@ -283,8 +283,8 @@ namespace Pelmemex.VelnoRia.Systems
             }
 
             // System Log control information
-            if (GetAttributeValue((string)eLogControl_XMLElements.SystemLogControl.ToString(),
-                                        (string)eLogControl_XMLAttributes.bLogToFile.ToString(),
+            if (GetAttributeValue(eLogControl_XMLElements.SystemLogControl.ToString(),
+                                        eLogControl_XMLAttributes.bLogToFile.ToString(),
                                         ref m_SystemLogControl.bLogToFile) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve System Log Control Configuratin: " + eLogControl_XMLElements.SystemLogControl.ToString() + "->" +
@@ -292,8 +292,8 @@ namespace Pelmemex.VelnoRia.Systems
                 return false;
             }
 
-            if (GetAttributeValue((string)eLogControl_XMLElements.SystemLogControl.ToString(),
-                                        (string)eLogControl_XMLAttributes.bViewWindow.ToString(),
+            if (GetAttributeValue(eLogControl_XMLElements.SystemLogControl.ToString(),
+                                        eLogControl_XMLAttributes.bViewWindow.ToString(),
                                         ref m_SystemLogControl.bViewWindow) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve System Log Control Configuratin: " + eLogControl_XMLElements.SystemLogControl.ToString() + "->" +
@@ -301,16 +301,16 @@ namespace Pelmemex.VelnoRia.Systems
                 return false;
             }
             // Error Log control information
-            if (GetAttributeValue((string)eLogControl_XMLElements.ErrorLogControl.ToString(),
-                                        (string)eLogControl_XMLAttributes.bLogToFile.ToString(),
+            if (GetAttributeValue(eLogControl_XMLElements.ErrorLogControl.ToString(),
+                                        eLogControl_XMLAttributes.bLogToFile.ToString(),
                                         ref m_ErrorLogControl.bLogToFile) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve Error Log Control Configuratin: " + eLogControl_XMLElements.ErrorLogControl.ToString() + "->" +
                                          eLogControl_XMLAttributes.bLogToFile.ToString());
                 return false;
             }
-            if (GetAttributeValue((string)eLogControl_XMLElements.ErrorLogControl.ToString(),
-                                        (string)eLogControl_XMLAttributes.bViewWindow.ToString(),
+            if (GetAttributeValue(eLogControl_XMLElements.ErrorLogControl.ToString(),
+                                        eLogControl_XMLAttributes.bViewWindow.ToString(),
                                         ref m_ErrorLogControl.bViewWindow) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve Error Log Control Configuratin: " + eLogControl_XMLElements.ErrorLogControl.ToString() + "->" +
@@ -322,8 +322,8 @@ namespace Pelmemex.VelnoRia.Systems
             // eApproximationMethod name exactly, case included. Only First and Auto are accepted.
             string StrValue = "";
             // Read Waveleng Offset Table approximation method
-            if (GetAttributeValue((string)eFocusWavelengthOffsetsXmlElements.FocusWavelengthOffsets.ToString(),
-                                   (string)eFocusWavelengthOffsetsXmlAttributes.InterpolationMethod.ToString(),
+            if (GetAttributeValue(eFocusWavelengthOffsetsXmlElements.FocusWavelengthOffsets.ToString(),
+                                   eFocusWavelengthOffsetsXmlAttributes.InterpolationMethod.ToString(),
                                    ref StrValue) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve " + eFocusWavelengthOffsetsXmlElements.FocusWavelengthOffsets.ToString() + "->" +
@@ -346,8 +346,8 @@ namespace Pelmemex.VelnoRia.Systems
             }
 
             // Read Waveleng Offset Table extrapolation method
-            if (GetAttributeValue((string)eFocusWavelengthOffsetsXmlElements.FocusWavelengthOffsets.ToString(),
-                                   (string)eFocusWavelengthOffsetsXmlAttributes.ExtrapolationMethod.ToString(),
+            if (GetAttributeValue(eFocusWavelengthOffsetsXmlElements.FocusWavelengthOffsets.ToString(),
+                                   eFocusWavelengthOffsetsXmlAttributes.ExtrapolationMethod.ToString(),
                                    ref StrValue) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve " + eFocusWavelengthOffsetsXmlElements.FocusWavelengthOffsets.ToString() + "->" +
@@ -371,8 +371,8 @@ namespace Pelmemex.VelnoRia.Systems
 
             // Read Waveleng Offset Table size
             int WaveLengthOffsetTableSize = 0;
-            if (GetAttributeValue((string)eFocusWavelengthOffsetsXmlElements.FocusWavelengthOffsets.ToString(),
-                                   (string)eFocusWavelengthOffsetsXmlAttributes.iNumberOfOffsets.ToString(),
+            if (GetAttributeValue(eFocusWavelengthOffsetsXmlElements.FocusWavelengthOffsets.ToString(),
+                                   eFocusWavelengthOffsetsXmlAttributes.iNumberOfOffsets.ToString(),
                                    ref WaveLengthOffsetTableSize) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve " + eFocusWavelengthOffsetsXmlElements.FocusWavelengthOffsets.ToString() + "->" +
@@ -402,9 +402,9 @@ namespace Pelmemex.VelnoRia.Systems
             {
                 // Element names are 1-based. For example, a size of 3 reads Offset1, Offset2 and
                 // Offset3.
-                StrElement = (string)eFocusWavelengthOffsetsXmlElements.Offset.ToString() + (iCnt + 1).ToString();
+                StrElement = eFocusWavelengthOffsetsXmlElements.Offset.ToString() + (iCnt + 1).ToString();
                 if (GetAttributeValue(StrElement,
-                                       (string)eFocusWavelengthOffsetsXmlAttributes.dWavelength.ToString(),
+                                       eFocusWavelengthOffsetsXmlAttributes.dWavelength.ToString(),
                                        ref m_FocusWavelengthOffsets.WaveLengthOffsets.dWavelengthArray[iCnt]) == false)
                 {
                     Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve " + StrElement + "->" +
@@ -413,7 +413,7 @@ namespace Pelmemex.VelnoRia.Systems
                 }
 
                 if (GetAttributeValue(StrElement,
-                                       (string)eFocusWavelengthOffsetsXmlAttributes.dOffset.ToString(),
+                                       eFocusWavelengthOffsetsXmlAttributes.dOffset.ToString(),
                                        ref m_FocusWavelengthOffsets.WaveLengthOffsets.dOffsetArray[iCnt]) == false)
                 {
                     Logger.Log.AppendError(eAcqERROR.eERR_READ_SYSTEM_CFG_FILE, "Failed to retrieve " + StrElement + "->" +
@@ -539,8 +539,8 @@ namespace Pelmemex.VelnoRia.Systems
         /// </summary>
         public bool GetBarcodeSerialPortSetting(ref BarcodeReaderSerialPortConfig ObjBarcodeReaderSerialPortConfig)
         {
-            if (GetAttributeValue((string)eBarcode_Reader_XMLElements.Barcode_Reader.ToString(),
-                                        (string)eBarcode_Reader_XMLAttributes.SerialPortName.ToString(),
+            if (GetAttributeValue(eBarcode_Reader_XMLElements.Barcode_Reader.ToString(),
+                                        eBarcode_Reader_XMLAttributes.SerialPortName.ToString(),
                                         ref ObjBarcodeReaderSerialPortConfig.SerialPortName) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_BARCODE_READER_CFG, "Failed to retrieve Barcode Reader Configuratin: " + eBarcode_Reader_XMLElements.Barcode_Reader.ToString() + "->" +
@@ -548,8 +548,8 @@ namespace Pelmemex.VelnoRia.Systems
                 return false;
             }
 
-            if (GetAttributeValue((string)eBarcode_Reader_XMLElements.Barcode_Reader.ToString(),
-                                        (string)eBarcode_Reader_XMLAttributes.BaudRate.ToString(),
+            if (GetAttributeValue(eBarcode_Reader_XMLElements.Barcode_Reader.ToString(),
+                                        eBarcode_Reader_XMLAttributes.BaudRate.ToString(),
                                         ref ObjBarcodeReaderSerialPortConfig.iBaudRate) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_BARCODE_READER_CFG, "Failed to retrieve Barcode Reader Configuratin: " + eBarcode_Reader_XMLElements.Barcode_Reader.ToString() + "->" +
@@ -557,8 +557,8 @@ namespace Pelmemex.VelnoRia.Systems
                 return false;
             }
 
-            if (GetAttributeValue((string)eBarcode_Reader_XMLElements.Barcode_Reader.ToString(),
-                                        (string)eBarcode_Reader_XMLAttributes.DataBits.ToString(),
+            if (GetAttributeValue(eBarcode_Reader_XMLElements.Barcode_Reader.ToString(),
+                                        eBarcode_Reader_XMLAttributes.DataBits.ToString(),
                                         ref ObjBarcodeReaderSerialPortConfig.iDataBits) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_BARCODE_READER_CFG, "Failed to retrieve Barcode Reader Configuratin: " + eBarcode_Reader_XMLElements.Barcode_Reader.ToString() + "->" +
@@ -568,8 +568,8 @@ namespace Pelmemex.VelnoRia.Systems
 
             // Get Stop Bits
             int iTempValue = -1;
-            if (GetAttributeValue((string)eBarcode_Reader_XMLElements.Barcode_Reader.ToString(),
-                                        (string)eBarcode_Reader_XMLAttributes.StopBits.ToString(),
+            if (GetAttributeValue(eBarcode_Reader_XMLElements.Barcode_Reader.ToString(),
+                                        eBarcode_Reader_XMLAttributes.StopBits.ToString(),
                                         ref iTempValue) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_BARCODE_READER_CFG, "Failed to retrieve Barcode Reader Configuratin: " + eBarcode_Reader_XMLElements.Barcode_Reader.ToString() + "->" +
@@ -594,14 +594,14 @@ namespace Pelmemex.VelnoRia.Systems
                     break;
                 default:
                     Logger.Log.AppendError(eAcqERROR.eERR_READ_BARCODE_READER_CFG, "Incorrect Barcode Reader Configuratin: " + eBarcode_Reader_XMLElements.Barcode_Reader.ToString() + "->" +
-                                             eBarcode_Reader_XMLAttributes.StopBits.ToString() + "= " + ((int)iTempValue).ToString() + " bits.");
+                                             eBarcode_Reader_XMLAttributes.StopBits.ToString() + "= " + iTempValue.ToString() + " bits.");
                     return false;
             }
 
             // Get Parity
             string StrElementName = "";
-            if (GetAttributeValue((string)eBarcode_Reader_XMLElements.Barcode_Reader.ToString(),
-                                        (string)eBarcode_Reader_XMLAttributes.Parity.ToString(),
+            if (GetAttributeValue(eBarcode_Reader_XMLElements.Barcode_Reader.ToString(),
+                                        eBarcode_Reader_XMLAttributes.Parity.ToString(),
                                         ref StrElementName) == false)
             {
                 Logger.Log.AppendError(eAcqERROR.eERR_READ_BARCODE_READER_CFG, "Failed to retrieve Barcode Reader Configuratin: " + eBarcode_Reader_XMLElements.Barcode_Reader.ToString() + "->" +

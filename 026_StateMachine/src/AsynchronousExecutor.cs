@@ -144,7 +144,7 @@ namespace StateMachine {
 						TriggerEventArgs trigEvent = null;
 
 						lock (this.eventQueueSyncRoot) {
-						    trigEvent = (TriggerEventArgs) this.eventQueue.Dequeue();
+						    trigEvent = this.eventQueue.Dequeue();
 						}
 
 						this.Step(trigEvent);

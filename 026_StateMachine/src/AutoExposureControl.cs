@@ -206,9 +206,9 @@ namespace StateMachine
                         ref bmTestImage,
                         m_dBestCoarseFocus,
                         true,
-                        (double)PassiveReferenceDye.dTargetInitialLowerIntensity,
-                        (double)PassiveReferenceDye.dTargetInitialDesiredIntensity,
-                        (double)PassiveReferenceDye.dTargetInitialUpperIntensity,
+                        PassiveReferenceDye.dTargetInitialLowerIntensity,
+                        PassiveReferenceDye.dTargetInitialDesiredIntensity,
+                        PassiveReferenceDye.dTargetInitialUpperIntensity,
                         dSecondPassExposureTime,
                         true,
                         ref dSecondPassExposureTime);
@@ -285,7 +285,7 @@ namespace StateMachine
                         PassiveReferenceDye.dTargetInitialLowerIntensity,
                         PassiveReferenceDye.dTargetInitialDesiredIntensity,
                         PassiveReferenceDye.dTargetInitialUpperIntensity,
-                        (double)(double)referenceExposure,
+                        (double)referenceExposure,
                         true,
                         ref dSecondPassExposureTime);
                     if (strStatus != "OK")
@@ -403,7 +403,7 @@ namespace StateMachine
 			decimal dyeExposureRatioMax100To10 = (decimal)dye.d60To20ExposureRatio;
 			// With this fixed 3 as the divisor base, dTR = 3 gives the dye ratio itself. Example:
 			// ratio 2, dTR 2 gives 1 + 1*1/2 = 1.5.
-			decimal dyeExposureRatioMin100To10 = (decimal)3;
+			decimal dyeExposureRatioMin100To10 = 3;
 			//The temperature ratio
 			decimal dTR = protocolTemperature / calibrationTemperature;
 			//If the ratio is zero then the dyes does not require the temperature adjustment
@@ -539,7 +539,7 @@ namespace StateMachine
 
                 // The shutter is given the exposure time, then closed, before the camera
                 // integration time is set.
-                if (ObjControlExcitationShutter.SetState(STATE_NAME.OPEN_SHUTTER, (double)dInitialExposureTime, 0) == -1)
+                if (ObjControlExcitationShutter.SetState(STATE_NAME.OPEN_SHUTTER, dInitialExposureTime, 0) == -1)
                 {
                     LastError = "Could not open excitation shutter";
                     Logger.Log.Append(Logger.LogEventLevel.Error, LastError,

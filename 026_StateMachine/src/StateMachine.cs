@@ -929,7 +929,7 @@ namespace StateMachine {
                         foreach (StateMachine nsm in msl) {
                             foreach (Action a in nsm.EntryActions) {
                                 a.Do(environment, environments);
-                                Trace(machine, StateOperations.Entering, nsm as State, a, ActionType.Entry);
+                                Trace(machine, StateOperations.Entering, nsm, a, ActionType.Entry);
                             }
                         }
                         // Perform all machine state entry actions
@@ -1003,7 +1003,7 @@ namespace StateMachine {
                     if (te == e.TriggerEvent ||
                         ((e.TriggerEvent.UseNameEquality || te.UseNameEquality) && te.Name == e.TriggerEvent.Name)) {
                         entry.Value.Do(environment, environments);
-                        Trace(machine, StateOperations.Running, machine as State, entry.Value, ActionType.Event);
+                        Trace(machine, StateOperations.Running, machine, entry.Value, ActionType.Event);
                     }
                 }
             }

@@ -141,14 +141,14 @@ namespace StateMachine
           // Arguments are the quoted barcode, then the quoted run folder (the cache folder when
           // UseCache is set, since the run has not been moved yet), then the unquoted extra
           // argument, which may itself hold several arguments.
-          Process.Start(new ProcessStartInfo(this.chipRunInformation.PostProcessingExecutable, string.Format(" \"{0}\" \"{1}\" {2}", (object) barcode, this.chipRunInformation.UseCache ? (object) this.chipRunInformation.CachePath : (object) this.chipRunInformation.ParsedPath, (object) this.chipRunInformation.PostProcessingArgument))
+          Process.Start(new ProcessStartInfo(this.chipRunInformation.PostProcessingExecutable, string.Format(" \"{0}\" \"{1}\" {2}", barcode, this.chipRunInformation.UseCache ? this.chipRunInformation.CachePath : this.chipRunInformation.ParsedPath, this.chipRunInformation.PostProcessingArgument))
           {
             UseShellExecute = false
           });
         }
         catch (Exception ex)
         {
-          Logger.Log.AppendError("Unable to run post-process", (object) this.chipRunInformation.PostProcessingExecutable, (object) this.chipRunInformation.PostProcessingArgument, (object) ex.ToString());
+          Logger.Log.AppendError("Unable to run post-process", this.chipRunInformation.PostProcessingExecutable, this.chipRunInformation.PostProcessingArgument, ex.ToString());
         }
       }
       this.AppendEvent(this.Events[VelnoRiaEventNames.ProtocolSaveDone]);

@@ -1097,7 +1097,7 @@ namespace StateMachine
 
             // After ejecting, the gripper is opened. CurrentActivity and the abort flag are reset
             // first so the user interface shows idle.
-            if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, (int)0) == -1)
+            if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, 0) == -1)
             {
                 this.lastError = "Major error while releasing gripper";
                 Logger.Log.Append(Logger.LogEventLevel.Error, this.lastError);
@@ -1134,7 +1134,7 @@ namespace StateMachine
             Logger.Log.ActiveLog.GetContext("VelnoRia").Begin("ChipDetection");
             if (!disableGripper)
             {
-                if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Loaded, (int)0) == -1)
+                if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Loaded, 0) == -1)
                 {
                     this.lastError = "Gripper could not be closed";
                     Logger.Log.Append(Logger.LogEventLevel.Error, this.lastError);
@@ -1147,7 +1147,7 @@ namespace StateMachine
                 // tray can be ejected.
                 if (!this.ObjControlGripper.IsChipLoaded())
                 {
-                    if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, (int)0) == -1)
+                    if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, 0) == -1)
                     {
                         this.lastError = "Gripper could not be released";
                         Logger.Log.Append(Logger.LogEventLevel.Error, this.lastError);
@@ -1172,7 +1172,7 @@ namespace StateMachine
             {
                 // With the gripper disabled, chip presence is not checked and detection always
                 // succeeds.
-                this.ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, (int)0);
+                this.ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, 0);
                 Logger.Log.Append("Gripper is disabled");
             }
             AppendEvent(this.Events[VelnoRiaEventNames.DetectedChip]);
@@ -1184,7 +1184,7 @@ namespace StateMachine
             Logger.Log.ActiveLog.GetContext("VelnoRia").Begin("CheckingChip");
             if (!disableGripper)
             {
-                if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Loaded, (int)0) == -1)
+                if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Loaded, 0) == -1)
                 {
                     this.lastError = "Gripper could not be closed";
                     Logger.Log.Append(Logger.LogEventLevel.Error, this.lastError);
@@ -1203,7 +1203,7 @@ namespace StateMachine
                 {
                     this.IsChipPresent = true;
                 }
-                if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, (int)0) == -1)
+                if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, 0) == -1)
                 {
                     this.lastError = "Gripper could not be released";
                     Logger.Log.Append(Logger.LogEventLevel.Error, this.lastError);
@@ -1215,7 +1215,7 @@ namespace StateMachine
             }
             else
             {
-                this.ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, (int)0);
+                this.ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, 0);
                 Logger.Log.Append("Gripper is disabled");
             }
             Logger.Log.ActiveLog.GetContext("VelnoRia").End();
@@ -1399,7 +1399,7 @@ namespace StateMachine
             Logger.Log.Append("Thermocycler was properly initialized");
 
 
-            if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, (int)0) == -1)
+            if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, 0) == -1)
             {
                 this.lastError = "Gripper could not be released";
                 Logger.Log.Append(Logger.LogEventLevel.Error, this.lastError);
@@ -1410,7 +1410,7 @@ namespace StateMachine
             Logger.Log.Append("Gripper was properly released");
 
 
-            if (ObjControlZStage.SetState(STATE_NAME.Z_MOVE, eZStagePos.Vacuum_On, (int)0) == -1)
+            if (ObjControlZStage.SetState(STATE_NAME.Z_MOVE, eZStagePos.Vacuum_On, 0) == -1)
             {
                 this.lastError = "Z Axis could not be moved to the vacuum_on position";
                 Logger.Log.Append(Logger.LogEventLevel.Error, this.lastError);
@@ -1437,7 +1437,7 @@ namespace StateMachine
             if (!disableGripper)
             {
 
-                if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Loaded, (int)0) == -1)
+                if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Loaded, 0) == -1)
                 {
                     this.lastError = "The gripper could not be closed";
                     Logger.Log.Append(Logger.LogEventLevel.Error, this.lastError);
@@ -1450,7 +1450,7 @@ namespace StateMachine
                 // the result is acted on, so a missing chip does not stay gripped.
                 bool isChipLoaded = this.ObjControlGripper.IsChipLoaded();
 
-                if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, (int)0) == -1)
+                if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Open, 0) == -1)
                 {
                     this.lastError = "The gripper could not be released";
                     Logger.Log.Append(Logger.LogEventLevel.Error, this.lastError);
@@ -1621,7 +1621,7 @@ namespace StateMachine
             if (!disableGripper)
             {
 
-                if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Loaded, (int)0) == -1)
+                if (ObjControlGripper.SetState(STATE_NAME.GRIPPER_ACTION_CMD, eGripperPos.Loaded, 0) == -1)
                 {
                     this.lastError = "Gripper could not be closed";
                     Logger.Log.Append(Logger.LogEventLevel.Error, this.lastError);
@@ -1920,10 +1920,10 @@ namespace StateMachine
             {
                 AutoExposureScaling = new double[ImageSetsCount];
                 AutoExposureScaling[0] = 1.0;
-                double step = ImageSetsCount > 2 ? (1-0.20-0.20)/((double)(ImageSetsCount-2)) : 0;
+                double step = ImageSetsCount > 2 ? (1-0.20-0.20)/(ImageSetsCount-2) : 0;
                 for (int i=1; i < ImageSetsCount; i++)
                 {
-                    AutoExposureScaling[i] = 0.2+((double)(i-1))*step;
+                    AutoExposureScaling[i] = 0.2+(i-1)*step;
                 }
             }
 
@@ -2352,7 +2352,7 @@ namespace StateMachine
         {
             // Returns "OK", or the MajorError event name without appending it. The caller appends
             // the event, so it is not raised twice.
-            if (ObjControlZStage.SetState(STATE_NAME.Z_MOVE, eZStagePos.Vacuum_On, (int)0) == -1)
+            if (ObjControlZStage.SetState(STATE_NAME.Z_MOVE, eZStagePos.Vacuum_On, 0) == -1)
             {
                 this.lastError = "Z Axis could not be moved to the vacuum_on position";
                 Logger.Log.Append(Logger.LogEventLevel.Error, this.lastError);
@@ -2942,7 +2942,7 @@ namespace StateMachine
                 // The controller takes 0-based positions, hence the subtraction of 1.
                 if (image.ExcitationFilter.Position > 0)
                 {
-                    eventCode = this.ObjControlExcitationFilter.SetState(STATE_NAME.EXCITATIONFILTER_SET_POSITION_CMD, image.ExcitationFilter.Position - 1, (int)0);
+                    eventCode = this.ObjControlExcitationFilter.SetState(STATE_NAME.EXCITATIONFILTER_SET_POSITION_CMD, image.ExcitationFilter.Position - 1, 0);
                     if (eventCode == -1)
                     {
                         this.lastError = "Failed to set excitation filter";
@@ -2964,7 +2964,7 @@ namespace StateMachine
 
                 if (image.EmissionFilter.Position > 0)
                 {
-                    eventCode = this.ObjControlEmissionFilter.SetState(STATE_NAME.EMISSIONFILTER_SET_POSITION_CMD, image.EmissionFilter.Position - 1, (int)0);
+                    eventCode = this.ObjControlEmissionFilter.SetState(STATE_NAME.EMISSIONFILTER_SET_POSITION_CMD, image.EmissionFilter.Position - 1, 0);
                     if (eventCode == -1)
                     {
                         this.lastError = "Failed to set emission filter";

@@ -238,7 +238,7 @@ namespace StateMachine
 			{
 				stringCategory = category.ToString();
 			}
-			DispatchEvent(stringCategory, args.TriggerEvent.Name, (object) null);
+			DispatchEvent(stringCategory, args.TriggerEvent.Name, null);
 		}
 
 		private void VelnoRiaServer_Triggered_Translate(object sender, TriggerEventArgs args)
@@ -250,7 +250,7 @@ namespace StateMachine
 			{
 				stringCategory = category.ToString();
 			}
-			DispatchEvent(stringCategory, name, (object) null);
+			DispatchEvent(stringCategory, name, null);
 		}
 
 		// executes the provided command and returns true if successful; false otherwise
