@@ -1026,8 +1026,7 @@ namespace Pelmemex.VelnoRia.DataModel.SystemCalibrations
 
 		public static string[] GetDataTitles()
 		{
-			string[] s = { "Barcode", "Color", "Gain Mean", "Gain STD", "Offset Mean", "Offset STD", "Scan Shift", "Acq Time" };
-			return s;
+			return new string[] { "Barcode", "Color", "Gain Mean", "Gain STD", "Offset Mean", "Offset STD", "Scan Shift", "Acq Time" };
 		} 
 
 		public string[] GetDataStrings()

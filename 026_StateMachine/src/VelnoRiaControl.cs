@@ -1075,8 +1075,7 @@ namespace StateMachine
         public override DateTime GetLampAfterHourTime()
         {
             Lamp_IO_Control objLampControl = Lamp_IO_Control.GetSingleton();
-            DateTime dateTime = objLampControl.GetLampAfterHourTime();
-            return dateTime;
+            return objLampControl.GetLampAfterHourTime();
         }
 
         public override void Eject()

@@ -1225,24 +1225,21 @@ namespace StateMachine
 			{
 				BlockItem blockItem = (BlockItem) arguments[0];
 				int index = (int) arguments[1];
-				List<BlockData> blockData = executor.AnalysisEnvironment.GetBlockData(blockItem, index);
-				return blockData;
+				return executor.AnalysisEnvironment.GetBlockData(blockItem, index);
 			}
 
 			if (parameter == "SAMPLE_DATA")
 			{
 				SampleItem sampleItem = (SampleItem) arguments[0];
 				int index = (int) arguments[1];
-				List<SampleData> sampleData = executor.AnalysisEnvironment.GetSampleData(sampleItem, index);
-				return sampleData;
+				return executor.AnalysisEnvironment.GetSampleData(sampleItem, index);
 			}
 
 			if (parameter == "ASSAY_DATA")
 			{
 				AssayItem assayItem = (AssayItem) arguments[0];
 				int index = (int) arguments[1];
-				List<AssayData> assayData = executor.AnalysisEnvironment.GetAssayData(assayItem, index);
-				return assayData;
+				return executor.AnalysisEnvironment.GetAssayData(assayItem, index);
 			}
 
 			throw new ArgumentException("Unknown Parameter");
