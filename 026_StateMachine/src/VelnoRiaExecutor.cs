@@ -270,8 +270,8 @@ namespace StateMachine
             statusDictionary.Add(disengagingAtEnd, VelnoRiaStatus.RUNNING);
             // Disengage state reached at the normal end of the protocol or on a run error. Unlike
             // THERMOCYLER_DISENGAGING it goes on to wait for analysis and then save the run.
-            State disengagingAtEndMajer = new State("END_OF_PROTOCOL_THERMOCYLER_DISENGAGING");
-            statusDictionary.Add(disengagingAtEndMajer, VelnoRiaStatus.DISENGAGING);
+            State disengagingAtEndOfProtocol = new State("END_OF_PROTOCOL_THERMOCYLER_DISENGAGING");
+            statusDictionary.Add(disengagingAtEndOfProtocol, VelnoRiaStatus.DISENGAGING);
             State disengageOnProtocolAbort = new State("PROTOCOL_ABORTED_THERMOCYLER_DISENGAGING");
             statusDictionary.Add(disengageOnProtocolAbort, VelnoRiaStatus.DISENGAGING);
             // Despite its name this is the state that saves an aborted run, entered only after the
@@ -536,7 +536,7 @@ namespace StateMachine
             barcodeScan.EntryActions.Add(new CommandAction(new DelegateCommand("Scan Chip", bm.ScanChip)));
             runLoading.EntryActions.Add(new CommandAction(new DelegateCommand("Load Chip to Run", bm.LoadChipToRun)));
             disengagingAtEnd.EntryActions.Add(new CommandAction(new DelegateCommand("Disengage thermocyler", bm.DisengageThermocyler)));
-            disengagingAtEndMajer.EntryActions.Add(new CommandAction(new DelegateCommand("Disengage thermocyler at end of protocol", bm.DisengageThermocyler)));
+            disengagingAtEndOfProtocol.EntryActions.Add(new CommandAction(new DelegateCommand("Disengage thermocyler at end of protocol", bm.DisengageThermocyler)));
             disengageOnProtocolAbort.EntryActions.Add(new CommandAction(new DelegateCommand("Disengage thermocyler on protocol abort", bm.DisengageThermocyler)));
             // THERMOCYLER_DISENGAGING is reached on abort, on a chip-tape or bad-vacuum engage,
             // and on instruction load errors. The activity text changes only when an abort was
@@ -545,7 +545,7 @@ namespace StateMachine
             // SaveRecovery is set to true by the run-error transition and to false by the normal
             // end of the instruction list. That flag alone picks "Chip Run Error" or "Chip Run
             // Completed" here.
-            disengagingAtEndMajer.EntryActions.Add(new CommandAction(new DelegateCommand("Exit Log Activation at end of protocol", () =>
+            disengagingAtEndOfProtocol.EntryActions.Add(new CommandAction(new DelegateCommand("Exit Log Activation at end of protocol", () =>
                 {
                   if (bm.SaveRecovery)
                 {
@@ -623,7 +623,7 @@ namespace StateMachine
             protocolRunningMachine.States.Add(readTemperatureInstruction);
             protocolRunningMachine.States.Add(captureInstruction);
 
-            velnoriaOnMachine.States.Add(disengagingAtEndMajer);
+            velnoriaOnMachine.States.Add(disengagingAtEndOfProtocol);
             velnoriaOnMachine.States.Add(disengageOnProtocolAbort);
 
             // Any unhandled exception inside the VELNORIA machine is turned into MAJOR_ERROR and
@@ -844,7 +844,7 @@ namespace StateMachine
             velnoriaOnMachine.Transitions.Add(new Transition()
                 {
                     SourceNode = protocolRunningMachine,
-                    DestinationNode = disengagingAtEndMajer,
+                    DestinationNode = disengagingAtEndOfProtocol,
                     Events = new List<Event>() { errorEvent },
                     TransitionActions = new List<Action>()
                     {
@@ -858,7 +858,7 @@ namespace StateMachine
             velnoriaOnMachine.Transitions.Add(new Transition()
                 {
                     SourceNode = readInstruction,
-                    DestinationNode = disengagingAtEndMajer,
+                    DestinationNode = disengagingAtEndOfProtocol,
                     Events = new List<Event>() { noMoreInstructionsEvent },
                     TransitionActions = new List<Action>() 
                     { 
@@ -872,7 +872,7 @@ namespace StateMachine
 
             // After the end-of-protocol disengage, saving waits for analysis.
             // ANALYSIS_STATUS_CHECK moves on only when analysis has completed or failed.
-            velnoriaOnMachine.Transitions.Add(new Transition(disengagingAtEndMajer, analysisSatusCheck, disengageCommandCompleted));
+            velnoriaOnMachine.Transitions.Add(new Transition(disengagingAtEndOfProtocol, analysisSatusCheck, disengageCommandCompleted));
                 
             protocolSaving.EntryActions.Add(new CommandAction(new DelegateCommand("Saving Chip Run", () => { bm.SaveChipRun(bm.SaveRecovery); })));
             protocolAborted.EntryActions.Add(new CommandAction(new DelegateCommand("Saving Aborted Chip Run", () => { bm.SaveAbortedChipRun(); })));
@@ -1294,7 +1294,7 @@ namespace StateMachine
             // MAJOR_ERROR during the run or its end-of-run disengage saves the run with recovery
             // enabled before forcing a shutdown. Shutdown goes ahead whether the save succeeded or
             // failed.
-            velnoria.Transitions.Add(new Transition(disengagingAtEndMajer, protocolSavingMajorError, majorErrorEvent));
+            velnoria.Transitions.Add(new Transition(disengagingAtEndOfProtocol, protocolSavingMajorError, majorErrorEvent));
             velnoria.Transitions.Add(new Transition(protocolRunningMachine, protocolSavingMajorError, majorErrorEvent));
 
             velnoria.Transitions.Add(new Transition(protocolSavingMajorError, forceShuttingDown, protocolSavedEvent));
