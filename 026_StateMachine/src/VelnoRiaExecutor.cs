@@ -117,11 +117,11 @@ namespace StateMachine
         {
             get
             {
-                return bams;
+                return analysisEnvironment;
             }
         }
 
-        private VelnoRiaAnalysis bams;
+        private VelnoRiaAnalysis analysisEnvironment;
 
         private TimerStateMachine waitTimer;
 
@@ -149,15 +149,15 @@ namespace StateMachine
             {
                 case VelnoRiaExecutorMode.Simulation:
                     Environment = new VelnoRiaSimulation();
-                    bams = new VelnoRiaAnalysisSimulation();
+                    analysisEnvironment = new VelnoRiaAnalysisSimulation();
                     break;
                 case VelnoRiaExecutorMode.AutomaticSimulation:
                     Environment = new VelnoRiaAutomaticSimulation();
-                    bams = new VelnoRiaAnalysisSimulation();
+                    analysisEnvironment = new VelnoRiaAnalysisSimulation();
                     break;
                 case VelnoRiaExecutorMode.Real:
                     Environment = new VelnoRiaControl();
-                    bams = new VelnoRiaAnalysisEnvironment();
+                    analysisEnvironment = new VelnoRiaAnalysisEnvironment();
                     break;
                 default:
                     throw new ArgumentException("Unknown running mode");
@@ -167,8 +167,8 @@ namespace StateMachine
             // dereferences bm throughout and relies on that.
             bm = Environment as VelnoRia;
             // The analysis environment is registered as a second environment so that events raised
-            // by bams reach the ANALYSIS machine.
-            AddEnvironment(bams);
+            // by analysisEnvironment reach the ANALYSIS machine.
+            AddEnvironment(analysisEnvironment);
 
             waitTimer = new TimerStateMachine();
             waitTimer.Name = "TIMER_WAIT_INSTRUCTION";
@@ -883,7 +883,7 @@ namespace StateMachine
             {
                 SourceNode = analysisSatusCheck,
                 DestinationNode = protocolSaving,
-                Condition = new DelegateCondition(() => bams.IsAnalysisCompleted || bams.AnalysisHadErrors)
+                Condition = new DelegateCondition(() => analysisEnvironment.IsAnalysisCompleted || analysisEnvironment.AnalysisHadErrors)
             });
             velnoriaOnMachine.Transitions.Add(new Transition(analysisSatusCheck, protocolRead));
             // Any monitor tick (every 3 s while ON) or analysis outcome re-runs the status check.
@@ -1315,7 +1315,7 @@ namespace StateMachine
             StateMachines.Add(monitor);
             StateMachines.Add(velnoria);
 
-            // Analysis is built last because its entry actions read bm and bams, both of which are
+            // Analysis is built last because its entry actions read bm and analysisEnvironment, both of which are
             // already set up at this point.
             BuildAnalysis();
         }
@@ -1364,18 +1364,18 @@ namespace StateMachine
             TriggerEvent finishEvent = new TriggerEvent(VelnoRiaAnalysisEventNames.Finish);
             TriggerEvent savedEvent = new TriggerEvent(VelnoRiaAnalysisEventNames.Saved);
             TriggerEvent saveErrorEvent = new TriggerEvent(VelnoRiaAnalysisEventNames.SaveError);
-            bams.AddEvent(startEvent);
-            bams.AddEvent(errorEvent);
-            bams.AddEvent(abortEvent);
-            bams.AddEvent(readyEvent);
-            bams.AddEvent(stopEvent);
-            bams.AddEvent(newShotEvent);
-            bams.AddEvent(noMoreShotsEvent);
-            bams.AddEvent(moreShotsEvent);
-            bams.AddEvent(processedEvent);
-            bams.AddEvent(finishEvent);
-            bams.AddEvent(savedEvent);
-            bams.AddEvent(saveErrorEvent);
+            analysisEnvironment.AddEvent(startEvent);
+            analysisEnvironment.AddEvent(errorEvent);
+            analysisEnvironment.AddEvent(abortEvent);
+            analysisEnvironment.AddEvent(readyEvent);
+            analysisEnvironment.AddEvent(stopEvent);
+            analysisEnvironment.AddEvent(newShotEvent);
+            analysisEnvironment.AddEvent(noMoreShotsEvent);
+            analysisEnvironment.AddEvent(moreShotsEvent);
+            analysisEnvironment.AddEvent(processedEvent);
+            analysisEnvironment.AddEvent(finishEvent);
+            analysisEnvironment.AddEvent(savedEvent);
+            analysisEnvironment.AddEvent(saveErrorEvent);
 
             Transition defaultToAnalysisOff = new Transition(State.DefaultState, analysisOff);
             analysis.Transitions.Add(defaultToAnalysisOff);
@@ -1383,10 +1383,10 @@ namespace StateMachine
             // Every exit from ANALYSIS_ON sets IsAnalysisCompleted and AnalysisHadErrors, and
             // exactly one of them is true. ANALYSIS_STATUS_CHECK waits on these two flags.
             Transition analysisOnToAnalysisCleaningAbort = new Transition(analysisOnMachine, analysisCleaning, abortEvent);
-            analysisOnToAnalysisCleaningAbort.TransitionActions.Add(new CommandAction(bams, new DelegateCommand("Setting analysis error flag to true (due to abort)", () => { bams.IsAnalysisCompleted = false; bams.AnalysisHadErrors = true; })));
+            analysisOnToAnalysisCleaningAbort.TransitionActions.Add(new CommandAction(analysisEnvironment, new DelegateCommand("Setting analysis error flag to true (due to abort)", () => { analysisEnvironment.IsAnalysisCompleted = false; analysisEnvironment.AnalysisHadErrors = true; })));
             analysis.Transitions.Add(analysisOnToAnalysisCleaningAbort);
             Transition analysisOnToAnalysisCleaningError = new Transition(analysisOnMachine, analysisCleaning, errorEvent);
-            analysisOnToAnalysisCleaningError.TransitionActions.Add(new CommandAction(bams, new DelegateCommand("Setting analysis error flag to true", () => { bams.IsAnalysisCompleted = false; bams.AnalysisHadErrors = true; })));
+            analysisOnToAnalysisCleaningError.TransitionActions.Add(new CommandAction(analysisEnvironment, new DelegateCommand("Setting analysis error flag to true", () => { analysisEnvironment.IsAnalysisCompleted = false; analysisEnvironment.AnalysisHadErrors = true; })));
             analysis.Transitions.Add(analysisOnToAnalysisCleaningError);
             // Cleaning stays active until the analysis environment raises STOPPED, so a new START
             // is ignored until then.
@@ -1401,28 +1401,28 @@ namespace StateMachine
             analysisOnMachine.Transitions.Add(new Transition(analysisLoadingNextShot, analysisIdle, noMoreShotsEvent));
             analysisOnMachine.Transitions.Add(new Transition(analysisLoadingNextShot, analysisSaving, finishEvent));
             Transition analysisSavingToAnalysisCleaningFinished = new Transition(analysisSaving, analysisCleaning, savedEvent);
-            analysisSavingToAnalysisCleaningFinished.TransitionActions.Add(new CommandAction(bams, new DelegateCommand("Setting analysis completed flag to true", () => { bams.IsAnalysisCompleted = true; bams.AnalysisHadErrors = false; })));
+            analysisSavingToAnalysisCleaningFinished.TransitionActions.Add(new CommandAction(analysisEnvironment, new DelegateCommand("Setting analysis completed flag to true", () => { analysisEnvironment.IsAnalysisCompleted = true; analysisEnvironment.AnalysisHadErrors = false; })));
             analysis.Transitions.Add(analysisSavingToAnalysisCleaningFinished);
             Transition analysisSavingToAnalysisCleaningError = new Transition(analysisSaving, analysisCleaning, saveErrorEvent);
-            analysisSavingToAnalysisCleaningError.TransitionActions.Add(new CommandAction(bams, new DelegateCommand("Setting analysis error flag to true", () => { bams.IsAnalysisCompleted = false; bams.AnalysisHadErrors = true; })));
+            analysisSavingToAnalysisCleaningError.TransitionActions.Add(new CommandAction(analysisEnvironment, new DelegateCommand("Setting analysis error flag to true", () => { analysisEnvironment.IsAnalysisCompleted = false; analysisEnvironment.AnalysisHadErrors = true; })));
             analysis.Transitions.Add(analysisSavingToAnalysisCleaningError);
 
             // The analyzer settings are written before the analyzer is created, since both entry
             // actions run in order on the same state entry.
             analysisCreating.EntryActions.Add(new CommandAction(bm, new DelegateCommand("Initializing Analyzer Settings", () =>
                 {
-                    bams.ChipRun = bm.CurrentChipRun;
+                    analysisEnvironment.ChipRun = bm.CurrentChipRun;
                     // With a cache the analyzer reads the chip run from the cache path. That run
                     // is moved out of the cache only after the save succeeds.
                     if (bm.ChipRunInformation.UseCache)
                     {
-                        bams.ChipRunPath = Path.Combine(bm.ChipRunInformation.CachePath, Pelmemex.VelnoRia.Common.DATA_FILE_PATH.ChipRunFileNameWithoutPath);
+                        analysisEnvironment.ChipRunPath = Path.Combine(bm.ChipRunInformation.CachePath, Pelmemex.VelnoRia.Common.DATA_FILE_PATH.ChipRunFileNameWithoutPath);
                     }
                     else
                     {
-                        bams.ChipRunPath = Path.Combine(bm.ChipRunInformation.ParsedPath, Pelmemex.VelnoRia.Common.DATA_FILE_PATH.ChipRunFileNameWithoutPath);
+                        analysisEnvironment.ChipRunPath = Path.Combine(bm.ChipRunInformation.ParsedPath, Pelmemex.VelnoRia.Common.DATA_FILE_PATH.ChipRunFileNameWithoutPath);
                     }
-                    Logger.Log.Append("Analyzer chip path set to " + bams.ChipRunPath);
+                    Logger.Log.Append("Analyzer chip path set to " + analysisEnvironment.ChipRunPath);
                     // The expected shot count is the number of capture instructions in the
                     // protocol. For example, a protocol with 40 captures and 41 temperature steps
                     // gives 40.
@@ -1434,18 +1434,18 @@ namespace StateMachine
                             nrOfShots++;
                         }
                     }
-                    bams.NumberOfShots = nrOfShots;
-                    bams.IsAnalysisCompleted = false;
-                    bams.AnalysisHadErrors = false;
+                    analysisEnvironment.NumberOfShots = nrOfShots;
+                    analysisEnvironment.IsAnalysisCompleted = false;
+                    analysisEnvironment.AnalysisHadErrors = false;
                     // A recovered run resumes analysis instead of starting over.
-                    bams.IsResuming = bm.ChipRunInformation.Recover;
+                    analysisEnvironment.IsResuming = bm.ChipRunInformation.Recover;
                     Logger.Log.Append("Analyzer number of shots set to " + nrOfShots.ToString());
                 })));
-            analysisCreating.EntryActions.Add(new CommandAction(bm, new DelegateCommand("Creating Analyzer", bams.CreateAnalyzer)));
-            analysisLoadingNextShot.EntryActions.Add(new CommandAction(bams, new DelegateCommand("Loading next shot into analyzer", () => { bams.LoadNextShot(); })));
-            analysisProcessingNextShot.EntryActions.Add(new CommandAction(bams, new DelegateCommand("Procesisng shots", () => { bams.ProcessShots(); })));
-            analysisSaving.EntryActions.Add(new CommandAction(bams, new DelegateCommand("Saving analysis results", () => {bams.Save(); })));
-            analysisCleaning.EntryActions.Add(new CommandAction(bams, new DelegateCommand("Cleaning analyzer", () => { bams.DestroyAnalyzer(); } )));
+            analysisCreating.EntryActions.Add(new CommandAction(bm, new DelegateCommand("Creating Analyzer", analysisEnvironment.CreateAnalyzer)));
+            analysisLoadingNextShot.EntryActions.Add(new CommandAction(analysisEnvironment, new DelegateCommand("Loading next shot into analyzer", () => { analysisEnvironment.LoadNextShot(); })));
+            analysisProcessingNextShot.EntryActions.Add(new CommandAction(analysisEnvironment, new DelegateCommand("Procesisng shots", () => { analysisEnvironment.ProcessShots(); })));
+            analysisSaving.EntryActions.Add(new CommandAction(analysisEnvironment, new DelegateCommand("Saving analysis results", () => {analysisEnvironment.Save(); })));
+            analysisCleaning.EntryActions.Add(new CommandAction(analysisEnvironment, new DelegateCommand("Cleaning analyzer", () => { analysisEnvironment.DestroyAnalyzer(); } )));
         }
     }
 }
