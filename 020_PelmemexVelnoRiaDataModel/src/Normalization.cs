@@ -1026,8 +1026,7 @@ namespace Pelmemex.VelnoRia.DataModel.SystemCalibrations
 
 		public static string[] GetDataTitles()
 		{
-			string[] s = { "Barcode", "Color", "Gain Mean", "Gain STD", "Offset Mean", "Offset STD", "Scan Shift", "Acq Time" };
-			return s;
+			return new string[] { "Barcode", "Color", "Gain Mean", "Gain STD", "Offset Mean", "Offset STD", "Scan Shift", "Acq Time" };
 		} 
 
 		public string[] GetDataStrings()
@@ -1121,8 +1120,8 @@ namespace Pelmemex.VelnoRia.DataModel.SystemCalibrations
 				for (int x = 0; x < xn; x++)
 				{
 					// Well positions are truncated to whole pixels.
-					prev_loc[x, y].X = (int)cData.m_data[cyc_idx, color_indx].m_data[x, y].wellx;
-					prev_loc[x, y].Y = (int)cData.m_data[cyc_idx, color_indx].m_data[x, y].welly;
+					prev_loc[x, y].X = cData.m_data[cyc_idx, color_indx].m_data[x, y].wellx;
+					prev_loc[x, y].Y = cData.m_data[cyc_idx, color_indx].m_data[x, y].welly;
 				}
 			}
 		}
@@ -1141,8 +1140,8 @@ namespace Pelmemex.VelnoRia.DataModel.SystemCalibrations
 					int dx = Math.Abs(prev_loc[x, y].X - cData.m_data[cyc_idx, color_indx].m_data[x, y].wellx);
 					int dy = Math.Abs(prev_loc[x, y].Y - cData.m_data[cyc_idx, color_indx].m_data[x, y].welly);
 					MaxScanShift = Math.Max(MaxScanShift, Math.Max(dx, dy));
-					prev_loc[x, y].X = (int)cData.m_data[cyc_idx, color_indx].m_data[x, y].wellx;
-					prev_loc[x, y].Y = (int)cData.m_data[cyc_idx, color_indx].m_data[x, y].welly;
+					prev_loc[x, y].X = cData.m_data[cyc_idx, color_indx].m_data[x, y].wellx;
+					prev_loc[x, y].Y = cData.m_data[cyc_idx, color_indx].m_data[x, y].welly;
 				}
 			}
 			return MaxScanShift;
