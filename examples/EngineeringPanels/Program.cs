@@ -1,6 +1,6 @@
-// Runs 031's engineering panels, one tab each, on the shipped transition tables (SimulationMode 1,
-// as the system XML sets): start it from its output folder, whose parent holds SystemConfig/, with
-// libseriallines.so preloaded for the barcode reader's stand-in.
+// Runs Pelmemex.VelnoRia.Instruments' engineering panels, one tab each, on the shipped transition tables
+// (SimulationMode 1, as the system XML sets): start it from its output folder, whose parent holds
+// SystemConfig/, with libseriallines.so preloaded for the barcode reader's stand-in.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -17,7 +17,7 @@ static class Program
     static void Main()
     {
         Application.EnableVisualStyles();
-        // What the program sets up at start (002, 026): its log context and the system XML.
+        // What the program sets up at start (VelnoRiaDataCollection, StateMachine): its log context and the system XML.
         Log.ActiveLog.AddContext(new LogContext("VelnoRia"));
         SystemConfigManager.GetSingleton().ReadSystemParameters();
 
@@ -46,8 +46,9 @@ static class Program
             button.Click += (s, e) => show();
             calibration.Controls.Add(button);
         }
-        // 011's thermocycler calibration forms, on the program's started cycler (Functional_ThermalCycler),
-        // started as 026 starts it, on the thermocycler board's stand-in whose current calibration is done
+        // VelnoRiaDataCollection's thermocycler calibration forms, on the program's started cycler
+        // (Functional_ThermalCycler), started as StateMachine's VelnoRiaControl starts it, on the
+        // thermocycler board's stand-in whose current calibration is done
         TCBoard.CreateInterface = config => new StandInBoard();
         Functional_ThermalCycler tc = Functional_ThermalCycler.GetSingleton();
         if (tc.Init(0, 0))
@@ -58,8 +59,9 @@ static class Program
         Form main = new Form { Text = "VelnoRia engineering panels", Size = new Size(1100, 800) };
         main.Controls.Add(tabs);
         main.Controls.Add(calibration);
-        // 028's debug-log window, as the service tools use it: the controllers are Logs (022's
-        // CStateMachineBase), so LogBase.WriteLine (a filter's simulated move, a -1 dispatch result) reaches it.
+        // Pelmemex.VelnoRia.Logging's debug-log window, as the service tools use it: the controllers are
+        // Logs (Pelmemex.VelnoRia.Components' CStateMachineBase), so LogBase.WriteLine (a filter's
+        // simulated move, a -1 dispatch result) reaches it.
         main.Shown += (s, e) =>
         {
             Form log = Pelmemex.VelnoRia.Logging.FormLogManager.GetSingleton();

@@ -1,4 +1,4 @@
-// Plays the analysis program's host for 032's module framework, which nothing in the program
+// Plays the analysis program's host for ModuleManagement's module framework, which nothing in the program
 // starts: its console window is a stand-in (a tree and a log), its engine, view and controller
 // come from Modules/ (Pelmemex.VelnoRia.ExampleModules.dll). Each job's result goes to the log.
 using System;

@@ -1,7 +1,7 @@
-// Opens each control of the UI library with data made here: the image viewer (003) on a made
-// TIFF, the mini map (004), the allele settings dialog (005), the heat-map grid (014) and the
-// chamber-grid editor (035), and 002's FLEXsix usage-tracking form, which nothing in the program opens;
-// 015's quencher editor shows the shipped chemistry file (AppFolder, copied beside bin/Debug/net48).
+// Opens each control of the UI library with data made here: the image viewer on a made
+// TIFF, the mini map, the allele settings dialog, the heat-map grid and the
+// chamber-grid editor, and VelnoRiaDataCollection's FLEXsix usage-tracking form, which nothing in the program opens;
+// DyeQuencherProbeEditor's quencher editor shows the shipped chemistry file (AppFolder, copied beside bin/Debug/net48).
 using System;
 using System.Collections;
 using System.Drawing;
@@ -55,7 +55,7 @@ static class Program
             panel.Controls.Add(b);
         }
 
-        Add("Image viewer (003)", () =>
+        Add("Image viewer", () =>
         {
             string path = Path.Combine(Path.GetTempPath(), "UILibraryExample.tif");
             using (Bitmap bmp = MakeImage()) bmp.Save(path, ImageFormat.Tiff);
@@ -63,19 +63,19 @@ static class Program
             Open("Velnoria Image Viewer", viewer);
             viewer.LoadFiles(new[] { path });
         });
-        Add("Mini map (004)", () =>
+        Add("Mini map", () =>
         {
             MiniMapDlg map = new MiniMapDlg();
             map.Show();
             map.SetImage(MakeImage());
             map.SetVisibleArea(new Rectangle(0, 0, 200, 100));
         });
-        Add("Allele settings (005)", () =>
+        Add("Allele settings", () =>
         {
             GenoTypeLabelingSetup setup = new GenoTypeLabelingSetup { Allele1ProbeType = "FAM", Allele2ProbeType = "VIC" };
             new AlleleSettingsDialog(setup, new ArrayList { "FAM", "VIC", "ROX" }, false).ShowDialog(main);
         });
-        Add("Heat map (014)", () =>
+        Add("Heat map", () =>
         {
             MatrixGridUI grid = new MatrixGridUI();
             Open("Heat map", grid);
@@ -89,14 +89,14 @@ static class Program
             grid.LoadColorTableFromGenerator(table);
             grid.RefreshGrid();
         });
-        Add("Chamber grid editor (035)", () =>
+        Add("Chamber grid editor", () =>
         {
             Viewport viewport = new Viewport { Image = MakeImage(), EditingMode = EditingMode.Block };
             Open("Grid editor: drag a block", viewport);
             viewport.SetTopGraphicsEntity(new Grid(1, 2, new SizeF(180, 180), new SizeF(380, 190), new PointF(200, 100), 0f, 4, 4, new SizeF(30, 30), false));
         });
-        Add("FLEXsix usage tracking (002)", () => new FlexArrayUsageTrackingForm().ShowDialog(main));
-        Add("Quencher editor (015)", () =>
+        Add("FLEXsix usage tracking", () => new FlexArrayUsageTrackingForm().ShowDialog(main));
+        Add("Quencher editor", () =>
         {
             // The application folder holding the copied AppFolder; the editor shows the filters and
             // quenchers (dyes and probes are needed only to save, which this example does not do).

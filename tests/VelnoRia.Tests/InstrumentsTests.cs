@@ -17,16 +17,16 @@ using Logging = Pelmemex.VelnoRia.Logging;
 
 namespace VelnoRia.Tests
 {
-    // 031's device controllers through their singletons, each on its shipped transition table
-    // (AppFolder/SystemConfig/StateMachine, simulation as the system XML sets).
+    // Pelmemex.VelnoRia.Instruments' device controllers through their singletons, each on its shipped
+    // transition table (AppFolder/SystemConfig/StateMachine, simulation as the system XML sets).
     public class InstrumentsTests
     {
         public InstrumentsTests()
         {
-            // The program's main context (002), which the device layer logs into.
+            // The program's main context (VelnoRiaDataCollection), which the device layer logs into.
             if (Log.ActiveLog.GetContext("VelnoRia") == null)
                 Log.ActiveLog.AddContext(new LogContext("VelnoRia"));
-            // As the program does at start (026 VelnoRiaControl): the system XML, camera included.
+            // As the program does at start (StateMachine's VelnoRiaControl): the system XML, camera included.
             SystemConfigManager.GetSingleton().ReadSystemParameters();
         }
 
@@ -50,8 +50,9 @@ namespace VelnoRia.Tests
                 STATE_NAME.Z_MOVE, eZStagePos.Focus, 1250.0, STATE_NAME.Z_WAIT, 0, 0);
         }
 
-        // Real mode: 031's handlers through 034's Z stage control to 013's OASIS-4i calls (the stand-in
-        // driver): init opens the card, home finds the home switch and goes to dHome, then the focus move.
+        // Real mode: Pelmemex.VelnoRia.Instruments' handlers through Pelmemex.VelnoRia.FunctionalControls' Z
+        // stage control to Pelmemex.VelnoRia.Wrappers' OASIS-4i calls (the stand-in driver): init opens the
+        // card, home finds the home switch and goes to dHome, then the focus move.
         [Fact]
         public void ZStageInRealModeHomesAndMovesTheCardsZAxisToFocus()
         {
@@ -78,7 +79,8 @@ namespace VelnoRia.Tests
             }
         }
 
-        // Real mode's power check (026) reads the 24V input through 034's I/O card on the DAQ stand-in: 0 V, no power.
+        // Real mode's power check (StateMachine) reads the 24V input through Pelmemex.VelnoRia.FunctionalControls'
+        // I/O card on the DAQ stand-in: 0 V, no power.
         [Fact]
         public void RealModeFindsNoInstrumentPowerOnTheDaqStandIn()
         {
@@ -91,7 +93,8 @@ namespace VelnoRia.Tests
             Assert.Equal(new[] { VelnoRiaEventNames.PowerNotPresent }, raised);
         }
 
-        // 031's vacuum-chuck panel reads the vacuum switch's input line through 034's I/O card on the DAQ stand-in.
+        // Pelmemex.VelnoRia.Instruments' vacuum-chuck panel reads the vacuum switch's input line through
+        // Pelmemex.VelnoRia.FunctionalControls' I/O card on the DAQ stand-in.
         [Fact]
         public void VacuumChuckPanelReadsTheVacuumSwitchLine()
         {
@@ -133,8 +136,9 @@ namespace VelnoRia.Tests
             Assert.Equal(3.0, ControlImageCapture.TimeOut);
         }
 
-        // The real handlers: 034's driver for the shipped camera (Apogee) over 007 and the camera
-        // stand-in; the transferred image is written as TIFF at the camera's active-area size.
+        // The real handlers: Pelmemex.VelnoRia.FunctionalControls' driver for the shipped camera (Apogee) over
+        // Pelmemex.VelnoRia.Wrappers' WrapperApogeeAPIs and the camera stand-in; the transferred image is
+        // written as TIFF at the camera's active-area size.
         [Fact]
         public void ImageCaptureRealModeWritesTheCameraImageAsTiff()
         {
@@ -168,7 +172,7 @@ namespace VelnoRia.Tests
             File.Delete(file);
         }
 
-        // Reset CCD on the shipped camera (Apogee over 007 and the camera stand-in): a reset that works is reported as done.
+        // Reset CCD on the shipped camera (Apogee over WrapperApogeeAPIs and the camera stand-in): a reset that works is reported as done.
         [Fact]
         public void ImageCaptureRealModeReportsAWorkingCameraResetAsDone()
         {
@@ -212,8 +216,9 @@ namespace VelnoRia.Tests
                 STATE_NAME.EXCITATIONFILTER_SET_POSITION_CMD, eExFilters.FAM_485_20, 0, STATE_NAME.EXCITATIONFILTER_IS_DONE, 0, 0);
         }
 
-        // 028's log: the controller is a Log (022's CStateMachineBase), so its simulated move reaches
-        // the log's text (what the window's Save writes) and, logging to file on, the window's file.
+        // Pelmemex.VelnoRia.Logging's log: the controller is a Log (Pelmemex.VelnoRia.Components'
+        // CStateMachineBase), so its simulated move reaches the log's text (what the window's Save writes) and,
+        // logging to file on, the window's file.
         // (The window is left unshown: a shown one takes later lines from other threads onto this thread by Invoke.)
         [Fact]
         public void ExcitationFilterMoveIsLoggedToTheLogWindowAndItsFile()
@@ -244,8 +249,9 @@ namespace VelnoRia.Tests
                 STATE_NAME.EMISSIONFILTER_SET_POSITION_CMD, 1, 0, STATE_NAME.EMISSIONFILTER_IS_DONE, 0, 0);
         }
 
-        // Real mode: 031's handlers through 034's filter wheel control to 013's OASIS-4i filter changer
-        // calls (the stand-in driver): home finds the switch again after 1.25 turns, then the move.
+        // Real mode: Pelmemex.VelnoRia.Instruments' handlers through Pelmemex.VelnoRia.FunctionalControls'
+        // filter wheel control to Pelmemex.VelnoRia.Wrappers' OASIS-4i filter changer calls (the stand-in
+        // driver): home finds the switch again after 1.25 turns, then the move.
         [Fact]
         public void EmissionFilterInRealModeHomesAndTheCardReportsTheSetPosition()
         {

@@ -25,7 +25,7 @@ namespace VelnoRia.Tests
                 Directory.Delete(folder, true);
         }
 
-        // Main's default configuration (002 VelnoRiaDataCollection.cs), LogPrefixPath = folder.
+        // Main's default configuration (VelnoRiaDataCollection/VelnoRiaDataCollection.cs), LogPrefixPath = folder.
         void AddDefaults()
         {
             LogContext mainContext = new LogContext("VelnoRia");

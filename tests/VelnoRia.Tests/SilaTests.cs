@@ -20,7 +20,7 @@ namespace VelnoRia.Tests
         [Fact]
         public void ProxyResetReachesTheProgramServer()
         {
-            FirstPartsTests.DropChannels(); // 030's channels have fixed names: one of each per process
+            FirstPartsTests.DropChannels(); // Automation's channels have fixed names: one of each per process
             VelnoRiaExecutor executor = StateMachineTests.Start(VelnoRiaExecutorMode.AutomaticSimulation);
             VelnoRiaServer server = null;
             var driver = new VelnoriaDriver(new RemoteInterface()); // the program's server on 127.0.0.1:8000

@@ -14,7 +14,7 @@ namespace VelnoRia.Tests
 {
     public class StateMachineTests
     {
-        // A local client of the server, as 002's GUILocalClient is.
+        // A local client of the server, as VelnoRiaDataCollection's GUILocalClient is.
         class LocalClient : IAutomationClient
         {
             public readonly System.Collections.Concurrent.ConcurrentQueue<string> Events = new System.Collections.Concurrent.ConcurrentQueue<string>();
@@ -27,7 +27,7 @@ namespace VelnoRia.Tests
 
         internal static VelnoRiaExecutor Start(VelnoRiaExecutorMode mode)
         {
-            // 002's Main opens the "VelnoRia" log context the executor writes in
+            // VelnoRiaDataCollection's Main opens the "VelnoRia" log context the executor writes in
             if (Logger.Log.ActiveLog.GetContext("VelnoRia") == null)
                 Logger.Log.ActiveLog.AddContext(new Logger.LogContext("VelnoRia"));
             VelnoRiaExecutor executor = new VelnoRiaExecutor(mode);

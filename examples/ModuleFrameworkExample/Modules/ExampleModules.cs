@@ -1,7 +1,7 @@
 // Stand-ins for the analysis program's modules, which are not here: an engine that opens, hands
 // out and saves one chip run and prints the values set on it, a view that prints the EventHub
-// messages it is sent, and 032's own UIController as the controller. Each carries the
-// ModuleIdentity by which 032's module discovery finds it.
+// messages it is sent, and Pelmemex.VelnoRia's own UIController as the controller. Each carries the
+// ModuleIdentity by which ModuleManagement's module discovery finds it.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -43,7 +43,7 @@ namespace Pelmemex.VelnoRia.ExampleModules
         public IApplicationModule ApplicationModule { get; set; }
     }
 
-    [ModuleIdentity(ID, "Example controller", "032's UIController", "Pelmemex", ModuleType.Controller)]
+    [ModuleIdentity(ID, "Example controller", "Pelmemex.VelnoRia's UIController", "Pelmemex", ModuleType.Controller)]
     public class ExampleController : UIController
     {
         public const string ID = "E9E6097C-7B96-45A1-B7E4-F3AFD3367855";
