@@ -737,10 +737,10 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
 
                     if (counts >= maxIndx - minIndx)
                     {
-                        // Var1 and Var2 are passed by value here, so the wrapper's result reaches
-                        // them only if it writes through another path.
-                        m_chiprunWrapper.MaxDeviationFromFitting(wellx, minIndx, maxIndx, Var1);
-                        m_chiprunWrapper.MaxDeviationFromFitting(welly, minIndx, maxIndx, Var2);
+                        // The wrapper takes its deviation argument by value and returns the
+                        // result, so Var1 and Var2 are taken from the return values.
+                        Var1 = m_chiprunWrapper.MaxDeviationFromFitting(wellx, minIndx, maxIndx, Var1);
+                        Var2 = m_chiprunWrapper.MaxDeviationFromFitting(welly, minIndx, maxIndx, Var2);
                         Var = Var1;
                         // The larger of the x and y deviations decides the score.
                         if (Var2 > Var)

@@ -293,5 +293,26 @@ namespace VelnoRia.Tests
                 Assert.Equal(4, new System.Collections.Generic.HashSet<int>(labelOf).Count);
             }
         }
+
+        [Fact]
+        public void ChamberThatMovesBetweenShotsScoresLowOnLocationConsistency()
+        {
+            Algorithm.chamberFinder = new ChamberFinder { m_chiprunWrapper = new ChipRunWrapper(), m_iNumShoots = 4, m_iNumColors = 2, m_iNumXWells = 2, m_iNumYWells = 1 };
+            // chamber 0 is found at x = 100 in every shot, chamber 1 jumps between x = 100 and 104
+            C2D2DBoxData boxes = Data(new C2D2DBoxData(new ArrayList { 2, 1, 4, 2 }));
+            for (int shot = 0; shot < 4; shot++)
+                for (int c = 0; c < 2; c++)
+                {
+                    boxes.m_data[shot, c] = Data(new C2DBoxData(new ArrayList { 2, 1 }));
+                    for (int x = 0; x < 2; x++)
+                        boxes.m_data[shot, c].m_data[x, 0] = new CBoxData { bwellfound = true, wellx = (ushort)(x == 1 && shot % 2 == 1 ? 104 : 100), welly = 50 };
+                }
+            C1D2DDouble quality = Data(new C1D2DDouble(new ArrayList { 2, 1, 1, 2 }));
+            ArrayList output = new ArrayList { quality };
+            // deviations from the fitted line below 1 pixel score 1, above 2 pixels score 0
+            Assert.Equal(eAnalysisERROR.Success, Algorithm.ExcuteAlgorithm("Quality_ChamberLocationConsistency", new ArrayList { boxes }, ref output, new ArrayList { 1.0, 2.0, 0, -1 }));
+            Assert.Equal(1.0, quality.m_data[1].m_data[0, 0]);
+            Assert.Equal(0.0, quality.m_data[1].m_data[1, 0]);
+        }
     }
 }
