@@ -727,6 +727,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                     int x = point.X;
                     int y = point.Y;
                     int clusterAnnotation = snpClusterModel.m_data[snp].m_pointLabels[index];
+                    int autoCall = TranslateSNPCallsFromClusteringToSNPDefinition(clusterAnnotation);
                     snpAutoCallsConfidence.m_data[x, y] = snpClusterModel.m_data[snp].m_autoCallConfidence[index];
 
                     bool isSampleNameMarkedInvalid = SampleNameAnnotatedAsInvalid(x, y);
@@ -755,7 +756,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                         snpAutoCallsConfidence.m_data[x, y] = 0;
 
                     }
-                    else if ((snpAutoCalls.m_data[x, y] != (int)SNP_Call.N) && (snpAutoCalls.m_data[x, y] != (int)SNP_Call.E) && (snpAutoCalls.m_data[x, y] != (int)SNP_Call.P))
+                    else if ((autoCall != (int)SNP_Call.N) && (autoCall != (int)SNP_Call.E) && (autoCall != (int)SNP_Call.P))
                     {
                         //This is added since the ground truth file is made manually from the option "Set before analysis"
                         //we have it here to avoid lost of co-relation between ground truth and results

@@ -295,6 +295,38 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void AutoSNPCallBelowTheMinimumConfidenceIsNoCall()
+        {
+            ChipRun run = Run(VelnoRiaApplications.Genotyping, Fam, Vic);
+            Algorithm.chamberFinder = new ChamberFinder { m_chipRun = run, m_chiprunWrapper = new ChipRunWrapper(), m_iNumShoots = 1, m_iNumColors = 3, m_iNumXWells = 48, m_iNumYWells = 48 };
+            // every chamber clustered XX; the first chamber of each assay with confidence 20, the others 90
+            C2DClusterModel clusters = Data(new C2DClusterModel(new ArrayList { 48 }));
+            for (int assay = 0; assay < 48; assay++)
+            {
+                clusters.m_data[assay] = new ClustersInSingleSNP { m_pointLabels = new int[48], m_autoCallConfidence = new double[48] };
+                for (int point = 0; point < 48; point++)
+                    clusters.m_data[assay].m_autoCallConfidence[point] = point == 0 ? 20 : 90;
+            }
+            C2DInt calls = Data(new C2DInt(new ArrayList { 48, 48 }));
+            C2DDouble confidences = Data(new C2DDouble(new ArrayList { 48, 48 }));
+            ArrayList output = new ArrayList { calls, confidences };
+            Assert.Equal(eAnalysisERROR.Success, Algorithm.ExcuteAlgorithm("AutoSNPCalling", new ArrayList { Data(new C1D2DDouble(new ArrayList { 48, 48, 1, 3 })), clusters }, ref output, new ArrayList { 50.0 }));
+
+            // with a minimum confidence of 50 the first chamber of an assay is a No Call, the second keeps XX
+            ChipAssaysIterator assays = run.ChipAssaysIterator;
+            assays.Ordering = ChipIteratorOrdering.InletOrder;
+            foreach (int assay in new[] { 0, 47 })
+            {
+                System.Collections.Generic.List<Point> chambers = new System.Collections.Generic.List<Point>();
+                foreach (Point chamber in assays[assay]) chambers.Add(chamber);
+                Assert.Equal((int)SNP_Call.N, calls.m_data[chambers[0].X, chambers[0].Y]);
+                Assert.Equal(0, confidences.m_data[chambers[0].X, chambers[0].Y]);
+                Assert.Equal((int)SNP_Call.XX, calls.m_data[chambers[1].X, chambers[1].Y]);
+                Assert.Equal(90, confidences.m_data[chambers[1].X, chambers[1].Y]);
+            }
+        }
+
+        [Fact]
         public void ChamberThatMovesBetweenShotsScoresLowOnLocationConsistency()
         {
             Algorithm.chamberFinder = new ChamberFinder { m_chiprunWrapper = new ChipRunWrapper(), m_iNumShoots = 4, m_iNumColors = 2, m_iNumXWells = 2, m_iNumYWells = 1 };
