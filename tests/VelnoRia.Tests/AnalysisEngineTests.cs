@@ -293,5 +293,58 @@ namespace VelnoRia.Tests
                 Assert.Equal(4, new System.Collections.Generic.HashSet<int>(labelOf).Count);
             }
         }
+
+        [Fact]
+        public void AutoSNPCallBelowTheMinimumConfidenceIsNoCall()
+        {
+            ChipRun run = Run(VelnoRiaApplications.Genotyping, Fam, Vic);
+            Algorithm.chamberFinder = new ChamberFinder { m_chipRun = run, m_chiprunWrapper = new ChipRunWrapper(), m_iNumShoots = 1, m_iNumColors = 3, m_iNumXWells = 48, m_iNumYWells = 48 };
+            // every chamber clustered XX; the first chamber of each assay with confidence 20, the others 90
+            C2DClusterModel clusters = Data(new C2DClusterModel(new ArrayList { 48 }));
+            for (int assay = 0; assay < 48; assay++)
+            {
+                clusters.m_data[assay] = new ClustersInSingleSNP { m_pointLabels = new int[48], m_autoCallConfidence = new double[48] };
+                for (int point = 0; point < 48; point++)
+                    clusters.m_data[assay].m_autoCallConfidence[point] = point == 0 ? 20 : 90;
+            }
+            C2DInt calls = Data(new C2DInt(new ArrayList { 48, 48 }));
+            C2DDouble confidences = Data(new C2DDouble(new ArrayList { 48, 48 }));
+            ArrayList output = new ArrayList { calls, confidences };
+            Assert.Equal(eAnalysisERROR.Success, Algorithm.ExcuteAlgorithm("AutoSNPCalling", new ArrayList { Data(new C1D2DDouble(new ArrayList { 48, 48, 1, 3 })), clusters }, ref output, new ArrayList { 50.0 }));
+
+            // with a minimum confidence of 50 the first chamber of an assay is a No Call, the second keeps XX
+            ChipAssaysIterator assays = run.ChipAssaysIterator;
+            assays.Ordering = ChipIteratorOrdering.InletOrder;
+            foreach (int assay in new[] { 0, 47 })
+            {
+                System.Collections.Generic.List<Point> chambers = new System.Collections.Generic.List<Point>();
+                foreach (Point chamber in assays[assay]) chambers.Add(chamber);
+                Assert.Equal((int)SNP_Call.N, calls.m_data[chambers[0].X, chambers[0].Y]);
+                Assert.Equal(0, confidences.m_data[chambers[0].X, chambers[0].Y]);
+                Assert.Equal((int)SNP_Call.XX, calls.m_data[chambers[1].X, chambers[1].Y]);
+                Assert.Equal(90, confidences.m_data[chambers[1].X, chambers[1].Y]);
+            }
+        }
+
+        [Fact]
+        public void ChamberThatMovesBetweenShotsScoresLowOnLocationConsistency()
+        {
+            Algorithm.chamberFinder = new ChamberFinder { m_chiprunWrapper = new ChipRunWrapper(), m_iNumShoots = 4, m_iNumColors = 2, m_iNumXWells = 2, m_iNumYWells = 1 };
+            // chamber 0 is found at x = 100 in every shot, chamber 1 jumps between x = 100 and 104
+            C2D2DBoxData boxes = Data(new C2D2DBoxData(new ArrayList { 2, 1, 4, 2 }));
+            for (int shot = 0; shot < 4; shot++)
+                for (int c = 0; c < 2; c++)
+                {
+                    boxes.m_data[shot, c] = Data(new C2DBoxData(new ArrayList { 2, 1 }));
+                    for (int x = 0; x < 2; x++)
+                        boxes.m_data[shot, c].m_data[x, 0] = new CBoxData { bwellfound = true, wellx = (ushort)(x == 1 && shot % 2 == 1 ? 104 : 100), welly = 50 };
+                }
+            C1D2DDouble quality = Data(new C1D2DDouble(new ArrayList { 2, 1, 1, 2 }));
+            ArrayList output = new ArrayList { quality };
+            // deviations from the fitted line below 1 pixel score 1, above 2 pixels score 0
+            Assert.Equal(eAnalysisERROR.Success, Algorithm.ExcuteAlgorithm("Quality_ChamberLocationConsistency", new ArrayList { boxes }, ref output, new ArrayList { 1.0, 2.0, 0, -1 }));
+            Assert.Equal(1.0, quality.m_data[1].m_data[0, 0]);
+            Assert.Equal(0.0, quality.m_data[1].m_data[1, 0]);
+        }
     }
 }
