@@ -177,18 +177,24 @@ namespace FirmwareInterface
 
                                     if (message.MessageType == MessageTypes.Ack)
                                     {
-                                        foreach (TrackedMessage matchingTrackedMessage in matchingTrackedMessages)
+                                        lock (trackedMessages)
                                         {
-                                            trackedMessages.Remove(matchingTrackedMessage);
+                                            foreach (TrackedMessage matchingTrackedMessage in matchingTrackedMessages)
+                                            {
+                                                trackedMessages.Remove(matchingTrackedMessage);
+                                            }
                                         }
                                     }
                                     else
                                     {
-                                        foreach (TrackedMessage matchingTrackedMessage in matchingTrackedMessages)
+                                        lock (trackedMessages)
                                         {
-                                            if (matchingTrackedMessage != firstMatch)
+                                            foreach (TrackedMessage matchingTrackedMessage in matchingTrackedMessages)
                                             {
-                                                trackedMessages.Remove(matchingTrackedMessage);
+                                                if (matchingTrackedMessage != firstMatch)
+                                                {
+                                                    trackedMessages.Remove(matchingTrackedMessage);
+                                                }
                                             }
                                         }
 
