@@ -340,8 +340,11 @@ namespace FirmwareInterface
                     if (abortEvent != null)
                         abortEvent.Set();
 
-                    receiveThread.Abort();
-                    receiveThread.Join();
+                    if (startReceiveThread)
+                    {
+                        receiveThread.Abort();
+                        receiveThread.Join();
+                    }
 
                     // Note disposing has been done.
                     disposed = true;
