@@ -57,7 +57,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
                 return true;
             try
             {
-                // The Eppendorf cycler's Start reports false even when its port opened.
+                // IsOpen below tells whether the Eppendorf cycler's port opened.
                 Start(new Eppendorf());
             }
             catch (Exception ex)

@@ -155,10 +155,9 @@ namespace FunctionalControls.Thermocycler
             Port.Open();
             Port.DiscardInBuffer();
             Port.DiscardOutBuffer();
-            // Selects the block sensor before any temperature traffic. This method returns false
-            // even after a successful open.
+            // Selects the block sensor before any temperature traffic.
             SetCommand(SetCommandType.SetBlockSensor, "0");
-            return false;
+            return true;
         }
       
         public override string GetVersion()

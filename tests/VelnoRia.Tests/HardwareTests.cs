@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using FirmwareInterface;
 using FunctionalControls.Thermocycler;
@@ -38,6 +39,57 @@ namespace VelnoRia.Tests
 
     public override byte ReadByte() { return output.Dequeue(); }
     public override bool HasReceivedBytes() { return output.Count > 0; }
+  }
+
+  /// <summary>Stand-in Eppendorf cycler on the far end of a pseudo-terminal linked under PortName: answers each set
+  /// frame (EOT, addresses, STX ... ETX, checksum) with ACK. Mono opens the link only with libseriallines.so preloaded.</summary>
+  sealed class StandInEppendorf : IDisposable
+  {
+    [DllImport("libc")] static extern int posix_openpt(int flags);
+    [DllImport("libc")] static extern int grantpt(int fd);
+    [DllImport("libc")] static extern int unlockpt(int fd);
+    [DllImport("libc")] static extern IntPtr ptsname(int fd);
+    [DllImport("libc")] static extern int symlink(string target, string link);
+    [DllImport("libc")] static extern IntPtr read(int fd, byte[] buffer, IntPtr count);
+    [DllImport("libc")] static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
+    [DllImport("libc")] static extern int close(int fd);
+
+    public readonly string PortName = Path.Combine(Path.GetTempPath(), "eppendorf" + Guid.NewGuid().ToString("N"));
+    readonly int terminal;
+    readonly Thread answerer;
+    volatile bool running = true;
+
+    public StandInEppendorf()
+    {
+      terminal = posix_openpt(2 | 0x100 | 0x800);   // O_RDWR | O_NOCTTY | O_NONBLOCK
+      if (terminal < 0 || grantpt(terminal) != 0 || unlockpt(terminal) != 0)
+        throw new IOException("No pseudo-terminal for the Eppendorf stand-in");
+      symlink(Marshal.PtrToStringAnsi(ptsname(terminal)), PortName);
+      answerer = new Thread(() =>
+      {
+        byte[] buffer = new byte[64];
+        bool etx = false;
+        while (running)
+        {
+          int n = (int)read(terminal, buffer, (IntPtr)buffer.Length);
+          if (n <= 0) { Thread.Sleep(20); continue; }
+          for (int i = 0; i < n; i++)
+          {
+            if (etx) write(terminal, new byte[] { 0x06 }, (IntPtr)1);   // the checksum ends the frame: ACK
+            etx = !etx && buffer[i] == 0x03;
+          }
+        }
+      }) { IsBackground = true };
+      answerer.Start();
+    }
+
+    public void Dispose()
+    {
+      running = false;
+      answerer.Join();
+      close(terminal);
+      File.Delete(PortName);
+    }
   }
 
   /// <summary>Holds what a registry key (Mono's shared registry) held and puts it back when disposed.</summary>
@@ -169,6 +221,24 @@ namespace VelnoRia.Tests
       {
         tc.Close();
         Functional_ThermalCycler.ReleaseSingleton();
+      }
+    }
+
+    [Fact]
+    public void EppendorfStartReportsSuccessWhenItsPortOpensAndTheCyclerAcknowledges()
+    {
+      using (var device = new StandInEppendorf())
+      {
+        var cycler = new Eppendorf { PortName = device.PortName };
+        try
+        {
+          Assert.True(cycler.Start());   // the block sensor command is acknowledged
+          Assert.True(cycler.IsOpen);
+        }
+        finally
+        {
+          if (cycler.IsOpen) cycler.Stop();
+        }
       }
     }
 
