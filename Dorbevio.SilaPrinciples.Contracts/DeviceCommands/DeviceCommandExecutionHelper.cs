@@ -106,6 +106,7 @@ namespace Dorbevio.SilaPrinciples.Contracts.DeviceCommands
                                 // returnCode stays at the default of the new SiLAReturnValue.
                                 if (commandDescription.AbortRequested)
                                 {
+                                    repeatCommand = false;
                                     Logger.WriteDebug("== {0} execution aborted {1}",
                                                       commandDescription.commandName, asyncReturnValue.duration.ToTimeSpan());
                                 }

@@ -7,6 +7,7 @@ using System.Threading;
 using Automation;
 using Dorbevio.SilaPrinciples.Contracts;
 using Dorbevio.SilaPrinciples.Contracts.ComplexTypes;
+using Dorbevio.SilaPrinciples.Contracts.DeviceCommands;
 using Pelmemex.VelnoriaSilaDriver.Service;
 using StateMachine;
 using VelnoRia_EP1_Remote;
@@ -103,6 +104,41 @@ namespace VelnoRia.Tests
             ToIdle(new VelnoriaStateMachine());
             Assert.True(deviceLock.Locked);
             deviceLock.Unlock();
+        }
+
+        /// <summary>Asks for one repeat; an abort arrives while that repeat runs.</summary>
+        class RepeatedOnceThenAborted : IDeviceCommand
+        {
+            readonly DeviceControl control;
+            public int Runs;
+            public RepeatedOnceThenAborted(DeviceControl control) { this.control = control; }
+            public bool CommandAction(int requestId)
+            {
+                if (++Runs == 2) new DummyAbortCommand(control).CommandAction(0); // the abort flags the running command
+                if (Runs > 50) throw new InvalidOperationException("still repeating"); // ends a loop that never stops
+                return true;
+            }
+            public void ResponseAction(int requestId, DeviceControl deviceControl, ref CommandDescription commandDescription,
+                ref SiLAReturnValue asyncReturnValue, ref ResponseData responseData, out bool repeatCommand)
+            {
+                repeatCommand = true;
+            }
+        }
+
+        [Fact]
+        public void AnAbortDuringARepeatEndsTheCommand()
+        {
+            var machine = new VelnoriaStateMachine();
+            var control = new DeviceControl(machine, new VelnoriaSubStateMachine());
+            control.Configure(new SiLA_DeviceIdentification { DeviceName = "VelnoRia" });
+            ToIdle(machine);
+            var command = new RepeatedOnceThenAborted(control);
+            Assert.Equal(ReturnCodes.CommandAccepted, DeviceCommandExecutionHelper.ExecuteDeviceCommand(control, 1, null, command).returnCode);
+            for (int i = 0; i < 50 && (command.Runs < 2 || machine.CurrentState != Dorbevio.SilaPrinciples.Contracts.State.idle); i++) Thread.Sleep(100);
+            Thread.Sleep(200);
+            Assert.Equal(2, command.Runs);
+            Assert.Equal(Dorbevio.SilaPrinciples.Contracts.State.idle, machine.CurrentState);
+            Assert.Empty(control.CommandDescription);
         }
 
         static void ToIdle(SilaStateMachine machine)
