@@ -525,7 +525,6 @@ namespace Pelmemex.VelnoRia.LampService
             catch (Exception)
             {
                 response = Lamp.Status.UnrecognizedCommand.ToString();
-                throw;
             }
 
             Console.WriteLine("     Responding to client : " + response);

@@ -275,5 +275,31 @@ namespace VelnoRia.Tests
       Assert.True(power);
       Lamp_IO_Control.ReleaseSingleton();
     }
+
+    [Fact]
+    public void LampServerAnswersAnUnknownCommandAndKeepsTheConnection()
+    {
+      using var kept = RegistryKept.LampService();
+      int port = FreePort();
+      new LampServerConfig { Port = port, CheckLampStateInterval = 86400 }.WriteToRegistry();
+      Lamp_IO_Control.ReleaseSingleton();
+      var server = new LampServer();
+      server.Start();
+      try
+      {
+        using var socket = new System.Net.Sockets.TcpClient("localhost", port) { ReceiveTimeout = 5000 };
+        var reader = new StreamReader(socket.GetStream());
+        var writer = new StreamWriter(socket.GetStream()) { AutoFlush = true };
+        writer.WriteLine("NoSuchCommand");
+        Assert.Equal("UnrecognizedCommand", reader.ReadLine());
+        writer.WriteLine("Ping");
+        Assert.Equal("Success", reader.ReadLine());   // the same connection still answers
+      }
+      finally
+      {
+        server.Stop();
+      }
+      Lamp_IO_Control.ReleaseSingleton();
+    }
   }
 }
