@@ -249,7 +249,7 @@ namespace Automation
       BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider() { Next = new ResponseClosingSinkProvider() };
       BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
 
-      serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
+      serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
       IDictionary props = new Hashtable();
       props["port"] = port;
 

@@ -64,6 +64,29 @@ namespace VelnoRia.Tests
     }
 
     [Fact]
+    public void AutomationServerTakesValuesButNoReferencesFromItsClients()
+    {
+      System.Net.ServicePointManager.DefaultConnectionLimit = 64;
+      int port = FreePort();
+      var server = new EchoServer(port);
+      var first = new AutomationAdapter("first.rem", FreePort());
+      first.Connect("127.0.0.1", port, "echo.rem");
+      try
+      {
+        Assert.True(first.Lock());
+        // A stream is passed by reference: the server would get a proxy back into the client.
+        Assert.ThrowsAny<Exception>(() => first.Set("P", new System.IO.MemoryStream()));
+        Assert.Null(server.LastSet);
+        first.Set("P", new[] { "1130107033" });
+        Assert.Equal(new[] { "1130107033" }, server.LastSet);
+      }
+      finally
+      {
+        DropChannels(server, first);
+      }
+    }
+
+    [Fact]
     public void LampSettingsRoundTripThroughTheRegistry()
     {
       using var kept = RegistryKept.LampService();
