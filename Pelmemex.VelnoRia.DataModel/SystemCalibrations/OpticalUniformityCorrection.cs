@@ -170,6 +170,7 @@ namespace Pelmemex.VelnoRia.DataModel.SystemCalibrations
             try
             {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new AdmittedTypesBinder(typeof(SystemCalibrationDB), typeof(List<GainAtColor>), typeof(GainAtColor), typeof(Dye), typeof(System.Drawing.Rectangle));
                 l_cals = bf.Deserialize(sw);
             }
             catch (SerializationException se)

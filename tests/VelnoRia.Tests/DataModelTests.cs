@@ -234,6 +234,30 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void SystemCalibrationsOfARunAreReadButAFileOfAnotherTypeIsNot()
+        {
+            string run = Path.Combine(Path.GetTempPath(), "velnoria-run-" + Guid.NewGuid().ToString("N"));
+            string file = Path.Combine(run, "Data", "SYS1.scfdb");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            try
+            {
+                SystemCalibrationDB db = new SystemCalibrationDB("SYS1", new Rectangle(0, 0, 10, 10));
+                db.Add(new List<GainAtColor> { new GainAtColor(2, 2, new Dye { Name = "ROX" }) { Barcode = "1130107033" } });
+                Assert.True(OpticalUniformityCorrection.SaveCals(file, db));
+                SystemCalibrationDB back = OpticalUniformityCorrection.GetMySystemDB(run, "SYS1");
+                Assert.Equal("1130107033", back.lCals[0].Barcode);
+                Assert.Equal("ROX", back.lCals[0].DyeName);
+
+                Assert.True(OpticalUniformityCorrection.SaveCals(file, new Hashtable { { "SystemID", "SYS1" } }));
+                Assert.Null(OpticalUniformityCorrection.OpenCals(file));
+            }
+            finally
+            {
+                Directory.Delete(run, true);
+            }
+        }
+
+        [Fact]
         public void SurfaceFitsReproduceAKnownSurface()
         {
             int w = 1000, h = 800, n = 7;
