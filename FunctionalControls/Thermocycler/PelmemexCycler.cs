@@ -8,6 +8,7 @@ namespace FunctionalControls.Thermocycler
 	using FirmwareInterface;
 	using FunctionalControls.Thermocycler;
 	using Pelmemex.VelnoRia.Common;
+	using Pelmemex.VelnoRia.DataModel.SystemCalibrations;
 
 	public class PelmemexCycler : BaseThermalCycler
 	{
@@ -176,6 +177,7 @@ namespace FunctionalControls.Thermocycler
 								byte[] calBytes = board.LoadCalibrationStreamFromEEPROM();
 								MemoryStream mstream = new MemoryStream(calBytes, 0, calBytes.Length);
 								BinaryFormatter bf = new BinaryFormatter();
+								bf.Binder = new AdmittedTypesBinder(typeof(HardwareCalibrationConfiguration), typeof(List<HeaterCalibration>), typeof(HeaterCalibration));
 								heatedCoverCalibration = (HardwareCalibrationConfiguration)bf.Deserialize(mstream);
 							}
 							catch (System.Exception err)

@@ -205,6 +205,46 @@ namespace VelnoRia.Tests
     }
 
     [Fact]
+    public void PelmemexCyclerTakesTheCalibrationTheFormsSavedInTheBoardsEeprom()
+    {
+      var board = new StandInBoard();
+      TCBoard.CreateInterface = config => board;
+      Directory.CreateDirectory(XML_FILE_PATH.ConfigPrefixPath);
+      var tcConfig = HardwareConfiguration.CreateDefaultConfiguration();
+      tcConfig.BootDelay = 0;
+      Storage.SaveXml(tcConfig, Path.Combine(XML_FILE_PATH.ConfigPrefixPath, "TCConfig.xml"));
+      File.Delete(XML_FILE_PATH.strSystemTCCalFile);
+      var cal = Systems.SystemConfigManager.HardwareCalibrationConfiguration.CreateDefaultConfiguration();
+      cal.HeaterCalibrations.Add(new Systems.SystemConfigManager.HeaterCalibration { Index = 0, B = 0.004M, C = 0.1M });
+
+      var tc = Functional_ThermalCycler.GetSingleton();
+      try
+      {
+        Assert.True(tc.Init(0, 0), tc.GetLastError());
+        TCBoard tcBoard = ((PelmemexCycler)tc.ThermalCycler).Board;
+        tcBoard.WriteMagicNumber();
+        // as the calibration forms save it
+        new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(new MemoryStream(tcBoard.dataBuffer), cal);
+        tcBoard.SaveCalibrationStreamToEEPROM();
+        tcBoard.SaveCalibrationCode(cal.GetCode1(), cal.GetCode2());
+        tcBoard.SetCalibrationStored();
+        tc.Close();
+        Functional_ThermalCycler.ReleaseSingleton();
+
+        tc = Functional_ThermalCycler.GetSingleton();
+        Assert.True(tc.Init(0, 0), tc.GetLastError());   // the file holds the default calibration, the board another
+        var saved = Storage.LoadXml<Systems.SystemConfigManager.HardwareCalibrationConfiguration>(XML_FILE_PATH.strSystemTCCalFile);
+        Assert.Equal(0.004M, saved.HeaterCalibrations.Single(h => h.Index == 0).B);
+      }
+      finally
+      {
+        tc.Close();
+        Functional_ThermalCycler.ReleaseSingleton();
+        File.Delete(XML_FILE_PATH.strSystemTCCalFile);
+      }
+    }
+
+    [Fact]
     public void DaqIoControlSetsAndReadsLinesThroughTheStandIn()
     {
       var io = DoseMeter_IO_Control.GetSingleton();
