@@ -688,7 +688,8 @@ namespace VelnoRiaDataCollection
 
         public delegate void StatusCallbackType(Label lb, string szupdate);
         /// <summary>
-        /// Thread entry point. Any exception is shown and sets abortAutoCal.
+        /// Thread entry point. Any exception is shown, sets abortAutoCal and ends the run as an
+        /// abort does (EndAutoCalAfterError).
         /// </summary>
         private void DoAutoCal()
         {
@@ -700,14 +701,34 @@ namespace VelnoRiaDataCollection
             {
                 MessageBox.Show(err.ToString());
                 if (autocalThread != null)
-                    abortAutoCal = true; // take care of the rest later...
+                    abortAutoCal = true;
+                EndAutoCalAfterError();
             }
             catch (Exception err)
             {
                 MessageBox.Show(err.ToString());
                 if (autocalThread != null)
-                    abortAutoCal = true; // take care of the rest later...
+                    abortAutoCal = true;
+                EndAutoCalAfterError();
             }
+        }
+
+        /// <summary>
+        /// The end of ExecuteAutoCal for a run that threw, as after an abort: the chuck back to
+        /// 20 °C, then the buttons (Cancel and Start enabled). A board that fails again here is
+        /// shown, and the buttons are reset all the same.
+        /// </summary>
+        private void EndAutoCalAfterError()
+        {
+            try
+            {
+                AutoCalAbortCalibration();
+            }
+            catch (Exception err)
+            {
+                MessageBox.Show(err.ToString());
+            }
+            UpdateUI(false, true, false);
         }
 
         enum AutoCalState

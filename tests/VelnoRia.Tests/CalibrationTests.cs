@@ -97,6 +97,42 @@ namespace VelnoRia.Tests
         }
     
         [Fact]
+        public void AutomaticCalibrationWhoseBoardStopsAnsweringEndsAsAnAbort()
+        {
+            var tc = StartCycler();
+            TCBoard board = ((PelmemexCycler)tc.ThermalCycler).Board;
+            var standIn = (StandInBoard)typeof(TCBoard).GetField("serialInterface", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(board);
+            var form = new PelmemexTCAutoCalibrationForm();
+            int timeout = FirmwareInterface.SyncCommandMessageHandler.DefaultTimeout;
+            var ok = new Timer { Interval = 50, Enabled = true };   // the run's error box: the board answers again, then the box is closed
+            ok.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) { standIn.Silent = 0; box.DialogResult = DialogResult.OK; } };
+            try
+            {
+                form.Show();
+                Assert.True(form.SetupPelmemexCyclerFromSingleton());
+                form.CheckAfterShowingForm();
+                ((Button)Find(form, "butTTFConnect")).PerformClick();
+                FirmwareInterface.SyncCommandMessageHandler.DefaultTimeout = 500;
+                standIn.Silent = int.MaxValue;   // the board's line is lost: the run's first heater command times out
+                ((Button)Find(form, "btnStartAutomaticCal")).PerformClick();
+                Assert.False(Find(form, "btnAutoCalCancel").Enabled);
+
+                var run = (System.Threading.Thread)typeof(PelmemexTCAutoCalibrationForm).GetField("autocalThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                PumpUntil(() => !run.IsAlive && Find(form, "btnAutoCalCancel").Enabled);
+                Assert.True(Find(form, "btnStartAutomaticCal").Enabled);
+                Assert.Equal(20M, standIn.Target);   // the chuck's target is reset as by Abort
+                Disconnect(form);
+            }
+            finally
+            {
+                ok.Dispose();
+                FirmwareInterface.SyncCommandMessageHandler.DefaultTimeout = timeout;
+                tc.Close();
+                Functional_ThermalCycler.ReleaseSingleton();
+            }
+        }
+
+        [Fact]
         public void ManualCalibrationFitsTheCorrectionsAndSavesThem()
         {
             var tc = StartCycler();
