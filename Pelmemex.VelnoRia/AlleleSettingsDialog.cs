@@ -630,6 +630,13 @@ namespace Pelmemex.VelnoRia
 			}
 			else
 			{
+				// A box cleared by a selection handler, or left empty by a stored probe type
+				// missing from probeTypeList, has no item: refused as IsDataValid refuses it.
+				if( allele1ProbeTypeComboBox.SelectedIndex == -1 || allele2ProbeTypeComboBox.SelectedIndex == -1 )
+				{
+					MessageBox.Show("One of the probeTypes has not been assigned.", "Invalid Input", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					return;
+				}
 				probeType1								=	this.allele1ProbeTypeComboBox.SelectedItem.ToString();
 				probeType2								=	this.allele2ProbeTypeComboBox.SelectedItem.ToString();
 			}

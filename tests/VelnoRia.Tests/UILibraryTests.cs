@@ -233,6 +233,39 @@ namespace VelnoRia.Tests
             }
         }
 
+        /// <summary>Clicks a menu item of the dialog and returns the captions of the message boxes it showed (each closed with OK).</summary>
+        static string[] ClickAndCloseBoxes(AlleleSettingsDialog dialog, string item)
+        {
+            var captions = new System.Collections.Generic.List<string>();
+            var ok = new Timer { Interval = 50, Enabled = true };
+            ok.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) { captions.Add(box.Text); box.DialogResult = DialogResult.OK; } };
+            try
+            {
+                FindItem(dialog.Controls.OfType<MenuStrip>().Single().Items, item).PerformClick();
+            }
+            finally
+            {
+                ok.Dispose();
+            }
+            return captions.ToArray();
+        }
+
+        [Fact]
+        public void AlleleDialogRestoreDefaultWithAClearedProbeTypeAsksForIt()
+        {
+            GenoTypeLabelingSetup setup = new GenoTypeLabelingSetup { Allele1ProbeType = "FAM", Allele2ProbeType = "VIC" };
+            using (AlleleSettingsDialog dialog = new AlleleSettingsDialog(setup, new ArrayList { "FAM", "VIC", "ROX" }, false))
+            {
+                dialog.Show();
+                ComboBox allele1 = (ComboBox)Find(dialog, "allele1ProbeTypeComboBox"), allele2 = (ComboBox)Find(dialog, "allele2ProbeTypeComboBox");
+                allele2.SelectedIndex = 0;   // FAM in both: allele 1's box is cleared
+                Assert.Equal(-1, allele1.SelectedIndex);
+                Assert.Equal(new[] { "Invalid Input" }, ClickAndCloseBoxes(dialog, "restoreDefaultToolStripMenuItem"));
+                Assert.Equal(-1, allele1.SelectedIndex);
+                Assert.Equal("FAM", allele2.SelectedItem);
+            }
+        }
+
         [Fact]
         public void ModuleDiscoveryFindsAModuleByItsAttribute()
         {
