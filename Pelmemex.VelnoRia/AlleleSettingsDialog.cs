@@ -675,6 +675,12 @@ namespace Pelmemex.VelnoRia
 			}
 			else
 			{
+				// As in Restore Default: a box with no item is refused before a file is chosen.
+				if( allele1ProbeTypeComboBox.SelectedIndex == -1 || allele2ProbeTypeComboBox.SelectedIndex == -1 )
+				{
+					MessageBox.Show("One of the probeTypes has not been assigned.", "Invalid Input", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					return;
+				}
 				probeType1								=	this.allele1ProbeTypeComboBox.SelectedItem.ToString();
 				probeType2								=	this.allele2ProbeTypeComboBox.SelectedItem.ToString();
 			}

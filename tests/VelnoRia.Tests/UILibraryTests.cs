@@ -267,6 +267,18 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void AlleleDialogOpenWithAStoredProbeTypeNotListedAsksForItBeforeTheFileDialog()
+        {
+            GenoTypeLabelingSetup setup = new GenoTypeLabelingSetup { Allele1ProbeType = "FAM", Allele2ProbeType = "TAMRA" };
+            using (AlleleSettingsDialog dialog = new AlleleSettingsDialog(setup, new ArrayList { "FAM", "VIC", "ROX" }, false))
+            {
+                dialog.Show();
+                Assert.Equal(-1, ((ComboBox)Find(dialog, "allele2ProbeTypeComboBox")).SelectedIndex);
+                Assert.Equal(new[] { "Invalid Input" }, ClickAndCloseBoxes(dialog, "openToolStripMenuItem"));
+            }
+        }
+
+        [Fact]
         public void ModuleDiscoveryFindsAModuleByItsAttribute()
         {
             string dir = Path.Combine(Path.GetTempPath(), "modules" + Guid.NewGuid().ToString("N"));
