@@ -220,6 +220,9 @@ namespace Pelmemex.Common.Seldenor.Tools.Xml
             }
             return value;
         }
+        /// <summary>
+        /// Parses with the invariant culture (1.5), as the files' writers write their doubles.
+        /// </summary>
         public double GetAttributeValueAsDouble(string name)
         {
             double value = 0;
@@ -232,7 +235,7 @@ namespace Pelmemex.Common.Seldenor.Tools.Xml
             {
                 try
                 {
-                    value = System.Convert.ToDouble(a.Value);
+                    value = System.Convert.ToDouble(a.Value, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch
                 {

@@ -5,6 +5,7 @@ using Pelmemex.Common.Seldenor.Tools.Xml;
 using Pelmemex.VelnoRia;
 using System.Windows.Forms;
 using System.IO;
+using System.Globalization;
 using Pelmemex.VelnoRia.Common;
 
 namespace Pelmemex.VelnoRia.UIControls.DyeQuencherProbeEditor
@@ -578,10 +579,10 @@ namespace Pelmemex.VelnoRia.UIControls.DyeQuencherProbeEditor
                 {
                     throw new GXDException("Failed to create element");
                 }
-                aNode.SetAttribute("dPassiveReferenceDefaultExposureTime", AutoExposure.dDefaultExposureTime.ToString(), true);
-                aNode.SetAttribute("dTargetInitialUpperIntensity", AutoExposure.dTargetInitialUpperIntensity.ToString(), true);
-                aNode.SetAttribute("dTargetInitialDesiredIntensity", AutoExposure.dTargetInitialDesiredIntensity.ToString(), true);
-                aNode.SetAttribute("dTargetInitialLowerIntensity", AutoExposure.dTargetInitialLowerIntensity.ToString(), true);
+                aNode.SetAttribute("dPassiveReferenceDefaultExposureTime", AutoExposure.dDefaultExposureTime.ToString(CultureInfo.InvariantCulture), true);
+                aNode.SetAttribute("dTargetInitialUpperIntensity", AutoExposure.dTargetInitialUpperIntensity.ToString(CultureInfo.InvariantCulture), true);
+                aNode.SetAttribute("dTargetInitialDesiredIntensity", AutoExposure.dTargetInitialDesiredIntensity.ToString(CultureInfo.InvariantCulture), true);
+                aNode.SetAttribute("dTargetInitialLowerIntensity", AutoExposure.dTargetInitialLowerIntensity.ToString(CultureInfo.InvariantCulture), true);
                 // The count and the 1-based numbering must agree with the loaders. For example,
                 // three dyes give iNumOfDyes=3 and Dye1, Dye2, Dye3.
                 dyeselement.SetAttribute("iNumOfDyes", dyes.Count.ToString(), true);

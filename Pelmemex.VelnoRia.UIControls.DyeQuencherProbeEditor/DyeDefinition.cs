@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Pelmemex.Common.Seldenor.Tools.Xml;
 
 namespace Pelmemex.VelnoRia.UIControls.DyeQuencherProbeEditor
@@ -50,16 +51,16 @@ namespace Pelmemex.VelnoRia.UIControls.DyeQuencherProbeEditor
             elem.SetAttribute("ReferenceID", referenceID, true);
             elem.SetAttribute("Description", description, true);
             elem.SetAttribute("Barcode", barcode, true);
-            // The doubles use ToString() with the current culture, so on some systems 1.5 is
-            // written as "1,5".
-            elem.SetAttribute("EmissionWaveLength", EmissionWaveLength.ToString(), true);
-            elem.SetAttribute("ExcitationWaveLength", ExcitationWaveLength.ToString(), true);
-            elem.SetAttribute("EmissionFilterWaveLength", EmissionFilterWaveLength.ToString(), true);
-            elem.SetAttribute("EmissionFilterBandwidth", EmissionFilterWaveBandwidth.ToString(), true);
-            elem.SetAttribute("ExcitationFilterWaveLength", ExcitationFilterWaveLength.ToString(), true);
-            elem.SetAttribute("ExcitationFilterBandwidth", ExcitationFilterWaveBandwidth.ToString(), true);
+            // The doubles are written in the invariant culture (1.5, never "1,5"), as the
+            // program's reader (AppDataCollection) and GXDElement.GetAttributeValueAsDouble read them.
+            elem.SetAttribute("EmissionWaveLength", EmissionWaveLength.ToString(CultureInfo.InvariantCulture), true);
+            elem.SetAttribute("ExcitationWaveLength", ExcitationWaveLength.ToString(CultureInfo.InvariantCulture), true);
+            elem.SetAttribute("EmissionFilterWaveLength", EmissionFilterWaveLength.ToString(CultureInfo.InvariantCulture), true);
+            elem.SetAttribute("EmissionFilterBandwidth", EmissionFilterWaveBandwidth.ToString(CultureInfo.InvariantCulture), true);
+            elem.SetAttribute("ExcitationFilterWaveLength", ExcitationFilterWaveLength.ToString(CultureInfo.InvariantCulture), true);
+            elem.SetAttribute("ExcitationFilterBandwidth", ExcitationFilterWaveBandwidth.ToString(CultureInfo.InvariantCulture), true);
             elem.SetAttribute("bCanBeUsedAsPassiveReference", CanBeUsedAsPassiveReference.ToString(), true);
-            elem.SetAttribute("ExposureRatio60To20", ExposureRatio60To20.ToString(), true);
+            elem.SetAttribute("ExposureRatio60To20", ExposureRatio60To20.ToString(CultureInfo.InvariantCulture), true);
 
             elem.AddComment(new Comment("Filter Information is optional, -1: indicates Filter is selected by Application algorithm"));
             

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Pelmemex.Common.Seldenor.Tools.Xml;
 
 namespace Pelmemex.VelnoRia.UIControls.DyeQuencherProbeEditor
@@ -55,10 +56,10 @@ namespace Pelmemex.VelnoRia.UIControls.DyeQuencherProbeEditor
             // update probes that refer to it.
             elem.SetAttribute("ReporterDye", DyeName, true);
             elem.SetAttribute("Quencher", QuencherName, true);
-            elem.SetAttribute("dDefaultExposureTime", Exposure.dDefaultExposureTime.ToString(), true);
-            elem.SetAttribute("dTargetInitialUpperIntensity", Exposure.dTargetInitialUpperIntensity.ToString(), true);
-            elem.SetAttribute("dTargetInitialDesiredIntensity", Exposure.dTargetInitialDesiredIntensity.ToString(), true);
-            elem.SetAttribute("dTargetInitialLowerIntensity", Exposure.dTargetInitialLowerIntensity.ToString(), true);
+            elem.SetAttribute("dDefaultExposureTime", Exposure.dDefaultExposureTime.ToString(CultureInfo.InvariantCulture), true);
+            elem.SetAttribute("dTargetInitialUpperIntensity", Exposure.dTargetInitialUpperIntensity.ToString(CultureInfo.InvariantCulture), true);
+            elem.SetAttribute("dTargetInitialDesiredIntensity", Exposure.dTargetInitialDesiredIntensity.ToString(CultureInfo.InvariantCulture), true);
+            elem.SetAttribute("dTargetInitialLowerIntensity", Exposure.dTargetInitialLowerIntensity.ToString(CultureInfo.InvariantCulture), true);
 
             // These XML comments explain the intensity attributes to anyone reading the settings
             // file.

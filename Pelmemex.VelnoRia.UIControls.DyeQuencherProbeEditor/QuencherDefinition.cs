@@ -1,3 +1,4 @@
+using System.Globalization;
 using Pelmemex.Common.Seldenor.Tools.Xml;
 
 namespace Pelmemex.VelnoRia.UIControls.DyeQuencherProbeEditor
@@ -29,12 +30,12 @@ namespace Pelmemex.VelnoRia.UIControls.DyeQuencherProbeEditor
             elem.SetAttribute("Barcode", Barcode, true);
 
             elem.SetAttribute("bEmissionType", EmissionType.ToString(), true);
-            elem.SetAttribute("EmissionWaveLength", EmissionWaveLength.ToString(), true);
-            elem.SetAttribute("ExcitationWaveLength", ExcitationWaveLength.ToString(), true);
-            elem.SetAttribute("EmissionFilterWaveLength", EmissionFilterWaveLength.ToString(), true);
-            elem.SetAttribute("EmissionFilterBandwidth", EmissionFilterWaveBandwidth.ToString(), true);
-            elem.SetAttribute("ExcitationFilterWaveLength", ExcitationFilterWaveLength.ToString(), true);
-            elem.SetAttribute("ExcitationFilterBandwidth", ExcitationFilterWaveBandwidth.ToString(), true);
+            elem.SetAttribute("EmissionWaveLength", EmissionWaveLength.ToString(CultureInfo.InvariantCulture), true);
+            elem.SetAttribute("ExcitationWaveLength", ExcitationWaveLength.ToString(CultureInfo.InvariantCulture), true);
+            elem.SetAttribute("EmissionFilterWaveLength", EmissionFilterWaveLength.ToString(CultureInfo.InvariantCulture), true);
+            elem.SetAttribute("EmissionFilterBandwidth", EmissionFilterWaveBandwidth.ToString(CultureInfo.InvariantCulture), true);
+            elem.SetAttribute("ExcitationFilterWaveLength", ExcitationFilterWaveLength.ToString(CultureInfo.InvariantCulture), true);
+            elem.SetAttribute("ExcitationFilterBandwidth", ExcitationFilterWaveBandwidth.ToString(CultureInfo.InvariantCulture), true);
             
 
             elem.AddComment(new Comment("The filter information is needed is bEmissionType is true.  Need to be filled for the immediate future"));

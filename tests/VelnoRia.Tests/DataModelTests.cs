@@ -200,6 +200,57 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void DyeSettingsSavedUnderACommaCultureAreReadBackByTheEditorAndTheProgram()
+        {
+            // The editor saves a copy of the shipped chemistry file where the decimal separator is a comma.
+            string appData = XML_FILE_PATH.strAppDataXmlfile, oldFolder = DATA_FILE_PATH.ApplicationFolderPath;
+            DATA_FILE_PATH.ApplicationFolderPath = Path.Combine(Path.GetTempPath(), "dyes" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(XML_FILE_PATH.AppDataPath);
+            File.Copy(appData, XML_FILE_PATH.strAppDataXmlfile);
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            Dye[] dyes = ChemistryData.DyeArray;
+            ProbeType[] probes = ChemistryData.ProbeTypeArray;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                AppDataXML data = new AppDataXML();
+                data.LoadDyeDefinitions();
+                data.LoadQuencherDefinitions();
+                data.LoadProbeDefinitions();
+                data.Dyes[1].ExposureRatio60To20 = 1.5;
+                data.Dyes[1].EmissionFilterWaveLength = 525.5;
+                data.Quenchers[0].EmissionWaveLength = 580.5;
+                data.Probes[0].Exposure.dDefaultExposureTime = 2.5;
+                data.AutoExposure.dDefaultExposureTime = 0.5;
+                Assert.True(data.SaveXMLFile());
+
+                AppDataXML back = new AppDataXML();   // the editor, still where the comma is the separator
+                back.LoadDyeDefinitions();
+                back.LoadQuencherDefinitions();
+                back.LoadProbeDefinitions();
+                Assert.Equal(1.5, back.Dyes[1].ExposureRatio60To20);
+                Assert.Equal(525.5, back.Dyes[1].EmissionFilterWaveLength);
+                Assert.Equal(580.5, back.Quenchers[0].EmissionWaveLength);
+                Assert.Equal(2.5, back.Probes[0].Exposure.dDefaultExposureTime);
+                Assert.Equal(0.5, back.AutoExposure.dDefaultExposureTime);
+
+                Assert.True(AppDataCollection.GetSingleton().RetrievePreDefinedAppData(true));   // the program's reader
+                Assert.Equal(1.5, ChemistryData.DyeArray[1].d60To20ExposureRatio);
+                Assert.Equal(525.5, ChemistryData.DyeArray[1].dEmissionFilterWaveLength);
+                Assert.Equal(0.5, ChemistryData.DyeArray[1].dPassiveReferenceDefaultExposureTime);
+                Assert.Equal(2.5, ChemistryData.ProbeTypeArray[0].dDefaultExposureTime);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                ChemistryData.DyeArray = dyes;
+                ChemistryData.ProbeTypeArray = probes;
+                Directory.Delete(DATA_FILE_PATH.ApplicationFolderPath, true);
+                DATA_FILE_PATH.ApplicationFolderPath = oldFolder;
+            }
+        }
+
+        [Fact]
         public void ChipRunSavedAndOpenedKeepsItsImagesAndApplicationData()
         {
             Dye rox = new Dye { Name = "ROX" };
