@@ -341,6 +341,8 @@ namespace Pelmemex.VelnoRia.Instruments
 
 		private void m_Btn_Lamp_On_Click(object sender, System.EventArgs e)
 		{
+			// The warm-up time entered is the one this Lamp On's count ends at.
+			ControlLightSource.WarmUpTime = UInt32.Parse(m_TB_WarmUpTimeSetting.Text);
 			ObjControlLightSource.SetState(STATE_NAME.LAMP_ON);
 			// The warm-up setting is locked while the lamp is being timed.
 			m_TB_WarmUpTimeSetting.Enabled = false;

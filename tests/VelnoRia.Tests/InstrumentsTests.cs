@@ -304,6 +304,33 @@ namespace VelnoRia.Tests
             Assert.NotEqual(-1, lamp.SetState(STATE_NAME.LAMP_ON_WARM_UP_ENDED));
         }
 
+        // The light-source panel's warm-up box: the time entered there is the one Lamp On's warm-up
+        // count ends at.
+        [Fact]
+        public void LightSourcePanelLampOnTakesTheWarmUpTimeEntered()
+        {
+            uint warmUp = ControlLightSource.WarmUpTime;
+            try
+            {
+                using (var form = new System.Windows.Forms.Form())
+                {
+                    var panel = new FormControlLightSource();
+                    form.Controls.Add(panel);
+                    form.Show();
+                    var box = (System.Windows.Forms.TextBox)panel.Controls.Find("m_TB_WarmUpTimeSetting", true)[0];
+                    Assert.Equal(warmUp.ToString(), box.Text);
+                    box.Text = (warmUp + 5).ToString();
+                    ((System.Windows.Forms.Button)panel.Controls.Find("m_Btn_Lamp_On", true)[0]).PerformClick();
+                    Assert.Equal(warmUp + 5, ControlLightSource.WarmUpTime);
+                    ((System.Windows.Forms.Button)panel.Controls.Find("m_Btn_Lamp_Off", true)[0]).PerformClick();
+                }
+            }
+            finally
+            {
+                ControlLightSource.WarmUpTime = warmUp;
+            }
+        }
+
         [Fact]
         public void ThermoCyclerInitSetTemperatureAndDefault()
         {
