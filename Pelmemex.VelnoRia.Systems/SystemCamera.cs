@@ -127,11 +127,11 @@ namespace Pelmemex.VelnoRia.Systems
                     int startRow, endRow;
                     int startCol, endCol;
 
-                    // "*" covers the whole span, from 0 to ccdWidth - 1 inclusive.
+                    // "*" covers the whole span, from 0 to ccdHeight - 1 inclusive.
                     if (rowStr == "*")
                     {
                         startRow = 0;
-                        endRow = ccdWidth-1;
+                        endRow = ccdHeight-1;
                     }
                     else if (rowStr.Contains(":"))
                     {
@@ -156,7 +156,7 @@ namespace Pelmemex.VelnoRia.Systems
                             startRow = 0;
 
                         if (string.Compare(endStr, "end", true) == 0)
-                            endRow = ccdWidth - 1;
+                            endRow = ccdHeight - 1;
                         else if (endStr.Length > 0)
                         {
                             if (!int.TryParse(endStr, out endRow))
@@ -166,7 +166,7 @@ namespace Pelmemex.VelnoRia.Systems
                             }
                         }
                         else
-                            endRow = ccdWidth - 1;
+                            endRow = ccdHeight - 1;
 
                     }
                     else if (!int.TryParse(rowStr, out startRow)) // single value
@@ -177,12 +177,12 @@ namespace Pelmemex.VelnoRia.Systems
                     else
                         endRow = startRow;
 
-                    // The column field follows the same rules, with ccdHeight - 1 as the last
+                    // The column field follows the same rules, with ccdWidth - 1 as the last
                     // index.
                     if (colStr == "*")
                     {
                         startCol = 0;
-                        endCol = ccdHeight - 1;
+                        endCol = ccdWidth - 1;
                     }
                     else if (colStr.Contains(":"))
                     {
@@ -204,7 +204,7 @@ namespace Pelmemex.VelnoRia.Systems
                             startCol = 0;
 
                         if (string.Compare(endStr, "end", true) == 0)
-                            endCol = ccdHeight - 1;
+                            endCol = ccdWidth - 1;
                         else if (endStr.Length > 0)
                         {
                             if (!int.TryParse(endStr, out endCol))
@@ -214,7 +214,7 @@ namespace Pelmemex.VelnoRia.Systems
                             }
                         }
                         else
-                            endCol = ccdHeight - 1;
+                            endCol = ccdWidth - 1;
 
                     }
                     else if (!int.TryParse(colStr, out startCol)) // single value

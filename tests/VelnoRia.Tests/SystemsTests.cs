@@ -69,6 +69,34 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void DefectiveRowsAndColumnsSpanANonSquareSensor()
+        {
+            // The camera reads the shared configuration, which reads its file once; the test reads it again.
+            string file = XML_FILE_PATH.strSystemXmlFile, shipped = File.ReadAllText(file);
+            SystemConfigManager config = SystemConfigManager.GetSingleton();
+            Assert.Equal(1, config.ReadSystemParameters());
+            var processed = typeof(SystemConfigManager).GetField("bSystemConfigProcessed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            try
+            {
+                // 1024 columns by 512 rows: rows 10 to 12 over every column, column 3 over every row
+                File.WriteAllText(file, shipped.Replace("Size_Y=\"1024\"", "Size_Y=\"512\"").Replace("[10:12,*]", "[10:12,*];(3,start:end)"));
+                processed.SetValue(config, false);
+                Assert.Equal(1, config.ReadSystemParameters());
+                SystemCamera camera = new SystemCamera();
+                Assert.True(camera.RetrieveSystemCameraInfo());
+                DefectiveRectangleInfo rows = (DefectiveRectangleInfo)camera.DefectiveAreas[1], column = (DefectiveRectangleInfo)camera.DefectiveAreas[2];
+                Assert.Equal(new[] { 0, 10, 1023, 12 }, new[] { rows.X, rows.Y, rows.EndX, rows.EndY });
+                Assert.Equal(new[] { 3, 0, 3, 511 }, new[] { column.X, column.Y, column.EndX, column.EndY });
+            }
+            finally
+            {
+                File.WriteAllText(file, shipped);
+                processed.SetValue(config, false);
+                config.ReadSystemParameters();
+            }
+        }
+
+        [Fact]
         public void BrokenSystemXmlIsRefused()
         {
             string file = XML_FILE_PATH.strSystemXmlFile, shipped = File.ReadAllText(file);
