@@ -184,14 +184,8 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 
 			}
 
-			// The image is stored and counted before the checks below, so it stays in the stack
-			// even when this method returns false.
-			BMImageStack[DynamicImageStackHeight] = bmImg;
-			DynamicImageStackHeight = DynamicImageStackHeight + 1;
-
-
 			// Size and bit depth must match the values given to the constructor. A mismatch
-			// returns false but does not undo the insert above.
+			// returns false and leaves the image out of the stack.
 			if (bmImg.size.Width != Width ||
                  bmImg.size.Height != Height ||
                         bmImg.BitsPerColorPlane != Depth)
@@ -215,6 +209,9 @@ namespace Pelmemex.VelnoRia.Common.ImagingProcessing
 				MicronsPerPixelX = bmImg.PixelResolution.X;
 				MicronsPerPixelY = bmImg.PixelResolution.Y;
 			}
+			// Only an image that passed the checks above is stored and counted.
+			BMImageStack[DynamicImageStackHeight] = bmImg;
+			DynamicImageStackHeight = DynamicImageStackHeight + 1;
 			return (true);
 
 		}  //InsertBMImageData()

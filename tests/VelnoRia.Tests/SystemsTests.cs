@@ -165,6 +165,19 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void FocusLayerLeavesOutAnImageItRefuses()
+        {
+            AutoExposureManagedLayer layer = new AutoExposureManagedLayer(N, N, 16, 0);
+            BMImage eightBit = Image((x, y) => (x / 2) % 2 == 0 ? 10 : 250);
+            eightBit.BitsPerColorPlane = 8;
+            Assert.False(layer.InsertBMImageData(eightBit));
+            Assert.True(layer.InsertBMImageData(Image((x, y) => 2000)));
+            Assert.True(layer.InsertBMImageData(Image((x, y) => 1500 + x * 60)));
+            Assert.Equal(AutoFocuserManagedLayer.EAutoFocuserResults.eNoError, layer.RunBMImageStackAlgorithm());
+            Assert.Equal(1, layer.GetBestFocusIndex());
+        }
+
+        [Fact]
         public void ExposureLayerRecommendsLongerTimeForDarkerImage()
         {
             AutoExposureManagedLayer layer = new AutoExposureManagedLayer(N, N, 16, 0);
