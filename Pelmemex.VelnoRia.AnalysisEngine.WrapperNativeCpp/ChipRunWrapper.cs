@@ -209,10 +209,10 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
             
             // Optional trailing data holds well-position lists, each introduced by a marker value
             // (0xFFFFFFFD for x, 0xFFFFFFFE for y) followed by a count and then numLength
-            // positions. Both lists are given the same length, Count - 20.
+            // positions, numLength being that list's count.
             if (pars.Count > 18)
             {
-                int numLength = pars.Count - 20;
+                int numLength;
                 uint xID = 0xFFFFFFFDu;
                 uint yID = 0xFFFFFFFEu;
                 for (int i = 17; i < pars.Count - 1; i++)
@@ -232,6 +232,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
                     if (pIndicator == xID)
                     {
                         m_iNumXDetectableWells = (int)pars[i + 1];
+                        numLength = m_iNumXDetectableWells;
                         m_pXWellPositions = (int*)Marshal.AllocHGlobal(numLength * sizeof(int));
                         for (int j = 0; j < numLength; j++)
                         {
@@ -242,6 +243,7 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.WrapperNativeCpp
                     else if (pIndicator == yID)
                     {
                         m_iNumYDetectableWells = (int)pars[i + 1];
+                        numLength = m_iNumYDetectableWells;
                         m_pYWellPositions = (int*)Marshal.AllocHGlobal(numLength * sizeof(int));
                         for (int j = 0; j < numLength; j++)
                         {

@@ -149,6 +149,16 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void PrerequisitesTakeBothWellPositionLists()
+        {
+            // 17 settings, x positions (marker, 2 wells), y positions (marker, 3 wells), shape, intensity compression and method
+            ArrayList pars = new ArrayList { 0, 0, 0, 0, 4, 4, 9, 5, 5, 0, 0, 0, 0, 3, 0, 1, 1, 0xFFFFFFFDu, 2, 0, 2, 0xFFFFFFFEu, 3, 0, 1, 3, 0, 1, 0 };
+            ChipRunWrapper wrapper = new ChipRunWrapper();
+            Assert.True(wrapper.InitDAPrerequisite(pars));
+            Assert.Equal(new[] { 2, 3 }, new[] { wrapper.m_iNumXDetectableWells, wrapper.m_iNumYDetectableWells });
+        }
+
+        [Fact]
         public void TmIsTheTemperatureOfTheMeltingPeak()
         {
             // images every 0.5 degrees from 60 to 95 degrees
