@@ -195,9 +195,10 @@ namespace Pelmemex.VelnoRia.AnalysisEngine.Framework
                 return iResult;
             }
             
-            // The median is scaled by m_dSDMultiple and the standard deviation by
-            // m_dBaselineMultiple, the opposite of what the names suggest. With the defaults (1,
-            // 5, 0), a median of 2 and SD 0.5 give 0.5 + 10 = 10.5.
+            // BasicSatistics fills its outputs as median, mean, SD, so here stdDev holds the mean
+            // and median the SD: the threshold is m_dBaselineMultiple times the baseline's mean
+            // plus m_dSDMultiple times its SD. With the defaults (1, 5, 0), a mean of 2 and SD 0.5
+            // give 2 + 2.5 = 4.5.
             dTreshold = m_dBaselineMultiple * stdDev + median * m_dSDMultiple + m_dThresholdOffset;
 
             return (eAnalysisERROR.eSuccessful);
