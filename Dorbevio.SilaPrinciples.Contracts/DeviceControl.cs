@@ -529,8 +529,8 @@ namespace Dorbevio.SilaPrinciples.Contracts
         }
 
         /// <summary>
-        /// Check order is lock id, then request id, with no state check. The lock is applied in the
-        /// background after code 2 has been returned.
+        /// Check order is lock id, then request id, then event receiver URI, with no state check. The
+        /// lock is applied in the background after code 2 has been returned.
         /// </summary>
         public ComplexTypes.SiLAReturnValue LockDevice(int requestId, string lockId, TimeSpan lockTimeout,
                                                        string eventReceiverUri,
@@ -567,6 +567,26 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 }
 
                 commandDescription.commandName = MethodInfo.GetCurrentMethod().Name;
+
+                // The URI is parsed before the task starts, as in Reset, so an invalid address is
+                // reported synchronously with code 11 and the device is not locked.
+                EndpointAddress lockEventReceiverEndpointAddress;
+                try
+                {
+                    lockEventReceiverEndpointAddress = new EndpointAddress(eventReceiverUri);
+                }
+                catch (Exception ex)
+                {
+                    response = new ComplexTypes.SiLAReturnValue
+                                   {
+                                       returnCode = ReturnCodes.InvalidCommandParameter,
+                                       message =
+                                           string.Format("{0} parameter eventReceiverUri is invalid. Reason: {1}",
+                                                         MethodInfo.GetCurrentMethod().Name, ex.Message)
+                                   };
+                    return response;
+                }
+
                 var taskFactory = new TaskFactory();
                 taskFactory.StartNew(() =>
                                          {
@@ -579,12 +599,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                                                         deviceClass = DeviceIdentification.SiLADeviceClass,
                                                                     };
                                              var responseData = new ComplexTypes.ResponseData();
-                                             // The lock's event receiver address is built from
-                                             // eventReceiverUri here without validation, so a
-                                             // malformed URI throws inside the task. That
-                                             // exception is not caught by the proxy try block
-                                             // below.
-                                             DeviceLock.Lock(lockId, pmsId, new EndpointAddress(eventReceiverUri),
+                                             DeviceLock.Lock(lockId, pmsId, lockEventReceiverEndpointAddress,
                                                              lockTimeout, this);
                                              Log.WriteDebug("== {0} execution finished {1}", commandDescription.commandName, TimeSpanEx.ToTimeSpan(asyncReturnValue.duration));
                                              asyncReturnValue.returnCode = ReturnCodes.AsynchronousCommandHasFinished;

@@ -72,6 +72,16 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void ALockWithAMalformedEventReceiverUriIsRefusedAndKeepsNoRequestId()
+        {
+            var driver = new VelnoriaDriver(new RemoteInterface());
+            Assert.Equal(ReturnCodes.InvalidCommandParameter, driver.LockDevice(1, "A", "PT0S", "not a uri", "pms").returnCode);
+            Thread.Sleep(300);
+            Assert.Empty(driver.DeviceControl.CommandDescription);
+            Assert.Equal(2, driver.LockDevice(1, "A", "PT0S", "http://localhost:18434/events", "pms").returnCode);
+        }
+
+        [Fact]
         public void CommandBeforeResetIsRefusedForItsState()
         {
             var driver = new VelnoriaDriver(new RemoteInterface());
