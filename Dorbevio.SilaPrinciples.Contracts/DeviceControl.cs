@@ -70,7 +70,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
         public StateWatcher StateWatcher { get; protected set; }
 
         /// <summary>
-        /// Shared by the request thread and the background tasks without any locking.
+        /// Shared by the request thread and the background tasks, so every use locks the list itself.
         /// </summary>
         public List<ComplexTypes.CommandDescription> CommandDescription { get; protected set; }
 
@@ -122,7 +122,11 @@ namespace Dorbevio.SilaPrinciples.Contracts
 
             // A request id is accepted only if no command in the running list already uses it.
             // Once a command finishes and is removed, its id may be reused.
-            var firstRequestIdIsAlreadyInCommandDescription = CommandDescription.FirstOrDefault(x => x.requestId == requestId);
+            ComplexTypes.CommandDescription firstRequestIdIsAlreadyInCommandDescription;
+            lock (CommandDescription)
+            {
+                firstRequestIdIsAlreadyInCommandDescription = CommandDescription.FirstOrDefault(x => x.requestId == requestId);
+            }
             var requestIdIsValid = (firstRequestIdIsAlreadyInCommandDescription == null);
             if (requestIdIsValid)
             {
@@ -143,9 +147,12 @@ namespace Dorbevio.SilaPrinciples.Contracts
         /// </summary>
         public void AddCommand(ComplexTypes.CommandDescription commandDescription)
         {
-            if (!CommandDescription.Contains(commandDescription))
+            lock (CommandDescription)
             {
-                CommandDescription.Add(commandDescription);
+                if (!CommandDescription.Contains(commandDescription))
+                {
+                    CommandDescription.Add(commandDescription);
+                }
             }
         }
 
@@ -155,9 +162,12 @@ namespace Dorbevio.SilaPrinciples.Contracts
         /// </summary>
         public void RemoveCommand(ComplexTypes.CommandDescription commandDescription)
         {
-            if (CommandDescription.Contains(commandDescription))
+            lock (CommandDescription)
             {
-                CommandDescription.Remove(commandDescription);
+                if (CommandDescription.Contains(commandDescription))
+                {
+                    CommandDescription.Remove(commandDescription);
+                }
             }
         }
 
@@ -167,7 +177,10 @@ namespace Dorbevio.SilaPrinciples.Contracts
         /// </summary>
         public void ResetCommands()
         {
-            CommandDescription.Clear();
+            lock (CommandDescription)
+            {
+                CommandDescription.Clear();
+            }
         }
 
         #endregion
@@ -246,7 +259,10 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     deviceId = DeviceId;
                     state = StateMachine.CurrentState;
-                    subStates = CommandDescription.ToArray();
+                    lock (CommandDescription)
+                    {
+                        subStates = CommandDescription.ToArray();
+                    }
                     locked = DeviceLock.Locked;
                     pmsId = DeviceLock.PmsId;
                     currentTime = DateTime.Now;

@@ -36,9 +36,12 @@ namespace Dorbevio.SilaPrinciples.Contracts.DeviceCommands
                 // Commands with ExecutionFinished already true are skipped. A command that has set
                 // that flag is about to leave the device list, so aborting it would have no
                 // effect.
-                foreach (var item in deviceControl.CommandDescription.Where( x => !x.ExecutionFinished))
+                lock (deviceControl.CommandDescription)
                 {
-                    item.AbortRequested = true;
+                    foreach (var item in deviceControl.CommandDescription.Where( x => !x.ExecutionFinished))
+                    {
+                        item.AbortRequested = true;
+                    }
                 }
                 rv = true ;
             }

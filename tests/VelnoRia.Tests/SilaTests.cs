@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using Automation;
 using Dorbevio.SilaPrinciples.Contracts;
 using Dorbevio.SilaPrinciples.Contracts.ComplexTypes;
@@ -148,6 +149,24 @@ namespace VelnoRia.Tests
             Thread.Sleep(200);
             Assert.Equal(2, command.Runs);
             Assert.Equal(Dorbevio.SilaPrinciples.Contracts.State.idle, machine.CurrentState);
+            Assert.Empty(control.CommandDescription);
+        }
+
+        [Fact]
+        public void StatusQueriesWhileCommandsComeAndGoLeaveTheRunningListRight()
+        {
+            var control = new DeviceControl(new VelnoriaStateMachine(), new VelnoriaSubStateMachine());
+            Parallel.For(1, 20000, i =>
+            {
+                if (i % 2 == 0)
+                    Assert.Equal(ReturnCodes.Success, control.GetStatus(i, out _, out _, out _, out _, out _, out _).returnCode);
+                else
+                {
+                    var command = new CommandDescription { requestId = i }; // as each command's task adds itself at its start and removes itself at its end
+                    control.AddCommand(command);
+                    control.RemoveCommand(command);
+                }
+            });
             Assert.Empty(control.CommandDescription);
         }
 
