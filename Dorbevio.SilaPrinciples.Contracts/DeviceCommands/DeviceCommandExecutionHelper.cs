@@ -93,40 +93,50 @@ namespace Dorbevio.SilaPrinciples.Contracts.DeviceCommands
 
                             bool repeatCommand = false;
                             DateTime endDateTime;
-                            do
+                            try
                             {
-                                deviceCommand.CommandAction(requestId);
-                                endDateTime = DateTime.Now;
-
-                                // Measured before ResponseAction runs; ResponseAction may add its
-                                // own error-handling time to this value.
-                                asyncReturnValue.duration = XmlConvert.ToString(endDateTime - beginDateTime);
-
-                                // An aborted command sends no response event at all. Its
-                                // returnCode stays at the default of the new SiLAReturnValue.
-                                if (commandDescription.AbortRequested)
+                                do
                                 {
-                                    repeatCommand = false;
-                                    Logger.WriteDebug("== {0} execution aborted {1}",
-                                                      commandDescription.commandName, asyncReturnValue.duration.ToTimeSpan());
-                                }
-                                else
-                                {
-                                    asyncReturnValue.returnCode = ReturnCodes.FinishedWithoutWarning;
-                                    asyncReturnValue.message =
-                                        string.Format("{0} asynchronous command has finished",
-                                                      commandDescription.commandName);
-                                    Logger.WriteDebug("== {0} execution finished {1}", 
-                                                      commandDescription.commandName, asyncReturnValue.duration.ToTimeSpan());
+                                    deviceCommand.CommandAction(requestId);
+                                    endDateTime = DateTime.Now;
 
-                                    // ResponseAction may replace asyncReturnValue and responseData
-                                    // and set repeatCommand to run CommandAction again.
-                                    // beginDateTime is not reset, so a repeat's duration counts
-                                    // from the first run.
-                                    deviceCommand.ResponseAction(requestId, deviceControl, ref commandDescription, ref asyncReturnValue, ref responseData, out repeatCommand);
+                                    // Measured before ResponseAction runs; ResponseAction may add its
+                                    // own error-handling time to this value.
+                                    asyncReturnValue.duration = XmlConvert.ToString(endDateTime - beginDateTime);
 
-                                }
-                            } while (repeatCommand);
+                                    // An aborted command sends no response event at all. Its
+                                    // returnCode stays at the default of the new SiLAReturnValue.
+                                    if (commandDescription.AbortRequested)
+                                    {
+                                        repeatCommand = false;
+                                        Logger.WriteDebug("== {0} execution aborted {1}",
+                                                          commandDescription.commandName, asyncReturnValue.duration.ToTimeSpan());
+                                    }
+                                    else
+                                    {
+                                        asyncReturnValue.returnCode = ReturnCodes.FinishedWithoutWarning;
+                                        asyncReturnValue.message =
+                                            string.Format("{0} asynchronous command has finished",
+                                                          commandDescription.commandName);
+                                        Logger.WriteDebug("== {0} execution finished {1}", 
+                                                          commandDescription.commandName, asyncReturnValue.duration.ToTimeSpan());
+
+                                        // ResponseAction may replace asyncReturnValue and responseData
+                                        // and set repeatCommand to run CommandAction again.
+                                        // beginDateTime is not reset, so a repeat's duration counts
+                                        // from the first run.
+                                        deviceCommand.ResponseAction(requestId, deviceControl, ref commandDescription, ref asyncReturnValue, ref responseData, out repeatCommand);
+
+                                    }
+                                } while (repeatCommand);
+                            }
+                            catch (Exception ex)
+                            {
+                                // A command or response action that throws puts the device in error, which
+                                // the state watcher reports, and the command is still removed below.
+                                Logger.WriteErrorException(string.Format("== {0} ", commandDescription.commandName), ex);
+                                deviceControl.StateMachine.ErrorMe(ex.Message);
+                            }
                             // Set before the state returns to idle and the command is removed, so
                             // an abort arriving in between skips this command.
                             commandDescription.ExecutionFinished = true;
@@ -138,8 +148,8 @@ namespace Dorbevio.SilaPrinciples.Contracts.DeviceCommands
                         });
                     }
 
-                    // Fire and forget: the task is not observed, so an exception inside
-                    // deviceAction does not reach this caller and the device may stay busy.
+                    // Fire and forget: the task is not observed; an exception from the command's
+                    // actions is caught inside deviceAction and puts the device in error.
                     factory.StartNew(deviceAction);
 
                     responseBasicReturnValue = new SiLAReturnValue()

@@ -152,6 +152,32 @@ namespace VelnoRia.Tests
             Assert.Empty(control.CommandDescription);
         }
 
+        /// <summary>Its device call fails with an exception.</summary>
+        class Throwing : IDeviceCommand
+        {
+            public bool CommandAction(int requestId) { throw new InvalidOperationException("device call failed"); }
+            public void ResponseAction(int requestId, DeviceControl deviceControl, ref CommandDescription commandDescription,
+                ref SiLAReturnValue asyncReturnValue, ref ResponseData responseData, out bool repeatCommand)
+            {
+                repeatCommand = false;
+            }
+        }
+
+        [Fact]
+        public void ACommandThatThrowsPutsTheDeviceInErrorAndEnds()
+        {
+            var machine = new VelnoriaStateMachine();
+            var control = new DeviceControl(machine, new VelnoriaSubStateMachine());
+            control.Configure(new SiLA_DeviceIdentification { DeviceName = "VelnoRia" });
+            ToIdle(machine);
+            Assert.Equal(ReturnCodes.CommandAccepted, DeviceCommandExecutionHelper.ExecuteDeviceCommand(control, 1, null, new Throwing()).returnCode);
+            for (int i = 0; i < 50 && machine.CurrentState != Dorbevio.SilaPrinciples.Contracts.State.inError; i++) Thread.Sleep(100);
+            Thread.Sleep(200);
+            Assert.Equal(Dorbevio.SilaPrinciples.Contracts.State.inError, machine.CurrentState);
+            Assert.Equal("device call failed", machine.StatusErrorMessage);
+            Assert.Empty(control.CommandDescription);
+        }
+
         [Fact]
         public void StatusQueriesWhileCommandsComeAndGoLeaveTheRunningListRight()
         {
