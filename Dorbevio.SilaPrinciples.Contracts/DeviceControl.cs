@@ -70,7 +70,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
         public StateWatcher StateWatcher { get; protected set; }
 
         /// <summary>
-        /// Shared by the request thread and the background tasks without any locking.
+        /// Shared by the request thread and the background tasks, so every use locks the list itself.
         /// </summary>
         public List<ComplexTypes.CommandDescription> CommandDescription { get; protected set; }
 
@@ -122,7 +122,11 @@ namespace Dorbevio.SilaPrinciples.Contracts
 
             // A request id is accepted only if no command in the running list already uses it.
             // Once a command finishes and is removed, its id may be reused.
-            var firstRequestIdIsAlreadyInCommandDescription = CommandDescription.FirstOrDefault(x => x.requestId == requestId);
+            ComplexTypes.CommandDescription firstRequestIdIsAlreadyInCommandDescription;
+            lock (CommandDescription)
+            {
+                firstRequestIdIsAlreadyInCommandDescription = CommandDescription.FirstOrDefault(x => x.requestId == requestId);
+            }
             var requestIdIsValid = (firstRequestIdIsAlreadyInCommandDescription == null);
             if (requestIdIsValid)
             {
@@ -143,9 +147,12 @@ namespace Dorbevio.SilaPrinciples.Contracts
         /// </summary>
         public void AddCommand(ComplexTypes.CommandDescription commandDescription)
         {
-            if (!CommandDescription.Contains(commandDescription))
+            lock (CommandDescription)
             {
-                CommandDescription.Add(commandDescription);
+                if (!CommandDescription.Contains(commandDescription))
+                {
+                    CommandDescription.Add(commandDescription);
+                }
             }
         }
 
@@ -155,9 +162,12 @@ namespace Dorbevio.SilaPrinciples.Contracts
         /// </summary>
         public void RemoveCommand(ComplexTypes.CommandDescription commandDescription)
         {
-            if (CommandDescription.Contains(commandDescription))
+            lock (CommandDescription)
             {
-                CommandDescription.Remove(commandDescription);
+                if (CommandDescription.Contains(commandDescription))
+                {
+                    CommandDescription.Remove(commandDescription);
+                }
             }
         }
 
@@ -167,7 +177,10 @@ namespace Dorbevio.SilaPrinciples.Contracts
         /// </summary>
         public void ResetCommands()
         {
-            CommandDescription.Clear();
+            lock (CommandDescription)
+            {
+                CommandDescription.Clear();
+            }
         }
 
         #endregion
@@ -246,7 +259,10 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 {
                     deviceId = DeviceId;
                     state = StateMachine.CurrentState;
-                    subStates = CommandDescription.ToArray();
+                    lock (CommandDescription)
+                    {
+                        subStates = CommandDescription.ToArray();
+                    }
                     locked = DeviceLock.Locked;
                     pmsId = DeviceLock.PmsId;
                     currentTime = DateTime.Now;
@@ -529,8 +545,8 @@ namespace Dorbevio.SilaPrinciples.Contracts
         }
 
         /// <summary>
-        /// Check order is lock id, then request id, with no state check. The lock is applied in the
-        /// background after code 2 has been returned.
+        /// Check order is lock id, then request id, then event receiver URI, with no state check. The
+        /// lock is applied in the background after code 2 has been returned.
         /// </summary>
         public ComplexTypes.SiLAReturnValue LockDevice(int requestId, string lockId, TimeSpan lockTimeout,
                                                        string eventReceiverUri,
@@ -567,6 +583,26 @@ namespace Dorbevio.SilaPrinciples.Contracts
                 }
 
                 commandDescription.commandName = MethodInfo.GetCurrentMethod().Name;
+
+                // The URI is parsed before the task starts, as in Reset, so an invalid address is
+                // reported synchronously with code 11 and the device is not locked.
+                EndpointAddress lockEventReceiverEndpointAddress;
+                try
+                {
+                    lockEventReceiverEndpointAddress = new EndpointAddress(eventReceiverUri);
+                }
+                catch (Exception ex)
+                {
+                    response = new ComplexTypes.SiLAReturnValue
+                                   {
+                                       returnCode = ReturnCodes.InvalidCommandParameter,
+                                       message =
+                                           string.Format("{0} parameter eventReceiverUri is invalid. Reason: {1}",
+                                                         MethodInfo.GetCurrentMethod().Name, ex.Message)
+                                   };
+                    return response;
+                }
+
                 var taskFactory = new TaskFactory();
                 taskFactory.StartNew(() =>
                                          {
@@ -579,12 +615,7 @@ namespace Dorbevio.SilaPrinciples.Contracts
                                                                         deviceClass = DeviceIdentification.SiLADeviceClass,
                                                                     };
                                              var responseData = new ComplexTypes.ResponseData();
-                                             // The lock's event receiver address is built from
-                                             // eventReceiverUri here without validation, so a
-                                             // malformed URI throws inside the task. That
-                                             // exception is not caught by the proxy try block
-                                             // below.
-                                             DeviceLock.Lock(lockId, pmsId, new EndpointAddress(eventReceiverUri),
+                                             DeviceLock.Lock(lockId, pmsId, lockEventReceiverEndpointAddress,
                                                              lockTimeout, this);
                                              Log.WriteDebug("== {0} execution finished {1}", commandDescription.commandName, TimeSpanEx.ToTimeSpan(asyncReturnValue.duration));
                                              asyncReturnValue.returnCode = ReturnCodes.AsynchronousCommandHasFinished;

@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using Automation;
 using Dorbevio.SilaPrinciples.Contracts;
 using Dorbevio.SilaPrinciples.Contracts.ComplexTypes;
@@ -69,6 +70,16 @@ namespace VelnoRia.Tests
             Assert.Equal(2, driver.LockDevice(1, "A", "PT0S", "http://localhost:18434/events", "pms").returnCode);
             for (int i = 0; i < 50 && driver.DeviceControl.CheckLockOk("B"); i++) Thread.Sleep(100);
             Assert.Equal(ReturnCodes.ErrorOnLockId, driver.LockDevice(2, "B", "PT0S", "http://localhost:18434/events", "pms").returnCode);
+        }
+
+        [Fact]
+        public void ALockWithAMalformedEventReceiverUriIsRefusedAndKeepsNoRequestId()
+        {
+            var driver = new VelnoriaDriver(new RemoteInterface());
+            Assert.Equal(ReturnCodes.InvalidCommandParameter, driver.LockDevice(1, "A", "PT0S", "not a uri", "pms").returnCode);
+            Thread.Sleep(300);
+            Assert.Empty(driver.DeviceControl.CommandDescription);
+            Assert.Equal(2, driver.LockDevice(1, "A", "PT0S", "http://localhost:18434/events", "pms").returnCode);
         }
 
         [Fact]
@@ -138,6 +149,50 @@ namespace VelnoRia.Tests
             Thread.Sleep(200);
             Assert.Equal(2, command.Runs);
             Assert.Equal(Dorbevio.SilaPrinciples.Contracts.State.idle, machine.CurrentState);
+            Assert.Empty(control.CommandDescription);
+        }
+
+        /// <summary>Its device call fails with an exception.</summary>
+        class Throwing : IDeviceCommand
+        {
+            public bool CommandAction(int requestId) { throw new InvalidOperationException("device call failed"); }
+            public void ResponseAction(int requestId, DeviceControl deviceControl, ref CommandDescription commandDescription,
+                ref SiLAReturnValue asyncReturnValue, ref ResponseData responseData, out bool repeatCommand)
+            {
+                repeatCommand = false;
+            }
+        }
+
+        [Fact]
+        public void ACommandThatThrowsPutsTheDeviceInErrorAndEnds()
+        {
+            var machine = new VelnoriaStateMachine();
+            var control = new DeviceControl(machine, new VelnoriaSubStateMachine());
+            control.Configure(new SiLA_DeviceIdentification { DeviceName = "VelnoRia" });
+            ToIdle(machine);
+            Assert.Equal(ReturnCodes.CommandAccepted, DeviceCommandExecutionHelper.ExecuteDeviceCommand(control, 1, null, new Throwing()).returnCode);
+            for (int i = 0; i < 50 && machine.CurrentState != Dorbevio.SilaPrinciples.Contracts.State.inError; i++) Thread.Sleep(100);
+            Thread.Sleep(200);
+            Assert.Equal(Dorbevio.SilaPrinciples.Contracts.State.inError, machine.CurrentState);
+            Assert.Equal("device call failed", machine.StatusErrorMessage);
+            Assert.Empty(control.CommandDescription);
+        }
+
+        [Fact]
+        public void StatusQueriesWhileCommandsComeAndGoLeaveTheRunningListRight()
+        {
+            var control = new DeviceControl(new VelnoriaStateMachine(), new VelnoriaSubStateMachine());
+            Parallel.For(1, 20000, i =>
+            {
+                if (i % 2 == 0)
+                    Assert.Equal(ReturnCodes.Success, control.GetStatus(i, out _, out _, out _, out _, out _, out _).returnCode);
+                else
+                {
+                    var command = new CommandDescription { requestId = i }; // as each command's task adds itself at its start and removes itself at its end
+                    control.AddCommand(command);
+                    control.RemoveCommand(command);
+                }
+            });
             Assert.Empty(control.CommandDescription);
         }
 
