@@ -9,7 +9,8 @@ public class SerialPortBootInterface : BootInterface
   private int portNumber;
   private System.IO.Ports.SerialPort serialPort;
 
-  // Only used to obtain the serial port from the message interface
+  // Used to obtain the serial port from the message interface, and to hold its receive handler off
+  // that port while this interface has it open
   private SerialPortMessageInterface messageSerialInterface;
 
   // Byte buffers to read and write from/to the serial port.
@@ -67,7 +68,11 @@ public class SerialPortBootInterface : BootInterface
     base.Open();
 
     // Drops stale bytes right after opening, so they never reach an echo check or ReadResponse.
+    // On a shared port the message interface's receive handler is detached first, or it would
+    // consume the boot loader's bytes before ReadByte sees them.
     serialPort.Open();
+    if (messageSerialInterface != null)
+      serialPort.DataReceived -= messageSerialInterface.port_DataReceived;
     serialPort.DiscardInBuffer();
     serialPort.DiscardOutBuffer();
   }
@@ -76,6 +81,12 @@ public class SerialPortBootInterface : BootInterface
   {
     base.Close();
     serialPort.Close();
+    // The message interface gets its receive handler back (once, even after a failed Open).
+    if (messageSerialInterface != null)
+    {
+      serialPort.DataReceived -= messageSerialInterface.port_DataReceived;
+      serialPort.DataReceived += messageSerialInterface.port_DataReceived;
+    }
   }
 
   public void Reset()

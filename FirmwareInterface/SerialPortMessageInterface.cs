@@ -168,7 +168,7 @@ public class SerialPortMessageInterface : MessageInterface
   /// </summary>
   /// <param name="sender">The source of the event.</param>
   /// <param name="e">The <see cref="System.IO.Ports.SerialDataReceivedEventArgs"/> instance containing the event data.</param>
-  private void port_DataReceived(object sender, System.IO.Ports.SerialDataReceivedEventArgs e)
+  internal void port_DataReceived(object sender, System.IO.Ports.SerialDataReceivedEventArgs e)
   {
     // Runs on a thread-pool thread and reads only what is already buffered. A message can span
     // several calls, which is why the framing state lives in fields.
