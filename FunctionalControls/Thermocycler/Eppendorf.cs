@@ -351,8 +351,8 @@ namespace FunctionalControls.Thermocycler
         public override decimal GetMaxDesignTemperature(decimal maxTCTemperature)
         {
             // Unlike the convert methods there is no point-count guard and the result flag is
-            // ignored, so a failed approximation returns 0.
-            double temp = 0;
+            // ignored, so without calibration points the limit passes through unchanged.
+            double temp = (double)maxTCTemperature;
 
             Utilities.GetApproximationAtX(m_EppendorfThermoCyclerCalibration.TemperatureCalibration.dDesign,
                 m_EppendorfThermoCyclerCalibration.TemperatureCalibration.dActual,
@@ -373,7 +373,7 @@ namespace FunctionalControls.Thermocycler
         /// <remarks>When called first time, temperature should be set as 0</remarks>
         public override decimal GetMinDesignTemperature(decimal minTCTemperature)
         {
-            double temp = 0;
+            double temp = (double)minTCTemperature;
 
             Utilities.GetApproximationAtX(m_EppendorfThermoCyclerCalibration.TemperatureCalibration.dDesign,
                 m_EppendorfThermoCyclerCalibration.TemperatureCalibration.dActual,
@@ -510,9 +510,8 @@ namespace FunctionalControls.Thermocycler
                 return false;
             }
 
-            // The count is stored before the arrays are filled, so an early return below leaves
-            // zero-filled entries counted.
-            m_EppendorfThermoCyclerCalibration.iNumberOfCalibrations = iNumberOfCalibrations;
+            // The count is stored only after every point was read, so an early return below
+            // leaves no zero-filled entries counted and conversions pass temperatures through.
             m_EppendorfThermoCyclerCalibration.TemperatureCalibration.dActual = new double[iNumberOfCalibrations];
             m_EppendorfThermoCyclerCalibration.TemperatureCalibration.dDesign = new double[iNumberOfCalibrations];
 
@@ -541,7 +540,7 @@ namespace FunctionalControls.Thermocycler
                     return false;
                 }
             }
-            
+            m_EppendorfThermoCyclerCalibration.iNumberOfCalibrations = iNumberOfCalibrations;
 
             return true;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using FirmwareInterface;
@@ -239,6 +240,35 @@ namespace VelnoRia.Tests
         {
           if (cycler.IsOpen) cycler.Stop();
         }
+      }
+    }
+
+    // The system XML (as SystemConfigManager's parser holds it) without a calibration table, then with one whose
+    // third point lacks its actual temperature: the cycler takes neither, so limits and conversions pass through.
+    [Fact]
+    public void EppendorfPassesTemperaturesThroughWithoutACompleteCalibrationTable()
+    {
+      string file = Path.Combine(Path.GetTempPath(), "EppendorfCalibration.xml");
+      File.WriteAllText(file, File.ReadAllText(XML_FILE_PATH.strSystemXmlFile).Replace("</SysConfig_XML>",
+        "<TemperatureCalibration InterpolationMethod=\"eApprox_Linear\" ExtrapolationMethod=\"eApprox_Linear\" iNumberOfCalibrations=\"3\" />" +
+        "<Calibration1 dDesign=\"20\" dActual=\"21\" /><Calibration2 dDesign=\"90\" dActual=\"92\" /><Calibration3 dDesign=\"95\" /></SysConfig_XML>"));
+      var parser = (CXMLParser)typeof(Pelmemex.VelnoRia.Systems.SystemConfigManager).GetField("m_XmlParser", BindingFlags.NonPublic | BindingFlags.Instance)
+        .GetValue(Pelmemex.VelnoRia.Systems.SystemConfigManager.GetSingleton());
+      try
+      {
+        Assert.True(parser.ParseXMLFile(XML_FILE_PATH.strSystemXmlFile, XML_FILE_PATH.strSystemXmlRoot));
+        Assert.Equal(99M, new Eppendorf().GetMaxDesignTemperature(99M));
+        Assert.True(parser.ParseXMLFile(file, XML_FILE_PATH.strSystemXmlRoot));
+        var cycler = new Eppendorf();
+        decimal actual = 0;
+        Assert.True(cycler.ConvertDesignToActualTemperature(50M, ref actual));
+        Assert.Equal(50M, actual);
+        Assert.Equal(99M, cycler.GetMaxDesignTemperature(99M));
+      }
+      finally
+      {
+        parser.ParseXMLFile(XML_FILE_PATH.strSystemXmlFile, XML_FILE_PATH.strSystemXmlRoot);
+        File.Delete(file);
       }
     }
 
