@@ -376,7 +376,7 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         /// Send image capture command to CCD camera according to the image type
         /// </summary>
         /// <param name="ImageType">image type defined in ImageTypesXML, e.g, Reference, ROX, FAM, ...</param>
-        /// <returns>Write a log message if it fails to set the parameters and returns -1; otherwise, it send the capture command and return 1</returns>
+        /// <returns>Write a log message if it fails to set the parameters and returns -1; otherwise, it send the capture command and return 1, or -1 if the camera fails to set its timing, begin or end the capture</returns>
         public int ArmCCD(IMAGE_TYPE ImageType, double dTimeOut)
         {
             // Exposure is in seconds and the camera takes milliseconds, e.g. 0.5 s becomes 500 ms.
@@ -399,7 +399,8 @@ namespace Pelmemex.VelnoRia.FunctionalControls
                 return -1;
             }
 
-            SetCCDIntegrationTimeAndTimeOut((double)IntegrationTime / 1000, (double)TimeOut / 1000);
+            if (!SetCCDIntegrationTimeAndTimeOut((double)IntegrationTime / 1000, (double)TimeOut / 1000))
+                return -1;
             // A new image record is made per arm, and its timestamp marks the time the capture was
             // armed.
             bmImageRunTime = new BMImage();
@@ -411,8 +412,9 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             // has room to fill it.
             SetCaptureBuffer(m_CCDParameters.iCCDOutputBufferWidth, m_CCDParameters.iCCDOutputBufferHeight);
 
-            BeginCapture();
-            EndCapture();
+            // A negative result is a failure (the camera's message is in ErrorMsg).
+            if (BeginCapture() < 0 || EndCapture() < 0)
+                return -1;
 
             bmImageRunTime.EmissionFilter = ImageType.EmFilterInfo.FilterName;
             bmImageRunTime.ExcitationFilter = ImageType.ExFilterInfo.FilterName;
@@ -450,8 +452,8 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         unsafe public bool AutoFocusImageCapture(ref BMImage bmImage)
 		{
             SetCaptureBuffer(m_CCDParameters.iCCDOutputBufferWidth, m_CCDParameters.iCCDOutputBufferHeight);
-            BeginCapture();
-            EndCapture();
+            if (BeginCapture() < 0 || EndCapture() < 0)
+                return false;
  			// Exposure goes into the name in whole milliseconds, truncated, e.g. 0.25 s gives
  			// "250ms".
  			string strFileNameBase = bmImage.ImageType.ToString() + "_" + bmImage.DyeUsed.Name + "_" + System.Convert.ToString((int)(bmImage.ExposureTime*1000)) + "ms";
@@ -557,8 +559,8 @@ namespace Pelmemex.VelnoRia.FunctionalControls
         {
             int nBufferSize = m_CCDParameters.iCCDOutputBufferWidth * m_CCDParameters.iCCDOutputBufferHeight;
             SetCaptureBuffer(m_CCDParameters.iCCDOutputBufferWidth, m_CCDParameters.iCCDOutputBufferHeight);
-            BeginCapture();
-            EndCapture();
+            if (BeginCapture() < 0 || EndCapture() < 0)
+                return false;
             Log.Append("Image was captured without saving");
             return true;
         }

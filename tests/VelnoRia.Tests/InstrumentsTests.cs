@@ -172,6 +172,28 @@ namespace VelnoRia.Tests
             File.Delete(file);
         }
 
+        // The shipped camera (Apogee over WrapperApogeeAPIs) initialised in simulation opens no camera, so its
+        // capture fails: arming and a capture without saving say so.
+        [Fact]
+        public void ImageCaptureArmReportsACaptureTheCameraFailedToTake()
+        {
+            FunctionalImageCapture camera = FunctionalImageCapture.GetSingleton();
+            uint cameraTimeOut = FunctionalImageCapture.TimeOut;
+            IMAGE_TYPE fam = new IMAGE_TYPE { ImageTypeName = "FAM" };
+            fam.ExFilterInfo.ExposureTime = fam.EmFilterInfo.ExposureTime = 0.5;
+            try
+            {
+                Assert.Equal(1, camera.InitHardware(eSimulationMode.SIMULATION));
+                Assert.Equal(-1, camera.ArmCCD(fam, 3.0));
+                Assert.False(camera.TakeImageWithoutSave());
+            }
+            finally
+            {
+                FunctionalImageCapture.TimeOut = cameraTimeOut;
+                FunctionalImageCapture.ReleaseSingleton();
+            }
+        }
+
         // Reset CCD on the shipped camera (Apogee over WrapperApogeeAPIs and the camera stand-in): a reset that works is reported as done.
         [Fact]
         public void ImageCaptureRealModeReportsAWorkingCameraResetAsDone()
