@@ -75,14 +75,13 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             }
 
             byte[] ReceivedData = new byte[iBytesReceived];
-            // Receive replaces the array and reads however many bytes are waiting at that moment,
-            // which may be more than were counted here.
+            // Receive replaces the array with one whole reading, up to the CR that ends it.
             if (!ObjOpticon_Barcode_Reader.Receive(ref ReceivedData))
                 return null;
 
             m_StrBarcodeReading = Encoding.UTF8.GetString(ReceivedData);
-            // Only letters, digits and underscore are kept, so the framing bytes (CR and the like)
-            // and any separators are removed.
+            // Only letters, digits and underscore are kept, so any framing bytes and separators
+            // are removed.
             m_StrBarcodeReading = Regex.Replace(m_StrBarcodeReading, @"[^a-zA-Z0-9_]", string.Empty);
 
             return m_StrBarcodeReading;
@@ -504,11 +503,9 @@ namespace Pelmemex.VelnoRia.FunctionalControls
             }
             try
             {
-                int iBytesReceived = GetNumOfBytesReceived();
-                ReceivedData = new Byte[iBytesReceived];
-                // Read can return fewer bytes than asked for; the rest of the array is then left
-                // as zeros.
-                m_SerialPort.Read(ReceivedData, 0, iBytesReceived);
+                // A reading ends with CR: one still arriving is waited for, so it is not returned
+                // in two parts. Bytes after the CR stay for the next call.
+                ReceivedData = Encoding.ASCII.GetBytes(m_SerialPort.ReadTo("\r"));
             }
             catch (Exception ex)
             {

@@ -1,7 +1,8 @@
 // Stand-in for the chip barcode reader on its serial port (the Opticon reader that
 // Opticon_Barcode_Reader drives; a device, not to be had): the far end of a pseudo-terminal that
 // answers as the reader does. Commands come as ESC <code> CR; on the trigger command "Z" it reads
-// the chip in front of it and sends that chip's Barcode and CR (nothing while Barcode is null).
+// the chip in front of it and sends that chip's Barcode and CR (nothing while Barcode is null);
+// with Pause set, the second half of it follows Pause ms after the first, as on a slow line.
 // The terminal is linked under PortName, which Mono opens as a path ("COM3" in the working folder).
 // Mono's SerialPort opens a pseudo-terminal only with libseriallines.so preloaded (stubs/SerialLines).
 using System;
@@ -26,6 +27,7 @@ namespace Stubs
         [DllImport("libc")] static extern int close(int fd);
 
         public string Barcode;
+        public int Pause;
         readonly string portName;
         readonly int terminal;
         readonly Thread reader;
@@ -65,7 +67,15 @@ namespace Stubs
                     else if (Encoding.ASCII.GetString(command.ToArray()) == "Z" && Barcode != null)
                     {
                         byte[] scan = Encoding.ASCII.GetBytes(Barcode + "\r");
-                        write(terminal, scan, (IntPtr)scan.Length);
+                        int first = Pause > 0 ? scan.Length / 2 : scan.Length;
+                        write(terminal, scan, (IntPtr)first);
+                        if (first < scan.Length)
+                        {
+                            Thread.Sleep(Pause);
+                            byte[] rest = new byte[scan.Length - first];
+                            Array.Copy(scan, first, rest, 0, rest.Length);
+                            write(terminal, rest, (IntPtr)rest.Length);
+                        }
                     }
                 }
             }

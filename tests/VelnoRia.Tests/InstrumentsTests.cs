@@ -394,6 +394,31 @@ namespace VelnoRia.Tests
             }
         }
 
+        // A read taken while the barcode is still coming over the line (its second half 300 ms after the first)
+        // gives the whole barcode, and only once. The reader's port is opened afresh and given up after.
+        [Fact]
+        public void BarcodeReadWhileTheBarcodeIsArrivingGivesItWholeAndOnce()
+        {
+            ControlBarcode barcode = ControlBarcode.GetSingleton();
+            Functional_Barcode_Control.ReleaseSingleton();
+            try
+            {
+                using (var reader = new Stubs.SerialBarcodeReader("COM3") { Barcode = "1130107033", Pause = 300 })
+                {
+                    Walk(barcode, XML_FILE_PATH.BarcodeXmlFile, STATE_NAME.BARCODE_INIT, 0, 0, STATE_NAME.BARCODE_ENABLE, 0, 0);
+                    Thread.Sleep(100);
+                    Walk(barcode, XML_FILE_PATH.BarcodeXmlFile, STATE_NAME.BARCODE_GET, 0, 0);
+                    Assert.Equal("1130107033", barcode.BarcodeString);
+                    Thread.Sleep(500);
+                    Assert.Equal((int)STATE_RETURN.STF, barcode.SetState(STATE_NAME.BARCODE_GET));
+                }
+            }
+            finally
+            {
+                Functional_Barcode_Control.ReleaseSingleton();
+            }
+        }
+
         [Fact]
         public void ChipRunStatusReportsCycleAndProgress()
         {
