@@ -172,6 +172,28 @@ namespace VelnoRia.Tests
             File.Delete(file);
         }
 
+        // The shipped camera (Apogee over WrapperApogeeAPIs) initialised in simulation opens no camera, so its
+        // capture fails: arming and a capture without saving say so.
+        [Fact]
+        public void ImageCaptureArmReportsACaptureTheCameraFailedToTake()
+        {
+            FunctionalImageCapture camera = FunctionalImageCapture.GetSingleton();
+            uint cameraTimeOut = FunctionalImageCapture.TimeOut;
+            IMAGE_TYPE fam = new IMAGE_TYPE { ImageTypeName = "FAM" };
+            fam.ExFilterInfo.ExposureTime = fam.EmFilterInfo.ExposureTime = 0.5;
+            try
+            {
+                Assert.Equal(1, camera.InitHardware(eSimulationMode.SIMULATION));
+                Assert.Equal(-1, camera.ArmCCD(fam, 3.0));
+                Assert.False(camera.TakeImageWithoutSave());
+            }
+            finally
+            {
+                FunctionalImageCapture.TimeOut = cameraTimeOut;
+                FunctionalImageCapture.ReleaseSingleton();
+            }
+        }
+
         // Reset CCD on the shipped camera (Apogee over WrapperApogeeAPIs and the camera stand-in): a reset that works is reported as done.
         [Fact]
         public void ImageCaptureRealModeReportsAWorkingCameraResetAsDone()
@@ -369,6 +391,31 @@ namespace VelnoRia.Tests
                 Thread.Sleep(500);
                 Walk(barcode, XML_FILE_PATH.BarcodeXmlFile, STATE_NAME.BARCODE_GET, 0, 0, STATE_NAME.BARCODE_DISABLE, 0, 0);
                 Assert.Equal("1130107033", barcode.BarcodeString);
+            }
+        }
+
+        // A read taken while the barcode is still coming over the line (its second half 300 ms after the first)
+        // gives the whole barcode, and only once. The reader's port is opened afresh and given up after.
+        [Fact]
+        public void BarcodeReadWhileTheBarcodeIsArrivingGivesItWholeAndOnce()
+        {
+            ControlBarcode barcode = ControlBarcode.GetSingleton();
+            Functional_Barcode_Control.ReleaseSingleton();
+            try
+            {
+                using (var reader = new Stubs.SerialBarcodeReader("COM3") { Barcode = "1130107033", Pause = 300 })
+                {
+                    Walk(barcode, XML_FILE_PATH.BarcodeXmlFile, STATE_NAME.BARCODE_INIT, 0, 0, STATE_NAME.BARCODE_ENABLE, 0, 0);
+                    Thread.Sleep(100);
+                    Walk(barcode, XML_FILE_PATH.BarcodeXmlFile, STATE_NAME.BARCODE_GET, 0, 0);
+                    Assert.Equal("1130107033", barcode.BarcodeString);
+                    Thread.Sleep(500);
+                    Assert.Equal((int)STATE_RETURN.STF, barcode.SetState(STATE_NAME.BARCODE_GET));
+                }
+            }
+            finally
+            {
+                Functional_Barcode_Control.ReleaseSingleton();
             }
         }
 
