@@ -198,9 +198,9 @@ namespace Pelmemex.VelnoRia.Components
             {
 
                 // Integer division. At a 100 ms resolution, 250 ms gives 2, so the callback runs
-                // every second tick (every 200 ms). Intervals must be at least one resolution,
-                // since a result of 0 would be a modulo by zero.
-                iDispatchInMSIdx = m_DispatchFunctions[i].iTimeToDispatchInMs/ m_iTimerResolutionInMs ;
+                // every second tick (every 200 ms). An interval shorter than one resolution runs
+                // every tick.
+                iDispatchInMSIdx = Math.Max(1, m_DispatchFunctions[i].iTimeToDispatchInMs/ m_iTimerResolutionInMs) ;
 
                 // The counter is shared, so the phase depends on ticks counted since the first
                 // Start, not on when the callback was registered.

@@ -83,6 +83,18 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void TimeDispatcherCallsAnIntervalShorterThanItsResolutionEveryTick()
+        {
+            var dispatcher = new TimeDispatcher();
+            int calls = 0;
+            dispatcher.Register(ms => Interlocked.Increment(ref calls), 10);
+            dispatcher.Start(20);
+            Thread.Sleep(400);
+            dispatcher.Stop();
+            Assert.InRange(calls, 5, 25);
+        }
+
+        [Fact]
         public void ApproximationInterpolatesExtrapolatesAndTakesTheReference()
         {
             double[] x = { 500, 600, 700 }, y = { 10, 20, 40 };
