@@ -304,10 +304,10 @@ namespace Pelmemex.VelnoRia.Components
             {
                 m_StrMsg = m_StrMsg + m_threadArray[i].threadHandle.Name + "->";
                 m_StrMsg = m_StrMsg + m_threadArray[i].threadHandle.ThreadState.ToString() + "  [Priority -> ";
-                // Every state except exactly Stopped gets Suspend. That includes Unstarted, for
-                // which Suspend throws ThreadStateException, so every managed thread must already
-                // have been started. This loop does not wait for the suspension to take effect.
-                if (m_threadArray[i].threadHandle.ThreadState == ThreadState.Stopped)
+                // A thread not yet started or already stopped cannot be suspended and is skipped;
+                // every other one gets Suspend. This loop does not wait for the suspension to take
+                // effect.
+                if ((m_threadArray[i].threadHandle.ThreadState & (ThreadState.Stopped | ThreadState.Unstarted)) != 0)
                 {
                     m_StrMsg += "NA] <<CAN NOT suspend it>>\n";
                 }

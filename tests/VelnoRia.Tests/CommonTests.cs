@@ -95,6 +95,22 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void ThreadManagerSuspendsTheStartedThreadsPastOneNotYetStarted()
+        {
+            var manager = new CThreadManager();
+            var go = new ManualResetEvent(false);
+            manager.CreateThread("not started", ThreadPriority.Normal, () => { }, null, null);
+            Thread running = manager.CreateThread("running", ThreadPriority.Normal, () => go.WaitOne(), null, null);
+            running.IsBackground = true;
+            running.Start();
+            Assert.True(manager.SuspendAllThreads());
+            Assert.NotEqual((ThreadState)0, running.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested));
+            Assert.True(manager.ResumeAllThreads());
+            go.Set();
+            Assert.True(running.Join(5000));
+        }
+
+        [Fact]
         public void ApproximationInterpolatesExtrapolatesAndTakesTheReference()
         {
             double[] x = { 500, 600, 700 }, y = { 10, 20, 40 };
