@@ -445,10 +445,14 @@ namespace Pelmemex.VelnoRia
 			labelSetup.SetCallColor( SNPCallDefinition.Invalid,		invalidColorPickerButton.SelectedColor );
 
 			labelSetup.UpdateCallBitmaps();
-			// path changes from the full path given to SetDataCollectionMode to the bare trimmed
-			// name, and SetupName returns that afterwards. This also runs for the fresh copies
-			// built by Save as and Save as Default.
-			this.path = this.textBoxName.Text.Trim();
+			// On OK, path changes from the full path given to SetDataCollectionMode to the bare
+			// trimmed name, and SetupName returns that afterwards. The fresh copies built by Save
+			// as and Save as Default leave it as it is, so the setup's own name still passes
+			// IsDataValid.
+			if( labelSetup == this.genoTypeLabelingSetup )
+			{
+				this.path = this.textBoxName.Text.Trim();
+			}
 		}
 
 		private void SetupAlleleSettings( GenoTypeLabelingSetup labelSetup)

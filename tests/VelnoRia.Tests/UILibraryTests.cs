@@ -234,20 +234,49 @@ namespace VelnoRia.Tests
         }
 
         /// <summary>Clicks a menu item of the dialog and returns the captions of the message boxes it showed (each closed with OK).</summary>
-        static string[] ClickAndCloseBoxes(AlleleSettingsDialog dialog, string item)
+        static string[] ClickAndCloseBoxes(AlleleSettingsDialog dialog, string item, DialogResult answer = DialogResult.OK) =>
+            CloseBoxes(() => FindItem(dialog.Controls.OfType<MenuStrip>().Single().Items, item).PerformClick(), answer);
+
+        static string[] CloseBoxes(Action click, DialogResult answer = DialogResult.OK)
         {
             var captions = new System.Collections.Generic.List<string>();
             var ok = new Timer { Interval = 50, Enabled = true };
-            ok.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) { captions.Add(box.Text); box.DialogResult = DialogResult.OK; } };
+            ok.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) { captions.Add(box.Text); box.DialogResult = answer; } };
             try
             {
-                FindItem(dialog.Controls.OfType<MenuStrip>().Single().Items, item).PerformClick();
+                click();
             }
             finally
             {
                 ok.Dispose();
             }
             return captions.ToArray();
+        }
+
+        [Fact]
+        public void AlleleDialogInDataCollectionModeTakesItsOwnNameAfterSaveAs()
+        {
+            string oldFolder = DATA_FILE_PATH.ApplicationFolderPath;
+            DATA_FILE_PATH.ApplicationFolderPath = Path.Combine(Path.GetTempPath(), "allele" + Guid.NewGuid().ToString("N"));
+            string file = Path.Combine(Directory.CreateDirectory(DATA_FILE_PATH.DefaultGenoTypeLabelDirectory).FullName, "Run 1.glb");
+            try
+            {
+                GenoTypeLabelingSetup setup = new GenoTypeLabelingSetup { Allele1ProbeType = "FAM", Allele2ProbeType = "VIC" };
+                GenoTypeLabelingSetup.SaveAs(setup, file);
+                using (AlleleSettingsDialog dialog = new AlleleSettingsDialog(setup, new ArrayList { "FAM", "VIC" }, true))
+                {
+                    dialog.SetDataCollectionMode(file);
+                    dialog.Show();
+                    Assert.Equal(new[] { "Save Genotyping Label Setup As" }, ClickAndCloseBoxes(dialog, "saveAsToolStripMenuItem", DialogResult.Cancel));
+                    Assert.Empty(CloseBoxes(() => ((Button)Find(dialog, "okButton")).PerformClick()));
+                    Assert.Equal("Run 1", dialog.SetupName);
+                }
+            }
+            finally
+            {
+                Directory.Delete(DATA_FILE_PATH.ApplicationFolderPath, true);
+                DATA_FILE_PATH.ApplicationFolderPath = oldFolder;
+            }
         }
 
         [Fact]
