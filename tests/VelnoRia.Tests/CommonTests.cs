@@ -83,6 +83,34 @@ namespace VelnoRia.Tests
         }
 
         [Fact]
+        public void TimeDispatcherCallsAnIntervalShorterThanItsResolutionEveryTick()
+        {
+            var dispatcher = new TimeDispatcher();
+            int calls = 0;
+            dispatcher.Register(ms => Interlocked.Increment(ref calls), 10);
+            dispatcher.Start(20);
+            Thread.Sleep(400);
+            dispatcher.Stop();
+            Assert.InRange(calls, 5, 25);
+        }
+
+        [Fact]
+        public void ThreadManagerSuspendsTheStartedThreadsPastOneNotYetStarted()
+        {
+            var manager = new CThreadManager();
+            var go = new ManualResetEvent(false);
+            manager.CreateThread("not started", ThreadPriority.Normal, () => { }, null, null);
+            Thread running = manager.CreateThread("running", ThreadPriority.Normal, () => go.WaitOne(), null, null);
+            running.IsBackground = true;
+            running.Start();
+            Assert.True(manager.SuspendAllThreads());
+            Assert.NotEqual((ThreadState)0, running.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested));
+            Assert.True(manager.ResumeAllThreads());
+            go.Set();
+            Assert.True(running.Join(5000));
+        }
+
+        [Fact]
         public void ApproximationInterpolatesExtrapolatesAndTakesTheReference()
         {
             double[] x = { 500, 600, 700 }, y = { 10, 20, 40 };
