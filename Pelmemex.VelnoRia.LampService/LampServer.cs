@@ -79,13 +79,13 @@ namespace Pelmemex.VelnoRia.LampService
         }
 
         /// <summary>
-        /// The fan is checked only while a shutdown countdown is running, which is used here to
-        /// mean the lamp is ON. When the lamp is off, the fan always reports OK.
+        /// The fan is checked only while the lamp is ON, in use or not. When the lamp is off, the
+        /// fan always reports OK.
         /// </summary>
         private void lampFanStatusCheck_Elapsed(object sender, ElapsedEventArgs e)
         {
             //Check lamp fan only if lamp is on
-            if (timerLampShutdown != null && timerLampShutdown.Enabled)
+            if (stateLamp == Lamp.State.On)
             {
                 if (!Lamp_IO_Control.GetSingleton().IsLampFanOK())
                 {

@@ -411,5 +411,40 @@ namespace VelnoRia.Tests
       }
       Lamp_IO_Control.ReleaseSingleton();
     }
+
+    [Fact]
+    public void LampServerTurnsTheLampOffWhenTheFanFailsWhileTheLampIsInUse()
+    {
+      using var kept = RegistryKept.LampService();
+      int port = FreePort();
+      new LampServerConfig { Port = port, ShutdownLampAfterIdleSeconds = 600, ShutdownLampAfterHourSeconds = 600, CheckLampStateInterval = 1 }.WriteToRegistry();
+      var io = DoseMeter_IO_Control.GetSingleton();
+      io.SetChannelDO(NI6229_IO_Control_V2.LAMP_FAN_OK_PORT, true);
+      Lamp_IO_Control.ReleaseSingleton();
+      var server = new LampServer();
+      server.Start();
+      var client = new LampClient();
+      // The lamp lock the acquisition holds while it uses the lamp (AcquireLampLock's semaphore, whose
+      // access rules Mono cannot map to an account).
+      using var inUse = new Semaphore(0, 1, @"Global\B0224D3C-F460-470b-8260-AC20DCA6156B");
+      try
+      {
+        Assert.True(client.TurnLampOn());
+        Thread.Sleep(2000);   // the in-use check has stopped the shutdown countdown
+        io.SetChannelDO(NI6229_IO_Control_V2.LAMP_FAN_OK_PORT, false);   // the fan fails
+        // Three power cycles, one per fan check (2.5 s), then the service turns the lamp off.
+        for (int i = 0; i < 16 && client.IsLampOn(); i++)
+          Thread.Sleep(1000);
+        Assert.False(client.IsLampOn());
+      }
+      finally
+      {
+        io.SetChannelDO(NI6229_IO_Control_V2.LAMP_FAN_OK_PORT, true);
+        server.Stop();
+        // Stop leaves the in-use check running; it would write the service's settings back over the kept ones.
+        ((System.Timers.Timer)typeof(LampServer).GetField("timerLampInUseCheck", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(server)).Dispose();
+      }
+      Lamp_IO_Control.ReleaseSingleton();
+    }
   }
 }
