@@ -312,9 +312,9 @@ namespace Pelmemex.VelnoRia.LampService
 
         public bool TurnLampOff(bool bImmediately)
         {
-            // With bImmediately false nothing is sent and the result is true. Note that bOK starts
-            // as true, so a well-formed reply other than Success still yields true.
-            bool bOK = true;
+            // With bImmediately false nothing is sent and the result is true; otherwise only a
+            // Success reply yields true.
+            bool bOK = !bImmediately;
             string cmdResult = null;
 
             try

@@ -413,6 +413,34 @@ namespace VelnoRia.Tests
     }
 
     [Fact]
+    public void LampClientReportsATurnOffTheServiceAnswersWithFailure()
+    {
+      using var kept = RegistryKept.LampService();
+      int port = FreePort();
+      new LampClientConfig { Port = port }.WriteToRegistry();
+      // A service whose switch of the lamp failed (LampServer answers Failure when its TurnLampOff fails).
+      var service = new System.Net.Sockets.TcpListener(System.Net.Dns.GetHostEntry("localhost").AddressList[0], port);
+      service.Start();
+      var answering = System.Threading.Tasks.Task.Run(() =>
+      {
+        using var socket = service.AcceptTcpClient();
+        Assert.Equal("TurnLampOff", new StreamReader(socket.GetStream()).ReadLine());
+        var writer = new StreamWriter(socket.GetStream());
+        writer.WriteLine(Lamp.Status.Failure.ToString());
+        writer.Flush();
+      });
+      try
+      {
+        Assert.False(new LampClient().TurnLampOff());
+        answering.Wait();
+      }
+      finally
+      {
+        service.Stop();
+      }
+    }
+
+    [Fact]
     public void LampServerTurnsTheLampOffWhenTheFanFailsWhileTheLampIsInUse()
     {
       using var kept = RegistryKept.LampService();
