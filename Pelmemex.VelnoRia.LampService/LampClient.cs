@@ -208,9 +208,10 @@ namespace Pelmemex.VelnoRia.LampService
         {
             bool bOK = false;
 
-            // After more than 30 failed attempts pinging stops for good, because only a successful
+            // After more than 30 failed attempts a call returns false at once and counts on; only
+            // the call that brings the count to a multiple of 30 pings again, and a successful
             // ping resets the counter.
-            if (pingFailureCount > 30)
+            if (pingFailureCount > 30 && ++pingFailureCount % 30 != 0)
             {
                 // avoid ping too often
                 return false;

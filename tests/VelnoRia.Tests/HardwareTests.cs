@@ -441,6 +441,29 @@ namespace VelnoRia.Tests
     }
 
     [Fact]
+    public void LampClientFindsTheServiceAgainWhenItComesBack()
+    {
+      using var kept = RegistryKept.LampService();
+      int port = FreePort();
+      new LampServerConfig { Port = port, CheckLampStateInterval = 86400 }.WriteToRegistry();
+      var client = new LampClient();
+      for (int i = 0; i < 11; i++)
+        Assert.False(client.PingServer());   // no service yet: 33 failed attempts
+      Lamp_IO_Control.ReleaseSingleton();
+      var server = new LampServer();
+      server.Start();
+      try
+      {
+        Assert.Contains(true, Enumerable.Range(0, 30).Select(_ => client.PingServer()));
+      }
+      finally
+      {
+        server.Stop();
+      }
+      Lamp_IO_Control.ReleaseSingleton();
+    }
+
+    [Fact]
     public void LampServerTurnsTheLampOffWhenTheFanFailsWhileTheLampIsInUse()
     {
       using var kept = RegistryKept.LampService();
