@@ -208,9 +208,10 @@ namespace Pelmemex.VelnoRia.LampService
         {
             bool bOK = false;
 
-            // After more than 30 failed attempts pinging stops for good, because only a successful
+            // After more than 30 failed attempts a call returns false at once and counts on; only
+            // the call that brings the count to a multiple of 30 pings again, and a successful
             // ping resets the counter.
-            if (pingFailureCount > 30)
+            if (pingFailureCount > 30 && ++pingFailureCount % 30 != 0)
             {
                 // avoid ping too often
                 return false;
@@ -312,9 +313,9 @@ namespace Pelmemex.VelnoRia.LampService
 
         public bool TurnLampOff(bool bImmediately)
         {
-            // With bImmediately false nothing is sent and the result is true. Note that bOK starts
-            // as true, so a well-formed reply other than Success still yields true.
-            bool bOK = true;
+            // With bImmediately false nothing is sent and the result is true; otherwise only a
+            // Success reply yields true.
+            bool bOK = !bImmediately;
             string cmdResult = null;
 
             try

@@ -441,5 +441,91 @@ namespace VelnoRia.Tests
       }
       Lamp_IO_Control.ReleaseSingleton();
     }
+
+    [Fact]
+    public void LampClientReportsATurnOffTheServiceAnswersWithFailure()
+    {
+      using var kept = RegistryKept.LampService();
+      int port = FreePort();
+      new LampClientConfig { Port = port }.WriteToRegistry();
+      // A service whose switch of the lamp failed (LampServer answers Failure when its TurnLampOff fails).
+      var service = new System.Net.Sockets.TcpListener(System.Net.Dns.GetHostEntry("localhost").AddressList[0], port);
+      service.Start();
+      var answering = System.Threading.Tasks.Task.Run(() =>
+      {
+        using var socket = service.AcceptTcpClient();
+        Assert.Equal("TurnLampOff", new StreamReader(socket.GetStream()).ReadLine());
+        var writer = new StreamWriter(socket.GetStream());
+        writer.WriteLine(Lamp.Status.Failure.ToString());
+        writer.Flush();
+      });
+      try
+      {
+        Assert.False(new LampClient().TurnLampOff());
+        answering.Wait();
+      }
+      finally
+      {
+        service.Stop();
+      }
+    }
+
+    [Fact]
+    public void LampClientFindsTheServiceAgainWhenItComesBack()
+    {
+      using var kept = RegistryKept.LampService();
+      int port = FreePort();
+      new LampServerConfig { Port = port, CheckLampStateInterval = 86400 }.WriteToRegistry();
+      var client = new LampClient();
+      for (int i = 0; i < 11; i++)
+        Assert.False(client.PingServer());   // no service yet: 33 failed attempts
+      Lamp_IO_Control.ReleaseSingleton();
+      var server = new LampServer();
+      server.Start();
+      try
+      {
+        Assert.Contains(true, Enumerable.Range(0, 30).Select(_ => client.PingServer()));
+      }
+      finally
+      {
+        server.Stop();
+      }
+      Lamp_IO_Control.ReleaseSingleton();
+    }
+
+    [Fact]
+    public void LampServerTurnsTheLampOffWhenTheFanFailsWhileTheLampIsInUse()
+    {
+      using var kept = RegistryKept.LampService();
+      int port = FreePort();
+      new LampServerConfig { Port = port, ShutdownLampAfterIdleSeconds = 600, ShutdownLampAfterHourSeconds = 600, CheckLampStateInterval = 1 }.WriteToRegistry();
+      var io = DoseMeter_IO_Control.GetSingleton();
+      io.SetChannelDO(NI6229_IO_Control_V2.LAMP_FAN_OK_PORT, true);
+      Lamp_IO_Control.ReleaseSingleton();
+      var server = new LampServer();
+      server.Start();
+      var client = new LampClient();
+      // The lamp lock the acquisition holds while it uses the lamp (AcquireLampLock's semaphore, whose
+      // access rules Mono cannot map to an account).
+      using var inUse = new Semaphore(0, 1, @"Global\B0224D3C-F460-470b-8260-AC20DCA6156B");
+      try
+      {
+        Assert.True(client.TurnLampOn());
+        Thread.Sleep(2000);   // the in-use check has stopped the shutdown countdown
+        io.SetChannelDO(NI6229_IO_Control_V2.LAMP_FAN_OK_PORT, false);   // the fan fails
+        // Three power cycles, one per fan check (2.5 s), then the service turns the lamp off.
+        for (int i = 0; i < 16 && client.IsLampOn(); i++)
+          Thread.Sleep(1000);
+        Assert.False(client.IsLampOn());
+      }
+      finally
+      {
+        io.SetChannelDO(NI6229_IO_Control_V2.LAMP_FAN_OK_PORT, true);
+        server.Stop();
+        // Stop leaves the in-use check running; it would write the service's settings back over the kept ones.
+        ((System.Timers.Timer)typeof(LampServer).GetField("timerLampInUseCheck", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(server)).Dispose();
+      }
+      Lamp_IO_Control.ReleaseSingleton();
+    }
   }
 }
