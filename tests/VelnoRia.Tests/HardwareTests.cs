@@ -523,7 +523,7 @@ namespace VelnoRia.Tests
         io.SetChannelDO(NI6229_IO_Control_V2.LAMP_FAN_OK_PORT, true);
         server.Stop();
         // Stop leaves the in-use check running; it would write the service's settings back over the kept ones.
-        ((System.Timers.Timer)typeof(LampServer).GetField("timerLampInUseCheck", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(server)).Dispose();
+        ((System.Timers.Timer)typeof(LampServer).GetField("timerLampInUseCheck", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).Dispose();
       }
       Lamp_IO_Control.ReleaseSingleton();
     }
